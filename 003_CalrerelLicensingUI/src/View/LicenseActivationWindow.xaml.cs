@@ -11,19 +11,11 @@ using System.Windows.Markup;
 
 namespace Calrerel.Licensing.UI.View
 {
-	public class LicenseActivationWindow : Window, IComponentConnector
+	public partial class LicenseActivationWindow : Window, IComponentConnector
 	{
 		private LicenseActivationWindowVM model;
 
 		private ILicensingService licensingService;
-
-		internal TextBlock InfoTextBlock;
-
-		internal System.Windows.Controls.Button ActivateButton;
-
-		internal System.Windows.Controls.Button CloseButton;
-
-		private bool _contentLoaded;
 
 		public LicenseActivationWindow(LicenseActivationWindowVM model, ILicensingService licensingService)
 		{
@@ -83,50 +75,6 @@ namespace Calrerel.Licensing.UI.View
 		private void ShowMessageBox(string message)
 		{
 			MessageBox.Show(message, this.model.WindowTitle);
-		}
-
-		[DebuggerNonUserCode]
-		[GeneratedCode("PresentationBuildTasks", "8.0.7.0")]
-		public void InitializeComponent()
-		{
-			if (this._contentLoaded)
-			{
-				return;
-			}
-			this._contentLoaded = true;
-			Application.LoadComponent(this, new Uri("/Calrerel.Electrical.Licensing.UI;component/view/licenseactivationwindow.xaml", UriKind.Relative));
-		}
-
-		[DebuggerNonUserCode]
-		[EditorBrowsable(EditorBrowsableState.Never)]
-		[GeneratedCode("PresentationBuildTasks", "8.0.7.0")]
-		void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target)
-		{
-			switch (connectionId)
-			{
-				case 1:
-				{
-					this.InfoTextBlock = (TextBlock)target;
-					return;
-				}
-				case 2:
-				{
-					this.ActivateButton = (System.Windows.Controls.Button)target;
-					this.ActivateButton.Click += new RoutedEventHandler(this.ActivateButton_Click);
-					return;
-				}
-				case 3:
-				{
-					this.CloseButton = (System.Windows.Controls.Button)target;
-					this.CloseButton.Click += new RoutedEventHandler(this.CloseButton_Click);
-					return;
-				}
-				default:
-				{
-					this._contentLoaded = true;
-					return;
-				}
-			}
 		}
 	}
 }
