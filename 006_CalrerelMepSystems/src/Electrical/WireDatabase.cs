@@ -15,11 +15,11 @@ namespace Calrerel.MepSystems.Electrical
         public static void CreateNewWireDatabaseFile(string sFileName)
         {
             // The xlsx template is an embedded resource of this assembly
-            using (System.IO.Stream output = new System.IO.FileStream(sFileName, System.IO.FileMode.Create))
+            using (global::System.IO.Stream output = new global::System.IO.FileStream(sFileName, global::System.IO.FileMode.Create))
             {
                 // Throws if the template resource is missing, because GetManifestResourceStream
                 // then returns null; the file has already been created or truncated by that point.
-                System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(
+                global::System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(
                     "Calrerel.MepSystems.Electrical.WireDatabaseTemplate.xlsx").CopyTo(output);
             }
         }
@@ -114,7 +114,7 @@ namespace Calrerel.MepSystems.Electrical
         {
             Name = sDatabaseName;
 
-            System.IO.Stream stream = null;
+            global::System.IO.Stream stream = null;
 
             if (!string.IsNullOrEmpty(sFilePath))
             {
@@ -175,15 +175,15 @@ namespace Calrerel.MepSystems.Electrical
             }
         }
 
-        private System.IO.Stream GetExcelFileStreamFromFilePath(string sFilePath)
+        private global::System.IO.Stream GetExcelFileStreamFromFilePath(string sFilePath)
         {
             try
             {
-                if (System.IO.File.Exists(sFilePath))
+                if (global::System.IO.File.Exists(sFilePath))
                 {
                     // FileMode.Open with default sharing fails if another process has the file
                     // open for writing; that failure is swallowed and gives null.
-                    return new System.IO.FileStream(sFilePath, System.IO.FileMode.Open);
+                    return new global::System.IO.FileStream(sFilePath, global::System.IO.FileMode.Open);
                 }
             }
             catch (Exception)
@@ -194,7 +194,7 @@ namespace Calrerel.MepSystems.Electrical
             return null;
         }
 
-        private System.IO.Stream GetExcelFileStream(string sResourcePath)
+        private global::System.IO.Stream GetExcelFileStream(string sResourcePath)
         {
             try
             {

@@ -817,7 +817,7 @@ namespace Calrerel.MepSystems.FeederSchedule
             {
                 foreach (var equipmentConnector in project.AllEquipmentConnectors.Values)
                 {
-                    if (equipmentConnector.OriginName == recordOriginKey && equipmentConnector.DestinationKey == recordDestinationKey)
+                    if (equipmentConnector.OriginKey == recordOriginKey && equipmentConnector.DestinationKey == recordDestinationKey)
                     {
                         foreach (var sourceInformation in equipmentConnector.RevitSourceInformation)
                         {

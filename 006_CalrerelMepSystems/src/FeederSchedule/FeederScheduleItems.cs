@@ -1,6 +1,4 @@
-using Calrerel.MepSystems.Electrical.Configuration;
 using Calrerel.MepSystems.Electrical.System;
-using Calrerel.MepSystems.Electrical.Utilities;
 using Calrerel.MepSystems.FeederSchedule;
 using Calrerel.MepSystems.Logging;
 using Calrerel.MepSystems.Systems.Feeder;

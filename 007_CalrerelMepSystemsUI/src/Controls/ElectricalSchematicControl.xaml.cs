@@ -37,13 +37,12 @@ namespace Calrerel.MepSystems.UI.Controls
         }
 
         /// <summary>
-        /// The registered name "RootEquipmentNode" does not match the CLR property name
-        /// RootEquipmentNodes. XAML bindings resolve through the CLR wrapper, but code that looks
-        /// the property up by its registered name must use the singular form.
+        /// Registered under the CLR property name RootEquipmentNodes, so XAML bindings to that name
+        /// reach this property.
         /// </summary>
         public static readonly DependencyProperty RootEquipmentNodeProperty = DependencyProperty.Register
         (
-            "RootEquipmentNode",
+            "RootEquipmentNodes",
             typeof(List<EquipmentNode>),
             typeof(ElectricalSchematicControl),
             new PropertyMetadata(null) { PropertyChangedCallback = (d, e) => (d as ElectricalSchematicControl).OnRootEquipmentNodePropertyChanged(e.OldValue as List<EquipmentNode>, e.NewValue as List<EquipmentNode>) }
@@ -920,6 +919,21 @@ namespace Calrerel.MepSystems.UI.Controls
         }
 
         /// <summary>
+        /// Adds the offsets to the position of every diagram node that shows this equipment.
+        /// </summary>
+        private void ShiftSfNode(EquipmentNode equipmentNode, double xOffset, double yOffset)
+        {
+            foreach (Node nodeSf in (this.DiagramControl.Nodes as ICollection<object>).OfType<Node>())
+            {
+                if (nodeSf.Content as EquipmentNode == equipmentNode)
+                {
+                    nodeSf.OffsetX += xOffset;
+                    nodeSf.OffsetY += yOffset;
+                }
+            }
+        }
+
+        /// <summary>
         /// This builds an list of grouped trees with a root node.
         /// RootNode - only one in connector
         /// RHS root nodes - more than one in connector and the root nodes have redundant terminations into a service
@@ -1265,11 +1279,11 @@ namespace Calrerel.MepSystems.UI.Controls
             {
                 Node childNodeSf;
 
-                // The lookup uses Name while CountNodeInstances stores Key. The two must hold the
-                // same value, or an existing node is created twice.
-                if (addedNodes.ContainsKey(connector.Destination.Name))
+                // Looked up by Key, the same key CountNodeInstances stores, so an existing node is
+                // reused.
+                if (addedNodes.ContainsKey(connector.Destination.Key))
                 {
-                    childNodeSf = this.GetNodeFromNodesCollection(nodes, connector.Destination.Name);
+                    childNodeSf = this.GetNodeFromNodesCollection(nodes, connector.Destination.Key);
                     Connector conn = CreateConnector(parentNodeSf, childNodeSf, connector, useLegacySchematicAppearance);
                     if (!DoesConnectorAlreadyExist(connectors, conn))
                     {
@@ -1361,9 +1375,9 @@ namespace Calrerel.MepSystems.UI.Controls
                 if (!parentEquipmentNode.Name.Equals(childEquipmentNode.Name))
                 {
                     Node parentNodeSf;
-                    if (addedNodes.ContainsKey(parentEquipmentNode.Name))
+                    if (addedNodes.ContainsKey(parentEquipmentNode.Key))
                     {
-                        parentNodeSf = GetNodeFromNodesCollection(nodes, parentEquipmentNode.Name);
+                        parentNodeSf = GetNodeFromNodesCollection(nodes, parentEquipmentNode.Key);
                     }
                     else
                     {
@@ -1371,9 +1385,9 @@ namespace Calrerel.MepSystems.UI.Controls
                     }
 
                     Node childNodeSf;
-                    if (addedNodes.ContainsKey(childEquipmentNode.Name))
+                    if (addedNodes.ContainsKey(childEquipmentNode.Key))
                     {
-                        childNodeSf = GetNodeFromNodesCollection(nodes, childEquipmentNode.Name);
+                        childNodeSf = GetNodeFromNodesCollection(nodes, childEquipmentNode.Key);
                     }
                     else
                     {
@@ -1399,15 +1413,15 @@ namespace Calrerel.MepSystems.UI.Controls
         }
 
         /// <summary>
-        /// Matches the first node whose ToString contains the name, so one name that is a substring
-        /// of another can return the wrong node.
+        /// Returns the first node whose equipment has the given Key, the key the nodes are counted
+        /// by.
         /// </summary>
         private Node GetNodeFromNodesCollection(ICollection<object> nodes, string nodeName)
         {
             foreach (var node in nodes.ToArray<object>())
             {
                 var nodeAsNode = node as Node;
-                if (nodeAsNode.ToString().Contains(nodeName))
+                if ((nodeAsNode.Content as EquipmentNode)?.Key == nodeName)
                 {
                     return nodeAsNode;
                 }

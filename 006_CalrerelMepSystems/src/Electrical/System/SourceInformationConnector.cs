@@ -1,5 +1,3 @@
-using Calrerel.MepSystems.Electrical.Systems;
-using Calrerel.MepSystems.Electrical.Systems.Systems;
 using Calrerel.MepSystems.Model;
 using System.Collections.Generic;
 using System.Linq;

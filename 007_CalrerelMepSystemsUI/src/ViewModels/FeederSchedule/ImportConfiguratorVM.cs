@@ -481,9 +481,11 @@ namespace Calrerel.MepSystems.UI.ViewModels.FeederSchedule
                 }
                 // The header list is rebuilt on every call, and the empty header at position 0
                 // stands for "not mapped"; Mapping_PropertyChanged looks it up by its empty text.
+                // Its ColumnIndex -1 matches no worksheet column, so un-mapping a field does not
+                // clear the field mapped to the first column.
                 // Mappings that already have a target still point at the previous header objects.
                 worksheetColumnHeaders.Clear();
-                worksheetColumnHeaders.Add(new ColumnHeader() { HeaderText = string.Empty });
+                worksheetColumnHeaders.Add(new ColumnHeader() { ColumnIndex = -1, HeaderText = string.Empty });
 
                 if (worksheetDataTable != null)
                 {

@@ -98,9 +98,9 @@ namespace Calrerel.MepSystems.UI.ViewModels.PanelSchedule
         {
             this.Folder = folder;
             List<Calrerel.MepSystems.PanelSchedule.InsertOptions> panelInsertOptions = new List<Calrerel.MepSystems.PanelSchedule.InsertOptions>();
-            // Sorted by circuit count, so rows come out ascending. OrderBy is stable, so inserts
-            // with equal counts keep their input order.
-            foreach (Calrerel.MepSystems.PanelSchedule.Insert panelInsert in panelInserts.OrderBy((Calrerel.MepSystems.PanelSchedule.Insert i) => i.NumberOfCircuits))
+            // Sorted by circuit count as a number, so rows come out ascending (24 before 100).
+            // OrderBy is stable, so inserts with equal counts keep their input order.
+            foreach (Calrerel.MepSystems.PanelSchedule.Insert panelInsert in panelInserts.OrderBy((Calrerel.MepSystems.PanelSchedule.Insert i) => CountSortKey(i.NumberOfCircuits)))
             {
                 if (!panelInsertOptions.Any((Calrerel.MepSystems.PanelSchedule.InsertOptions i) => i.NumberOfCircuits.Equals(panelInsert.NumberOfCircuits)))
                 {
@@ -129,8 +129,8 @@ namespace Calrerel.MepSystems.UI.ViewModels.PanelSchedule
             // order survives within each phase count: (3 phases, 42), (1 phase, 24), (3 phases,
             // 24) come out as 1/24, 3/24, 3/42.
             foreach (Calrerel.MepSystems.PanelSchedule.Schedule panelSchedule in panelSchedules
-                .OrderBy((Calrerel.MepSystems.PanelSchedule.Schedule s) => s.NumberOfCircuits)
-                .OrderBy((Calrerel.MepSystems.PanelSchedule.Schedule s) => s.NumberOfPhases))
+                .OrderBy((Calrerel.MepSystems.PanelSchedule.Schedule s) => CountSortKey(s.NumberOfCircuits))
+                .OrderBy((Calrerel.MepSystems.PanelSchedule.Schedule s) => CountSortKey(s.NumberOfPhases)))
             {
                 // Rows are keyed by circuit and phase count together, so 42 circuits at 1 phase
                 // and at 3 phases make two rows.
@@ -158,7 +158,7 @@ namespace Calrerel.MepSystems.UI.ViewModels.PanelSchedule
             List<Calrerel.MepSystems.PanelSchedule.InsertOptions> switchboardScheduleOptions = new List<Calrerel.MepSystems.PanelSchedule.InsertOptions>();
             // Switchboard schedules follow the same rules as panel inserts and are grouped by
             // circuit count alone.
-            foreach (Calrerel.MepSystems.PanelSchedule.Insert switchboardSchedule in switchboardSchedules.OrderBy((Calrerel.MepSystems.PanelSchedule.Insert i) => i.NumberOfCircuits))
+            foreach (Calrerel.MepSystems.PanelSchedule.Insert switchboardSchedule in switchboardSchedules.OrderBy((Calrerel.MepSystems.PanelSchedule.Insert i) => CountSortKey(i.NumberOfCircuits)))
             {
                 if (!switchboardScheduleOptions.Any((Calrerel.MepSystems.PanelSchedule.InsertOptions i) => i.NumberOfCircuits.Equals(switchboardSchedule.NumberOfCircuits)))
                 {
@@ -177,6 +177,16 @@ namespace Calrerel.MepSystems.UI.ViewModels.PanelSchedule
             }
             this.SwitchboardScheduleOptions = new System.Collections.ObjectModel.ObservableCollection<Calrerel.MepSystems.PanelSchedule.InsertOptions>(switchboardScheduleOptions);
             
+        }
+
+        /// <summary>
+        /// Sort key of a circuit or phase count held as text, so "24" sorts before "100"; text that
+        /// is not a number sorts last.
+        /// </summary>
+        private static int CountSortKey(string count)
+        {
+            int value;
+            return int.TryParse(count, out value) ? value : int.MaxValue;
         }
 
         private void OnPropertyChanged(string propertyName)

@@ -93,7 +93,7 @@ namespace Calrerel.MepSystems.UI.Views.FeederSchedule
                 System.Windows.Controls.StackPanel stackPanel = ((System.Windows.Controls.ComboBox)sender).Parent as System.Windows.Controls.StackPanel;
                 System.Windows.Controls.TextBlock textBlock = stackPanel.Children[0] as System.Windows.Controls.TextBlock;
                 System.Windows.Controls.ComboBox comboBox = stackPanel.Children[2] as System.Windows.Controls.ComboBox;
-                // These labels must match the MappingTargets strings in the XAML exactly, or no
+                // These labels must match the MappingLabel of the mapping rows exactly, or no
                 // row is ever preselected.
                 if (textBlock.Text == "Run ID")
                 {

@@ -1,0 +1,11 @@
+namespace Calrerel.MepSystems.FeederSchedule
+{
+    /// <summary>
+    /// What carries a feeder's wires.
+    /// </summary>
+    public enum CarrierType
+    {
+        Conduit,
+        FlexConduit
+    }
+}
