@@ -1,6 +1,5 @@
 using Autodesk.Revit.DB;
 using Calrerel.Revit.MepSystems.Settings;
-using Calrerel.Electrical.MepSystems;
 using System.Collections.Generic;
 
 namespace Calrerel.Revit.MepSystems.Model

@@ -125,19 +125,19 @@ namespace Calrerel.Electrical.Revit.Commands
                 if(selection.Count > 0)
                 {
                     conduitList = new FilteredElementCollector(doc, doc.ActiveView.Id).OfClass(typeof(Conduit)).Where(x => selection.Contains(x.Id)).ToList();
-                    conduitFittingList = new FilteredElementCollector(doc, doc.ActiveView.Id).OfClass(typeof(FamilyInstance)).OfCategory(BuiltInCategory.OST_Conduit).Where(x => selection.Contains(x.Id)).ToList();
+                    conduitFittingList = new FilteredElementCollector(doc, doc.ActiveView.Id).OfClass(typeof(FamilyInstance)).OfCategory(BuiltInCategory.OST_ConduitFitting).Where(x => selection.Contains(x.Id)).ToList();
                     conduitRunList = GetConduitRunListFromConduitList(doc, conduitList);
                 }
                 else if(Setup.Instance.ConduitCleanupByView && !cleanUpByProjectOverride)
                 {
                     conduitList = new FilteredElementCollector(doc, doc.ActiveView.Id).OfClass(typeof(Conduit)).ToList();
-                    conduitFittingList = new FilteredElementCollector(doc, doc.ActiveView.Id).OfClass(typeof(FamilyInstance)).OfCategory(BuiltInCategory.OST_Conduit).ToList();
+                    conduitFittingList = new FilteredElementCollector(doc, doc.ActiveView.Id).OfClass(typeof(FamilyInstance)).OfCategory(BuiltInCategory.OST_ConduitFitting).ToList();
                     conduitRunList = GetConduitRunListFromConduitList(doc, conduitList);
                 }
                 else
                 {
                     conduitList = new FilteredElementCollector(doc).OfClass(typeof(Conduit)).ToList();
-                    conduitFittingList = new FilteredElementCollector(doc).OfClass(typeof(FamilyInstance)).OfCategory(BuiltInCategory.OST_Conduit).ToList();
+                    conduitFittingList = new FilteredElementCollector(doc).OfClass(typeof(FamilyInstance)).OfCategory(BuiltInCategory.OST_ConduitFitting).ToList();
                     conduitRunList = new FilteredElementCollector(doc).OfClass(typeof(ConduitRun)).ToList();
                 }
 
@@ -158,7 +158,7 @@ namespace Calrerel.Electrical.Revit.Commands
                         // whole project, so a selection or view scope widens to the full document
                         // from this point.
                         conduitList = new FilteredElementCollector(doc).OfClass(typeof(Conduit)).ToList();
-                        conduitFittingList = new FilteredElementCollector(doc).OfClass(typeof(FamilyInstance)).OfCategory(BuiltInCategory.OST_Conduit).ToList();
+                        conduitFittingList = new FilteredElementCollector(doc).OfClass(typeof(FamilyInstance)).OfCategory(BuiltInCategory.OST_ConduitFitting).ToList();
                         conduitRunList = new FilteredElementCollector(doc).OfClass(typeof(ConduitRun)).ToList();
                     }
                 }
@@ -237,7 +237,7 @@ namespace Calrerel.Electrical.Revit.Commands
                                 conduitList.Add(element);
                             }
                         }
-                        else if(element is FamilyInstance && element.Category.Id.IntegerValue == (int)BuiltInCategory.OST_Conduit)
+                        else if(element is FamilyInstance && element.Category.Id.IntegerValue == (int)BuiltInCategory.OST_ConduitFitting)
                         {
                             Parameter param = ParameterHelper.LookupParameter(element, "Bend or Fitting");
                             // A fitting with no "Bend or Fitting" parameter is treated as a bend.
@@ -425,7 +425,7 @@ namespace Calrerel.Electrical.Revit.Commands
                                 runConduitAndFittings.AddRange(new FilteredElementCollector(doc).OfClass(typeof(Conduit))
                                     .Where(x => ElementIdToRunIdsCache.GetConduitRunIds(x).Contains(runId)).ToList());
 
-                                foreach(Element element1 in new FilteredElementCollector(doc).OfClass(typeof(FamilyInstance)).OfCategory(BuiltInCategory.OST_Conduit)
+                                foreach(Element element1 in new FilteredElementCollector(doc).OfClass(typeof(FamilyInstance)).OfCategory(BuiltInCategory.OST_ConduitFitting)
                                     .Where(x => ElementIdToRunIdsCache.GetConduitRunIds(x).Contains(runId)).ToList())
                                 {
                                     ConduitHelper.AddElementToListWithoutDuplicates(runConduitAndFittings, element1);
@@ -818,7 +818,7 @@ namespace Calrerel.Electrical.Revit.Commands
                 //apply deferred updates to handle sharing conflicts
                 ElementParameterUpdateManager.ParameterUpdateResult result = pm.ExecuteElementUpdates(doc, fhp);
 
-                if(result.Result == ElementParameterUpdateManager.ParameterUpdateResult.UpdateResult.PartialFailure)
+                if(result.Result == ElementParameterUpdateManager.ParameterUpdateResult.UpdateResult.PartialSuccess)
                 {
                     List<string> reportMessagesFromFailures = new List<string>();
                     foreach(Element failedElement in result.WorksharingElementFailures)
@@ -838,7 +838,7 @@ namespace Calrerel.Electrical.Revit.Commands
                         tRx.RollBack();
                     }
                 }
-                else if(result.Result == ElementParameterUpdateManager.ParameterUpdateResult.UpdateResult.Failed)
+                else if(result.Result == ElementParameterUpdateManager.ParameterUpdateResult.UpdateResult.Failure)
                 {
                     MessageBox.Show("The current operation failed while updating parameters. All changes are being rolled back. Please try the command again", "Failed to Update Parameters", MessageBoxButton.OK, MessageBoxImage.Warning);
 
@@ -916,7 +916,7 @@ namespace Calrerel.Electrical.Revit.Commands
             {
                 connectedRunIds.Add(conduitRun.Id);
 
-                foreach(Element element in new FilteredElementCollector(doc).OfClass(typeof(FamilyInstance)).OfCategory(BuiltInCategory.OST_Conduit)
+                foreach(Element element in new FilteredElementCollector(doc).OfClass(typeof(FamilyInstance)).OfCategory(BuiltInCategory.OST_ConduitFitting)
                     .Where(x => ElementIdToRunIdsCache.GetConduitRunIds(x).Contains(conduitRun.Id)))
                 {
                     if(element is FamilyInstance)

@@ -162,7 +162,7 @@ namespace Calrerel.Electrical.Revit.Commands
                                 t.RollBack();
                             }
                         }
-                        else if(updateResult.Result == ElementParameterUpdateManager.ParameterUpdateResult.UpdateResult.FatalFailure)
+                        else if(updateResult.Result == ElementParameterUpdateManager.ParameterUpdateResult.UpdateResult.Failure)
                         {
                             System.Windows.MessageBox.Show("The current operation failed while updating parameters. All changes are being rolled back. Please try the command again",
                                 "Failed to Update Parameters",

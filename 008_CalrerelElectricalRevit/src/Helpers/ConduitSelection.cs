@@ -1,4 +1,3 @@
-using Calrerel.Electrical.Common.Data;
 using Calrerel.Electrical.Revit.Settings;
 using Calrerel.Revit.Common;
 using Newtonsoft.Json;

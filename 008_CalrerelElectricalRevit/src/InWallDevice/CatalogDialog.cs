@@ -2,10 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Interop;
-using Calrerel.Electrical.Revit.Common.UI;
-using Calrerel.Electrical.Revit.DeviceTables;
 using Calrerel.Revit.Common;
-using Calrerel.Electrical.Revit.ExternalCommands;
 using Autodesk.Revit.DB;
 
 namespace Calrerel.Electrical.Revit.InWallDevice

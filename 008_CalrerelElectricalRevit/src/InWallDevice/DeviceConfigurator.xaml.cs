@@ -1,4 +1,3 @@
-using Calrerel.Electrical.Data.ReferenceData;
 using System;
 using System.Collections.Generic;
 using System.Windows;

@@ -85,7 +85,7 @@ namespace Calrerel.Electrical.Revit.InWallDevice
                 inWallDeviceDialog.MinHeight = 600;
                 // The parent dialog is grown to at least 600 high before its description row is
                 // filled, so the text has room to show.
-                TextBlock deviceDescriptionBox = inWallDeviceDialog.GetTextBlockFromBracketAndDevicePosition(bracketPosition, devicePosition.Replace("Position ", ""));
+                TextBlock deviceDescriptionBox = inWallDeviceDialog.GetTextBlockFromBracketAndDevicePosition(bracketPosition, devicePosition.Replace("Device ", ""));
                 inWallDeviceDialog.GetGridFromBracketPostion(bracketPosition).RowDefinitions[3].Height = new GridLength(100, GridUnitType.Star);
 
                 deviceDescriptionBox.Text = deviceDescription;
@@ -204,11 +204,11 @@ namespace Calrerel.Electrical.Revit.InWallDevice
 
                 var apparentLoadList = GetApparentLoadList();
 
-                // The ID is the bracket position, a dash, and the position name without its
-                // "Position " prefix. For example, bracket "2" and "Position 3" give "2-3". The
-                // same stripping at line 161 finds the parent's text block, so the two must stay
-                // in step.
-                deviceID = (bracketPosition + "-" + devicePosition.Replace("Position ", ""));
+                // The ID is the bracket position, a dash, and the slot button's text without its
+                // "Device " prefix. For example, bracket "2" and "Device 1" give "2-1". The same
+                // stripping in UpdateDeviceDescription finds the parent's text block, so the two
+                // must stay in step.
+                deviceID = (bracketPosition + "-" + devicePosition.Replace("Device ", ""));
 
                 // The bracket position must parse as a 16-bit integer here. positionData stays
                 // readable by the caller after the window closes.

@@ -1,6 +1,5 @@
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using Calrerel.Electrical.Revit.Common.Config;
 using Calrerel.Electrical.Revit.Model;
 using System;
 using System.Collections.Generic;

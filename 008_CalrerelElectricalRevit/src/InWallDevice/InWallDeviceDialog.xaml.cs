@@ -109,11 +109,12 @@ namespace Calrerel.Electrical.Revit.InWallDevice
 
 
         /// <summary>
-        /// All three box lists share one name list instance.
+        /// All three box lists share one name list instance, headed by "None" (an empty position).
         /// </summary>
         private void BuildBoxList(bool inheritPriorSettings)
         {
             var boxNameList = deviceSettingsVM.GetFamilyNameList("Box");
+            boxNameList.Insert(0, "None");
             boxComboBox1.ItemsSource = boxNameList;
             boxComboBox2.ItemsSource = boxNameList;
             boxComboBox3.ItemsSource = boxNameList;

@@ -1,4 +1,3 @@
-using Calrerel.Electrical.Common.Data;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,3 @@
-using Calrerel.Electrical.Revit.Common.Util;
-using Calrerel.Electrical.Reporting.Model;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;

@@ -1,6 +1,3 @@
-using Calrerel.Electrical.Revit.Common.Util;
-using Calrerel.Electrical.Reporting.Model;
-using Calrerel.Electrical.Reporting.Util;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

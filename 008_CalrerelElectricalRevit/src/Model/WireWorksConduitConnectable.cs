@@ -17,7 +17,7 @@ namespace Calrerel.Electrical.Revit.Model
     /// the element once and caches the result, so a parameter edited in the model after first
     /// access is not seen by this instance.
     /// </summary>
-    public class WireWorksConduitConnectable : ConduitConnectable, MepSystems.Model.IConduit
+    public class WireWorksConduitConnectable : ConduitConnectable, Calrerel.MepSystems.Model.IConduit
     {
         /// <summary>
         /// Static, so every instance shares one preprocessor. Setting it from one caller replaces
@@ -33,7 +33,7 @@ namespace Calrerel.Electrical.Revit.Model
         private bool _ToCached = false;
         private bool _IsStart;
         private bool _IsStartCached = false;
-        private List<MepSystems.Model.IWire> _Wires = null;
+        private List<Calrerel.MepSystems.Model.IWire> _Wires = null;
         private double _NominalDiameter;
         private bool _NominalDiameterCached = false;
         private double _DiameterOutside;
@@ -306,7 +306,7 @@ namespace Calrerel.Electrical.Revit.Model
         /// Null serves as the cache flag here. Once built, the same list instance is returned every
         /// time, so callers that modify it change it for all later readers.
         /// </summary>
-        public List<MepSystems.Model.IWire> Wires
+        public List<Calrerel.MepSystems.Model.IWire> Wires
         {
             get
             {
@@ -319,7 +319,7 @@ namespace Calrerel.Electrical.Revit.Model
                 }
                 else
                 { 
-                    _Wires = new List<MepSystems.Model.IWire>();
+                    _Wires = new List<Calrerel.MepSystems.Model.IWire>();
                 }
                 return _Wires;
             }
@@ -360,32 +360,32 @@ namespace Calrerel.Electrical.Revit.Model
                                     ConnectableBase otherConnector = connectables[otherElementId];
                                     if (otherConnector != null)
                                     {
-                                        var newConn = new MepSystems.Model.Connection();
+                                        var newConn = new Calrerel.MepSystems.Model.Connection();
                                         newConn.Connectable1 = this;
                                         newConn.Connectable2 = otherConnector;
                                         // A curve connector on this side gives a point link, and
                                         // anything else is treated as a branch.
-                                        newConn.ConnectionType = conn.ConnectorType == ConnectorType.Curve ? MepSystems.Model.ConnectionType.Point : MepSystems.Model.ConnectionType.Branch;
+                                        newConn.ConnectionType = conn.ConnectorType == ConnectorType.Curve ? Calrerel.MepSystems.Model.ConnectionType.Point : Calrerel.MepSystems.Model.ConnectionType.Branch;
                                         // The connection point is the midpoint of the two
                                         // connector origins.
-                                        newConn.Point = new MepSystems.Geometry.Point((conn.Origin.X + refConn.Origin.X) / 2, (conn.Origin.Y + refConn.Origin.Y) / 2.0, (conn.Origin.Z + refConn.Origin.Z) / 2.0);
+                                        newConn.Point = new Calrerel.MepSystems.Geometry.Point((conn.Origin.X + refConn.Origin.X) / 2, (conn.Origin.Y + refConn.Origin.Y) / 2.0, (conn.Origin.Z + refConn.Origin.Z) / 2.0);
                                         Connections.Add(newConn);
 
                                         // Aligns the types of the two directions of a pair. If
                                         // either side already has a point link, both become point.
                                         // This only works for a neighbour that has already run
                                         // UpdateConnections.
-                                        foreach (MepSystems.Model.Connection c in otherConnector.Connections)
+                                        foreach (Calrerel.MepSystems.Model.Connection c in otherConnector.Connections)
                                         {
                                             if (c.Connectable2 != null && c.Connectable2.UniqueId == this.UniqueId)
                                             {
-                                                if (c.ConnectionType == MepSystems.Model.ConnectionType.Point)
+                                                if (c.ConnectionType == Calrerel.MepSystems.Model.ConnectionType.Point)
                                                 {
-                                                    newConn.ConnectionType = MepSystems.Model.ConnectionType.Point;
+                                                    newConn.ConnectionType = Calrerel.MepSystems.Model.ConnectionType.Point;
                                                 }
-                                                else if (newConn.ConnectionType == MepSystems.Model.ConnectionType.Point)
+                                                else if (newConn.ConnectionType == Calrerel.MepSystems.Model.ConnectionType.Point)
                                                 {
-                                                    c.ConnectionType = MepSystems.Model.ConnectionType.Point;
+                                                    c.ConnectionType = Calrerel.MepSystems.Model.ConnectionType.Point;
                                                 }
                                                 break;
                                             }
@@ -486,7 +486,7 @@ namespace Calrerel.Electrical.Revit.Model
                 }
                 else
                 {
-                    foreach (MepSystems.Model.Connection c in Connections)
+                    foreach (Calrerel.MepSystems.Model.Connection c in Connections)
                     {
                         // The cast assumes every connected item is a WireWorksConduitConnectable.
                         // Fittings are not checked recursively, because only Conduit neighbours

@@ -4,7 +4,6 @@ using Calrerel.Electrical.Revit.Revit;
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using Calrerel.Electrical.Revit.MepSystems.Transfer;
 
 namespace Calrerel.Electrical.Revit.RevitTools
 {

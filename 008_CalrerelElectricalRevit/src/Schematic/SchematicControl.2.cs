@@ -278,7 +278,7 @@ namespace Calrerel.Electrical.Revit.Schematic
                 // and read-only parameters are never queued.
                 if (parameter != null && !parameter.IsReadOnly && value != null)
                 {
-                    dataManager.AddUpdateData(element, parameter, "n6");
+                    dataManager.AddUpdateData(element, parameter, value.Value);
                 }
             }
         }

@@ -401,7 +401,7 @@ namespace Calrerel.Electrical.Revit.Schematic
             // mapping block below is skipped, so those values are read from parameters only the
             // first time a run is seen. Geometry, names and limits from line 604 onward are
             // refreshed on every call.
-            SourceInformationConnector sic = connector.RevitSourceInformation.FirstOrDefault(x => x.SourceDocumentIndex == iSourceDocumentIndex && x.UniqueIds.Contains(systemGraph.StartConnectable.Element.UniqueId)) as SourceInformationConnector;
+            SourceInformationConnector sic = connector.RevitSourceInformation.FirstOrDefault(x => x.SourceDocumentIndex == iSourceDocumentIndex && x.UniqueIds.Contains(systemGraph.StartConnectable.UniqueId)) as SourceInformationConnector;
             if (sic == null)
             {
                 sic = new SourceInformationConnector(connector) { SourceType = SourceType.Revit, SourceDocumentIndex = iSourceDocumentIndex };
@@ -446,7 +446,7 @@ namespace Calrerel.Electrical.Revit.Schematic
                             // The spreadsheet entry is matched on either end of the run, the start
                             // or the last connectable. That lets it be found whichever direction
                             // the run was traced from.
-                            SourceInformationConnector siConnectorFromExcel = connector.ExcelSourceInformation.FirstOrDefault(x => x.SourceDocumentIndex == iSourceDocumentIndex && (x.UniqueIds.Contains(systemGraph.StartConnectable.Element.UniqueId) || x.UniqueIds.Contains(systemGraph.LastConnectable().Element.UniqueId))) as SourceInformationConnector;
+                            SourceInformationConnector siConnectorFromExcel = connector.ExcelSourceInformation.FirstOrDefault(x => x.SourceDocumentIndex == iSourceDocumentIndex && (x.UniqueIds.Contains(systemGraph.StartConnectable.UniqueId) || x.UniqueIds.Contains(systemGraph.LastConnectable().UniqueId))) as SourceInformationConnector;
 
                             //Set FeederSets
                             if (eic.WorksheetMap.FeederSetsMapping != null && eic.WorksheetMap.FeederSetsMapping.HasTarget)

@@ -1,20 +1,14 @@
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Architecture;
-using Calrerel.Electrical.Model;
 using Calrerel.Electrical.Revit.Model;
 using Calrerel.Electrical.Revit.Revit;
 using Calrerel.Electrical.Revit.Settings;
-using Calrerel.Electrical.Revit.View3DAutomation;
 using Calrerel.MepSystems.Electrical.System;
 using Calrerel.MepSystems.FeederSchedule;
 using Calrerel.MepSystems.Logging;
 using Calrerel.MepSystems.Model;
 using Calrerel.Revit.Common;
-using Calrerel.Revit.MepSystems.Electrical.System;
-using Calrerel.Revit.MepSystems.Fabrication.Model;
 using Calrerel.Revit.MepSystems.Model;
-using Calrerel.Revit.Ribbon;
-using Calrerel.WireWorks.Core.Schematic;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -38,7 +32,7 @@ namespace Calrerel.Electrical.Revit.Schematic
         /// Queues run id, origin and destination writes for one element; nothing is written here,
         /// since the manager applies the writes later inside the sync transaction. An empty or null
         /// value skips its parameter, and so does an element that lacks the mapped parameter. A
-        /// write is queued only when CompareParameterValues returns true for the current value.
+        /// write is queued only when the current value differs (CompareParameterValues false).
         /// </summary>
         private void GetDataToSetElementToFromBasedAndRunId(Element element, ExcelImportConfiguration configuration, string runId, string from, string to, bool bNodeDetectionEnabled)
         {
@@ -55,7 +49,7 @@ namespace Calrerel.Electrical.Revit.Schematic
                     // that case.
                     if (configuration.WorksheetMap.RunIDMapping.SetParameterValue || (bNodeDetectionEnabled && String.IsNullOrEmpty(Calrerel.Revit.Common.ParameterHelper.GetParameterValue(parameter))))
                     {
-                        if (Calrerel.Revit.Common.ParameterHelper.CompareParameterValues(parameter, runId))
+                        if (!Calrerel.Revit.Common.ParameterHelper.CompareParameterValues(parameter, runId))
                         {
                             manager.AddUpdateData(element, parameter, runId);
                         }
@@ -66,7 +60,7 @@ namespace Calrerel.Electrical.Revit.Schematic
             {
                 Autodesk.Revit.DB.Parameter parameter = Calrerel.Revit.Common.ParameterHelper.LookupParameter(element,
                     configuration.WorksheetMap.EquipmentOriginMapping.ParameterName);
-                if (parameter != null && Calrerel.Revit.Common.ParameterHelper.CompareParameterValues(parameter, from))
+                if (parameter != null && !Calrerel.Revit.Common.ParameterHelper.CompareParameterValues(parameter, from))
                 {
                     manager.AddUpdateData(element, parameter, from);
                 }
@@ -75,7 +69,7 @@ namespace Calrerel.Electrical.Revit.Schematic
             {
                 Autodesk.Revit.DB.Parameter parameter = Calrerel.Revit.Common.ParameterHelper.LookupParameter(element,
                     configuration.WorksheetMap.EquipmentDestinationMapping.ParameterName);
-                if (parameter != null && Calrerel.Revit.Common.ParameterHelper.CompareParameterValues(parameter, to))
+                if (parameter != null && !Calrerel.Revit.Common.ParameterHelper.CompareParameterValues(parameter, to))
                 {
                     manager.AddUpdateData(element, parameter, to);
                 }
@@ -179,7 +173,7 @@ namespace Calrerel.Electrical.Revit.Schematic
                             continue;
 
                         // target equipment nodes in project
-                        foreach (EquipmentNode equipmentNode in _project.AllEquipmentNodes.Values.Where(e => e.UniqueIds.Contains(modifiedElement.UniqueId)))
+                        foreach (EquipmentNode equipmentNode in _project.AllEquipmentNodes.Values.Where(e => e.AllRevitUniqueHandles().Values.Any(ids => ids.Contains(modifiedElement.UniqueId))))
                         {
                             // add all elements in all target nodes' graphs to elementIdsInGraphEnumerable
                             AddUniqueElementIds(elementIdsInGraphEnumerable, GetConnectionElementIds(equipmentNode));
@@ -227,11 +221,11 @@ namespace Calrerel.Electrical.Revit.Schematic
                     // elements gathered above, not from the whole model. This limits the conduit
                     // tracing to runs that could have changed.
                     systemGraphsModified = SystemGraphHelper.GetSystemGraphs(_document, LogManager.Logger, new SystemGraphConfiguration(
-                        connectionFactory: null,
-                        equipmentFactory: null,
-                        conduitFactory: null,
-                        busFactory: null,
-                        connectableFactory: new WireWorksConduitConnectableFactory(ConduitHelper.Instance, validJunctionBoxElementIds, Settings.Setup.Instance.CategoryFlexPipe)),
+                        null,
+                        null,
+                        null,
+                        null,
+                        new WireWorksConduitConnectableFactory(ConduitHelper.Instance, validJunctionBoxElementIds, Settings.Setup.Instance.CategoryFlexPipe)),
                         allIds: elementIdsInGraphEnumerable);
 
                     List<string> sourceMessages = new List<string>();
@@ -273,7 +267,7 @@ namespace Calrerel.Electrical.Revit.Schematic
                     // handle unmatched connections when location-based node detection is enabled
                     if (Settings.Setup.Instance.AutomaticSchematicNodeDetection)
                     {
-                        foreach (Connection connection in connections.Where(c => !c.MatchFound))
+                        foreach (Connection connection in connections.Where(c => !c.Added))
                         {
                             UpdateEquipmentConnectorFromRevitSystemGraph(connection.Element, configuration, connection.SystemGraph,
                                 sourceDocumentIndex, ref validPanelAndRoomElementIds, ref validJunctionBoxElementIds, preprocessor, ref connections, false, ref sourceMessages);
@@ -297,7 +291,7 @@ namespace Calrerel.Electrical.Revit.Schematic
                     // If some writes were blocked by worksharing, the user chooses whether to keep
                     // the partial result. Answering no rolls back the schematic node changes
                     // together with the writes.
-                    if (updateResult.Result == ElementParameterUpdateManager.ParameterUpdateResult.UpdateResult.PartialUpdate)
+                    if (updateResult.Result == ElementParameterUpdateManager.ParameterUpdateResult.UpdateResult.PartialSuccess)
                     {
                         List<string> failedElementInformation = new List<string>();
                         foreach (Element failedElement in updateResult.WorksharingElementFailures)
@@ -315,7 +309,7 @@ namespace Calrerel.Electrical.Revit.Schematic
                             transaction.RollBack();
                     }
                     else if (updateResult.Result ==
-                             ElementParameterUpdateManager.ParameterUpdateResult.UpdateResult.TransactionFailure)
+                             ElementParameterUpdateManager.ParameterUpdateResult.UpdateResult.Failure)
                     {
                         MessageBox.Show(
                             "The current operation failed while updating parameters. All changes are being rolled back. Please try the command again",

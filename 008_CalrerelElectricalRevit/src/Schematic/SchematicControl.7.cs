@@ -422,10 +422,10 @@ namespace Calrerel.Electrical.Revit.Schematic {
                         }
                     }
 
-                    // After the search, index is -1 whenever nothing matched, and it is set only
-                    // when bFound is true, so this condition is never met as written.
-                    if (!bFound && index != -1) {
-                        nodeOrigin.OutConnectors.Add(node.InConnectors[index]);
+                    // When none of the node's in-connectors is among the origin's out-connectors,
+                    // the first one (the supply connector set above) is added.
+                    if (!bFound && node.InConnectors.Count > 0) {
+                        nodeOrigin.OutConnectors.Add(node.InConnectors[0]);
                     }
                 }
             }

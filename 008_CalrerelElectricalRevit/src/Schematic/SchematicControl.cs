@@ -84,6 +84,7 @@ namespace Calrerel.Electrical.Revit.Schematic
                     UpdateRevitFromFeederScheduleData(configuration, workSharingFailuresPreprocessor, out updateResult);
                     
                     CalculatePercentComplete();
+                    UpdateElementIdToUniqueIdMap();
 
                     // The view is deleted inside the same transaction, so when Persistent3DView is
                     // off it does not survive a commit; the field is cleared either way.
@@ -156,7 +157,7 @@ namespace Calrerel.Electrical.Revit.Schematic
                     configuration.WorksheetMap.NeutralWireQuantityMapping.Target != null && configuration.WorksheetMap.NeutralWireTypeMapping.Target != null ||
                     configuration.WorksheetMap.PhaseWireSizeMapping.Target != null && configuration.WorksheetMap.PhaseWireInsulationMapping.Target != null &&
                     configuration.WorksheetMap.PhaseWireQuantityMapping.Target != null && configuration.WorksheetMap.PhaseWireTypeMapping.Target != null ||
-                    configuration.WorksheetMap.GroundSizeMapping.Target != null && configuration.WorksheetMap.GroundSizeMapping.Target != null &&
+                    configuration.WorksheetMap.GroundTypeMapping.Target != null && configuration.WorksheetMap.GroundSizeMapping.Target != null &&
                     configuration.WorksheetMap.GroundInsulationMapping.Target != null && configuration.WorksheetMap.GroundQuantityMapping.Target != null)
                 {
                     List<ElementId> conduitRunIdsProcessed = new List<ElementId>();

@@ -81,9 +81,13 @@ namespace Calrerel.Electrical.Revit.Settings
 			DataGridSwitchboardSchedules.ItemsSource = _SetupData.SwitchboardSchedules;
 
 			// Feeder configurations
+			ConfigurationCombobox.ItemsSource = _SetupData.FeederConfigurations;
+			ConfigurationCombobox.DisplayMemberPath = "Name";
 			ConfigurationCombobox.SelectedItem = _SetupData.GetDefaultFeederConfiguration();
 
 			// Panel Schedule configurations
+			PanelScheduleConfigurationCombobox.ItemsSource = _SetupData.PanelConfigurations;
+			PanelScheduleConfigurationCombobox.DisplayMemberPath = "Name";
 			PanelScheduleConfigurationCombobox.SelectedItem = _SetupData.GetDefaultPanelScheduleConfiguration();
 
 			// Bend kick settings
@@ -112,6 +116,11 @@ namespace Calrerel.Electrical.Revit.Settings
 			};
 
 			// Pre-selected parameters
+			foreach (ComboBox parameterComboBox in new[] { OffsetParameterComboBox, RiseParameterComboBox, RunParameterComboBox, LengthParameterComboBox, RotationAngleParameterComboBox, BendSummaryParameterComboBox, JunctionNameParameterComboBox })
+			{
+				parameterComboBox.ItemsSource = parameterComboBox == JunctionNameParameterComboBox ? _SetupData.AvailableParametersSchematic : _SetupData.AvailableParameters;
+				parameterComboBox.DisplayMemberPath = "Name";
+			}
 			this.OffsetParameterComboBox.SelectedItem = _SetupData.OffsetIdParameter;
 			this.RiseParameterComboBox.SelectedItem = _SetupData.OffsetRiseParameter;
 			this.RunParameterComboBox.SelectedItem = _SetupData.OffsetRunParameter;
@@ -129,14 +138,14 @@ namespace Calrerel.Electrical.Revit.Settings
 			{
 				this.ConduitTypeComboBox.ItemsSource = _SetupData.SpacingSettings.Keys;
 				// When one matrix applies to all types, the stored default type is shown.
-				// Otherwise the first type in the list is shown.
+				// Otherwise the first type in the list is shown, if there is one.
 				if (_SetupData.ApplyConuitTypeSpacingToAllTypes)
 				{
 					this.ConduitTypeComboBox.SelectedItem = _SetupData.DefaultSpacingConuitType;
 				}
 				else
 				{
-					this.ConduitTypeComboBox.SelectedItem = this.ConduitTypeComboBox.Items[0];
+					this.ConduitTypeComboBox.SelectedItem = this.ConduitTypeComboBox.Items.Count > 0 ? this.ConduitTypeComboBox.Items[0] : null;
 				}
 			}
 		}

@@ -55,11 +55,11 @@ namespace Calrerel.Electrical.Revit.WirePull
 			SharedParameterApplicableRule applicableRule;
 			ElementParameterFilter filter;
 
-			// A single collector is reused for every rule. WherePasses adds its filter to the
-			// collector, so filters from earlier passes stay applied to later checks.
-			collector = new FilteredElementCollector(_document);
+			// Each rule gets its own collector: WherePasses adds its filter to the collector, so a
+			// reused one would keep the filters of earlier passes.
 			foreach(string applicableParameter in _legacyParameterNameMap.Values)
 			{
+				collector = new FilteredElementCollector(_document);
 				applicableRule = new SharedParameterApplicableRule(applicableParameter);
 				filter = new ElementParameterFilter(applicableRule);
 				if(collector.WherePasses(filter).Any())

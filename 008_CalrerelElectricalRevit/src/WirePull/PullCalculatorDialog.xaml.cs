@@ -301,6 +301,12 @@ namespace Calrerel.Electrical.Revit.WirePull
                     {
                         fileName = fileName.Remove(0, fileName.LastIndexOf("/")).Replace("/", "\\").Insert(0, Environment.GetFolderPath(Environment.SpecialFolder.Desktop));
                     }
+                    // An unsaved model has no path; the name then comes from its title, on the
+                    // Desktop.
+                    if (string.IsNullOrEmpty(fileName))
+                    {
+                        fileName = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), _PullCalculator.Document.Title + ".rvt");
+                    }
                     var fileInfo = new System.IO.FileInfo(fileName);
 
                     System.Windows.Forms.SaveFileDialog dlg = new System.Windows.Forms.SaveFileDialog();

@@ -7,7 +7,6 @@ using Calrerel.MepSystems.Electrical;
 using Calrerel.Electrical.Revit.Settings;
 using Autodesk.Revit.DB;
 using Calrerel.Revit.Common;
-using Calrerel.Electrical.MepSystems;
 using Calrerel.Electrical.Revit.DocumentManager;
 using Calrerel.MepSystems.Electrical.System;
 using Calrerel.Electrical.Revit.ParameterDefinitions;

@@ -60,7 +60,7 @@ namespace Calrerel.Electrical.Revit.WirePull
                 WireData.Wires[WireData.Wires.Count - 1].Material = Wire.DefaultMaterial;
                 WireData.Wires[WireData.Wires.Count - 1].Gauge = Wire.DefaultGauge;
                 WireData.Wires[WireData.Wires.Count - 1].Insulation = Wire.DefaultInsulation;
-                WireData.Wires[WireData.Wires.Count - 1].ReelTensionString = Wire.DefaultReelTension;
+                (WireData.Wires[WireData.Wires.Count - 1] as Wire).ReelTensionString = Wire.DefaultReelTension;
             }
             else
             {
@@ -71,7 +71,7 @@ namespace Calrerel.Electrical.Revit.WirePull
                 WireData.Wires[WireData.Wires.Count - 1].Material = WireData.Wires[WireData.Wires.Count - 2].Material;
                 WireData.Wires[WireData.Wires.Count - 1].Gauge = WireData.Wires[WireData.Wires.Count - 2].Gauge;
                 WireData.Wires[WireData.Wires.Count - 1].Insulation = WireData.Wires[WireData.Wires.Count - 2].Insulation;
-                WireData.Wires[WireData.Wires.Count - 1].ReelTensionString = (WireData.Wires[WireData.Wires.Count - 2] as Wire).ReelTensionString;
+                (WireData.Wires[WireData.Wires.Count - 1] as Wire).ReelTensionString = (WireData.Wires[WireData.Wires.Count - 2] as Wire).ReelTensionString;
             }
         }
 
@@ -150,7 +150,7 @@ namespace Calrerel.Electrical.Revit.WirePull
 
             // Applied before the defaults are stored, so defaults change only after the rows have
             // passed validation.
-            WireData.ApplyToElements(_Document, _ConduitElements, disableWorksharingDialog: false, _WorkSharingFailuresPreprocessor);
+            WireData.ApplyToElements(_Document, _ConduitElements, bPreserveReelTensions: false, _WorkSharingFailuresPreprocessor);
 
             // Remember the last settings attributed to a wire
             if (WireData.Wires.Count > 0)

@@ -1,0 +1,163 @@
+// Stand-in for the CAD host's API (RevitAPI.dll): the application object, its events (raised by the host) and documents.
+using System;
+using System.Collections.Generic;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Events;
+
+namespace Autodesk.Revit.ApplicationServices
+{
+    public enum LanguageType { English_USA, English_GB, German, French, Unknown }
+
+    public class Application
+    {
+        internal readonly List<Document> m_documents = new List<Document>();
+        public Application() { Create = new Autodesk.Revit.Creation.Application(); }
+
+        public Autodesk.Revit.Creation.Application Create { get; }
+        public string VersionNumber { get; set; } = "2024";
+        public string VersionName => "Autodesk Revit " + VersionNumber;
+        public string VersionBuild { get; set; } = "24.0.0.0";
+        public string SubVersionNumber => VersionNumber + ".0";
+        public LanguageType Language { get; set; } = LanguageType.English_USA;
+        public string Username { get; set; } = Environment.UserName;
+        public string SharedParametersFilename { get; set; } = "";
+        public bool IsValidObject => true;
+        /// <summary>The add-in whose code runs now; the host sets it before calling into an add-in.</summary>
+        public AddInId ActiveAddInId { get; set; }
+        public DocumentSet Documents { get { var s = new DocumentSet(); s.AddRange(m_documents); return s; } }
+        public double ShortCurveTolerance => 0.00256;
+        public double VertexTolerance => 0.0005233;
+        public string CurrentUsersDataFolderPath => System.IO.Path.GetTempPath();
+
+        /// <summary>Opens a model file (the stand-in's JSON format, see <see cref="ModelFile"/>) and raises DocumentOpened.</summary>
+        public Document OpenDocumentFile(string path)
+        {
+            DocumentOpening?.Invoke(this, new DocumentOpeningEventArgs(path));
+            var doc = ModelFile.Load(this, path);
+            doc.RequireTransactions = true;
+            DocumentOpened?.Invoke(this, new DocumentOpenedEventArgs(doc));
+            return doc;
+        }
+        /// <summary>A new empty project with one level and a plan view; raises DocumentCreated.</summary>
+        public Document NewProjectDocument(string templateFileName)
+        {
+            var doc = new Document(this);
+            var level = Level.Create(doc, 0);
+            doc.ActiveView = ViewPlan.Create(doc, ElementId.InvalidElementId, level.Id);
+            doc.RequireTransactions = true;
+            DocumentCreated?.Invoke(this, new DocumentCreatedEventArgs(doc));
+            return doc;
+        }
+        public Document NewProjectDocument(UnitSystem unitSystem) => NewProjectDocument("");
+
+        /// <summary>The shared parameter file named by <see cref="SharedParametersFilename"/>; null when unnamed or unreadable.</summary>
+        public DefinitionFile OpenSharedParameterFile() => DefinitionFile.Open(SharedParametersFilename);
+
+        public event EventHandler<DocumentOpenedEventArgs> DocumentOpened;
+        public event EventHandler<DocumentOpeningEventArgs> DocumentOpening;
+        public event EventHandler<DocumentCreatedEventArgs> DocumentCreated;
+        public event EventHandler<DocumentChangedEventArgs> DocumentChanged;
+        public event EventHandler<DocumentClosingEventArgs> DocumentClosing;
+        public event EventHandler<DocumentSavingEventArgs> DocumentSaving;
+        public event EventHandler<DocumentSavingAsEventArgs> DocumentSavingAs;
+        public event EventHandler<DocumentSavedEventArgs> DocumentSaved;
+        public event EventHandler<DocumentSavedAsEventArgs> DocumentSavedAs;
+        public event EventHandler<FailuresProcessingEventArgs> FailuresProcessing;
+
+        internal void RaiseFailuresProcessing(FailuresProcessingEventArgs e) => FailuresProcessing?.Invoke(this, e);
+        internal void RaiseDocumentChanged(DocumentChangedEventArgs e) => DocumentChanged?.Invoke(this, e);
+        internal void RaiseDocumentClosing(Document d) => DocumentClosing?.Invoke(this, new DocumentClosingEventArgs(d));
+        internal void RaiseDocumentSaving(Document d) => DocumentSaving?.Invoke(this, new DocumentSavingEventArgs(d));
+        internal void RaiseDocumentSavingAs(Document d, string path) => DocumentSavingAs?.Invoke(this, new DocumentSavingAsEventArgs(d, path));
+        internal void RaiseDocumentSaved(Document d) => DocumentSaved?.Invoke(this, new DocumentSavedEventArgs(d));
+        internal void RaiseDocumentSavedAs(Document d, string path) => DocumentSavedAs?.Invoke(this, new DocumentSavedAsEventArgs(d, path));
+    }
+
+    public class DocumentSet : List<Document>
+    {
+        public int Size => Count;
+        public bool IsEmpty => Count == 0;
+        public void Insert(Document d) => Add(d);
+    }
+
+    public class ControlledApplication
+    {
+        public ControlledApplication(Application app) { Application = app; }
+        internal Application Application;
+        public string VersionNumber => Application.VersionNumber;
+        public string VersionName => Application.VersionName;
+        public LanguageType Language => Application.Language;
+        public string SharedParametersFilename => Application.SharedParametersFilename;
+        public event EventHandler<DocumentOpenedEventArgs> DocumentOpened { add => Application.DocumentOpened += value; remove => Application.DocumentOpened -= value; }
+        public event EventHandler<DocumentCreatedEventArgs> DocumentCreated { add => Application.DocumentCreated += value; remove => Application.DocumentCreated -= value; }
+        public event EventHandler<DocumentChangedEventArgs> DocumentChanged { add => Application.DocumentChanged += value; remove => Application.DocumentChanged -= value; }
+        public event EventHandler<DocumentClosingEventArgs> DocumentClosing { add => Application.DocumentClosing += value; remove => Application.DocumentClosing -= value; }
+        public event EventHandler<DocumentSavingEventArgs> DocumentSaving { add => Application.DocumentSaving += value; remove => Application.DocumentSaving -= value; }
+        public event EventHandler<DocumentSavingAsEventArgs> DocumentSavingAs { add => Application.DocumentSavingAs += value; remove => Application.DocumentSavingAs -= value; }
+        public event EventHandler<DocumentSavedEventArgs> DocumentSaved { add => Application.DocumentSaved += value; remove => Application.DocumentSaved -= value; }
+        public event EventHandler<DocumentSavedAsEventArgs> DocumentSavedAs { add => Application.DocumentSavedAs += value; remove => Application.DocumentSavedAs -= value; }
+        public event EventHandler<FailuresProcessingEventArgs> FailuresProcessing { add => Application.FailuresProcessing += value; remove => Application.FailuresProcessing -= value; }
+        public event EventHandler<ApplicationInitializedEventArgs> ApplicationInitialized;
+        /// <summary>The host calls this once start-up is done.</summary>
+        public void RaiseApplicationInitialized() => ApplicationInitialized?.Invoke(this, new ApplicationInitializedEventArgs());
+    }
+}
+
+namespace Autodesk.Revit.DB.Events
+{
+    public enum RevitAPIEventStatus { Cancelled = -1, Succeeded = 0, Failed = 1 }
+
+    public abstract class RevitAPIEventArgs : EventArgs
+    {
+        public bool Cancellable { get; protected set; }
+        public bool IsCancelled() => Cancelled;
+        internal bool Cancelled;
+        public void Cancel() { if (Cancellable) Cancelled = true; }
+        public RevitAPIEventStatus Status { get; set; }
+    }
+    public abstract class RevitAPIPreDocEventArgs : RevitAPIEventArgs
+    {
+        protected RevitAPIPreDocEventArgs(Document d) { Document = d; Cancellable = true; }
+        public Document Document { get; }
+    }
+    public abstract class RevitAPIPostDocEventArgs : RevitAPIEventArgs
+    {
+        protected RevitAPIPostDocEventArgs(Document d) { Document = d; }
+        public Document Document { get; }
+    }
+    public class DocumentOpenedEventArgs : RevitAPIPostDocEventArgs { public DocumentOpenedEventArgs(Document d) : base(d) { } }
+    public class DocumentCreatedEventArgs : RevitAPIPostDocEventArgs { public DocumentCreatedEventArgs(Document d) : base(d) { } }
+    public class DocumentSavedEventArgs : RevitAPIPostDocEventArgs { public DocumentSavedEventArgs(Document d) : base(d) { } }
+    public class DocumentOpeningEventArgs : RevitAPIEventArgs { public DocumentOpeningEventArgs(string path) { PathName = path; Cancellable = true; } public string PathName { get; } }
+    public class DocumentClosingEventArgs : RevitAPIPreDocEventArgs { public DocumentClosingEventArgs(Document d) : base(d) { } }
+    public class DocumentSavingEventArgs : RevitAPIPreDocEventArgs { public DocumentSavingEventArgs(Document d) : base(d) { } }
+    public class DocumentSavedAsEventArgs : RevitAPIPostDocEventArgs { public DocumentSavedAsEventArgs(Document d, string path) : base(d) { PathName = path; } public string PathName { get; } }
+    public class DocumentSavingAsEventArgs : RevitAPIPreDocEventArgs { public DocumentSavingAsEventArgs(Document d, string path) : base(d) { PathName = path; } public string PathName { get; } }
+    public class ApplicationInitializedEventArgs : RevitAPIEventArgs { }
+    public class FailuresProcessingEventArgs : RevitAPIEventArgs
+    {
+        private readonly FailuresAccessor m_acc;
+        public FailuresProcessingEventArgs(FailuresAccessor accessor) { m_acc = accessor; }
+        public FailuresAccessor GetFailuresAccessor() => m_acc;
+    }
+
+    public enum UndoOperation { TransactionCommitted, TransactionUndone, TransactionRedone, TransactionGroupRolledBack }
+
+    public class DocumentChangedEventArgs : RevitAPIEventArgs
+    {
+        public UndoOperation Operation { get; set; } = UndoOperation.TransactionCommitted;
+        private readonly Document m_doc;
+        private readonly ICollection<ElementId> m_added, m_modified, m_deleted;
+        private readonly IList<string> m_names;
+        public DocumentChangedEventArgs(Document doc, ICollection<ElementId> added, ICollection<ElementId> modified, ICollection<ElementId> deleted, IList<string> names)
+        { m_doc = doc; m_added = added; m_modified = modified; m_deleted = deleted; m_names = names; }
+        public Document GetDocument() => m_doc;
+        public ICollection<ElementId> GetAddedElementIds() => m_added;
+        public ICollection<ElementId> GetModifiedElementIds() => m_modified;
+        public ICollection<ElementId> GetDeletedElementIds() => m_deleted;
+        public IList<string> GetTransactionNames() => m_names;
+        public ICollection<ElementId> GetAddedElementIds(ElementFilter f) => Filter(m_added, f);
+        public ICollection<ElementId> GetModifiedElementIds(ElementFilter f) => Filter(m_modified, f);
+        private ICollection<ElementId> Filter(ICollection<ElementId> ids, ElementFilter f) { var l = new List<ElementId>(); foreach (var i in ids) { var e = m_doc.GetElement(i); if (e != null && f.PassesFilter(e)) l.Add(i); } return l; }
+    }
+}

@@ -1,0 +1,102 @@
+// Stand-in for the CAD host's API (RevitAPI.dll): extensible storage — schemas with fields, entities holding values per element.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Autodesk.Revit.DB.ExtensibleStorage
+{
+    public enum AccessLevel { Public, Vendor, Application }
+
+    public class Field
+    {
+        internal Field(Schema s, string name, Type t) { Schema = s; FieldName = name; ValueType = t; }
+        public Schema Schema { get; }
+        public string FieldName { get; }
+        public Type ValueType { get; }
+        public ForgeTypeId SpecTypeId { get; internal set; }
+        public string Documentation { get; internal set; }
+    }
+
+    public class FieldBuilder
+    {
+        internal readonly string Name; internal readonly Type Type; internal ForgeTypeId Spec; internal string Doc;
+        internal FieldBuilder(string n, Type t) { Name = n; Type = t; }
+        public FieldBuilder SetSpec(ForgeTypeId spec) { Spec = spec; return this; }
+        public FieldBuilder SetDocumentation(string doc) { Doc = doc; return this; }
+    }
+
+    public class SchemaBuilder
+    {
+        private readonly Guid m_guid;
+        private readonly List<FieldBuilder> m_fields = new List<FieldBuilder>();
+        private string m_name = "";
+        public SchemaBuilder(Guid guid) { m_guid = guid; }
+        public SchemaBuilder SetSchemaName(string name) { m_name = name; return this; }
+        public SchemaBuilder SetReadAccessLevel(AccessLevel l) => this;
+        public SchemaBuilder SetWriteAccessLevel(AccessLevel l) => this;
+        public SchemaBuilder SetVendorId(string id) => this;
+        public SchemaBuilder SetApplicationGUID(Guid g) => this;
+        public SchemaBuilder SetDocumentation(string d) => this;
+        public FieldBuilder AddSimpleField(string name, Type type) { var f = new FieldBuilder(name, type); m_fields.Add(f); return f; }
+        public FieldBuilder AddArrayField(string name, Type type) { var f = new FieldBuilder(name, typeof(IList<>).MakeGenericType(type)); m_fields.Add(f); return f; }
+        public FieldBuilder AddMapField(string name, Type key, Type value) { var f = new FieldBuilder(name, typeof(IDictionary<,>).MakeGenericType(key, value)); m_fields.Add(f); return f; }
+        public bool AcceptableName(string name) => !string.IsNullOrEmpty(name) && char.IsLetter(name[0]) && name.All(c => char.IsLetterOrDigit(c) || c == '_');
+        /// <summary>Registers the schema in the session; a second build of the same GUID throws, as the host does.</summary>
+        public Schema Finish()
+        {
+            if (Schema.Lookup(m_guid) != null) throw new Autodesk.Revit.Exceptions.ArgumentException("A schema with this GUID already exists.");
+            var s = new Schema(m_guid, m_name);
+            foreach (var f in m_fields) s.m_fields.Add(new Field(s, f.Name, f.Type) { SpecTypeId = f.Spec, Documentation = f.Doc });
+            lock (Schema.s_all) Schema.s_all[m_guid] = s;
+            return s;
+        }
+    }
+
+    public class Schema
+    {
+        internal static readonly Dictionary<Guid, Schema> s_all = new Dictionary<Guid, Schema>();
+        internal readonly List<Field> m_fields = new List<Field>();
+        internal Schema(Guid g, string name) { GUID = g; SchemaName = name; }
+        public Guid GUID { get; }
+        public string SchemaName { get; }
+        public bool IsValidObject => true;
+        public static Schema Lookup(Guid guid) { lock (s_all) return s_all.TryGetValue(guid, out var s) ? s : null; }
+        public static IList<Schema> ListSchemas() { lock (s_all) return s_all.Values.ToList(); }
+        public Field GetField(string name) => m_fields.FirstOrDefault(f => f.FieldName == name);
+        public IList<Field> ListFields() => m_fields.ToList();
+        public bool ReadAccessGranted() => true;
+        public bool WriteAccessGranted() => true;
+    }
+
+    /// <summary>Field values of one schema; an element keeps a copy made by SetEntity.</summary>
+    public class Entity
+    {
+        private readonly Dictionary<string, object> m_values = new Dictionary<string, object>();
+        public Entity() { }
+        public Entity(Schema schema) { Schema = schema; }
+        public Entity(Guid schemaGuid) { Schema = Schema.Lookup(schemaGuid); }
+        internal Entity(Entity other) { Schema = other.Schema; foreach (var kv in other.m_values) m_values[kv.Key] = kv.Value; }
+        public Schema Schema { get; }
+        public bool IsValid() => Schema != null;
+        public bool IsValidObject => true;
+        public T Get<T>(string field) => Get<T>(Schema?.GetField(field));
+        public T Get<T>(Field field) => field != null && m_values.TryGetValue(field.FieldName, out var v) ? (T)v : default(T);
+        public T Get<T>(string field, ForgeTypeId unit) => Get<T>(field);
+        public T Get<T>(Field field, ForgeTypeId unit) => Get<T>(field);
+        public void Set<T>(string field, T value) => Set(Schema?.GetField(field), value);
+        public void Set<T>(string field, T value, ForgeTypeId unit) => Set(field, value);
+        public void Set<T>(Field field, T value, ForgeTypeId unit) => Set(field, value);
+        public void Set<T>(Field field, T value)
+        {
+            if (field == null) throw new Autodesk.Revit.Exceptions.ArgumentException("The field is not in the entity's schema.");
+            m_values[field.FieldName] = value;
+        }
+        public void Clear(string field) => m_values.Remove(field);
+    }
+
+    /// <summary>An element that only holds entities.</summary>
+    public class DataStorage : Element
+    {
+        public static DataStorage Create(Document doc) { var d = new DataStorage(); doc.AddElement(d); return d; }
+    }
+}

@@ -1,0 +1,219 @@
+// Stand-in for the CAD host's API (RevitAPI.dll): cable trays, ducts, pipes, flex pipes, fabrication parts and tap (takeoff) fittings.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Autodesk.Revit.DB.Electrical;
+
+namespace Autodesk.Revit.DB
+{
+    /// <summary>Common base of conduits and cable trays: both belong to a run.</summary>
+    public abstract class CableTrayConduitBase : MEPCurve
+    {
+        public ElementId RunId => Document == null ? ElementId.InvalidElementId : Document.Internal(() => RunOf()?.Id ?? ElementId.InvalidElementId);
+        internal abstract CableTrayConduitRunBase RunOf();
+    }
+
+    /// <summary>A run: the conduits or trays joined through their fittings.</summary>
+    public abstract class CableTrayConduitRunBase : Element
+    {
+        internal HashSet<ElementId> m_members = new HashSet<ElementId>();
+        public double Length => m_members.Select(i => Document.GetElement(i)).OfType<CableTrayConduitBase>().Sum(c => ((LocationCurve)c.Location).Curve.Length);
+        public ICollection<ElementId> GetMemberIds() => m_members.ToList();
+
+        /// <summary>
+        /// The run of a piece: everything joined to it through connectors of its own kind and its fittings;
+        /// a run that already holds one of those elements is reused and trimmed to them.
+        /// </summary>
+        internal static T Of<T>(CableTrayConduitBase piece, BuiltInCategory fittingCategory, BuiltInCategory runCategory) where T : CableTrayConduitRunBase, new()
+        {
+            var doc = piece.Document;
+            if (doc == null) return null;
+            var comp = new HashSet<ElementId>();
+            var stack = new Stack<Element>(); stack.Push(piece);
+            while (stack.Count > 0)
+            {
+                var e = stack.Pop();
+                if (!comp.Add(e.Id)) continue;
+                var cm = (e as MEPCurve)?.ConnectorManager ?? (e as FamilyInstance)?.MEPModel?.ConnectorManager;
+                if (cm == null) continue;
+                foreach (var con in cm.m_connectors)
+                    foreach (Connector r in con.AllRefs)
+                    {
+                        var o = r.Owner;
+                        if (o != null && doc.GetElement(o.Id) == o && (o.GetType() == piece.GetType() || o.Category?.BuiltInCategory == fittingCategory)) stack.Push(o);
+                    }
+            }
+            var runs = doc.AllElements().OfType<T>().ToList();
+            var run = runs.Where(r => r.m_members.Overlaps(comp)).OrderByDescending(r => r.m_members.Contains(piece.Id)).ThenBy(r => r.Id.Value).FirstOrDefault();
+            if (run == null)
+            {
+                run = new T { Category = Category.GetCategory(doc, runCategory), Name = piece.MEPCurveType?.Name ?? "Run" };
+                doc.AddElement(run);
+                run.AddParameter(BuiltInParameter.ALL_MODEL_INSTANCE_COMMENTS, StorageType.String);
+            }
+            foreach (var other in runs.Where(r => r != run)) other.m_members.ExceptWith(comp);
+            run.m_members = comp;
+            return run;
+        }
+    }
+
+    public enum CheckoutStatus { OwnedByCurrentUser, OwnedByOtherUser, NotOwned }
+
+    /// <summary>Element ownership in a workshared document: the host or a test marks elements owned by another user.</summary>
+    public static class WorksharingUtils
+    {
+        public static CheckoutStatus GetCheckoutStatus(Document document, ElementId id) =>
+            !document.IsWorkshared ? CheckoutStatus.OwnedByCurrentUser
+            : document.m_owners.TryGetValue(id, out var u) ? (u == document.Application.Username ? CheckoutStatus.OwnedByCurrentUser : CheckoutStatus.OwnedByOtherUser) : CheckoutStatus.NotOwned;
+        public static CheckoutStatus GetCheckoutStatus(Document document, ElementId id, out string owner)
+        {
+            document.m_owners.TryGetValue(id, out owner);
+            owner = owner ?? "";
+            return GetCheckoutStatus(document, id);
+        }
+        /// <summary>Takes the elements no one else owns; returns the ids now owned by the current user.</summary>
+        public static ICollection<ElementId> CheckoutElements(Document document, ICollection<ElementId> ids)
+        {
+            var got = new List<ElementId>();
+            foreach (var id in ids)
+            {
+                if (!document.IsWorkshared) { got.Add(id); continue; }
+                var st = GetCheckoutStatus(document, id);
+                if (st == CheckoutStatus.OwnedByOtherUser) continue;
+                document.m_owners[id] = document.Application.Username;
+                got.Add(id);
+            }
+            return got;
+        }
+        /// <summary>Marks an element as owned by <paramref name="user"/> (the host's or a test's way to simulate another user).</summary>
+        public static void SetOwner(Document document, ElementId id, string user) { if (user == null) document.m_owners.Remove(id); else document.m_owners[id] = user; }
+    }
+
+    public class FabricationPart : Element
+    {
+        public FabricationPart() { ConnectorManager = new ConnectorManager(this); }
+        public ConnectorManager ConnectorManager { get; }
+        public string ProductName { get; set; } = "";
+        public double CenterlineLength => ConnectorManager.m_connectors.Count >= 2 ? ConnectorManager.m_connectors[0].Origin.DistanceTo(ConnectorManager.m_connectors[1].Origin) : 0;
+        internal override void OnDeleting() => ConnectorManager.DisconnectAll();
+    }
+}
+
+namespace Autodesk.Revit.DB.Electrical
+{
+    public class CableTrayType : MEPCurveType
+    {
+        public static CableTrayType Create(Document doc, string name)
+        {
+            var t = new CableTrayType { Name = name, FamilyName = "Cable Tray with Fittings", Category = Category.GetCategory(doc, BuiltInCategory.OST_CableTray) };
+            doc.AddElement(t);
+            return t;
+        }
+    }
+
+    public class CableTrayRun : CableTrayConduitRunBase { }
+
+    /// <summary>A straight rectangular cable tray with width and height.</summary>
+    public class CableTray : CableTrayConduitBase
+    {
+        protected override BuiltInParameter DiameterParameter => BuiltInParameter.RBS_CURVE_DIAMETER_PARAM;
+        protected override Domain ConnectorDomain => Domain.DomainCableTrayConduit;
+        internal override double ConnectorRadius => Math.Max(Width, Height) / 2;
+        internal override CableTrayConduitRunBase RunOf() => CableTrayConduitRunBase.Of<CableTrayRun>(this, BuiltInCategory.OST_CableTrayFitting, BuiltInCategory.OST_CableTrayRun);
+        public static CableTray Create(Document document, ElementId cableTrayType, XYZ startPoint, XYZ endPoint, ElementId levelId)
+        {
+            var c = new CableTray();
+            c.AddParameter(BuiltInParameter.RBS_CABLETRAY_WIDTH_PARAM, StorageType.Double).Set(1.0);
+            c.AddParameter(BuiltInParameter.RBS_CABLETRAY_HEIGHT_PARAM, StorageType.Double).Set(1.0 / 3);
+            c.AddComputed(BuiltInParameter.RBS_CURVE_WIDTH_PARAM, () => c.get_Parameter(BuiltInParameter.RBS_CABLETRAY_WIDTH_PARAM).AsDouble());
+            c.AddComputed(BuiltInParameter.RBS_CURVE_HEIGHT_PARAM, () => c.get_Parameter(BuiltInParameter.RBS_CABLETRAY_HEIGHT_PARAM).AsDouble());
+            c.Init(document, cableTrayType, Line.CreateBound(startPoint, endPoint), levelId, BuiltInCategory.OST_CableTray);
+            foreach (var k in c.ConnectorManager.m_connectors) k.Shape = ConnectorProfileType.Rectangular;
+            return c;
+        }
+    }
+
+    public partial class Conduit : CableTrayConduitBase
+    {
+        internal override CableTrayConduitRunBase RunOf() => CableTrayConduitRunBase.Of<ConduitRun>(this, BuiltInCategory.OST_ConduitFitting, BuiltInCategory.OST_ConduitRun);
+    }
+
+    public class ConduitRun : CableTrayConduitRunBase { }
+}
+
+namespace Autodesk.Revit.DB.Mechanical
+{
+    public class DuctType : MEPCurveType
+    {
+        public static DuctType Create(Document doc, string name)
+        {
+            var t = new DuctType { Name = name, FamilyName = "Round Duct", Category = Category.GetCategory(doc, BuiltInCategory.OST_DuctCurves) };
+            doc.AddElement(t);
+            return t;
+        }
+    }
+    public class MechanicalSystemType : ElementType { }
+
+    /// <summary>A straight round duct (diameter parameter).</summary>
+    public class Duct : MEPCurve
+    {
+        protected override BuiltInParameter DiameterParameter => BuiltInParameter.RBS_CURVE_DIAMETER_PARAM;
+        protected override Domain ConnectorDomain => Domain.DomainHvac;
+        public static Duct Create(Document document, ElementId systemTypeId, ElementId ductTypeId, ElementId levelId, XYZ startPoint, XYZ endPoint)
+        {
+            var d = new Duct();
+            var p = d.AddParameter(BuiltInParameter.RBS_CURVE_DIAMETER_PARAM, StorageType.Double);
+            p.Set(1.0);
+            p.Changed = () => d.PlaceEndConnectors();
+            d.Init(document, ductTypeId, Line.CreateBound(startPoint, endPoint), levelId, BuiltInCategory.OST_DuctCurves);
+            return d;
+        }
+    }
+}
+
+namespace Autodesk.Revit.DB.Plumbing
+{
+    public class PipeType : MEPCurveType
+    {
+        public static PipeType Create(Document doc, string name)
+        {
+            var t = new PipeType { Name = name, FamilyName = "Pipe Types", Category = Category.GetCategory(doc, BuiltInCategory.OST_PipeCurves) };
+            doc.AddElement(t);
+            return t;
+        }
+    }
+    public class PipingSystemType : ElementType { }
+    public class FlexPipeType : MEPCurveType { }
+
+    public class Pipe : MEPCurve
+    {
+        protected override BuiltInParameter DiameterParameter => BuiltInParameter.RBS_PIPE_DIAMETER_PARAM;
+        protected override Domain ConnectorDomain => Domain.DomainPiping;
+        public static Pipe Create(Document document, ElementId systemTypeId, ElementId pipeTypeId, ElementId levelId, XYZ startPoint, XYZ endPoint)
+        {
+            var d = new Pipe();
+            var p = d.AddParameter(BuiltInParameter.RBS_PIPE_DIAMETER_PARAM, StorageType.Double);
+            p.Set(1.0 / 12);
+            p.Changed = () => d.PlaceEndConnectors();
+            d.Init(document, pipeTypeId, Line.CreateBound(startPoint, endPoint), levelId, BuiltInCategory.OST_PipeCurves);
+            return d;
+        }
+    }
+
+    /// <summary>A flexible pipe between two points (kept as a straight location line here).</summary>
+    public class FlexPipe : MEPCurve
+    {
+        protected override BuiltInParameter DiameterParameter => BuiltInParameter.RBS_PIPE_DIAMETER_PARAM;
+        protected override Domain ConnectorDomain => Domain.DomainPiping;
+        public IList<XYZ> Points => new List<XYZ> { ((LocationCurve)Location).Curve.GetEndPoint(0), ((LocationCurve)Location).Curve.GetEndPoint(1) };
+        public static FlexPipe Create(Document document, ElementId systemTypeId, ElementId flexPipeTypeId, ElementId levelId, IList<XYZ> points)
+        {
+            var d = new FlexPipe();
+            var p = d.AddParameter(BuiltInParameter.RBS_PIPE_DIAMETER_PARAM, StorageType.Double);
+            p.Set(1.0 / 12);
+            p.Changed = () => d.PlaceEndConnectors();
+            d.Init(document, flexPipeTypeId, Line.CreateBound(points[0], points[points.Count - 1]), levelId, BuiltInCategory.OST_FlexPipeCurves);
+            return d;
+        }
+    }
+}

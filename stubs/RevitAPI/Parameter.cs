@@ -1,0 +1,109 @@
+// Stand-in for the CAD host's API (RevitAPI.dll): parameters and their definitions; a value per storage type.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+
+namespace Autodesk.Revit.DB
+{
+    public enum StorageType { None, Integer, Double, String, ElementId }
+
+    public abstract class Definition
+    {
+        protected Definition(string name) { Name = name; }
+        public string Name { get; }
+        /// <summary>Spec of the value (e.g. <see cref="SpecTypeId.Length"/>); string/int/id specs when not set.</summary>
+        public ForgeTypeId DataType { get; set; }
+        public ForgeTypeId GetDataType() => DataType ?? new ForgeTypeId("");
+        public ForgeTypeId GetGroupTypeId() => GroupTypeId ?? new ForgeTypeId("");
+        public ForgeTypeId GroupTypeId { get; set; }
+        public BuiltInParameterGroup ParameterGroup { get; set; } = BuiltInParameterGroup.INVALID;
+    }
+
+    public class InternalDefinition : Definition
+    {
+        internal InternalDefinition(string name, StorageType st) : base(name) { StorageType = st; }
+        internal StorageType StorageType;
+        public BuiltInParameter BuiltInParameter { get; internal set; } = BuiltInParameter.INVALID;
+        public bool VariesAcrossGroups { get; set; }
+        public ElementId Id => BuiltInParameter != BuiltInParameter.INVALID ? new ElementId((int)BuiltInParameter) : ElementId.InvalidElementId;
+    }
+
+    public class Parameter
+    {
+        private object m_value;
+        private bool m_hasValue;
+
+        internal Parameter(Element owner, Definition def, StorageType st) { Element = owner; Definition = def; StorageType = st; }
+        public Element Element { get; }
+        public Definition Definition { get; }
+        public StorageType StorageType { get; }
+        public bool IsReadOnly { get; set; }
+        private bool? m_userModifiable;
+        /// <summary>Shown as editable in the UI; a shared parameter made not user-modifiable stays writable through the API.</summary>
+        public bool UserModifiable { get => m_userModifiable ?? !IsReadOnly; internal set => m_userModifiable = value; }
+        public bool IsShared { get; internal set; }
+        public Guid GUID { get; internal set; }
+        public bool HasValue => Computed != null || m_hasValue;
+        public ElementId Id => Definition is InternalDefinition d && d.BuiltInParameter != BuiltInParameter.INVALID ? d.Id : new ElementId(Element.m_params.IndexOf(this) + 1);
+        internal BuiltInParameter BuiltIn => Definition is InternalDefinition d ? d.BuiltInParameter : BuiltInParameter.INVALID;
+        internal Func<object> Computed;
+        /// <summary>Runs after the value is written (e.g. a conduit diameter resizes its connectors).</summary>
+        internal Action Changed;
+        public bool IsValidObject => true;
+
+        private object Raw => Computed != null ? Computed() : m_hasValue ? m_value : null;
+        public string AsString() => StorageType == StorageType.String ? (string)Raw : null;
+        public double AsDouble() => StorageType == StorageType.Double && Raw != null ? (double)Raw : 0.0;
+        public int AsInteger() => StorageType == StorageType.Integer && Raw != null ? (int)Raw : 0;
+        public ElementId AsElementId() => StorageType == StorageType.ElementId && Raw != null ? (ElementId)Raw : ElementId.InvalidElementId;
+
+        /// <summary>The value as shown to the user: lengths in inches or millimetres after the document's units, others as written.</summary>
+        public string AsValueString()
+        {
+            switch (StorageType)
+            {
+                case StorageType.String: return AsString();
+                case StorageType.Integer: return !HasValue ? null : Definition.GetDataType() == SpecTypeId.Boolean.YesNo ? (AsInteger() != 0 ? "Yes" : "No") : AsInteger().ToString(CultureInfo.InvariantCulture);
+                case StorageType.ElementId:
+                    var e = Element?.Document?.GetElement(AsElementId());
+                    return e != null ? e.Name : HasValue ? AsElementId().ToString() : null;
+                case StorageType.Double:
+                    if (!HasValue) return null;
+                    return UnitFormat.Format(Element?.Document, Definition.GetDataType(), AsDouble());
+            }
+            return null;
+        }
+
+        /// <summary>Writes a value the host keeps up to date itself (read-only to callers).</summary>
+        internal bool Force(object v) { bool ro = IsReadOnly; IsReadOnly = false; try { return Write(v); } finally { IsReadOnly = ro; } }
+        private bool Write(object v)
+        {
+            if (IsReadOnly) return false;
+            object old = m_value; bool had = m_hasValue;
+            Element?.Track(() => { m_value = old; m_hasValue = had; Changed?.Invoke(); }, Id);
+            m_value = v; m_hasValue = true;
+            Changed?.Invoke();
+            return true;
+        }
+        public bool Set(string value) => StorageType == StorageType.String && Write(value);
+        public bool Set(double value) => StorageType == StorageType.Double ? Write(value) : StorageType == StorageType.Integer && Write((int)value);
+        public bool Set(int value) => StorageType == StorageType.Integer ? Write(value) : StorageType == StorageType.Double && Write((double)value);
+        public bool Set(ElementId value) => StorageType == StorageType.ElementId && Write(value);
+        /// <summary>Parses text in the form <see cref="AsValueString"/> gives.</summary>
+        public bool SetValueString(string text)
+        {
+            switch (StorageType)
+            {
+                case StorageType.String: return Set(text);
+                case StorageType.Integer: return int.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out int i) && Set(i);
+                case StorageType.Double: return UnitFormat.TryParse(Element?.Document, Definition.GetDataType(), text, out double d) && Set(d);
+                case StorageType.ElementId: return int.TryParse(text, out int id) && Set(new ElementId(id));
+            }
+            return false;
+        }
+        public bool ClearValue() { if (IsReadOnly) return false; object old = m_value; bool had = m_hasValue; Element?.Track(() => { m_value = old; m_hasValue = had; }); m_hasValue = false; m_value = null; return true; }
+        public ForgeTypeId GetUnitTypeId() => UnitFormat.UnitFor(Element?.Document, Definition.GetDataType());
+    }
+
+    public class ParameterSet : List<Parameter> { public int Size => Count; public bool IsEmpty => Count == 0; }
+}

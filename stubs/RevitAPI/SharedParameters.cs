@@ -1,0 +1,222 @@
+// Stand-in for the CAD host's API (RevitAPI.dll): shared parameter files, definitions and the document's binding map.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+
+namespace Autodesk.Revit.DB
+{
+    public class ExternalDefinition : Definition
+    {
+        internal ExternalDefinition(DefinitionGroup group, string name, Guid guid, ForgeTypeId type) : base(name) { OwnerGroup = group; GUID = guid; DataType = type; }
+        public Guid GUID { get; }
+        public DefinitionGroup OwnerGroup { get; }
+        public string Description { get; internal set; } = "";
+        public bool Visible { get; internal set; } = true;
+        public bool UserModifiable { get; internal set; } = true;
+    }
+
+    public class ExternalDefinitionCreationOptions
+    {
+        public ExternalDefinitionCreationOptions(string name, ForgeTypeId dataType) { Name = name; Type = dataType; }
+        public string Name { get; set; }
+        public ForgeTypeId Type { get; set; }
+        public Guid GUID { get; set; } = Guid.Empty;
+        public string Description { get; set; } = "";
+        public bool Visible { get; set; } = true;
+        public bool UserModifiable { get; set; } = true;
+        public bool HideWhenNoValue { get; set; }
+    }
+
+    public class Definitions : IEnumerable<Definition>
+    {
+        private readonly DefinitionGroup m_group;
+        internal readonly List<ExternalDefinition> m_list = new List<ExternalDefinition>();
+        internal Definitions(DefinitionGroup g) { m_group = g; }
+        public int Size => m_list.Count;
+        public bool IsEmpty => m_list.Count == 0;
+        public Definition get_Item(string name) => m_list.FirstOrDefault(d => d.Name == name);
+        public bool Contains(Definition d) => m_list.Contains(d);
+        /// <summary>Adds the definition and writes the file; a name already in the group throws.</summary>
+        public Definition Create(ExternalDefinitionCreationOptions o)
+        {
+            if (get_Item(o.Name) != null) throw new Autodesk.Revit.Exceptions.ArgumentException("A definition of this name exists in the group.");
+            var d = new ExternalDefinition(m_group, o.Name, o.GUID == Guid.Empty ? Guid.NewGuid() : o.GUID, o.Type) { Description = o.Description ?? "", Visible = o.Visible, UserModifiable = o.UserModifiable };
+            m_list.Add(d);
+            m_group.File.Write();
+            return d;
+        }
+        public IEnumerator<Definition> GetEnumerator() => m_list.Cast<Definition>().GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
+    public class DefinitionGroup
+    {
+        internal DefinitionGroup(DefinitionFile f, int id, string name) { File = f; Id = id; Name = name; Definitions = new Definitions(this); }
+        internal readonly DefinitionFile File; internal readonly int Id;
+        public string Name { get; }
+        public Definitions Definitions { get; }
+    }
+
+    public class DefinitionGroups : IEnumerable<DefinitionGroup>
+    {
+        private readonly DefinitionFile m_file;
+        internal readonly List<DefinitionGroup> m_list = new List<DefinitionGroup>();
+        internal DefinitionGroups(DefinitionFile f) { m_file = f; }
+        public int Size => m_list.Count;
+        public bool IsEmpty => m_list.Count == 0;
+        public DefinitionGroup get_Item(string name) => m_list.FirstOrDefault(g => g.Name == name);
+        public DefinitionGroup Create(string name)
+        {
+            if (get_Item(name) != null) throw new Autodesk.Revit.Exceptions.ArgumentException("A group of this name exists.");
+            var g = new DefinitionGroup(m_file, m_list.Count == 0 ? 1 : m_list.Max(x => x.Id) + 1, name);
+            m_list.Add(g);
+            m_file.Write();
+            return g;
+        }
+        public IEnumerator<DefinitionGroup> GetEnumerator() => m_list.GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
+    /// <summary>A shared parameter file: tab separated lines of *META/META, *GROUP/GROUP, *PARAM/PARAM records.</summary>
+    public class DefinitionFile
+    {
+        private DefinitionFile(string path) { Filename = path; Groups = new DefinitionGroups(this); }
+        public string Filename { get; }
+        public DefinitionGroups Groups { get; }
+        public bool IsValidObject => true;
+
+        /// <summary>Reads the file; a missing file is created empty, an empty name gives null.</summary>
+        internal static DefinitionFile Open(string path)
+        {
+            if (string.IsNullOrEmpty(path)) return null;
+            var f = new DefinitionFile(path);
+            if (!File.Exists(path)) { f.Write(); return f; }
+            var groups = new Dictionary<string, DefinitionGroup>();
+            foreach (var line in File.ReadAllLines(path))
+            {
+                var c = line.Split('\t');
+                if (c[0] == "GROUP" && c.Length >= 3) { var g = new DefinitionGroup(f, int.Parse(c[1]), c[2]); f.Groups.m_list.Add(g); groups[c[1]] = g; }
+                else if (c[0] == "PARAM" && c.Length >= 6 && groups.TryGetValue(c[5], out var g))
+                    g.Definitions.m_list.Add(new ExternalDefinition(g, c[2], Guid.Parse(c[1]), TypeOf(c[3]))
+                    { Visible = c.Length <= 6 || c[6] != "0", Description = c.Length > 7 ? c[7] : "", UserModifiable = c.Length <= 8 || c[8] != "0" });
+            }
+            return f;
+        }
+        private static readonly string[][] s_types = { new[] { "TEXT", "autodesk.spec:spec.string-2.0.0" }, new[] { "LENGTH", "autodesk.spec.aec:length-2.0.0" }, new[] { "YESNO", "autodesk.spec:spec.bool-1.0.0" }, new[] { "INTEGER", "autodesk.spec:spec.int64-2.0.0" }, new[] { "NUMBER", "autodesk.spec:number-2.0.0" }, new[] { "ANGLE", "autodesk.spec.aec:angle-2.0.0" } };
+        private static ForgeTypeId TypeOf(string s) => new ForgeTypeId(s_types.FirstOrDefault(t => t[0] == s)?[1] ?? s);
+        private static string NameOf(ForgeTypeId t) => s_types.FirstOrDefault(x => new ForgeTypeId(x[1]) == t)?[0] ?? t?.TypeId ?? "TEXT";
+        internal void Write()
+        {
+            var sb = new StringBuilder();
+            sb.AppendLine("# This is a shared parameter file.").AppendLine("*META\tVERSION\tMINVERSION").AppendLine("META\t2\t1").AppendLine("*GROUP\tID\tNAME");
+            foreach (var g in Groups.m_list) sb.AppendLine("GROUP\t" + g.Id + "\t" + g.Name);
+            sb.AppendLine("*PARAM\tGUID\tNAME\tDATATYPE\tDATACATEGORY\tGROUP\tVISIBLE\tDESCRIPTION\tUSERMODIFIABLE");
+            foreach (var g in Groups.m_list)
+                foreach (var d in g.Definitions.m_list)
+                    sb.AppendLine(string.Join("\t", "PARAM", d.GUID.ToString(), d.Name, NameOf(d.GetDataType()), "", g.Id.ToString(), d.Visible ? "1" : "0", d.Description, d.UserModifiable ? "1" : "0"));
+            File.WriteAllText(Filename, sb.ToString());
+        }
+    }
+
+    public abstract class Binding { }
+    public abstract class ElementBinding : Binding
+    {
+        protected ElementBinding() { Categories = new CategorySet(); }
+        protected ElementBinding(CategorySet c) { Categories = c; }
+        public CategorySet Categories { get; set; }
+    }
+    public class InstanceBinding : ElementBinding { public InstanceBinding() { } public InstanceBinding(CategorySet c) : base(c) { } }
+    public class TypeBinding : ElementBinding { public TypeBinding() { } public TypeBinding(CategorySet c) : base(c) { } }
+
+    /// <summary>Project and shared parameters bound to categories; bound elements get the parameter, now and when added later.</summary>
+    public class BindingMap : IEnumerable
+    {
+        private readonly Document m_doc;
+        internal readonly List<KeyValuePair<Definition, ElementBinding>> m_map = new List<KeyValuePair<Definition, ElementBinding>>();
+        internal BindingMap(Document d) { m_doc = d; }
+        public int Size => m_map.Count;
+        public bool IsEmpty => m_map.Count == 0;
+        private int IndexOf(Definition d) => m_map.FindIndex(kv => kv.Key == d || kv.Key.Name == d.Name);
+        public bool Contains(Definition d) => IndexOf(d) >= 0;
+        public Binding get_Item(Definition d) { int i = IndexOf(d); return i < 0 ? null : m_map[i].Value; }
+        public bool Insert(Definition d, Binding b) => Insert(d, b, BuiltInParameterGroup.PG_DATA);
+        public bool Insert(Definition d, Binding b, BuiltInParameterGroup group)
+        {
+            if (Contains(d)) return false;
+            Put(d, (ElementBinding)b, -1);
+            return true;
+        }
+        public bool Insert(Definition d, Binding b, ForgeTypeId group) => Insert(d, b);
+        public bool ReInsert(Definition d, Binding b) => ReInsert(d, b, BuiltInParameterGroup.PG_DATA);
+        public bool ReInsert(Definition d, Binding b, BuiltInParameterGroup group)
+        {
+            int i = IndexOf(d);
+            if (i < 0) return false;
+            var old = m_map[i];
+            m_map.RemoveAt(i);
+            m_doc.RecordUndo(() => m_map.Insert(i, old));
+            Put(old.Key, (ElementBinding)b, i);
+            return true;
+        }
+        public bool ReInsert(Definition d, Binding b, ForgeTypeId group) => ReInsert(d, b);
+        private void Put(Definition d, ElementBinding b, int at)
+        {
+            var kv = new KeyValuePair<Definition, ElementBinding>(d, b);
+            if (at < 0) m_map.Add(kv); else m_map.Insert(at, kv);
+            m_doc.RecordUndo(() => m_map.Remove(kv));
+            foreach (var e in m_doc.AllElements()) Apply(e, d, b);
+        }
+        /// <summary>Removes the binding and the parameter from the elements.</summary>
+        public bool Remove(Definition d)
+        {
+            int i = IndexOf(d);
+            if (i < 0) return false;
+            var old = m_map[i];
+            m_map.RemoveAt(i);
+            m_doc.RecordUndo(() => m_map.Insert(i, old));
+            foreach (var e in m_doc.AllElements())
+            {
+                var p = e.m_params.FirstOrDefault(x => x.Definition == old.Key);
+                if (p == null) continue;
+                int at = e.m_params.IndexOf(p);
+                e.m_params.RemoveAt(at);
+                m_doc.RecordUndo(() => e.m_params.Insert(at, p));
+            }
+            return true;
+        }
+        public void Clear() { foreach (var kv in m_map.ToList()) Remove(kv.Key); }
+        internal void ApplyAll(Element e) { foreach (var kv in m_map) Apply(e, kv.Key, kv.Value); }
+        private void Apply(Element e, Definition d, ElementBinding b)
+        {
+            if (e.Category == null || !b.Categories.Contains(e.Category)) return;
+            if ((b is TypeBinding) != (e is ElementType)) return;
+            if (e.m_params.Any(p => p.Definition == d)) return;
+            var p2 = new Parameter(e, d, StorageOf(d.GetDataType()));
+            if (d is ExternalDefinition ed) { p2.IsShared = true; p2.GUID = ed.GUID; p2.UserModifiable = ed.UserModifiable; }
+            e.m_params.Add(p2);
+            m_doc.RecordUndo(() => e.m_params.Remove(p2));
+        }
+        internal static StorageType StorageOf(ForgeTypeId spec)
+        {
+            if (spec == SpecTypeId.String.Text || spec == null || spec.Empty()) return StorageType.String;
+            if (spec == SpecTypeId.Boolean.YesNo || spec == SpecTypeId.Int.Integer) return StorageType.Integer;
+            return StorageType.Double;
+        }
+        public DefinitionBindingMapIterator ForwardIterator() => new DefinitionBindingMapIterator(m_map.ToList());
+        public DefinitionBindingMapIterator ReverseIterator() { var l = m_map.ToList(); l.Reverse(); return new DefinitionBindingMapIterator(l); }
+        public IEnumerator GetEnumerator() => m_map.Select(kv => kv.Value).GetEnumerator();
+    }
+
+    public class DefinitionBindingMapIterator : IEnumerator
+    {
+        private readonly List<KeyValuePair<Definition, ElementBinding>> m_l; private int m_i = -1;
+        internal DefinitionBindingMapIterator(List<KeyValuePair<Definition, ElementBinding>> l) { m_l = l; }
+        public bool MoveNext() => ++m_i < m_l.Count;
+        public void Reset() => m_i = -1;
+        public Definition Key => m_l[m_i].Key;
+        public object Current => m_l[m_i].Value;
+    }
+}

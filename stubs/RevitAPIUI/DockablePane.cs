@@ -1,0 +1,107 @@
+// Stand-in for the CAD host's UI API (RevitAPIUI.dll): dockable panes. Registered panes are kept per
+// host session; Show/Hide change their state and raise DockableFrameVisibilityChanged. The pane content
+// is kept as given (a WPF element) and never drawn.
+using System;
+using System.Linq;
+using System.Windows;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI.Events;
+
+namespace Autodesk.Revit.UI
+{
+    public enum DockPosition
+    {
+        Top = 56,
+        Left = 59420,
+        Right = 59422,
+        Bottom = 59421,
+        Tabbed = 59423,
+        Floating = 59424
+    }
+
+    /// <summary>The id of a pane (a GUID).</summary>
+    public class DockablePaneId : IEquatable<DockablePaneId>
+    {
+        public DockablePaneId(Guid value)
+        {
+            Guid = value;
+        }
+
+        public Guid Guid { get; }
+
+        public bool Equals(DockablePaneId other) => other != null && other.Guid == Guid;
+        public override bool Equals(object obj) => Equals(obj as DockablePaneId);
+        public override int GetHashCode() => Guid.GetHashCode();
+        public static bool operator ==(DockablePaneId a, DockablePaneId b) => ReferenceEquals(a, b) || (!ReferenceEquals(a, null) && a.Equals(b));
+        public static bool operator !=(DockablePaneId a, DockablePaneId b) => !(a == b);
+    }
+
+    /// <summary>Where a pane first docks.</summary>
+    public class DockablePaneState
+    {
+        public DockPosition DockPosition { get; set; } = DockPosition.Tabbed;
+        public DockablePaneId TabBehind { get; set; }
+        public Rectangle FloatingRectangle { get; private set; }
+        public void SetFloatingRectangle(Rectangle rect) { FloatingRectangle = rect; }
+    }
+
+    /// <summary>What a pane provider fills in when the pane is registered.</summary>
+    public class DockablePaneProviderData
+    {
+        private object m_element;
+
+        public FrameworkElement FrameworkElement { get => (FrameworkElement)m_element; set => m_element = value; }
+        public DockablePaneState InitialState { get; set; }
+        public object ContextualHelp { get; set; }
+        public bool VisibleByDefault { get; set; } = true;
+
+        /// <summary>Stand-in: whether content was given, without touching its WPF type.</summary>
+        public bool HasContent => m_element != null;
+    }
+
+    /// <summary>Gives a pane its content.</summary>
+    public interface IDockablePaneProvider
+    {
+        void SetupDockablePane(DockablePaneProviderData data);
+    }
+
+    /// <summary>A registered pane.</summary>
+    public class DockablePane
+    {
+        private readonly UISession m_session;
+        private readonly string m_title;
+        private bool m_shown;
+
+        internal DockablePane(UISession session, DockablePaneId id, string title, IDockablePaneProvider provider)
+        {
+            m_session = session;
+            Id = id;
+            m_title = title;
+            Provider = provider;
+        }
+
+        public DockablePaneId Id { get; }
+        public bool IsValidObject => true;
+
+        /// <summary>Stand-in: the provider and what it filled in.</summary>
+        public IDockablePaneProvider Provider { get; }
+        public DockablePaneProviderData ProviderData { get; internal set; }
+
+        public string GetTitle() => m_title;
+        public bool IsShown() => m_shown;
+
+        public void Show() => SetShown(true);
+        public void Hide() => SetShown(false);
+
+        private void SetShown(bool shown)
+        {
+            if (m_shown == shown) return;
+            m_shown = shown;
+            m_session.DockableFrameVisibilityChanged?.Invoke(new UIApplication(m_session.Application), new DockableFrameVisibilityChangedEventArgs(Id, shown));
+        }
+
+        public static bool PaneIsRegistered(DockablePaneId id) => UISession.Current != null && UISession.Current.Panes.Any(p => p.Id.Equals(id));
+        public static bool PaneExists(DockablePaneId id) => PaneIsRegistered(id);
+        public static bool PaneIsBuiltIn(DockablePaneId id) => false;
+    }
+}

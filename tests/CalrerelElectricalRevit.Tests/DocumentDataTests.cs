@@ -1,0 +1,65 @@
+using System.IO;
+using Autodesk.Revit.DB;
+using Calrerel.Electrical.Revit.DocumentManager;
+using Calrerel.Electrical.Revit.Settings;
+using Xunit;
+
+namespace Calrerel.Electrical.Revit.Tests
+{
+    [Collection("Settings folder")]
+    public class DocumentDataTests
+    {
+        [Fact]
+        public void EachDocumentGetsTheSetupFileSavedForIt()
+        {
+            using (var folder = new TestFolder())
+            {
+                var plant = new Document { PathName = folder.File("Plant.rvt") };
+                var office = new Document { PathName = folder.File("Office.rvt") };
+                var plantSetup = new Setup(plant);
+                plantSetup.DataSetupFilename = folder.File("Plant.setup");
+                plantSetup.SafetyFactor = "50";
+                plantSetup.Save();
+
+                var plantAgain = new Setup(plant);
+                var officeSetup = new Setup(office);
+
+                Assert.Equal(folder.File("Plant.setup"), plantAgain.DataSetupFilename);
+                Assert.Equal("50", plantAgain.SafetyFactor);
+                Assert.Equal(folder.File("Default.setup"), officeSetup.DataSetupFilename);
+                Assert.Equal("60", officeSetup.SafetyFactor);
+            }
+        }
+
+        [Fact]
+        public void DocumentDataHoldsTheDocumentsCalculatorAndSchematic()
+        {
+            var document = new Document { Title = "Plant" };
+
+            var data = new DocumentData(document);
+
+            Assert.Same(document, data.Document);
+            Assert.Same(document, data.PullCalculator.Document);
+            Assert.Same(document, data.ElectricalSchematic.Document);
+            Assert.Empty(data.PullCalculator.Project.Results);
+        }
+
+        [Fact]
+        public void UnsavedDocumentIsKeyedByTitle()
+        {
+            Assert.Equal("Plant", DocumentDataManager.GetDocumentKey(new Document { Title = "Plant" }));
+            Assert.Equal("/p/Plant.rvt", DocumentDataManager.GetDocumentKey(new Document { Title = "Plant", PathName = "/p/Plant.rvt" }));
+        }
+
+        [Fact]
+        public void UnknownDocumentKeysChangeNothing()
+        {
+            var manager = DocumentDataManager.Instance;
+
+            manager.ChangeDocumentKey("no such document", "Plant");
+            manager.CloseDocument("no such document");
+
+            Assert.Null(manager.CurrentDocumentData);
+        }
+    }
+}

@@ -1,0 +1,234 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.DB.Electrical;
+using Autodesk.Revit.DB.Structure;
+using Calrerel.Electrical.Revit.Model;
+using Calrerel.Electrical.Revit.Schematic;
+using Calrerel.Electrical.Revit.Settings;
+using Calrerel.MepSystems.Electrical.System;
+using Calrerel.MepSystems.FeederSchedule;
+using Calrerel.MepSystems.Strings;
+using Calrerel.Revit.Common;
+using Calrerel.Revit.MepSystems.Model;
+using Xunit;
+
+namespace Calrerel.Electrical.Revit.Tests
+{
+    /// <summary>
+    /// SchematicControl's public load and update (InitializeProjectFromRevitModel,
+    /// OnRevitDocumentChange) show WPF message boxes, so the tests take the steps they take, in
+    /// their order, one layer down.
+    /// </summary>
+    [Collection("Settings folder")]
+    public class SchematicTests
+    {
+        // 008.17: panel P1 - run - junction box JB1 - run - panel P2; the open ends find their
+        // equipment within the Setup tolerances.
+        [Fact]
+        public void Schematic_IsBuiltFromTheModel_AndFollowsADeletedRun()
+        {
+            using (var model = new ElectricalTestModel())
+            {
+                Setup.Instance.SelectedParametersPanel.Add(new SetupParameter { Name = "Panel Name" });
+                Setup.Instance.IncludeRevitOnlyConduitRuns = true;
+                FamilyInstance p1 = Panel(model, "P1", 0), jb = Panel(model, "JB1", 21), p2 = Panel(model, "P2", 41);
+                Conduit c1 = model.Conduit(1, 0, 20, 0, 1.0), c2 = model.Conduit(22, 0, 40, 0, 1.0);
+                Conduit stray = model.Conduit(0, 30, 10, 30, 1.0);
+                model.Commit();
+
+                SchematicControl schematic = Load(model.Doc);
+
+                Assert.Equal(new[] { "JB1", "P1", "P2" }, schematic.Project.AllEquipmentNodes.Keys.OrderBy(x => x));
+                // Each run is a feeder from P1 to P2 through the junction box, whose source
+                // information keeps the ends the conduit meets.
+                var feeders = schematic.Project.AllEquipmentConnectors.Values.Select(x => x.OriginKey + "-" + x.DestinationKey);
+                Assert.Equal(new[] { "P1-P2", "P1-P2" }, feeders);
+                Func<Conduit, string> ends = c => schematic.Project.FindEquipmentConnectorReferencingUniqueId(c.UniqueId).RevitSourceInformation
+                    .Cast<SourceInformationConnector>().Select(x => x.FromName + "-" + x.ToName).Single();
+                Assert.Equal(("P1-JB1", "JB1-P2"), (ends(c1), ends(c2)));
+                Assert.Null(schematic.Project.FindEquipmentConnectorReferencingUniqueId(stray.UniqueId));
+                Assert.InRange(schematic.PercentComplete, 0, 100);
+
+                using (var t = new Transaction(model.Doc, "delete"))
+                {
+                    t.Start();
+                    model.Doc.Delete(c2.Id);
+                    t.Commit();
+                }
+                Invoke(schematic, "OnRevitElementDeleted", c2.Id);
+
+                Assert.Null(schematic.Project.FindEquipmentConnectorReferencingUniqueId(c2.UniqueId));
+                Assert.NotNull(schematic.Project.FindEquipmentConnectorReferencingUniqueId(c1.UniqueId));
+            }
+        }
+
+        // Pull points: a fitting flagged on its type or instance; junction boxes by name.
+        [Fact]
+        public void PullPointsAndJunctionBoxes_AreFound()
+        {
+            using (var model = new ElectricalTestModel())
+            {
+                Setup.Instance.SelectedParametersPanel.Add(new SetupParameter { Name = "Panel Name" });
+                Conduit a = model.Conduit(0, 0, 10, 0, 1.0), b = model.Conduit(10, 0, 10, 10, 1.0), c = model.Conduit(10, 10, 20, 10, 1.0);
+                FamilyInstance flagged = model.Elbow(a, b), plain = model.Elbow(b, c);
+                flagged.get_Parameter(Calrerel.Electrical.Revit.ParameterDefinitions.WirePullDefinition.IsPullPointParameterGuid).Set(1);
+                FamilyInstance panel = Panel(model, "P1", 50), box = Panel(model, "jb-7", 60);
+                model.Commit();
+
+                Dictionary<Document, List<ElementId>> panels = null, boxes = null;
+                SchematicControl.GetValidJunctionElementIdsFromRevitDocument(model.Doc, ref panels, ref boxes);
+
+                Assert.Equal(new[] { flagged.Id }, SchematicControl.GetPullPointElementIds(model.Doc));
+                Assert.Equal(new[] { panel.Id }, panels[model.Doc]);
+                Assert.Equal(new[] { box.Id, flagged.Id }, boxes[model.Doc]);
+            }
+        }
+
+        // Place part: the name picked for placing is given to the next equipment added, which
+        // the update adds as a node; the search dialog's ranking finds it by a near name.
+        [Fact]
+        public void PlacedPart_TakesThePendingName_AndIsFoundBySearch()
+        {
+            using (var model = new ElectricalTestModel())
+            {
+                Setup.Instance.SelectedParametersPanel.Add(new SetupParameter { Name = "Panel Name" });
+                Panel(model, "P1", 0);
+                FamilyInstance placed = Panel(model, "", 20);
+                model.Commit();
+                SchematicControl schematic = new SchematicControl(model.Doc);
+                schematic.Project.SourceDocuments.Add(new SourceDocument { Name = model.Doc.PathName });
+                ElectricalApplication._bInPlacePart = true;
+                ElectricalApplication._sPlacePartName = "LP-9";
+
+                using (var transaction = new Transaction(model.Doc, "place"))
+                {
+                    transaction.Start();
+                    Dictionary<Document, List<ElementId>> panels = null, boxes = null;
+                    var graphs = new List<Calrerel.MepSystems.Model.SystemGraph>();
+                    Invoke(schematic, "OnRevitElementModified", placed.Id, panels, boxes, graphs, false, null, false);
+                    transaction.Commit();
+                }
+
+                Assert.False(ElectricalApplication._bInPlacePart);
+                Assert.Equal("LP-9", placed.LookupParameter("Panel Name").AsString());
+                string best = schematic.Project.AllEquipmentNodes.Keys
+                    .OrderBy(k => "lp 9".ToUpper().GetLevenshteinDistance(k.ToUpper())).First();
+                Assert.Equal("LP-9", best);
+            }
+        }
+
+        // 008.20: the export window's panels and choices, then a schedule written through the
+        // configuration's field mappings (the window itself is WPF).
+        [Fact]
+        public void PanelSchedules_AreExportedThroughTheFieldMappings()
+        {
+            using (var model = new ElectricalTestModel())
+            {
+                Setup.Instance.SelectedParametersPanel.Add(new SetupParameter { Name = "Panel Name" });
+                FamilyInstance panel = Panel(model, "LP-1", 0);
+                panel.AddParameter(BuiltInParameter.RBS_ELEC_MAX_POLE_BREAKERS, StorageType.Integer).Set(42);
+                Family switchboardFamily = Family.Create(model.Doc, "Switchboard", BuiltInCategory.OST_ElectricalEquipment, PartType.SwitchBoard);
+                FamilyInstance switchboard = model.Doc.Create.NewFamilyInstance(new XYZ(10, 0, 0), FamilySymbol.Create(model.Doc, switchboardFamily, "MSB"), model.Level, StructuralType.NonStructural);
+                switchboard.AddParameter("Panel Name", StorageType.String).Set("MSB");
+                foreach (string number in new[] { "3", "1", "12", "2" })
+                {
+                    Element circuit = model.Doc.AddElement(new Element { Name = "Circuit " + number, Category = Category.GetCategory(model.Doc, BuiltInCategory.OST_ElectricalCircuit) });
+                    circuit.AddParameter(BuiltInParameter.RBS_ELEC_CIRCUIT_PANEL_PARAM, StorageType.String).Set("LP-1");
+                    circuit.AddParameter(BuiltInParameter.RBS_ELEC_CIRCUIT_NUMBER, StorageType.String).Set(number);
+                    circuit.AddParameter("Load Name", StorageType.String).Set("Load " + number);
+                }
+                model.Commit();
+                var configuration = new Calrerel.MepSystems.PanelSchedule.ExcelExportConfiguration { Name = "Standard" };
+                configuration.PanelMappings.Add(new Calrerel.MepSystems.PanelSchedule.FieldMapping { ParameterName = "Panel Name", ExcelCell = "B1" });
+                configuration.CircuitMappings.Add(new Calrerel.MepSystems.PanelSchedule.FieldMapping { ParameterName = "Circuit Number", ExcelCell = "A3" });
+                configuration.CircuitMappings.Add(new Calrerel.MepSystems.PanelSchedule.FieldMapping { ParameterName = "Load Name", ExcelCell = "B3" });
+                var exporter = new Calrerel.Electrical.Revit.Revit.PanelScheduleExporter(model.Doc);
+
+                var panelData = exporter.GetPanelData();
+                Calrerel.Electrical.Revit.Revit.PanelScheduleExporter.CreateScheduleChoices(new[] { configuration }, panelData, out var inserts, out var schedules, out var switchboards);
+                string path = exporter.Export("LP-1", configuration, model.Folder);
+
+                Assert.Equal(4, exporter.GetCircuits("LP-1").Count);
+                Assert.Equal(new KeyValuePair<string, string>("PanelBoard", "42:3"), panelData["LP-1"]);
+                Assert.Equal(new KeyValuePair<string, string>("Switchboard", "0:3"), panelData["MSB"]);
+                Assert.Equal(("Standard", "42", "3"), (inserts.Single().ExportConfiguration, switchboards.Single().NumberOfCircuits, schedules.Single().NumberOfPhases));
+                using (var workbook = new ClosedXML.Excel.XLWorkbook(path))
+                {
+                    var sheet = workbook.Worksheets.First();
+                    Assert.Equal("LP-1", sheet.Cell("B1").GetString());
+                    Assert.Equal(new[] { "1", "2", "3", "12" }, Enumerable.Range(3, 4).Select(r => sheet.Cell(r, 1).GetString()));
+                    Assert.Equal(("Load 1", "Load 12", ""), (sheet.Cell("B3").GetString(), sheet.Cell("B6").GetString(), sheet.Cell("B7").GetString()));
+                }
+            }
+        }
+
+        private static FamilyInstance Panel(ElectricalTestModel model, string name, double x)
+        {
+            Family family = Family.Create(model.Doc, "Panelboard " + name, BuiltInCategory.OST_ElectricalEquipment);
+            FamilySymbol symbol = FamilySymbol.Create(model.Doc, family, "Standard");
+            FamilyInstance panel = model.Doc.Create.NewFamilyInstance(new XYZ(x, 0, 0), symbol, model.Level, StructuralType.NonStructural);
+            panel.AddParameter("Panel Name", StorageType.String).Set(name);
+            return panel;
+        }
+
+        /// <summary>
+        /// InitializeProjectFromRevitModel's steps, inside its transaction.
+        /// </summary>
+        private static SchematicControl Load(Document doc)
+        {
+            var schematic = new SchematicControl(doc);
+            schematic.Project.SourceDocuments.Add(new SourceDocument { Name = doc.PathName });
+            var configuration = new ExcelImportConfiguration();
+            using (var transaction = new Transaction(doc, "VALRELIO WireWorks Load Feeder Schedule"))
+            {
+                var preprocessor = WorkSharingFailuresPreprocessor.ApplyToTransaction(transaction);
+                transaction.Start();
+                Dictionary<Document, List<ElementId>> panels = null, boxes = null;
+                SchematicControl.GetValidJunctionElementIdsFromRevitDocument(doc, ref panels, ref boxes);
+                object[] args = { panels, boxes, 0 };
+                Invoke(schematic, "AddRevitPanelsAndJunctionsToProject", args);
+                // AddRevitConduitSystemsToProject, whose progress dialog is WPF: each traced run,
+                // then (with automatic node detection) the connections no run took.
+                var graphs = SystemGraphHelper.GetSystemGraphs(doc, null, new SystemGraphConfiguration(null, null, null, null,
+                    new WireWorksConduitConnectableFactory(null, boxes, Setup.Instance.CategoryFlexPipe)));
+                Type connectionType = typeof(SchematicControl).GetNestedType("Connection", BindingFlags.NonPublic);
+                var connections = (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(connectionType));
+                var names = new List<string>();
+                foreach (var graph in graphs)
+                {
+                    Invoke(schematic, "UpdateEquipmentConnectorFromRevitSystemGraph", doc.GetElement(graph.GetFirstConnectableUniqueId()), configuration, graph, 0, panels, boxes, preprocessor, connections, false, names);
+                }
+                foreach (object connection in connections.Cast<object>().ToList())
+                {
+                    if (!(bool)connectionType.GetProperty("Added").GetValue(connection))
+                    {
+                        Invoke(schematic, "UpdateEquipmentConnectorFromRevitSystemGraph", connectionType.GetProperty("Element").GetValue(connection), configuration,
+                            connectionType.GetProperty("SystemGraph").GetValue(connection), 0, panels, boxes, preprocessor, connections, false, names);
+                    }
+                }
+                Invoke(schematic, "UpdateSupplyConnectionsFromRevit", 0, panels, boxes);
+                schematic.CalculatePercentComplete();
+                schematic.UpdateElementIdToUniqueIdMap();
+                ElementParameterUpdateManager.Instance.ExecuteElementUpdates(doc, preprocessor);
+                transaction.Commit();
+            }
+            return schematic;
+        }
+
+        private static object Invoke(SchematicControl schematic, string name, params object[] args)
+        {
+            MethodInfo method = typeof(SchematicControl).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic);
+            try
+            {
+                return method.Invoke(schematic, args);
+            }
+            catch (TargetInvocationException ex)
+            {
+                throw ex.InnerException;
+            }
+        }
+    }
+}
