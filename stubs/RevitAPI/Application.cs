@@ -32,10 +32,10 @@ namespace Autodesk.Revit.ApplicationServices
         /// <summary>Opens a model file (the stand-in's JSON format, see <see cref="ModelFile"/>) and raises DocumentOpened.</summary>
         public Document OpenDocumentFile(string path)
         {
-            DocumentOpening?.Invoke(this, new DocumentOpeningEventArgs(path));
+            Raise(DocumentOpening, this, new DocumentOpeningEventArgs(path), nameof(DocumentOpening));
             var doc = ModelFile.Load(this, path);
             doc.RequireTransactions = true;
-            DocumentOpened?.Invoke(this, new DocumentOpenedEventArgs(doc));
+            Raise(DocumentOpened, this, new DocumentOpenedEventArgs(doc), nameof(DocumentOpened));
             return doc;
         }
         /// <summary>A new empty project with one level and a plan view; raises DocumentCreated.</summary>
@@ -45,7 +45,7 @@ namespace Autodesk.Revit.ApplicationServices
             var level = Level.Create(doc, 0);
             doc.ActiveView = ViewPlan.Create(doc, ElementId.InvalidElementId, level.Id);
             doc.RequireTransactions = true;
-            DocumentCreated?.Invoke(this, new DocumentCreatedEventArgs(doc));
+            Raise(DocumentCreated, this, new DocumentCreatedEventArgs(doc), nameof(DocumentCreated));
             return doc;
         }
         public Document NewProjectDocument(UnitSystem unitSystem) => NewProjectDocument("");
@@ -64,13 +64,33 @@ namespace Autodesk.Revit.ApplicationServices
         public event EventHandler<DocumentSavedAsEventArgs> DocumentSavedAs;
         public event EventHandler<FailuresProcessingEventArgs> FailuresProcessing;
 
-        internal void RaiseFailuresProcessing(FailuresProcessingEventArgs e) => FailuresProcessing?.Invoke(this, e);
-        internal void RaiseDocumentChanged(DocumentChangedEventArgs e) => DocumentChanged?.Invoke(this, e);
-        internal void RaiseDocumentClosing(Document d) => DocumentClosing?.Invoke(this, new DocumentClosingEventArgs(d));
-        internal void RaiseDocumentSaving(Document d) => DocumentSaving?.Invoke(this, new DocumentSavingEventArgs(d));
-        internal void RaiseDocumentSavingAs(Document d, string path) => DocumentSavingAs?.Invoke(this, new DocumentSavingAsEventArgs(d, path));
-        internal void RaiseDocumentSaved(Document d) => DocumentSaved?.Invoke(this, new DocumentSavedEventArgs(d));
-        internal void RaiseDocumentSavedAs(Document d, string path) => DocumentSavedAs?.Invoke(this, new DocumentSavedAsEventArgs(d, path));
+        internal void RaiseFailuresProcessing(FailuresProcessingEventArgs e) => Raise(FailuresProcessing, this, e, nameof(FailuresProcessing));
+        internal void RaiseDocumentChanged(DocumentChangedEventArgs e) => Raise(DocumentChanged, this, e, nameof(DocumentChanged));
+        internal void RaiseDocumentClosing(Document d) => Raise(DocumentClosing, this, new DocumentClosingEventArgs(d), nameof(DocumentClosing));
+        internal void RaiseDocumentSaving(Document d) => Raise(DocumentSaving, this, new DocumentSavingEventArgs(d), nameof(DocumentSaving));
+        internal void RaiseDocumentSavingAs(Document d, string path) => Raise(DocumentSavingAs, this, new DocumentSavingAsEventArgs(d, path), nameof(DocumentSavingAs));
+        internal void RaiseDocumentSaved(Document d) => Raise(DocumentSaved, this, new DocumentSavedEventArgs(d), nameof(DocumentSaved));
+        internal void RaiseDocumentSavedAs(Document d, string path) => Raise(DocumentSavedAs, this, new DocumentSavedAsEventArgs(d, path), nameof(DocumentSavedAs));
+
+        /// <summary>
+        /// Calls each handler in turn; as in the host, a handler that throws is reported (on the error
+        /// output) and not thrown back into the call that raised the event; the others still run.
+        /// </summary>
+        internal static void Raise<T>(EventHandler<T> handlers, object sender, T args, string eventName)
+        {
+            if (handlers == null) return;
+            foreach (EventHandler<T> handler in handlers.GetInvocationList())
+            {
+                try
+                {
+                    handler(sender, args);
+                }
+                catch (Exception ex)
+                {
+                    Console.Error.WriteLine(eventName + " handler " + handler.Method.DeclaringType?.FullName + "." + handler.Method.Name + " threw " + ex.GetType().FullName + ": " + ex.Message);
+                }
+            }
+        }
     }
 
     public class DocumentSet : List<Document>
@@ -99,7 +119,7 @@ namespace Autodesk.Revit.ApplicationServices
         public event EventHandler<FailuresProcessingEventArgs> FailuresProcessing { add => Application.FailuresProcessing += value; remove => Application.FailuresProcessing -= value; }
         public event EventHandler<ApplicationInitializedEventArgs> ApplicationInitialized;
         /// <summary>The host calls this once start-up is done.</summary>
-        public void RaiseApplicationInitialized() => ApplicationInitialized?.Invoke(this, new ApplicationInitializedEventArgs());
+        public void RaiseApplicationInitialized() => Application.Raise(ApplicationInitialized, this, new ApplicationInitializedEventArgs(), nameof(ApplicationInitialized));
     }
 }
 

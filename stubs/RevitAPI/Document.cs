@@ -70,6 +70,8 @@ namespace Autodesk.Revit.DB
             ParameterBindings?.ApplyAll(e);
             return e;
         }
+        /// <summary>An id from the element sequence for what the document keeps outside the element table (a bound parameter's definition).</summary>
+        internal ElementId NewId() => new ElementId(m_nextId++);
         private void Insert(Element e) { m_elements[e.Id.Value] = e; m_byUid[e.UniqueId] = e; }
         private void Remove(Element e) { m_elements.Remove(e.Id.Value); m_byUid.Remove(e.UniqueId); }
         internal IEnumerable<Element> AllElements() => m_elements.Values.ToList();

@@ -76,6 +76,8 @@ namespace Autodesk.Revit.DB.Electrical
             diam.Set(size0?.NominalDiameter ?? 0.5 / 12);
             c.AddComputed(BuiltInParameter.RBS_CONDUIT_INNER_DIAM_PARAM, () => c.SizeRow()?.InnerDiameter ?? c.Diameter);
             c.AddComputed(BuiltInParameter.RBS_CONDUIT_OUTER_DIAM_PARAM, () => c.SizeRow()?.OuterDiameter ?? c.Diameter);
+            c.AddComputed(BuiltInParameter.RBS_CTC_TOP_ELEVATION, () => c.LevelOffset + c.ConnectorRadius);
+            c.AddComputed(BuiltInParameter.RBS_CTC_BOTTOM_ELEVATION, () => c.LevelOffset - c.ConnectorRadius);
             c.AddComputed(BuiltInParameter.RBS_CALCULATED_SIZE, () => UnitFormat.Format(c.Document, SpecTypeId.Length, c.Diameter), StorageType.String);
             diam.Changed = () => c.PlaceEndConnectors();
             c.Init(document, conduitType, Line.CreateBound(startPoint, endPoint), levelId, BuiltInCategory.OST_Conduit);

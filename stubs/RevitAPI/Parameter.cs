@@ -25,7 +25,9 @@ namespace Autodesk.Revit.DB
         internal StorageType StorageType;
         public BuiltInParameter BuiltInParameter { get; internal set; } = BuiltInParameter.INVALID;
         public bool VariesAcrossGroups { get; set; }
-        public ElementId Id => BuiltInParameter != BuiltInParameter.INVALID ? new ElementId((int)BuiltInParameter) : ElementId.InvalidElementId;
+        /// <summary>The parameter element's id for a project or shared parameter bound in a document (set by <see cref="BindingMap"/>).</summary>
+        internal ElementId m_id;
+        public ElementId Id => BuiltInParameter != BuiltInParameter.INVALID ? new ElementId((int)BuiltInParameter) : m_id ?? ElementId.InvalidElementId;
     }
 
     public class Parameter
@@ -44,7 +46,7 @@ namespace Autodesk.Revit.DB
         public bool IsShared { get; internal set; }
         public Guid GUID { get; internal set; }
         public bool HasValue => Computed != null || m_hasValue;
-        public ElementId Id => Definition is InternalDefinition d && d.BuiltInParameter != BuiltInParameter.INVALID ? d.Id : new ElementId(Element.m_params.IndexOf(this) + 1);
+        public ElementId Id => Definition is InternalDefinition d && d.Id != ElementId.InvalidElementId ? d.Id : new ElementId(Element.m_params.IndexOf(this) + 1);
         internal BuiltInParameter BuiltIn => Definition is InternalDefinition d ? d.BuiltInParameter : BuiltInParameter.INVALID;
         internal Func<object> Computed;
         /// <summary>Runs after the value is written (e.g. a conduit diameter resizes its connectors).</summary>

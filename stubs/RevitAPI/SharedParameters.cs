@@ -136,6 +136,8 @@ namespace Autodesk.Revit.DB
     {
         private readonly Document m_doc;
         internal readonly List<KeyValuePair<Definition, ElementBinding>> m_map = new List<KeyValuePair<Definition, ElementBinding>>();
+        /// <summary>The project's own definition (with the parameter element's id) of each bound shared parameter, as the iterators give it.</summary>
+        private readonly Dictionary<Definition, InternalDefinition> m_internal = new Dictionary<Definition, InternalDefinition>();
         internal BindingMap(Document d) { m_doc = d; }
         public int Size => m_map.Count;
         public bool IsEmpty => m_map.Count == 0;
@@ -164,6 +166,8 @@ namespace Autodesk.Revit.DB
         public bool ReInsert(Definition d, Binding b, ForgeTypeId group) => ReInsert(d, b);
         private void Put(Definition d, ElementBinding b, int at)
         {
+            if (d is ExternalDefinition ed && !m_internal.ContainsKey(d))
+                m_internal[d] = new InternalDefinition(ed.Name, StorageOf(ed.GetDataType())) { DataType = ed.DataType, m_id = m_doc.NewId() };
             var kv = new KeyValuePair<Definition, ElementBinding>(d, b);
             if (at < 0) m_map.Add(kv); else m_map.Insert(at, kv);
             m_doc.RecordUndo(() => m_map.Remove(kv));
@@ -179,7 +183,7 @@ namespace Autodesk.Revit.DB
             m_doc.RecordUndo(() => m_map.Insert(i, old));
             foreach (var e in m_doc.AllElements())
             {
-                var p = e.m_params.FirstOrDefault(x => x.Definition == old.Key);
+                var p = e.m_params.FirstOrDefault(x => x.Definition == old.Key || x.Definition == InternalOf(old.Key));
                 if (p == null) continue;
                 int at = e.m_params.IndexOf(p);
                 e.m_params.RemoveAt(at);
@@ -193,8 +197,8 @@ namespace Autodesk.Revit.DB
         {
             if (e.Category == null || !b.Categories.Contains(e.Category)) return;
             if ((b is TypeBinding) != (e is ElementType)) return;
-            if (e.m_params.Any(p => p.Definition == d)) return;
-            var p2 = new Parameter(e, d, StorageOf(d.GetDataType()));
+            if (e.m_params.Any(p => p.Definition == d || p.Definition == InternalOf(d))) return;
+            var p2 = new Parameter(e, InternalOf(d), StorageOf(d.GetDataType()));
             if (d is ExternalDefinition ed) { p2.IsShared = true; p2.GUID = ed.GUID; p2.UserModifiable = ed.UserModifiable; }
             e.m_params.Add(p2);
             m_doc.RecordUndo(() => e.m_params.Remove(p2));
@@ -205,8 +209,11 @@ namespace Autodesk.Revit.DB
             if (spec == SpecTypeId.Boolean.YesNo || spec == SpecTypeId.Int.Integer) return StorageType.Integer;
             return StorageType.Double;
         }
-        public DefinitionBindingMapIterator ForwardIterator() => new DefinitionBindingMapIterator(m_map.ToList());
-        public DefinitionBindingMapIterator ReverseIterator() { var l = m_map.ToList(); l.Reverse(); return new DefinitionBindingMapIterator(l); }
+        /// <summary>The definition as the project holds it: a shared parameter's InternalDefinition, others as bound.</summary>
+        private Definition InternalOf(Definition d) => m_internal.TryGetValue(d, out InternalDefinition i) ? i : d;
+        private List<KeyValuePair<Definition, ElementBinding>> Entries() => m_map.Select(kv => new KeyValuePair<Definition, ElementBinding>(InternalOf(kv.Key), kv.Value)).ToList();
+        public DefinitionBindingMapIterator ForwardIterator() => new DefinitionBindingMapIterator(Entries());
+        public DefinitionBindingMapIterator ReverseIterator() { var l = Entries(); l.Reverse(); return new DefinitionBindingMapIterator(l); }
         public IEnumerator GetEnumerator() => m_map.Select(kv => kv.Value).GetEnumerator();
     }
 

@@ -97,7 +97,7 @@ namespace Autodesk.Revit.UI
         {
             if (m_shown == shown) return;
             m_shown = shown;
-            m_session.DockableFrameVisibilityChanged?.Invoke(new UIApplication(m_session.Application), new DockableFrameVisibilityChangedEventArgs(Id, shown));
+            m_session.Raise(m_session.DockableFrameVisibilityChanged, new UIApplication(m_session.Application), new DockableFrameVisibilityChangedEventArgs(Id, shown), "DockableFrameVisibilityChanged");
         }
 
         public static bool PaneIsRegistered(DockablePaneId id) => UISession.Current != null && UISession.Current.Panes.Any(p => p.Id.Equals(id));

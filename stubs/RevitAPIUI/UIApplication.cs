@@ -109,13 +109,13 @@ namespace Autodesk.Revit.UI
         /// <summary>Stand-in: the host is idle; raises Idling, then runs what was raised or posted.</summary>
         public void RaiseIdling()
         {
-            m_session.RunApiCall(() => { m_session.Idling?.Invoke(this, new IdlingEventArgs()); return 0; });
+            m_session.RunApiCall(() => { m_session.Raise(m_session.Idling, this, new IdlingEventArgs(), nameof(Idling)); return 0; });
         }
 
         /// <summary>Stand-in: the host is closing.</summary>
         public void RaiseApplicationClosing()
         {
-            m_session.RunApiCall(() => { m_session.ApplicationClosing?.Invoke(this, new ApplicationClosingEventArgs()); return 0; });
+            m_session.RunApiCall(() => { m_session.Raise(m_session.ApplicationClosing, this, new ApplicationClosingEventArgs(), nameof(ApplicationClosing)); return 0; });
         }
 
         /// <summary>Stand-in: the panes registered so far.</summary>

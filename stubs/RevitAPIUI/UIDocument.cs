@@ -84,6 +84,26 @@ namespace Autodesk.Revit.UI
         public void ShowElements(ElementId elementId) => ShowElements(new List<ElementId> { elementId });
         public void ShowElements(Element element) => ShowElements(new List<ElementId> { element.Id });
 
+        /// <summary>
+        /// Places an instance of the symbol at each queued point pick, each in a transaction of its
+        /// own; the user ends the placement with Esc (the end of the queue), which throws
+        /// OperationCanceledException as the host does.
+        /// </summary>
+        public void PromptForFamilyInstancePlacement(FamilySymbol familySymbol)
+        {
+            while (true)
+            {
+                XYZ point = Selection.PickPoint();
+                using (var transaction = new Transaction(Document, "Place " + familySymbol.Name))
+                {
+                    transaction.Start();
+                    if (!familySymbol.IsActive) familySymbol.Activate();
+                    Document.Create.NewFamilyInstance(point, familySymbol, Autodesk.Revit.DB.Structure.StructuralType.NonStructural);
+                    transaction.Commit();
+                }
+            }
+        }
+
         /// <summary>Nothing is drawn, so there is nothing to redraw.</summary>
         public void RefreshActiveView() { }
 

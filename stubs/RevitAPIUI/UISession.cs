@@ -110,11 +110,31 @@ namespace Autodesk.Revit.UI
                 return;
             }
             UIApplication sender = new UIApplication(Application);
-            ViewActivating?.Invoke(sender, new ViewActivatingEventArgs(uidoc.Document, previous, view));
+            Raise(ViewActivating, sender, new ViewActivatingEventArgs(uidoc.Document, previous, view), nameof(ViewActivating));
             uidoc.Document.ActiveView = view;
             ActiveView = view;
             uidoc.OpenView(view);
-            ViewActivated?.Invoke(sender, new ViewActivatedEventArgs(uidoc.Document, previous, view));
+            Raise(ViewActivated, sender, new ViewActivatedEventArgs(uidoc.Document, previous, view), nameof(ViewActivated));
+        }
+
+        /// <summary>
+        /// Calls each handler in turn; as in the host, a handler that throws is reported (in the log)
+        /// and the others still run.
+        /// </summary>
+        internal void Raise<T>(EventHandler<T> handlers, object sender, T args, string eventName)
+        {
+            if (handlers == null) return;
+            foreach (EventHandler<T> handler in handlers.GetInvocationList())
+            {
+                try
+                {
+                    handler(sender, args);
+                }
+                catch (Exception ex)
+                {
+                    Log.Add(eventName + " handler " + handler.Method.DeclaringType?.FullName + "." + handler.Method.Name + " threw " + ex.GetType().FullName + ": " + ex.Message);
+                }
+            }
         }
 
         /// <summary>Runs an action as an API call; what it raised or posted runs once the outermost call has returned.</summary>
