@@ -33,7 +33,7 @@ namespace Calrerel.ConduitStudio.Revit
             LFTRibbon.Logger.Info(LoggingCodes.LogApplicationSettingsStart());
 
             AppLogic.GetRevitUserName(rvtDoc);
-            AppDatabase.GetFamilies(revitApp);
+            UTL_Helper_v3.RunDataManager.LoadBendOffsets(revitApp);
 
             using (var frmAppSettings = new Views.frmAppSettings())
             {
@@ -54,11 +54,11 @@ namespace Calrerel.ConduitStudio.Revit
             // triggers are registered or removed.
             if (LFTSettings.lftSettings.AutoSyncRunData)
             {
-                LFTRibbon.lftDocUpdater.RegisterTriggers(rvtDoc);
+                LFTRibbon.ParameterUpdater.RegisterTriggers(rvtDoc);
             }
             else
             {
-                LFTRibbon.lftDocUpdater.UnregisterTriggers();
+                LFTRibbon.ParameterUpdater.UnregisterTriggers();
             }
 
             return Result.Succeeded;

@@ -50,7 +50,7 @@ namespace Calrerel.ConduitStudio.Revit
 				}
 			}
 			// Runs only after the dialog was accepted.
-			CosmeticsLogic.RunTags(revitApp);
+			AutoNumberCommand.InitiateAutoNumberConduit(revitApp);
 			AnalyticsController.SubmitWebAnalytics(LFTRibbon.applicationName, LoggingCodes.LogCommandStart(), LoggingCodes.LogAutoNumberEnd());
 
 			return Result.Succeeded;

@@ -4,7 +4,7 @@ using Autodesk.Revit.DB.Electrical;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Selection;
 using Calrerel.ConduitStudio.Revit.Helpers;
-using Calrerel.ConduitStudio.Revit.LFTWindow;
+using Calrerel.ConduitStudio.Revit.Tools;
 using Calrerel.ConduitStudio.Revit.Models;
 using System;
 using System.Collections.Generic;
@@ -160,7 +160,7 @@ namespace Calrerel.ConduitStudio.Revit
 
             // This picks the connected connector whose owner is unvisited and that lies furthest
             // from startPoint, which is the end away from where the walk came in.
-            List<ConnectorInfo> conduitConnectorInfos = MiscFuncRepository.GetConnectorInfoFromElement(doc, elementInRun, false);
+            List<ConnectorInfo> conduitConnectorInfos = ConduitTools.GetConnectors(doc, elementInRun, false);
             
             ConnectorInfo furthestConInfo = null;
             // Starting at MinValue lets any qualifying connector win, even one at zero distance.
@@ -362,7 +362,7 @@ namespace Calrerel.ConduitStudio.Revit
                         // Replace swaps every occurrence of the token at once.
                         string paramName = fieldsBeginning[i].Substring(0, fieldsBeginning[i].IndexOf(']'));
 
-                        Parameter param = MiscFuncRepository.GetParameterFromObject(element, paramName, (BuiltInParameter)(-1010103));
+                        Parameter param = ConduitTools.GetParameter(element, paramName, (BuiltInParameter)(-1010103));
 
                         if (param != null && param.HasValue)
                         {
@@ -433,11 +433,11 @@ namespace Calrerel.ConduitStudio.Revit
             // The element must be a Conduit. Its whole run receives the same value.
             ConduitRun conduitRun = doc.GetElement(((Conduit)(element as Conduit)).RunId) as ConduitRun;
 
-            List<ElementId> processedConduitIds = MiscFuncRepository.GetConduitsWithinRun(doc, null, conduitRun, true);
+            List<ElementId> processedConduitIds = ConduitTools.GetRunElements(doc, (FilteredElementCollector)null, conduitRun, true);
 
             foreach (ElementId eleId in processedConduitIds)
             {
-                Parameter param = MiscFuncRepository.GetParameterFromObject(doc.GetElement(eleId), LFTSettings.lftSettings.autoNumberOptions.targetParameter, (BuiltInParameter)(-1010103));
+                Parameter param = ConduitTools.GetParameter(doc.GetElement(eleId), LFTSettings.lftSettings.autoNumberOptions.targetParameter, (BuiltInParameter)(-1010103));
 
                 if (param != null)
                 {
@@ -469,11 +469,11 @@ namespace Calrerel.ConduitStudio.Revit
 
             ConduitRun conduitRun = doc.GetElement(((Conduit)(element as Conduit)).RunId) as ConduitRun;
 
-            List<ElementId> conduitIds = MiscFuncRepository.GetConduitsWithinRun(doc, null, conduitRun, true);
+            List<ElementId> conduitIds = ConduitTools.GetRunElements(doc, (FilteredElementCollector)null, conduitRun, true);
 
             foreach (ElementId eleId in conduitIds)
             {
-                Parameter param = MiscFuncRepository.GetParameterFromObject(doc.GetElement(eleId), LFTSettings.lftSettings.autoNumberOptions.targetParameter, (BuiltInParameter)(-1010103));
+                Parameter param = ConduitTools.GetParameter(doc.GetElement(eleId), LFTSettings.lftSettings.autoNumberOptions.targetParameter, (BuiltInParameter)(-1010103));
 
                 if (param != null && param.HasValue)
                 {
@@ -511,7 +511,7 @@ namespace Calrerel.ConduitStudio.Revit
 
                 string prefix = LFTSettings.lftSettings.autoNumberOptions.prefix;
 
-                List<ElementId> processedConduitIds = MiscFuncRepository.GetConduitsWithinRun(doc, null, run, true);
+                List<ElementId> processedConduitIds = ConduitTools.GetRunElements(doc, (FilteredElementCollector)null, run, true);
 
                 foreach (ElementId eleId in processedConduitIds)
                 {
@@ -532,7 +532,7 @@ namespace Calrerel.ConduitStudio.Revit
 
                 foreach (ElementId eleId in processedConduitIds)
                 {
-                    Parameter param = MiscFuncRepository.GetParameterFromObject(doc.GetElement(eleId), LFTSettings.lftSettings.autoNumberOptions.targetParameter, (BuiltInParameter)(-1010103));
+                    Parameter param = ConduitTools.GetParameter(doc.GetElement(eleId), LFTSettings.lftSettings.autoNumberOptions.targetParameter, (BuiltInParameter)(-1010103));
 
                     if (param != null)
                     {

@@ -33,7 +33,7 @@ namespace Calrerel.ConduitStudio.Revit
             LFTRibbon.Logger.Info(LoggingCodes.LogConnectOffsetStart());
 
             // Takes the document objects directly rather than the application.
-            RevitLogic.ConnectOffset(uiDoc, rvtDoc);
+            Tools.ConduitReroute.Run(uiDoc, rvtDoc);
 
             return Result.Succeeded;
 

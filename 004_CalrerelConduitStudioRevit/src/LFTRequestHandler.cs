@@ -2,7 +2,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading;
 using Calrerel.ConduitStudio.Revit.Controllers;
-using Calrerel.ConduitStudio.Revit.Databases;
+using UTL_Helper_v3;
 using Calrerel.ConduitStudio.Revit.Lft;
 using Calrerel.ConduitStudio.Revit.Models;
 using Autodesk.Revit.DB;
@@ -162,7 +162,7 @@ namespace Calrerel.ConduitStudio.Revit
                         // Runs inside the same try as the split, so if marking fails the split is
                         // skipped and the error is shown like a split error.
                         ConduitManager.MarkConduitsForDeletion(uiapp, uidoc); //calling this every time to make sure it's clear
-                        SplitManager.SingleSplit(uiapp);
+                        눥.ConduitSubdivision.autoNumberStart(uiapp);
                     }
                     catch (System.Exception ex)
                     {
@@ -181,14 +181,14 @@ namespace Calrerel.ConduitStudio.Revit
                 //STARTING THE SPLIT RUN FUNCTIONS
                 case RequestId.SplitRun:
                     // Same shape as SingleSplit: disable, mark conduits, split, re-enable in
-                    // finally, then send analytics. Only the log text, the SplitManager call and
+                    // finally, then send analytics. Only the log text, the ConduitSubdivision call and
                     // the analytics key differ between the split cases.
                     LFTRibbon.Logger.Info(Strings.External_2666); //Splits Run to Align
                     try
                     {
                         m_ConduitInfo.isEnabled = false;
                         ConduitManager.MarkConduitsForDeletion(uiapp, uidoc); //calling this every time to make sure it's clear
-                        SplitManager.SplitRun(uiapp);
+                        눥.ConduitSubdivision.startAndLength(uiapp);
                     }
                     catch (System.Exception ex)
                     {
@@ -207,7 +207,7 @@ namespace Calrerel.ConduitStudio.Revit
                     {
                         m_ConduitInfo.isEnabled = false;
                         ConduitManager.MarkConduitsForDeletion(uiapp, uidoc); //calling this every time to make sure it's clear
-                        SplitManager.SplitToFitting(uiapp);
+                        눥.ConduitSubdivision.startAndLengthIgnoreRun(uiapp);
                     }
                     catch (System.Exception ex)
                     {
@@ -226,7 +226,7 @@ namespace Calrerel.ConduitStudio.Revit
                     {
                         m_ConduitInfo.isEnabled = false;
                         ConduitManager.MarkConduitsForDeletion(uiapp, uidoc); //calling this every time to make sure it's clear
-                        SplitManager.MultiSplitCouplingAligned(uiapp);
+                        눥.ConduitSubdivision.rNumberSubdivide(uiapp);
                     }
                     catch (System.Exception ex)
                     {
@@ -245,7 +245,7 @@ namespace Calrerel.ConduitStudio.Revit
                     {
                         m_ConduitInfo.isEnabled = false;
                         ConduitManager.MarkConduitsForDeletion(uiapp, uidoc); //calling this every time to make sure it's clear
-                        SplitManager.MultiSplitCoupling(uiapp);
+                        눥.ConduitSubdivision.subdivideSelection(uiapp);
                     }
                     catch (System.Exception ex)
                     {
@@ -264,8 +264,8 @@ namespace Calrerel.ConduitStudio.Revit
                     {
                         m_ConduitInfo.isEnabled = false;
                         ConduitManager.MarkConduitsForDeletion(uiapp, uidoc); //calling this every time to make sure it's clear
-                        // The AlignCouplings request is served by SplitManager.AlignElbows.
-                        SplitManager.AlignElbows(uiapp);
+                        // The AlignCouplings request is served by ConduitSubdivision.rNumberFuse.
+                        눥.ConduitSubdivision.rNumberFuse(uiapp);
                     }
                     catch (System.Exception ex)
                     {
@@ -284,7 +284,7 @@ namespace Calrerel.ConduitStudio.Revit
                     {
                         m_ConduitInfo.isEnabled = false;
                         ConduitManager.MarkConduitsForDeletion(uiapp, uidoc); //calling this every time to make sure it's clear
-                        SplitManager.DecoupleRun(uiapp);
+                        눥.ConduitSubdivision.AWU(uiapp);
                     }
                     catch (System.Exception ex)
                     {
@@ -303,7 +303,7 @@ namespace Calrerel.ConduitStudio.Revit
                     {
                         m_ConduitInfo.isEnabled = false;
                         ConduitManager.MarkConduitsForDeletion(uiapp, uidoc); //calling this every time to make sure it's clear
-                        SplitManager.SplitRunMultiple(uiapp);
+                        눥.ConduitSubdivision.UWAN(uiapp);
                     }
                     catch (System.Exception ex)
                     {
@@ -325,7 +325,7 @@ namespace Calrerel.ConduitStudio.Revit
                         // SplitRunMultipleAligned maps to SplitRunMultipleToAlign, and
                         // SplitRunMultipleToFittingAligned below maps to
                         // SplitRunMultipleToFittingToAlign.
-                        SplitManager.SplitRunMultipleToAlign(uiapp);
+                        눥.ConduitSubdivision.UWANlENGTHS(uiapp);
                     }
                     catch (System.Exception ex)
                     {
@@ -344,7 +344,7 @@ namespace Calrerel.ConduitStudio.Revit
                     {
                         m_ConduitInfo.isEnabled = false;
                         ConduitManager.MarkConduitsForDeletion(uiapp, uidoc); //calling this every time to make sure it's clear
-                        SplitManager.SplitRunMultipleToFitting(uiapp);
+                        눥.ConduitSubdivision.ARR(uiapp);
                     }
                     catch (System.Exception ex)
                     {
@@ -363,7 +363,7 @@ namespace Calrerel.ConduitStudio.Revit
                     {
                         m_ConduitInfo.isEnabled = false;
                         ConduitManager.MarkConduitsForDeletion(uiapp, uidoc); //calling this every time to make sure it's clear
-                        SplitManager.SplitRunMultipleToFittingToAlign(uiapp);
+                        눥.ConduitSubdivision.ARRLengths(uiapp);
                     }
                     catch (System.Exception ex)
                     {
@@ -382,7 +382,7 @@ namespace Calrerel.ConduitStudio.Revit
                     LFTRibbon.Logger.Info(Strings.External_2686); //Executing Display Selection
                     try
                     {
-                        SplitManager.DisplaySelected(uiapp); //sets the information into the global variable
+                        눥.ConduitSubdivision.calculateSelectionLength(uiapp); //sets the information into the global variable
                     }
                     catch (System.Exception ex)
                     {
@@ -399,7 +399,7 @@ namespace Calrerel.ConduitStudio.Revit
                     LFTRibbon.Logger.Info(Strings.External_2726);
                     try
                     {
-                        DataManager.PopulateConduitRuns(uiapp);
+                        RunDataManager.PreprocessRunData(uiapp);
                     }
                     catch (System.Exception ex)
                     {
@@ -413,7 +413,7 @@ namespace Calrerel.ConduitStudio.Revit
                     LFTRibbon.Logger.Info(Strings.External_2677); //Executing Locate Run
                     try
                     {
-                        DataManager.LocateRun(uiapp);
+                        RunDataManager.ZoomToSelectedRuns(uiapp);
                     }
                     catch (System.Exception ex)
                     {
@@ -427,8 +427,8 @@ namespace Calrerel.ConduitStudio.Revit
                     LFTRibbon.Logger.Info(Strings.External_2730);
                     try
                     {
-                        // The WriteToElements request calls DataManager.WriteToConduits.
-                        DataManager.WriteToConduits(uiapp);
+                        // The WriteToElements request calls RunDataManager.CommitRunParameterUpdate.
+                        RunDataManager.CommitRunParameterUpdate(uiapp);
                     }
                     catch (System.Exception ex)
                     {
@@ -441,7 +441,7 @@ namespace Calrerel.ConduitStudio.Revit
                     LFTRibbon.Logger.Info(Strings.External_2710); //Executing printing bend file
                     try
                     {
-                        DataManager.GenerateBendFile(uiapp);
+                        RunDataManager.ExportBendSheets(uiapp);
                         
                     }
                     catch (System.Exception ex)
@@ -455,7 +455,7 @@ namespace Calrerel.ConduitStudio.Revit
                     LFTRibbon.Logger.Info(Strings.External_2719); //Executing Check Rows in Table
                     try
                     {
-                        DataManager.CheckRows(uiapp);
+                        RunDataManager.SelectRunsFromSelection(uiapp);
                     }
                     catch (System.Exception ex)
                     {
@@ -468,8 +468,8 @@ namespace Calrerel.ConduitStudio.Revit
                     LFTRibbon.Logger.Info(Strings.External_2718); //Executing Check Rows in Bends
                     try
                     {
-                        // The CheckRowsWithBends request calls DataManager.CheckNumberOfBends.
-                        DataManager.CheckNumberOfBends(uiapp);
+                        // The CheckRowsWithBends request calls RunDataManager.SelectBentRuns.
+                        RunDataManager.SelectBentRuns(uiapp);
                     }
                     catch (System.Exception ex)
                     {
@@ -481,7 +481,7 @@ namespace Calrerel.ConduitStudio.Revit
                     LFTRibbon.Logger.Info(Strings.External_2741); //Export to Excel
                     try
                     {
-                        DataManager.ExportToExcel(uiapp);
+                        RunDataManager.ExportRunDataCsv(uiapp);
                     }
                     catch (System.Exception ex)
                     {
@@ -493,7 +493,7 @@ namespace Calrerel.ConduitStudio.Revit
                     LFTRibbon.Logger.Info(Strings.External_2717);//Import From Excel
                     try
                     {
-                        DataManager.ImportFromExcel(uiapp);
+                        RunDataManager.ImportRunData(uiapp);
                     }
                     catch (System.Exception ex)
                     {
@@ -505,8 +505,8 @@ namespace Calrerel.ConduitStudio.Revit
                     LFTRibbon.Logger.Info(Strings.External_2673); //Auto Number Data Manager
                     try
                     {
-                        // Handled by AutoNumbers.AutoNumberToolbar rather than DataManager.
-                        AutoNumbers.AutoNumberToolbar(uiapp);
+                        // Handled by AutoNumberCommand rather than RunDataManager.
+                        AutoNumberCommand.AutoNumberRunToNumberedConduit(uiapp);
                     }
                     catch (System.Exception ex)
                     {
@@ -518,7 +518,7 @@ namespace Calrerel.ConduitStudio.Revit
                     LFTRibbon.Logger.Info(Strings.External_2740);//Sync Data
                     try
                     {
-                        DataManager.SyncData(uiapp);
+                        RunDataManager.ConfigureBendOffsets(uiapp);
                     }
                     catch (System.Exception ex)
                     {
@@ -530,7 +530,7 @@ namespace Calrerel.ConduitStudio.Revit
                     LFTRibbon.Logger.Info(Strings.External_2702);//Refresh Parameter Listener
                     try
                     {
-                        DataManager.RefreshParameterListener(uiapp);
+                        RunDataManager.UpdateAutoSync(uiapp);
                     }
                     catch (System.Exception ex)
                     {
@@ -542,9 +542,9 @@ namespace Calrerel.ConduitStudio.Revit
                     LFTRibbon.Logger.Info(Strings.External_2664);//Attach Feeder Schedule
                     try
                     {
-                        // Attach and Detach map to DataManager.AddScheduleToView and
-                        // DataManager.RemoveScheduleFromView.
-                        DataManager.AddScheduleToView(uiapp);
+                        // Attach and Detach map to RunDataManager.ConfigureFeederSchedule and
+                        // RunDataManager.ClearFeederSchedule.
+                        RunDataManager.ConfigureFeederSchedule(uiapp);
                     }
                     catch (System.Exception ex)
                     {
@@ -556,7 +556,7 @@ namespace Calrerel.ConduitStudio.Revit
                     LFTRibbon.Logger.Info(Strings.External_2664);//Attach Feeder Schedule
                     try
                     {
-                        DataManager.RemoveScheduleFromView(uiapp);
+                        RunDataManager.ClearFeederSchedule(uiapp);
                     }
                     catch (System.Exception ex)
                     {
@@ -569,7 +569,7 @@ namespace Calrerel.ConduitStudio.Revit
                     LFTRibbon.Logger.Info(Strings.External_2712);
                     try
                     {
-                        DataManager.SyncFeederSchedule(uiapp);
+                        RunDataManager.UpdateFeederSchedule(uiapp);
                     }
                     catch (System.Exception ex)
                     {

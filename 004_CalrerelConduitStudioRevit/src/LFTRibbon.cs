@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.UI.Events;
 using Calrerel.ConduitStudio.Revit.Controllers;
-using Calrerel.ConduitStudio.Revit.Databases;
+using UTL_Helper_v3;
 using Calrerel.ConduitStudio.Revit.Lft;
 using Calrerel.ConduitStudio.Revit.calreRelServer;
 using Calrerel.ConduitStudio.Revit.Helpers;
@@ -51,7 +51,7 @@ namespace Calrerel.ConduitStudio.Revit
         /// <summary>
         /// Global variable for the dockable window.
         /// </summary>
-        public static frmLFTDock m_MyDockableWindow = null;
+        public static frmLFTDock m_MyDockableWindow { get => m_DockableWindow as frmLFTDock; set => m_DockableWindow = value; }
 
         /// <summary>
         /// Bend profiles for Conduit Studio.
@@ -61,7 +61,7 @@ namespace Calrerel.ConduitStudio.Revit
         /// <summary>
         /// Controlled app for Revit.
         /// </summary>
-        private ControlledApplication m_controlledApp;
+        private Autodesk.Revit.ApplicationServices.ControlledApplication m_controlledApp;
 
         /// <summary>
         /// Static Version of the Revit Contorlled App (To be used in other functions)
@@ -161,15 +161,15 @@ namespace Calrerel.ConduitStudio.Revit
             Autodesk.Revit.DB.Document doc = uiapp.ActiveUIDocument.Document;
 
             // Called when a document is created; OnDocumentOpened does not call it.
-            EnvironmentSetup.SetSplitProfiles();
+            SetBendProfiles();
 
             //Clear global variable list of conduitruns.
-            DataManager.DataRows.Clear();
+            RunDataManager.RunData.Clear();
 
             //if this is the family doc exit and do nothing.
             if (uiapp.ActiveUIDocument.Document.IsFamilyDocument)
             {
-                // Rows were already cleared above, so a family document leaves DataRows empty and
+                // Rows were already cleared above, so a family document leaves RunData empty and
                 // isEnabled false. The previous ParameterUpdater stays in place.
                 LFTRequestHandler.m_ConduitInfo.isEnabled = false;
                 return;
@@ -182,6 +182,7 @@ namespace Calrerel.ConduitStudio.Revit
            // The static updater is replaced for every project document created or opened. It
            // therefore belongs to the most recent of those documents, not necessarily the one in
            // the active view.
+           Tools.ConduitTools.SetDisplayUnits(doc);
            ParameterUpdater = new ParameterUpdater(doc, app.ActiveAddInId);
         }
 
@@ -201,7 +202,7 @@ namespace Calrerel.ConduitStudio.Revit
             Autodesk.Revit.DB.Document doc = uiapp.ActiveUIDocument?.Document;
 
             //Clear global variable list of conduitruns. 
-            DataManager.DataRows.Clear();
+            RunDataManager.RunData.Clear();
 
             //if this is the family doc exit and do nothing.
             if (uiapp.ActiveUIDocument == null ||  doc.IsFamilyDocument)
@@ -214,7 +215,7 @@ namespace Calrerel.ConduitStudio.Revit
                 try
                 {
                     LFTRequestHandler.m_ConduitInfo.isEnabled = true;
-                    DataManager.PopulateConduitRuns(uiapp);
+                    RunDataManager.PreprocessRunData(uiapp);
                 }
                 catch (Exception ex)
                 {
@@ -224,6 +225,7 @@ namespace Calrerel.ConduitStudio.Revit
                 }
             }
 
+            Tools.ConduitTools.SetDisplayUnits(doc);
             ParameterUpdater = new ParameterUpdater(doc, app.ActiveAddInId);
         }
 
@@ -389,12 +391,12 @@ namespace Calrerel.ConduitStudio.Revit
             //Check if the old active view is from the same document, if it is, skip the section.
             if (previousView != null && previousView.Document.Title != currentView.Document.Title)
             {
-                DataManager.DataRows.Clear();
+                RunDataManager.RunData.Clear();
 
                 //if this is the family doc exit and do nothing.
                 if (currentView.Document.IsFamilyDocument)
                 {
-                    // Rows were already cleared, so switching to a family document leaves DataRows
+                    // Rows were already cleared, so switching to a family document leaves RunData
                     // empty.
                     LFTRequestHandler.m_ConduitInfo.isEnabled = false;
                     return;
@@ -404,7 +406,7 @@ namespace Calrerel.ConduitStudio.Revit
                     try
                     {
                         LFTRequestHandler.m_ConduitInfo.isEnabled = true;
-                        DataManager.PopulateConduitRuns(uiapp);
+                        RunDataManager.PreprocessRunData(uiapp);
                     }
                     catch (System.Exception ex)
                     {

@@ -33,7 +33,7 @@ namespace Calrerel.ConduitStudio.Revit
             LFTRibbon.Logger.Info(LoggingCodes.LogSyncSelectionStart());
 
             AppLogic.GetRevitUserName(rvtDoc);
-            AppDatabase.SyncSelection(revitApp);
+            UTL_Helper_v3.RunDataManager.ConfigureClinging(revitApp);
             // Reached only if SyncSelection returns normally; an exception skips the usage report.
             AnalyticsController.SubmitWebAnalytics(LFTRibbon.applicationName, LoggingCodes.LogCommandStart(), LoggingCodes.LogSyncSelectionEnd());
 

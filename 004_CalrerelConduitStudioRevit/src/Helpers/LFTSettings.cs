@@ -18,13 +18,13 @@ namespace Calrerel.ConduitStudio.Revit.Helpers
         {
             try
             {
-                var settingFile = global::눥.눶.눚 + R.QRS.눚뉪();
+                var settingFile = Constants.SettingsFolder + R.QRS.눚뉪();
 
                 // File.Exists is false for a folder, so this runs on every save; CreateDirectory
                 // does nothing when the folder already exists.
-                if (!File.Exists(global::눥.눶.눚))
+                if (!File.Exists(Constants.SettingsFolder))
                 {
-                    Directory.CreateDirectory(global::눥.눶.눚);
+                    Directory.CreateDirectory(Constants.SettingsFolder);
                 }
 
                 if (!File.Exists(settingFile))
@@ -61,7 +61,7 @@ namespace Calrerel.ConduitStudio.Revit.Helpers
 
                 string line;
 
-                StreamReader file2 = new StreamReader(global::눥.눶.눚 + R.QRS.눚뉪());
+                StreamReader file2 = new StreamReader(Constants.SettingsFolder + R.QRS.눚뉪());
                 while ((line = file2.ReadLine()) != null)
                 {
                     array[counter] = line;

@@ -1,7 +1,7 @@
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Electrical;
 using Autodesk.Revit.UI;
-using Calrerel.ConduitStudio.Revit.Commands.Get_and_Set_Run_Data;
+using UTL_Helper_v3;
 using Calrerel.ConduitStudio.Revit.Models;
 using System;
 using System.Collections.Generic;
@@ -60,7 +60,7 @@ namespace Calrerel.ConduitStudio.Revit.Helpers
 
 		public void RegisterTriggers(Document doc)
 		{
-            if (!LFTRibbon.AutoSyncRunData)
+            if (!LFTSettings.lftSettings.AutoSyncRunData)
 				return;
             if (this.m_updaterId != null)
             {
@@ -96,7 +96,7 @@ namespace Calrerel.ConduitStudio.Revit.Helpers
                                 Func<DataParameter, bool> predicate = parameter => !parameter.identifier;
                                 foreach (DataParameter dataParameter in System.Linq.Enumerable.Where<DataParameter>(dataParameters, predicate))
                                 {
-                                    Parameter param = Run_Data_Extension.GetParameter(item, dataParameter.dataParameter,
+                                    Parameter param = Tools.ConduitTools.GetParameter(item, dataParameter.dataParameter,
                                         BuiltInParameter.ALL_MODEL_TYPE_COMMENTS);
                                     if (param != null)
                                     {
@@ -144,11 +144,11 @@ namespace Calrerel.ConduitStudio.Revit.Helpers
                             continue;
                         seenElements.Add((changedElement as Conduit).RunId);
                     }
-                    List<ElementId> elementIds = doc.GetDependentConduits(changedElement);
+                    List<ElementId> elementIds = RunDataManager.CollectConnectedElements(doc, changedElement);
                     // Values are read from the run's pieces, then written back to every piece in
                     // the run.
-                    List<ParameterValue> values = doc.GetParamDataList(elementIds, true);
-                    doc.SetDataParameters(elementIds, values);
+                    List<ParameterValue> values = RunDataManager.GetConfigurableParameterValues(doc, elementIds, true);
+                    RunDataManager.UpdateParameterValues(doc, elementIds, values);
                 }
             }
 			catch (Exception ex)

@@ -82,7 +82,7 @@ namespace Calrerel.ConduitStudio.Revit.Tools
         {
             Parameter aprameter = null;
             double dis = 0; 
-            aprameter= ConduitHelper.GetParameter(pick1, null, BuiltInParameter.RBS_CONDUIT_DIAMETER_PARAM);
+            aprameter= ConduitTools.GetParameter(pick1, null, BuiltInParameter.RBS_CONDUIT_DIAMETER_PARAM);
 
             if(aprameter!=null)
             {
@@ -90,8 +90,8 @@ namespace Calrerel.ConduitStudio.Revit.Tools
             }
 
             List<ConnectorInfo> p2cs = new List<ConnectorInfo>();
-            List<ConnectorInfo> p3cs = ConduitHelper.GetConnectors(doc, pick1, false);
-            p2cs = ConduitHelper.GetConnectors(doc, pick2, false);
+            List<ConnectorInfo> p3cs = ConduitTools.GetConnectors(doc, pick1, false);
+            p2cs = ConduitTools.GetConnectors(doc, pick2, false);
             ConnectorInfo con1 = null;
             ConnectorInfo con2= null;
             double mindistance = double.MaxValue;
@@ -99,26 +99,26 @@ namespace Calrerel.ConduitStudio.Revit.Tools
             {
                 // Ends of the first conduit are measured to the second conduit's location, not to
                 // its ends; ties keep the first connector found.
-                if(con.conXyz.DistanceTo(ConduitHelper.GetLocation(pick2))<mindistance)
+                if(con.conXyz.DistanceTo(ConduitTools.GetCenter(pick2))<mindistance)
                 {
                     con1 = con;
-                    mindistance = con.conXyz.DistanceTo(ConduitHelper.GetLocation(pick2));
+                    mindistance = con.conXyz.DistanceTo(ConduitTools.GetCenter(pick2));
                 }
             }
             mindistance = double.MaxValue;
             foreach (ConnectorInfo con in p2cs)
             {
-                if (con.conXyz.DistanceTo(ConduitHelper.GetLocation(pick1)) < mindistance)
+                if (con.conXyz.DistanceTo(ConduitTools.GetCenter(pick1)) < mindistance)
                 {
                     con2 = con;
-                    mindistance = con.conXyz.DistanceTo(ConduitHelper.GetLocation(pick1));
+                    mindistance = con.conXyz.DistanceTo(ConduitTools.GetCenter(pick1));
                 }
             }
 
             // The new conduit takes the first pick's type and level and spans the two nearest
             // ends.
             Conduit p3 = Conduit.Create(doc, (pick1 as Conduit).GetTypeId(), con1.conXyz, con2.conXyz, pick1.LevelId);
-            aprameter = ConduitHelper.GetParameter(p3, null, BuiltInParameter.RBS_CONDUIT_DIAMETER_PARAM);
+            aprameter = ConduitTools.GetParameter(p3, null, BuiltInParameter.RBS_CONDUIT_DIAMETER_PARAM);
 
             if (aprameter != null)
             {
@@ -127,7 +127,7 @@ namespace Calrerel.ConduitStudio.Revit.Tools
                 aprameter.Set(dis);
             }
 
-            List<ConnectorInfo> p3csa = ConduitHelper.GetConnectors(doc, p3, false);
+            List<ConnectorInfo> p3csa = ConduitTools.GetConnectors(doc, p3, false);
             Connector conn1 = null;
             Connector conn2 = null;
             foreach (ConnectorInfo con in p3csa)

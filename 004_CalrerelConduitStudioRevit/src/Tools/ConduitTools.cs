@@ -1263,11 +1263,11 @@ namespace Calrerel.ConduitStudio.Revit.Tools
 			string text = Path.GetExtension(path).ToLower();
 			if (text == UnicodeSymbols.GT_XLS)
 			{
-				return ReadExcel(path, true);
+				return ReadExcel(path, false);
 			}
 			if (text == UnicodeSymbols.GT_XLSX)
 			{
-				return ReadExcel(path, false);
+				return ReadExcel(path, true);
 			}
 			if (!(text == UnicodeSymbols.GT_CSV))
 			{

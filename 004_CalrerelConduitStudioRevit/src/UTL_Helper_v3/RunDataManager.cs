@@ -19,6 +19,7 @@ using Calrerel.ConduitStudio.Revit;
 using Calrerel.ConduitStudio.Revit.Controllers;
 using Calrerel.ConduitStudio.Revit.Helpers;
 using Calrerel.ConduitStudio.Revit.Models;
+using Calrerel.ConduitStudio.Revit.Tools;
 using Calrerel.ConduitStudio.Revit.Views;
 using Newtonsoft.Json;
 using ConduitSize = Calrerel.ConduitStudio.Revit.Models.ConduitSize;
@@ -157,7 +158,7 @@ namespace UTL_Helper_v3
                     {
                         string pName = t.dataParameter;
 
-                        if (!ConduitUtils.ParameterExists(document, pName))
+                        if (!ConduitTools.ParameterExists(document, pName))
                         {
                             flag = true;
                             msg += pName + System.Environment.NewLine;
@@ -236,8 +237,8 @@ namespace UTL_Helper_v3
                     // A failure on one run is logged and the remaining runs are still collected.
                     try
                     {
-                        List<ElementId> list = ConduitUtils.Get_All_Children_From_First_Conduit_In_Run(
-                            document, null, conduitrun, true
+                        List<ElementId> list = ConduitTools.GetRunElements(
+                            document, (FilteredElementCollector)null, conduitrun, true
                         );
                         UpdateRunData(document, conduitrun, list, false);
                     }
@@ -283,8 +284,8 @@ namespace UTL_Helper_v3
                     select document.GetElement(id);
                 int num = 0;
 
-                // The data parameter at position i maps to the property DataParameter{i+1:00}, so
-                // the third parameter goes to DataParameter03. A position with no such property is
+                // The data parameter at position i maps to the property ConduitParam{i+1:00}, so
+                // the third parameter goes to ConduitParam03. A position with no such property is
                 // skipped.
                 using (List<DataParameter>.Enumerator enumerator2 = LFTSettings.lftSettings.dataParameters.GetEnumerator())
                 {
@@ -304,7 +305,7 @@ namespace UTL_Helper_v3
                                 if (!(element is ConduitRun))
                                 {
                                     bool updateable = false;
-                                    empty = ConduitUtils.GetParameterValue(element, dataParameter.dataParameter, out updateable);
+                                    empty = ConduitTools.GetParameterValue(element, dataParameter.dataParameter, out updateable);
                                     // The updateable flag on the shared setting is overwritten by
                                     // each element read, so it ends up reflecting the last element
                                     // checked.
@@ -318,7 +319,7 @@ namespace UTL_Helper_v3
 
                         // If no element has a value, the property is set to an empty string, which
                         // clears any earlier value.
-                        string name = "DataParameter" + (num + 1).ToString("00");
+                        string name = "ConduitParam" + (num + 1).ToString("00");
                         System.Reflection.PropertyInfo property = typeof(ConduitRunData).GetProperty(name);
 
                         if (property != (PropertyInfo)null)
@@ -336,7 +337,7 @@ namespace UTL_Helper_v3
                     while (enumerator4.MoveNext())
                     {
                         Element element2 = enumerator4.Current;
-                        Parameter parameter = ConduitUtils.GetParameter(element2, null, BuiltInParameter.RBS_CALCULATED_SIZE);
+                        Parameter parameter = ConduitTools.GetParameter(element2, null, BuiltInParameter.RBS_CALCULATED_SIZE);
 
                         if (parameter != null && parameter.HasValue)
                         {
@@ -346,7 +347,7 @@ namespace UTL_Helper_v3
                     }
                 }
 
-                conduitRunData.Angle = ConduitUtils.GetBendAngles(document, conduitrunelements);
+                conduitRunData.Angle = ConduitTools.GetTotalBendAngle(document, conduitrunelements);
                 int num2 = 0;
                 List<ElementId> list = new List<ElementId>();
 
@@ -360,7 +361,7 @@ namespace UTL_Helper_v3
                         // list stops a repeated id from being counted twice.
                         if (
                             element3.Category.Id.IntegerValue == -2008128
-                            && ConduitUtils.GetPartType(element3) == 5
+                            && ConduitTools.GetPartType(element3) == 5
                             && !list.Contains(element3.Id)
                         )
                         {
@@ -377,12 +378,12 @@ namespace UTL_Helper_v3
                 if (LFTRibbon.unitSystem == "imperial")
                 {
                     double num3 = conduitrun.Length * 12d;
-                    conduitRunData.ConduitRunLength = ConduitUtils.FormatImperial(num3.ToString(), LFTSettings.lftSettings.rounding);
+                    conduitRunData.RunLength = ConduitTools.ConvertToFeetInches(num3.ToString(), LFTSettings.lftSettings.rounding);
                 }
                 else
                 {
                     double num3 = Math.Round(conduitrun.Length * 12d * 25.4, 2);
-                    conduitRunData.ConduitRunLength = num3.ToString() + "mm";
+                    conduitRunData.RunLength = num3.ToString() + "mm";
                 }
 
                 // Added only after all fields are set, so an exception above leaves no half-filled
@@ -421,13 +422,13 @@ namespace UTL_Helper_v3
 
                     foreach (DataParameter dataParameter in LFTSettings.lftSettings.dataParameters)
                     {
-                        Parameter parameter = ConduitUtils.GetParameter(element, dataParameter.dataParameter, BuiltInParameter.ALL_MODEL_TYPE_COMMENTS);
+                        Parameter parameter = ConduitTools.GetParameter(element, dataParameter.dataParameter, BuiltInParameter.ALL_MODEL_TYPE_COMMENTS);
 
                         if (parameter != null && parameter.HasValue)
                         {
                             string value = string.Empty;
                             bool updateable = false;
-                            value = ConduitUtils.GetParameterValue(element, dataParameter.dataParameter, out updateable);
+                            value = ConduitTools.GetParameterValue(element, dataParameter.dataParameter, out updateable);
                             item.parameterValues.Add(new ParameterValue
                             {
                                 Parameter = dataParameter.dataParameter,
@@ -521,7 +522,7 @@ namespace UTL_Helper_v3
                             if (parameterValue != null)
                             {
                                 Parameter parameter =
-                                    ConduitUtils.GetParameter(element, dataParameter2.dataParameter, 
+                                    ConduitTools.GetParameter(element, dataParameter2.dataParameter, 
                                         BuiltInParameter.ALL_MODEL_TYPE_COMMENTS
                                     );
 
@@ -591,7 +592,7 @@ namespace UTL_Helper_v3
             foreach (int conduitRunId in SelectedRunIds)
             {
                 ConduitRun conduitrun = document.GetElement(new ElementId(conduitRunId)) as ConduitRun;
-                SelectedElementIds.AddRange(ConduitUtils.Get_All_Children_From_First_Conduit_In_Run(document, null, conduitrun, true));
+                SelectedElementIds.AddRange(ConduitTools.GetRunElements(document, (FilteredElementCollector)null, conduitrun, true));
             }
 
             try
@@ -862,7 +863,7 @@ namespace UTL_Helper_v3
                 {
                     // The file is written before the group is assimilated, and a rollback does not
                     // undo it.
-                    ConduitUtils.WriteFeederUpdates(CurrentFeederSchedule.FilePath, list);
+                    ConduitTools.WriteUpdates(CurrentFeederSchedule.FilePath, list);
                 }
             }
 
@@ -887,24 +888,24 @@ namespace UTL_Helper_v3
 
                 // The updater is created once and reused. Afterwards only its triggers are
                 // registered or removed, following the setting.
-                if (LFTRibbon.parameterUpdater == null)
+                if (LFTRibbon.ParameterUpdater == null)
                 {
-                    LFTRibbon.parameterUpdater = new ParameterUpdater(
+                    LFTRibbon.ParameterUpdater = new ParameterUpdater(
                         document, 
                         LFTRibbon.externalApplication.ActiveAddInId
                     );
                 }
 
-                if (LFTRibbon.parameterUpdater is null) 
+                if (LFTRibbon.ParameterUpdater is null) 
                     return;
 
                 if (LFTSettings.lftSettings.AutoSyncRunData)
                 {
-                    LFTRibbon.parameterUpdater.RegisterTriggers(document);
+                    LFTRibbon.ParameterUpdater.RegisterTriggers(document);
                 }
                 else
                 {
-                    LFTRibbon.parameterUpdater.UnregisterTriggers();
+                    LFTRibbon.ParameterUpdater.UnregisterTriggers();
                 }
             }
             catch (Exception ex)
@@ -949,7 +950,7 @@ namespace UTL_Helper_v3
                         if (dataParameter.identifier)
                         {
                             string identifier = 
-                                "DataParameter" + (num + 1).ToString("00");
+                                "ConduitParam" + (num + 1).ToString("00");
 
                             text = conduitRunData.GetType()
                                 .GetProperties()
@@ -994,10 +995,10 @@ namespace UTL_Helper_v3
                 int num = -1;
 
                 // -1 marks a missing neighbour, so the lookups below find no run for it.
-                if (elements.Count > 0) num = ConduitUtils.GetAdjacentRunId(doc, elements[0], data.RunId);
+                if (elements.Count > 0) num = ConduitTools.GetAdjacentRunId(doc, elements[0], data.RunId);
 
                 int num2 = -1;
-                if (elements.Count > 1) num2 = ConduitUtils.GetAdjacentRunId(doc, elements[1], data.RunId);
+                if (elements.Count > 1) num2 = ConduitTools.GetAdjacentRunId(doc, elements[1], data.RunId);
 
                 ConduitRunData data2 = RunData.FirstOrDefault(d => d.RunId == num);
                 ConduitRunData data3 = RunData.FirstOrDefault(d => d.RunId == num2);
@@ -1013,7 +1014,7 @@ namespace UTL_Helper_v3
 
                         if (current.identifier)
                         {
-                            string identifier = "DataParameter" + (num3 + 1).ToString("00");
+                            string identifier = "ConduitParam" + (num3 + 1).ToString("00");
 
                             System.Reflection.PropertyInfo property = data.GetType()
                                 .GetProperties()
@@ -1063,7 +1064,7 @@ namespace UTL_Helper_v3
                     {
                         Element element = document.GetElement(elementId);
                         Parameter parameter = 
-                            ConduitUtils.GetParameter(element, propName, 
+                            ConduitTools.GetParameter(element, propName, 
                                 BuiltInParameter.ALL_MODEL_TYPE_COMMENTS);
 
                         if (parameter != null && !parameter.IsReadOnly)
@@ -1222,10 +1223,10 @@ namespace UTL_Helper_v3
                     as ConduitRun);
 
                 List<ElementId> conduitRunElementIds =
-                    ConduitUtils.Get_All_Children_From_First_Conduit_In_Run(document, null, conduitrun, true);
+                    ConduitTools.GetRunElements(document, (FilteredElementCollector)null, conduitrun, true);
 
                 List<Element> conduitRunElements =
-                    ConduitUtils.Get_Elements_From_ElementIds(document, conduitRunElementIds);
+                    ConduitTools.GetRunEnds(document, conduitRunElementIds);
 
                 string assemblyName = GetAssemblyName(document, conduitRunElementIds);
 
@@ -1298,7 +1299,7 @@ namespace UTL_Helper_v3
                 bendSheet.SegmentAfter = text2;
                 bendSheet.ConduitType = conduitrun.Name;
                 bendSheet.ConduitSize = conduitRunData.ConduitSize;
-                bendSheet.CutLength = conduitRunData.ConduitRunLength;
+                bendSheet.CutLength = conduitRunData.RunLength;
                 string csvBendOptions = string.Empty;
 
                 // Each element of the run is used in turn as a starting point and yields one bend
@@ -1343,7 +1344,7 @@ namespace UTL_Helper_v3
                         // to an unvisited element of the same run is followed, and the break at
                         // the end of the else block stops the search. If every connector is
                         // rejected, element2 is left null and the walk ends.
-                        foreach (ConnectorInfo connectorInfo in ConduitUtils.Get_ConnectorInfo(document, element2, false))
+                        foreach (ConnectorInfo connectorInfo in ConduitTools.GetConnectors(document, element2, false))
                         {
                             element2 = connectorInfo.conOwner;
 
@@ -1368,17 +1369,17 @@ namespace UTL_Helper_v3
                                 // the arc length then carries forward. Example: num 5 ft, offset
                                 // 0.25, mark 0.1 and arc 0.8 give a Distance of 5.35 ft (64.2 in),
                                 // and num becomes 5.8 ft.
-                                if (ConduitUtils.GetPartType(element2) == 5)
+                                if (ConduitTools.GetPartType(element2) == 5)
                                 {
-                                    num += ConduitUtils.GetFittingOffset(element2);
-                                    double num3 = ConduitUtils.GetBendMarkOffset(document, element2);
+                                    num += ConduitTools.GetBendLengthParameter(element2);
+                                    double num3 = ConduitTools.GetAdjacentBendOffset(document, element2);
                                     string text3 = string.Empty;
                                     double num4 = num + num3;
 
                                     if (LFTRibbon.unitSystem == "imperial")
                                     {
                                         double num5 = (num + num3) * 12d;
-                                        text3 = ConduitUtils.FormatImperial(num5.ToString(), 
+                                        text3 = ConduitTools.ConvertToFeetInches(num5.ToString(), 
                                             LFTSettings.lftSettings.rounding);
                                     }
                                     else
@@ -1388,10 +1389,10 @@ namespace UTL_Helper_v3
                                     }
                                     // The offset was added before the mark was measured, so it is
                                     // taken back out here and num grows by the arc length alone.
-                                    num += ConduitUtils.GetFittingArcLength(element2);
-                                    num += ConduitUtils.GetFittingOffset(element2) * -1.0;
+                                    num += ConduitTools.GetFittingArcLength(element2);
+                                    num += ConduitTools.GetBendLengthParameter(element2) * -1.0;
                                     double num7 = 0.0;
-                                    Parameter parameter = ConduitUtils.GetParameter(element2, "Bend Angle", BuiltInParameter.ALL_MODEL_TYPE_COMMENTS);
+                                    Parameter parameter = ConduitTools.GetParameter(element2, "Bend Angle", BuiltInParameter.ALL_MODEL_TYPE_COMMENTS);
 
                                     if (parameter != null)
                                     {
@@ -1413,7 +1414,7 @@ namespace UTL_Helper_v3
                                     // a message is shown and processing still continues with the
                                     // null point.
                                     foreach (ConnectorInfo connectorInfo2 in 
-                                        ConduitUtils.Get_ConnectorInfo(document, element2, false))
+                                        ConduitTools.GetConnectors(document, element2, false))
                                     {
                                         if (connectorInfo2.conXyz.IsAlmostEqualTo(connectorInfo.conXyz, 0.0001))
                                         {
@@ -1434,14 +1435,14 @@ namespace UTL_Helper_v3
 
                                         num8 = 0.0;
                                         csvBendOptions = csvBendOptions + num8.ToString() + ",";
-                                        xYZ = ConduitUtils.GetBendPlane(document, element2, xyz3, isFirstElement).Normal;
+                                        xYZ = ConduitTools.GetPlane(document, element2, xyz3, isFirstElement).Normal;
                                     }
                                     else
                                     {
                                         // Later rotations are measured against the reference
                                         // normal. They are then folded into the range (-180, 180]:
                                         // -180 becomes 180, 270 becomes -90 and -270 becomes 90.
-                                        num8 = ConduitUtils.GetBendRotation(document, element2, xYZ, 
+                                        num8 = ConduitTools.GetBendAngle(document, element2, xYZ, 
                                             xyz3, isFirstElement);
 
                                         if (num8 == -180.0)
@@ -1467,7 +1468,7 @@ namespace UTL_Helper_v3
                                         // the option.
                                         if (LFTSettings.lftSettings.relativeRotations)
                                         {
-                                            xYZ = ConduitUtils.GetBendPlane(document, element2, xyz3, isFirstElement).Normal;
+                                            xYZ = ConduitTools.GetPlane(document, element2, xyz3, isFirstElement).Normal;
                                         }
                                     }
 
@@ -1492,11 +1493,11 @@ namespace UTL_Helper_v3
                                     double num11 = locationCurve.Curve.Length;
                                     bool flag2 = true;
 
-                                    foreach (ConnectorInfo connectorInfo3 in ConduitUtils.Get_ConnectorInfo(document, element2, false))
+                                    foreach (ConnectorInfo connectorInfo3 in ConduitTools.GetConnectors(document, element2, false))
                                     {
-                                        if (connectorInfo3.conOwner != null && ConduitUtils.GetPartType(connectorInfo3.conOwner) == 5)
+                                        if (connectorInfo3.conOwner != null && ConduitTools.GetPartType(connectorInfo3.conOwner) == 5)
                                         {
-                                            num11 += ConduitUtils.GetFittingOffset(connectorInfo3.conOwner);
+                                            num11 += ConduitTools.GetBendLengthParameter(connectorInfo3.conOwner);
                                         }
                                         else
                                         {
@@ -1514,7 +1515,7 @@ namespace UTL_Helper_v3
                                     // plus both fitting offsets must reach the maximum when both
                                     // are rounded to 3 places. Only the last failing conduit's
                                     // message is kept on the sheet.
-                                    double conduitLength = ConduitUtils.GetMaximumConduitLength(document, element2);
+                                    double conduitLength = ConduitTools.GetBendMinLength(document, element2);
 
                                     if (conduitLength != 0.0 && 
                                         Math.Round(conduitLength, 3) > Math.Round(num11, 3)
@@ -1527,7 +1528,7 @@ namespace UTL_Helper_v3
                                         if (LFTRibbon.unitSystem == "imperial")
                                         {
                                             num9 = conduitLength * 12d;
-                                            message = ConduitUtils.FormatImperial(num9.ToString(), LFTSettings.lftSettings.rounding);
+                                            message = ConduitTools.ConvertToFeetInches(num9.ToString(), LFTSettings.lftSettings.rounding);
                                         }
                                         else
                                         {
@@ -1791,8 +1792,8 @@ namespace UTL_Helper_v3
                 return;
 
             List<ElementId> list = 
-                ConduitUtils.Get_All_Children_From_First_Conduit_In_Run(
-                    document, null, conduitRun, true
+                ConduitTools.GetRunElements(
+                    document, (FilteredElementCollector)null, conduitRun, true
                 );
             list.Add(new ElementId(UpdateRunId));
 
@@ -1813,7 +1814,7 @@ namespace UTL_Helper_v3
                 else
                 {
                     Parameter parameter = 
-                        ConduitUtils.GetParameter(document.GetElement(element), UpdateParameterName, 
+                        ConduitTools.GetParameter(document.GetElement(element), UpdateParameterName, 
                             BuiltInParameter.ALL_MODEL_TYPE_COMMENTS);
 
                     if (parameter != null && !parameter.IsReadOnly)
@@ -1929,7 +1930,7 @@ namespace UTL_Helper_v3
                         while (enumerator2.MoveNext())
                         {
                             DataParameter dataParameter = enumerator2.Current;
-                            string identifier = "DataParameter" + (num + 1).ToString("00");
+                            string identifier = "ConduitParam" + (num + 1).ToString("00");
 
                             string value = 
                                 runData.GetType().GetProperties()
@@ -1958,7 +1959,7 @@ namespace UTL_Helper_v3
                     stringBuilder.AppendLine(string.Format("{0},{1},{2},{3},{4},{5}",
                         new object[]
                         {
-                            runData.ConduitSize, string.Join(",", list), runData.ConduitRunLength, num2, runData.Angle, runData.BendCount
+                            runData.ConduitSize, string.Join(",", list), runData.RunLength, num2, runData.Angle, runData.BendCount
                         }
                     ));
                 }
@@ -1991,7 +1992,7 @@ namespace UTL_Helper_v3
         {
             UIDocument uidocument = uiApp.ActiveUIDocument;
             Document document = uidocument.Document;
-            DataTable dataTable = ConduitUtils.ReadExcel(filePath);
+            DataTable dataTable = ConduitTools.ReadTable(filePath);
 
             if (dataTable is null)
                 return false;
@@ -2143,7 +2144,7 @@ namespace UTL_Helper_v3
 
             frmProgressBar frmProgressBar = 
                 new frmProgressBar(
-                    forFeederSchedule ? "Feeder Schedule Progress" : "Update Progress", 
+                    forFeederSchedule ? "Sync Feeder" : "Import Excel", 
                     uidocument, filePath, headerRow
                 );
             
@@ -2198,7 +2199,7 @@ namespace UTL_Helper_v3
                 {
                     if (dataParameter.columnHeader == matchedDataParameters[num2])
                     {
-                        list2.Add("DataParameter" + (index + 1).ToString("00"));
+                        list2.Add("ConduitParam" + (index + 1).ToString("00"));
                         break;
                     }
                     index++;
@@ -2261,7 +2262,7 @@ namespace UTL_Helper_v3
                         {
                             if (dataParameter3.columnHeader == string_1)
                             {
-                                text2 = "DataParameter" + (num3 + 1).ToString("00");
+                                text2 = "ConduitParam" + (num3 + 1).ToString("00");
                                 flag2 = dataParameter3.updateable;
                                 break;
                             }
@@ -2316,7 +2317,7 @@ namespace UTL_Helper_v3
             List<FeederUpdate> list = new List<FeederUpdate>();
             UIDocument uidocument = uiApp.ActiveUIDocument;
             Document document = uidocument.Document;
-            DataTable dataTable = ConduitUtils.ReadExcel(filePath);
+            DataTable dataTable = ConduitTools.ReadTable(filePath);
 
             if (dataTable is null)
                 return new List<FeederUpdate>();
@@ -2387,7 +2388,7 @@ namespace UTL_Helper_v3
                     {
                         if (dataParameter2.columnHeader == dataColumn)
                         {
-                            list4.Add("DataParameter" + (num + 1).ToString("00"));
+                            list4.Add("ConduitParam" + (num + 1).ToString("00"));
                             break;
                         }
                         num++;
@@ -2506,7 +2507,7 @@ namespace UTL_Helper_v3
                                         {
                                             if (dataParameter3.columnHeader.ToLower() == feederRule.DataManagerColumn.ToLower())
                                             {
-                                                property_key = "DataParameter" + (key_index + 1).ToString("00");
+                                                property_key = "ConduitParam" + (key_index + 1).ToString("00");
                                                 break;
                                             }
                                             key_index++;
@@ -2640,8 +2641,8 @@ namespace UTL_Helper_v3
                     as ConduitRun);
 
                 list2.AddRange(
-                    ConduitUtils.Get_All_Children_From_First_Conduit_In_Run(
-                        document, null, conduitrun, true
+                    ConduitTools.GetRunElements(
+                        document, (FilteredElementCollector)null, conduitrun, true
                     )
                 );
             }
@@ -2652,11 +2653,11 @@ namespace UTL_Helper_v3
                 Element element = document.GetElement(elementId);
 
                 if (element.Category.Id.IntegerValue == -2008128 && 
-                    ConduitUtils.GetPartType(element) == 5
+                    ConduitTools.GetPartType(element) == 5
                 )
                 {
                     Parameter parameter = 
-                        ConduitUtils.GetParameter(element, "Bend Angle", 
+                        ConduitTools.GetParameter(element, "Bend Angle", 
                             BuiltInParameter.ALL_MODEL_TYPE_COMMENTS
                         );
 
@@ -2702,7 +2703,7 @@ namespace UTL_Helper_v3
                 foreach (ConduitType conduitType in collector)
                 {
                     string text = (
-                        ConduitUtils.GetParameter((conduitType as Element), null, 
+                        ConduitTools.GetParameter((conduitType as Element), null, 
                             BuiltInParameter.RBS_CONDUIT_STANDARD_TYPE_PARAM
                         ).AsValueString());
 
@@ -2728,7 +2729,7 @@ namespace UTL_Helper_v3
 
                             if (LFTRibbon.unitSystem == "imperial")
                             {
-                                conduitSizeDisplay = ConduitUtils.FormatImperial((size.NominalDiameter * 12d).ToString(),
+                                conduitSizeDisplay = ConduitTools.ConvertToFeetInches((size.NominalDiameter * 12d).ToString(),
                                     LFTSettings.lftSettings.rounding);
                             }
                             else
@@ -2826,7 +2827,7 @@ namespace UTL_Helper_v3
                 foreach (int conduitRunId in SelectedRunIds)
                 {
                     ConduitRun conduitrun = (document.GetElement(new ElementId(conduitRunId)) as ConduitRun);
-                    List<ElementId> list = ConduitUtils.Get_All_Children_From_First_Conduit_In_Run(document, null, conduitrun, true);
+                    List<ElementId> list = ConduitTools.GetRunElements(document, (FilteredElementCollector)null, conduitrun, true);
                     Element element = null;
 
                     foreach (ElementId elementId in list)
@@ -2847,7 +2848,7 @@ namespace UTL_Helper_v3
 
                     frmProgressBar frmProgressBar = 
                         new frmProgressBar(
-                            "Configure Bend Offsets", 
+                            "Sync Data", 
                             uidocument, 
                             string.Empty, 
                             0
@@ -2889,7 +2890,7 @@ namespace UTL_Helper_v3
                     transaction.Start();
 
                     frmProgressBar frmProgressBar = 
-                        new frmProgressBar("Configure Clinging", 
+                        new frmProgressBar("Sync Selection", 
                            uidocument, string.Empty, 0
                         );
                     
@@ -2929,14 +2930,14 @@ namespace UTL_Helper_v3
                     {
                         Element element = document.GetElement(id);
                         Parameter parameter = 
-                            ConduitUtils.GetParameter(element, parameterValue.Parameter, 
+                            ConduitTools.GetParameter(element, parameterValue.Parameter, 
                                 BuiltInParameter.ALL_MODEL_TYPE_COMMENTS);
 
                         if (parameter != null && !parameter.IsReadOnly)
                         {
                             bool updateable = false;
 
-                            if (ConduitUtils.GetParameterValue(element, parameterValue.Parameter, out updateable) != parameterValue.Value)
+                            if (ConduitTools.GetParameterValue(element, parameterValue.Parameter, out updateable) != parameterValue.Value)
                             {
                                 parameter.Set(parameterValue.Value);
                             }
@@ -2975,7 +2976,7 @@ namespace UTL_Helper_v3
                         if (!(element is ConduitRun))
                         {
                             Parameter parameter =
-                                ConduitUtils.GetParameter(element, dataParameter.dataParameter,
+                                ConduitTools.GetParameter(element, dataParameter.dataParameter,
                                     BuiltInParameter.ALL_MODEL_TYPE_COMMENTS
                                 );
 
@@ -2984,7 +2985,7 @@ namespace UTL_Helper_v3
                                 string parameterValue = string.Empty;
                                 bool updateable = false;
                                 parameterValue = 
-                                    ConduitUtils.GetParameterValue(element, dataParameter.dataParameter, 
+                                    ConduitTools.GetParameterValue(element, dataParameter.dataParameter, 
                                         out updateable
                                     );
 
@@ -3041,7 +3042,7 @@ namespace UTL_Helper_v3
 
                 Element element2 = element;
 
-                foreach (ConnectorInfo connectorInfo in ConduitUtils.Get_ConnectorInfo(document, element2, false))
+                foreach (ConnectorInfo connectorInfo in ConduitTools.GetConnectors(document, element2, false))
                 {
                     element2 = null;
 
@@ -3060,7 +3061,7 @@ namespace UTL_Helper_v3
                         do
                         {
                             foreach (ConnectorInfo connectorInfo2 in 
-                                ConduitUtils.Get_ConnectorInfo(document, element2, false))
+                                ConduitTools.GetConnectors(document, element2, false))
                             {
                                 element2 = null;
 
@@ -3114,8 +3115,8 @@ namespace UTL_Helper_v3
                     return false;
 
                 if (element.Category.Id.IntegerValue == -2008128
-                    && ConduitUtils.GetPartType(element) != 5
-                    && ConduitUtils.GetPartType(element) != 13)
+                    && ConduitTools.GetPartType(element) != 5
+                    && ConduitTools.GetPartType(element) != 13)
                     return false;
             }
             catch (Exception exception)

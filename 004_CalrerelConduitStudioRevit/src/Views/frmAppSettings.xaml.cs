@@ -23,7 +23,7 @@ namespace Calrerel.ConduitStudio.Revit.Views
     /// <summary>
     /// Interaction logic for frmAppSettings.xaml
     /// </summary>
-    public partial class frmAppSettings : Window, IDisposable
+    public partial class frmAppSettings : Window, IDisposable, INotifyPropertyChanged
     {
         private bool disposedValue;
 
@@ -94,13 +94,13 @@ namespace Calrerel.ConduitStudio.Revit.Views
             // 0.0625 becomes 0.75 before fraction formatting.
             foreach (var bendOffset in LFTSettings.lftSettings.bendOffsets)
             {
-                if (LFTRibbon.unitSystem == "Imperial")
+                if (LFTRibbon.unitSystem == "imperial")
                 {
-                    bendOffset.conduitSizeDisplay = FractionFormatter.ToFraction((bendOffset.conduitSize * 12).ToString(), LFTSettings.lftSettings.rounding);
-                    bendOffset.offsetDisplay = FractionFormatter.ToFraction((bendOffset.offset * 12).ToString(), LFTSettings.lftSettings.rounding);
-                    bendOffset.minLengthDisplay = FractionFormatter.ToFraction((bendOffset.minLength * 12).ToString(), LFTSettings.lftSettings.rounding);
+                    bendOffset.conduitSizeDisplay = Tools.ConduitTools.ConvertToFeetInches((bendOffset.conduitSize * 12).ToString(), LFTSettings.lftSettings.rounding);
+                    bendOffset.offsetDisplay = Tools.ConduitTools.ConvertToFeetInches((bendOffset.offset * 12).ToString(), LFTSettings.lftSettings.rounding);
+                    bendOffset.minLengthDisplay = Tools.ConduitTools.ConvertToFeetInches((bendOffset.minLength * 12).ToString(), LFTSettings.lftSettings.rounding);
                 }
-                if (LFTRibbon.unitSystem == "Metric")
+                if (LFTRibbon.unitSystem == "metric")
                 {
                     // Feet to whole millimetres, e.g. 0.5 * 12 * 25.4 = 152.4, shown as "152mm".
                     // Math.Round sends midpoints to the even neighbour.
@@ -307,7 +307,7 @@ namespace Calrerel.ConduitStudio.Revit.Views
             // keep their XAML state.
             if (LFTRibbon.licenseProdData != null)
             {
-                if (LicenseHelper.IsLicensed())
+                if (LFTRibbon.눚)
                 {
                     ModeLicensed();
                 }
@@ -410,7 +410,7 @@ namespace Calrerel.ConduitStudio.Revit.Views
             {
                 if (newValue.Contains("/") || newValue.Contains(" "))
                 {
-                    if (LFTRibbon.unitSystem == "Imperial")
+                    if (LFTRibbon.unitSystem == "imperial")
                     {
                         MessageBox.Show("Enter offset values in a decimal format.  Ex: 0.375\" or -1.25\"", LFTRibbon.applicationName);
                     }
@@ -427,7 +427,7 @@ namespace Calrerel.ConduitStudio.Revit.Views
             {
                 if (newValue.Contains("/") || newValue.Contains(" "))
                 {
-                    if (LFTRibbon.unitSystem == "Imperial")
+                    if (LFTRibbon.unitSystem == "imperial")
                     {
                         MessageBox.Show("Enter length values in a decimal format.  Ex: 0.375\" or 1.25\"", LFTRibbon.applicationName);
                     }
@@ -449,9 +449,9 @@ namespace Calrerel.ConduitStudio.Revit.Views
                 newValue = newValue.Substring(1, newValue.Length-1);
             }
             double value = Convert.ToDouble(newValue);
-            if (LFTRibbon.unitSystem == "Imperial")
+            if (LFTRibbon.unitSystem == "imperial")
             {
-                newValue = FractionFormatter.ToFraction(newValue, LFTSettings.lftSettings.rounding);
+                newValue = Tools.ConduitTools.ConvertToFeetInches(newValue, LFTSettings.lftSettings.rounding);
                 // Inches to feet, e.g. 1.5" gives 1.5 / 12 = 0.125.
                 value = value / 12.0;
             }
@@ -670,9 +670,9 @@ namespace Calrerel.ConduitStudio.Revit.Views
         {
             // Licence state is checked again before asking, in case it changed since the dialog
             // opened.
-            if (LicenseHelper.IsLicensed() && MessageBox.Show("Are you sure you want to deactivate the software license on this computer?", "Conduit Studio", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
+            if (LFTRibbon.눚 && MessageBox.Show("Are you sure you want to deactivate the software license on this computer?", "Conduit Studio", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
             {
-                if (LicenseHelper.DeactivateLicense(out string message))
+                if (LicenseCheck.LicenseManager.DeactivateLicense(out string message))
                 {
                     MessageBox.Show("The license was successfully deactivated.", "Conduit Studio", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     // Closes without setting DialogResult or saving the settings.

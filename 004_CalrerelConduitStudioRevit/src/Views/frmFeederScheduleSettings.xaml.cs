@@ -149,7 +149,7 @@ namespace Calrerel.ConduitStudio.Revit.Views
         {
             this.FeederScheduleColumns.Clear();
             this.FeederScheduleColumns.Add(string.Empty);
-            DataTable dt = Helpers.CSVHelper.ReadCSVFileFromPath(this.FilePath);
+            DataTable dt = Tools.ConduitTools.ReadTable(this.FilePath);
             if (dt == null)
             {
                 return;

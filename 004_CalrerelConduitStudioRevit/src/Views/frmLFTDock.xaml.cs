@@ -13,6 +13,8 @@ using System.ComponentModel;
 using Calrerel.ConduitStudio.Revit.Models;
 using System.Timers;
 using Calrerel.ConduitStudio.Revit.Helpers;
+using Calrerel.ConduitStudio.Revit.Tools;
+using UTL_Helper_v3;
 using System.Text.RegularExpressions;
 using System.Linq;
 using System.Threading.Tasks;
@@ -23,7 +25,7 @@ using TextBox = System.Windows.Controls.TextBox;
 
 namespace Calrerel.ConduitStudio.Revit.Views
 {
-    public partial class frmLFTDock : Page, IDockablePaneProvider
+    public partial class frmLFTDock : Page, IDockablePaneProvider, INotifyPropertyChanged
     {
 
         private bool showSelected = false;
@@ -62,7 +64,7 @@ namespace Calrerel.ConduitStudio.Revit.Views
 
         public ObservableCollection<ConduitRunData> conduitRuns { get; set; }
 
-        private ConduitInfo _conduitInfo { get; set; } = LFTRequestHandler.GetConduitInfo();
+        private ConduitInfo _conduitInfo { get; set; } = LFTRequestHandler.m_ConduitInfo;
 
         #region window sizing
 
@@ -105,8 +107,8 @@ namespace Calrerel.ConduitStudio.Revit.Views
             PopulateSettings();
             CheckForFeederSchedule();
             // Reassigned through the property so that a change notification is raised.
-            conduitInfo = LFTRequestHandler.GetConduitInfo();
-            conduitRuns = LFTData.ObservableConduitRunData;
+            conduitInfo = LFTRequestHandler.m_ConduitInfo;
+            conduitRuns = RunDataManager.RunData;
 
             CollectionViewSource.GetDefaultView(grdConduitRun.Items).CollectionChanged += grdConduitRun_CollectionChanged;
             LFTRibbon.Start = true;
@@ -172,7 +174,7 @@ namespace Calrerel.ConduitStudio.Revit.Views
             // detach and sync and hides the Excel buttons.
             Dispatcher.Invoke(new Action(() =>
             {
-                if (LFTData.GetFeederSchedule() == null)
+                if (RunDataManager.CurrentFeederSchedule == null)
                 {
                     ImportExportMode();
                 }
@@ -207,7 +209,7 @@ namespace Calrerel.ConduitStudio.Revit.Views
         {
             // Switches listing to the cache and repopulates. Columns and the group list are
             // refreshed from the current settings first.
-            LFTData.ListConduitFromCache = true;
+            RunDataManager.LimitToActiveView = true;
             UpdateConduitDataGrid();
             PopulateGroupBy();
             Task.Run(() =>
@@ -218,7 +220,7 @@ namespace Calrerel.ConduitStudio.Revit.Views
 
         private void opt_view1_Checked(object sender, System.Windows.RoutedEventArgs e)
         {
-            LFTData.ListConduitFromCache = false;
+            RunDataManager.LimitToActiveView = false;
             UpdateConduitDataGrid();
             PopulateGroupBy();
             Task.Run(() =>
@@ -348,7 +350,7 @@ namespace Calrerel.ConduitStudio.Revit.Views
         /// </summary>
         private void MakeRequest(LFTRequestHandler.RequestId request)
         {
-            m_Handler.GetRequest().Make(request);
+            m_Handler.m_Request.Make(request);
             m_ExEvent.Raise();
         }
 
@@ -457,9 +459,9 @@ namespace Calrerel.ConduitStudio.Revit.Views
         {
             // This handler is shared by the Data tab's warning and settings images. The dialog is
             // owned by Revit's main window so it stays in front of it.
-            UIApplication uiapp = new UIApplication(LFTRibbon.uiapp);
-            LFTData.SetActiveUIDocument(uiapp);
-            ApplicationSettings.doc = uiapp.ActiveUIDocument.Document;
+            UIApplication uiapp = new UIApplication(LFTRibbon.app);
+            RunDataManager.UiApplication = uiapp;
+            ApplicationSettings.rvtDoc = uiapp.ActiveUIDocument.Document;
             using (var frm = new frmAppSettings())
             {
                 var helper = new System.Windows.Interop.WindowInteropHelper(frm);
@@ -507,12 +509,12 @@ namespace Calrerel.ConduitStudio.Revit.Views
             // becomes 126". Metric boxes keep only the leading digits of the millimetre value, so
             // the fraction is cut off rather than rounded: 1.5 ft becomes 457.2 mm, shown as
             // "457mm".
-            txtMinLength_ft.Text = ValidInput.ToFriendlyString(Math.Round(LFTSettings.lftSettings.minLength * 12, 0).ToString() + "\"");
-            txtMaxLength_ft.Text = ValidInput.ToFriendlyString(Math.Round(LFTSettings.lftSettings.maxLength * 12, 0).ToString() + "\"");
+            txtMinLength_ft.Text = ConduitTools.FormatFeetInches(Math.Round(LFTSettings.lftSettings.minLength * 12, 0).ToString() + "\"");
+            txtMaxLength_ft.Text = ConduitTools.FormatFeetInches(Math.Round(LFTSettings.lftSettings.maxLength * 12, 0).ToString() + "\"");
             txtMinLength_mm.Text = Regex.Match(Math.Round((LFTSettings.lftSettings.minLength * 12) * 25.4, 2).ToString(), @"\d+").Value + "mm";
             txtMaxLength_mm.Text = Regex.Match(Math.Round((LFTSettings.lftSettings.maxLength * 12) * 25.4, 2).ToString(), @"\d+").Value + "mm";
 
-            txtRoundLength_ft.Text = ValidInput.ToFriendlyString(Math.Round(LFTSettings.lftSettings.roundLengths * 12, 0).ToString() + "\"");
+            txtRoundLength_ft.Text = ConduitTools.FormatFeetInches(Math.Round(LFTSettings.lftSettings.roundLengths * 12, 0).ToString() + "\"");
             txtRoundLength_mm.Text = Regex.Match(Math.Round((LFTSettings.lftSettings.roundLengths * 12) * 25.4, 2).ToString(), @"\d+").Value + "mm";
 
             txtMaxBends.Text = LFTSettings.lftSettings.maxBends.ToString();
@@ -546,17 +548,17 @@ namespace Calrerel.ConduitStudio.Revit.Views
             {
                 if (opt_btn1.IsChecked == true)
                 {
-                    LFTSettings.lftSettings.minLength = ValidInput.ToDecimal(Nz(txtMinLength_ft.Text, "0' 0\""));
-                    LFTSettings.lftSettings.maxLength = ValidInput.ToDecimal(Nz(txtMaxLength_ft.Text, "0' 0\""));
-                    LFTSettings.lftSettings.roundLengths = ValidInput.ToDecimal(Nz(txtRoundLength_ft.Text, "0' 0\""));
+                    LFTSettings.lftSettings.minLength = ConduitTools.ParseFeetInches(Nz(txtMinLength_ft.Text, "0' 0\""));
+                    LFTSettings.lftSettings.maxLength = ConduitTools.ParseFeetInches(Nz(txtMaxLength_ft.Text, "0' 0\""));
+                    LFTSettings.lftSettings.roundLengths = ConduitTools.ParseFeetInches(Nz(txtRoundLength_ft.Text, "0' 0\""));
                 }
 
                 if (opt_btn2.IsChecked == true)
                 {
                     // Millimetres become feet by /25.4/12, e.g. 3048 mm is 120 in, which is 10 ft.
-                    LFTSettings.lftSettings.minLength = ValidInput.ToDecimalFromMilimeteres(Nz(txtMinLength_mm.Text, "0mm")) / 25.4 / 12;
-                    LFTSettings.lftSettings.maxLength = ValidInput.ToDecimalFromMilimeteres(Nz(txtMaxLength_mm.Text, "0mm")) / 25.4 / 12;
-                    LFTSettings.lftSettings.roundLengths = ValidInput.ToDecimalFromMilimeteres(Nz(txtRoundLength_mm.Text, "0mm")) / 25.4 / 12;
+                    LFTSettings.lftSettings.minLength = ConduitTools.MillimetersToFeet(Nz(txtMinLength_mm.Text, "0mm"));
+                    LFTSettings.lftSettings.maxLength = ConduitTools.MillimetersToFeet(Nz(txtMaxLength_mm.Text, "0mm"));
+                    LFTSettings.lftSettings.roundLengths = ConduitTools.MillimetersToFeet(Nz(txtRoundLength_mm.Text, "0mm"));
                 }
 
                 // Lengths are compared at three decimals. Min must be below max and round must be
@@ -606,7 +608,7 @@ namespace Calrerel.ConduitStudio.Revit.Views
 
         private void ModeSplitImperial()
         {
-            LFTRibbon.ActiveMode = "Imperial";
+            LFTRibbon.unitSystem = "imperial";
             txtMinLength_ft.Visibility = Visibility.Visible;
             txtMaxLength_ft.Visibility = Visibility.Visible;
             txtRoundLength_ft.Visibility = Visibility.Visible;
@@ -616,16 +618,16 @@ namespace Calrerel.ConduitStudio.Revit.Views
         }
         private void ConvertToImperial()
         {
-            var minLength = ValidInput.ToDecimalFromMilimeteres(Nz(txtMinLength_mm.Text, "0mm")) / 25.4 / 12;
-            var maxLength = ValidInput.ToDecimalFromMilimeteres(Nz(txtMaxLength_mm.Text, "0mm")) / 25.4 / 12;
+            var minLength = ConduitTools.MillimetersToFeet(Nz(txtMinLength_mm.Text, "0mm"));
+            var maxLength = ConduitTools.MillimetersToFeet(Nz(txtMaxLength_mm.Text, "0mm"));
 
-            txtMinLength_ft.Text = ValidInput.ToFriendlyString(Math.Round(minLength * 12, 0).ToString() + "\"");
-            txtMaxLength_ft.Text = ValidInput.ToFriendlyString(Math.Round(maxLength * 12, 0).ToString() + "\"");
+            txtMinLength_ft.Text = ConduitTools.FormatFeetInches(Math.Round(minLength * 12, 0).ToString() + "\"");
+            txtMaxLength_ft.Text = ConduitTools.FormatFeetInches(Math.Round(maxLength * 12, 0).ToString() + "\"");
         }
 
         private void ModeSplitMetric()
         {
-            LFTRibbon.ActiveMode = "Metric";
+            LFTRibbon.unitSystem = "metric";
             txtMinLength_ft.Visibility = Visibility.Hidden;
             txtMaxLength_ft.Visibility = Visibility.Hidden;
             txtRoundLength_ft.Visibility = Visibility.Hidden;
@@ -635,8 +637,8 @@ namespace Calrerel.ConduitStudio.Revit.Views
         }
         private void ConvertToMetric()
         {
-            var minLength = ValidInput.ToDecimal(Nz(txtMinLength_ft.Text, "0' 0\""));
-            var maxLength = ValidInput.ToDecimal(Nz(txtMaxLength_ft.Text, "0' 0\""));
+            var minLength = ConduitTools.ParseFeetInches(Nz(txtMinLength_ft.Text, "0' 0\""));
+            var maxLength = ConduitTools.ParseFeetInches(Nz(txtMaxLength_ft.Text, "0' 0\""));
 
             var minWhole = Regex.Match(Math.Round((minLength * 12) * 25.4, 2).ToString(), @"\d+").Value;
             txtMinLength_mm.Text = minWhole + "mm";
@@ -648,23 +650,23 @@ namespace Calrerel.ConduitStudio.Revit.Views
 
         private void txtMaxLength_ft_LostFocus(object sender, RoutedEventArgs e)
         {
-            this.txtMaxLength_ft.Text = ValidInput.ToFriendlyString(this.txtMaxLength_ft.Text);
+            this.txtMaxLength_ft.Text = ConduitTools.FormatFeetInches(this.txtMaxLength_ft.Text);
             SetSplitSettings();
         }
 
         private void txtMinLength_ft_TextChanged(object sender, TextChangedEventArgs e)
         {
-            ValidInput.ToValidFriendlyString(sender as TextBox);
+            ConduitTools.FilterFeetInchesInput(sender as TextBox);
         }
 
         private void txtMaxLength_ft_TextChanged(object sender, TextChangedEventArgs e)
         {
-            ValidInput.ToValidFriendlyString(sender as TextBox);
+            ConduitTools.FilterFeetInchesInput(sender as TextBox);
         }
 
         private void txtMinLength_ft_LostFocus(object sender, RoutedEventArgs e)
         {
-            this.txtMinLength_ft.Text = ValidInput.ToFriendlyString(this.txtMinLength_ft.Text);
+            this.txtMinLength_ft.Text = ConduitTools.FormatFeetInches(this.txtMinLength_ft.Text);
             SetSplitSettings();
         }
 
@@ -679,7 +681,7 @@ namespace Calrerel.ConduitStudio.Revit.Views
 
         private void txtMinLength_mm_TextChanged(object sender, TextChangedEventArgs e)
         {
-            ValidInput.ToValidMilimeterString(sender as TextBox);
+            ConduitTools.FilterMillimeterInput(sender as TextBox);
         }
 
         private void txtMaxLength_mm_LostFocus(object sender, RoutedEventArgs e)
@@ -691,7 +693,7 @@ namespace Calrerel.ConduitStudio.Revit.Views
 
         private void txtMaxLength_mm_TextChanged(object sender, TextChangedEventArgs e)
         {
-            ValidInput.ToValidMilimeterString(sender as TextBox);
+            ConduitTools.FilterMillimeterInput(sender as TextBox);
         }
 
         private void btnView_Click(object sender, RoutedEventArgs e)
@@ -875,13 +877,13 @@ namespace Calrerel.ConduitStudio.Revit.Views
 
         private void txtRoundLength_ft_LostFocus(object sender, RoutedEventArgs e)
         {
-            this.txtRoundLength_ft.Text = ValidInput.ToFriendlyString(this.txtRoundLength_ft.Text);
+            this.txtRoundLength_ft.Text = ConduitTools.FormatFeetInches(this.txtRoundLength_ft.Text);
             SetSplitSettings();
         }
 
         private void txtRoundLength_ft_TextChanged(object sender, TextChangedEventArgs e)
         {
-            ValidInput.ToValidFriendlyString(sender as TextBox);
+            ConduitTools.FilterFeetInchesInput(sender as TextBox);
         }
 
         private void txtRoundLength_mm_LostFocus(object sender, RoutedEventArgs e)
@@ -893,7 +895,7 @@ namespace Calrerel.ConduitStudio.Revit.Views
 
         private void txtRoundLength_mm_TextChanged(object sender, TextChangedEventArgs e)
         {
-            ValidInput.ToValidMilimeterString(sender as TextBox);
+            ConduitTools.FilterMillimeterInput(sender as TextBox);
         }
 
         // DATA TAB
@@ -922,7 +924,7 @@ namespace Calrerel.ConduitStudio.Revit.Views
         {
             // Counts rows in the filtered view that have Selected set and stores the count on the
             // handler's ConduitInfo.
-            LFTRequestHandler.GetConduitInfo().selectedSegments = ((IEnumerable)grdConduitRun.ItemsSource).Cast<ConduitRunData>().Where(x => x.Selected).Count();
+            LFTRequestHandler.m_ConduitInfo.selectedSegments = ((IEnumerable)grdConduitRun.ItemsSource).Cast<ConduitRunData>().Where(x => x.Selected).Count();
         }
 
         /// <summary>
@@ -1105,7 +1107,7 @@ namespace Calrerel.ConduitStudio.Revit.Views
             try
             {
                 var button = sender as FrameworkElement;
-                LFTRequestHandler.runId = (button.DataContext as ConduitRunData).RunId;
+                RunDataManager.SelectedRunIds = new List<int> { (button.DataContext as ConduitRunData).RunId };
                 MakeRequest(LFTRequestHandler.RequestId.LocateRun);
             }
             catch
@@ -1264,11 +1266,11 @@ namespace Calrerel.ConduitStudio.Revit.Views
             {
                 try
                 {
-                    // The new value, run and parameter are staged in shared LFTData state for the
+                    // The new value, run and parameter are staged in shared RunDataManager state for the
                     // WriteToElements handler. Only a changed value is sent.
-                    LFTData.SetUpdateValue(txt.Text);
-                    LFTData.SetUpdateRunId(currentRow.RunId);
-                    LFTData.SetUpdateParameterType(selectedEditColumn.dataParameter);
+                    RunDataManager.UpdateParameterValue = txt.Text;
+                    RunDataManager.UpdateRunId = currentRow.RunId;
+                    RunDataManager.UpdateParameterName = selectedEditColumn.dataParameter;
 
                     Task.Run(() =>
                     {
@@ -1297,12 +1299,12 @@ namespace Calrerel.ConduitStudio.Revit.Views
 
         /// <summary>
         /// The context menu opens on a left click. PlacementTarget anchors it to the button. The
-        /// row's run id is also stored on LFTRequestHandler.runId.
+        /// row's run id is also stored as RunDataManager.SelectedRunIds.
         /// </summary>
         private void btnContextMenu_Click(object sender, RoutedEventArgs e)
         {
             var element = sender as FrameworkElement;
-            LFTRequestHandler.runId = (element.DataContext as ConduitRunData).RunId;
+            RunDataManager.SelectedRunIds = new List<int> { (element.DataContext as ConduitRunData).RunId };
 
             var button = sender as System.Windows.Controls.Button;
             System.Windows.Controls.ContextMenu contextMenu = button.ContextMenu;
@@ -1316,8 +1318,8 @@ namespace Calrerel.ConduitStudio.Revit.Views
             // takes from its placement target.
             var element = sender as FrameworkElement;
             var run = element.DataContext as ConduitRunData;
-            LFTData.SetRunIdArray(new List<int>());
-            LFTData.GetRunIdArray().Add(run.RunId);
+            RunDataManager.SelectedRunIds = new List<int>();
+            RunDataManager.SelectedRunIds.Add(run.RunId);
             Task.Run(() =>
             {
                 MakeRequest(LFTRequestHandler.RequestId.LocateRun);
@@ -1328,8 +1330,8 @@ namespace Calrerel.ConduitStudio.Revit.Views
         {
             var element = sender as FrameworkElement;
             var run = element.DataContext as ConduitRunData;
-            LFTData.SetRunIdArray(new List<int>());
-            LFTData.GetRunIdArray().Add(run.RunId);
+            RunDataManager.SelectedRunIds = new List<int>();
+            RunDataManager.SelectedRunIds.Add(run.RunId);
             Task.Run(() =>
             {
                 MakeRequest(LFTRequestHandler.RequestId.PrintBendFile);
@@ -1359,7 +1361,7 @@ namespace Calrerel.ConduitStudio.Revit.Views
             var propName = ((PropertyGroupDescription)(dataBinding.GroupDescriptions[0])).PropertyName;
             // The shared run id list is replaced before each request, so ids from an earlier
             // action never carry over.
-            LFTData.SetRunIdArray(new List<int>());
+            RunDataManager.SelectedRunIds = new List<int>();
             var stackPanel = VisualTreeHelper.GetParent(button);
             for (int i = 0; i < VisualTreeHelper.GetChildrenCount(stackPanel); i++)
             {
@@ -1402,7 +1404,7 @@ namespace Calrerel.ConduitStudio.Revit.Views
 
                 if (groupValue == checkBoxValue)
                 {
-                    LFTData.GetRunIdArray().Add(runData.RunId);
+                    RunDataManager.SelectedRunIds.Add(runData.RunId);
                 }
             }
         }
@@ -1419,14 +1421,14 @@ namespace Calrerel.ConduitStudio.Revit.Views
 
         private void btnLocateSelected_Click(object sender, RoutedEventArgs e)
         {
-            LFTData.SetRunIdArray(new List<int>());
+            RunDataManager.SelectedRunIds = new List<int>();
             // Only runs that are marked Selected and also visible under the current filter are
             // sent.
             foreach (ConduitRunData runData in this.grdConduitRun.ItemsSource)
             {
                 if (runData.Selected == true)
                 {
-                    LFTData.GetRunIdArray().Add(runData.RunId);
+                    RunDataManager.SelectedRunIds.Add(runData.RunId);
                 }
             }
             Task.Run(() =>
@@ -1437,12 +1439,12 @@ namespace Calrerel.ConduitStudio.Revit.Views
 
         private void btnPrintSelected_Click(object sender, RoutedEventArgs e)
         {
-            LFTData.SetRunIdArray(new List<int>());
+            RunDataManager.SelectedRunIds = new List<int>();
             foreach (ConduitRunData runData in this.grdConduitRun.ItemsSource)
             {
                 if (runData.Selected == true)
                 {
-                    LFTData.GetRunIdArray().Add(runData.RunId);
+                    RunDataManager.SelectedRunIds.Add(runData.RunId);
                 }
             }
             Task.Run(() =>
@@ -1460,7 +1462,7 @@ namespace Calrerel.ConduitStudio.Revit.Views
 
             grdConduitRun.CommitEdit(DataGridEditingUnit.Row, true);
             CollectionViewSource.GetDefaultView(grdConduitRun.ItemsSource).Refresh();
-            LFTData.FindRows(null);
+            RunDataManager.SelectRunsFromSelection(null);
             // ContextIdle runs the restore after the refresh's pending layout work, once group
             // containers exist again.
             Dispatcher.Invoke(
@@ -1547,9 +1549,9 @@ namespace Calrerel.ConduitStudio.Revit.Views
                 }
             }
 
-            // The chosen runs are handed over through shared ConduitData state for the
+            // The chosen runs are handed over through AutoNumberCommand.runsWithinWorkset for the
             // AutoNumberDataManager request.
-            ConduitData.SetSelectedRuns(selectedRuns);
+            AutoNumberCommand.runsWithinWorkset = selectedRuns;
 
             Task.Run(() =>
             {
@@ -1574,7 +1576,7 @@ namespace Calrerel.ConduitStudio.Revit.Views
 
             grdConduitRun.CommitEdit(DataGridEditingUnit.Row, true);
             CollectionViewSource.GetDefaultView(grdConduitRun.ItemsSource).Refresh();
-            LFTData.FindRowsWithBends(null);
+            RunDataManager.SelectBentRuns(null);
             Dispatcher.Invoke(
    new Action(() =>
    {
@@ -1692,12 +1694,12 @@ namespace Calrerel.ConduitStudio.Revit.Views
 
         private void btnSyncSelected_Click(object sender, RoutedEventArgs e)
         {
-            LFTData.SetRunIdArray(new List<int>());
+            RunDataManager.SelectedRunIds = new List<int>();
             foreach (ConduitRunData runData in this.grdConduitRun.ItemsSource)
             {
                 if (runData.Selected == true)
                 {
-                    LFTData.GetRunIdArray().Add(runData.RunId);
+                    RunDataManager.SelectedRunIds.Add(runData.RunId);
                 }
             }
             Task.Run(() =>
@@ -1719,8 +1721,8 @@ namespace Calrerel.ConduitStudio.Revit.Views
         {
             var element = sender as FrameworkElement;
             var run = element.DataContext as ConduitRunData;
-            LFTData.SetRunIdArray(new List<int>());
-            LFTData.GetRunIdArray().Add(run.RunId);
+            RunDataManager.SelectedRunIds = new List<int>();
+            RunDataManager.SelectedRunIds.Add(run.RunId);
             Task.Run(() =>
             {
                 MakeRequest(LFTRequestHandler.RequestId.SyncData);

@@ -115,10 +115,10 @@ namespace Calrerel.ConduitStudio.Revit.Views
                     // they are skipped.
                     if (cd != null && cd is Conduit)
                     {
-                        var elementIds = SelectConduit.GetElementIds(doc, cd);
-                        var parameterValues = SelectConduit.GetParameterValues(doc, elementIds, false);
+                        var elementIds = UTL_Helper_v3.RunDataManager.CollectConnectedElements(doc, cd);
+                        var parameterValues = UTL_Helper_v3.RunDataManager.GetConfigurableParameterValues(doc, elementIds, false);
 
-                        this.Dispatcher.Invoke(() => SelectConduit.UpdateElements(doc, elementIds, parameterValues), System.Windows.Threading.DispatcherPriority.Normal);
+                        this.Dispatcher.Invoke(() => UTL_Helper_v3.RunDataManager.UpdateParameterValues(doc, elementIds, parameterValues), System.Windows.Threading.DispatcherPriority.Normal);
                     }
                 }
             }
@@ -128,12 +128,12 @@ namespace Calrerel.ConduitStudio.Revit.Views
                 var doc = uiDoc.Document;
                 var selection = uiDoc.Selection;
 
-                maxrec = SelectConduit.AllConduits().Count;
+                maxrec = UTL_Helper_v3.RunDataManager.FirstConduitIds.Count;
 
                 LFTRequestHandler.IsCanceled = false;
                 this.Dispatcher.Invoke(() => this.lblHeaderMessage.Text = strMode, System.Windows.Threading.DispatcherPriority.Normal);
 
-                foreach (ElementId id in SelectConduit.AllConduits())
+                foreach (ElementId id in UTL_Helper_v3.RunDataManager.FirstConduitIds)
                 {
                     varMessage = "Updating Data";
 
@@ -150,10 +150,10 @@ namespace Calrerel.ConduitStudio.Revit.Views
 
                     var cd = doc.GetElement(id);
 
-                    var elementIds = SelectConduit.GetElementIds(doc, cd);
-                    var parameterValues = SelectConduit.GetParameterValues(doc, elementIds, false);
+                    var elementIds = UTL_Helper_v3.RunDataManager.CollectConnectedElements(doc, cd);
+                    var parameterValues = UTL_Helper_v3.RunDataManager.GetConfigurableParameterValues(doc, elementIds, false);
 
-                    this.Dispatcher.Invoke(() => SelectConduit.UpdateElements(doc, elementIds, parameterValues), System.Windows.Threading.DispatcherPriority.Normal);
+                    this.Dispatcher.Invoke(() => UTL_Helper_v3.RunDataManager.UpdateParameterValues(doc, elementIds, parameterValues), System.Windows.Threading.DispatcherPriority.Normal);
                     
                 }
             }
@@ -163,7 +163,7 @@ namespace Calrerel.ConduitStudio.Revit.Views
                 var doc = uiDoc.Document;
 
                 // If the spreadsheet cannot be read, the window closes without changing anything.
-                DataTable dt = Utilities.ConvertSpreadSheetToDataTable(fileName);
+                DataTable dt = Tools.ConduitTools.ReadTable(fileName);
 
                 if (dt == null)
                 {
@@ -252,7 +252,7 @@ namespace Calrerel.ConduitStudio.Revit.Views
                 LFTRequestHandler.IsCanceled = false;
                 this.Dispatcher.Invoke(() => this.lblMessage.Text = "Refreshing Data Manager", System.Windows.Threading.DispatcherPriority.Normal);
 
-                this.Dispatcher.Invoke(() => SelectConduit.UpdateElements(doc, null), System.Windows.Threading.DispatcherPriority.Normal);
+                this.Dispatcher.Invoke(() => UTL_Helper_v3.RunDataManager.CollectRunData(doc, null), System.Windows.Threading.DispatcherPriority.Normal);
 
 
                 this.Dispatcher.Invoke(() => this.lblHeaderMessage.Text = strMode, System.Windows.Threading.DispatcherPriority.Normal);
@@ -274,7 +274,7 @@ namespace Calrerel.ConduitStudio.Revit.Views
 
                     // Both spreadsheet modes share this branch, and the last argument is true only
                     // for "Sync Feeder".
-                    this.Dispatcher.Invoke(() => SelectConduit.UpdateExcelElements(uiDoc.Application, dt, dr, excelKeyColumns, keyColumns, columnNamesInRows, headerRow, strMode == "Sync Feeder"), System.Windows.Threading.DispatcherPriority.Normal);
+                    this.Dispatcher.Invoke(() => UTL_Helper_v3.RunDataManager.ApplySpreadsheetRow(uiDoc.Application, dt, dr, excelKeyColumns, keyColumns, columnNamesInRows, headerRow, strMode == "Sync Feeder"), System.Windows.Threading.DispatcherPriority.Normal);
                 }
 
                 this.Dispatcher.Invoke(() => this.lblMessage.Text = "Refreshing Data Manager", System.Windows.Threading.DispatcherPriority.Normal);
@@ -282,7 +282,7 @@ namespace Calrerel.ConduitStudio.Revit.Views
 
                 // This refresh also runs after a cancel, because the cancel only breaks out of the
                 // row loop.
-                this.Dispatcher.Invoke(() => SelectConduit.UpdateElements(doc, null), System.Windows.Threading.DispatcherPriority.Normal);
+                this.Dispatcher.Invoke(() => UTL_Helper_v3.RunDataManager.CollectRunData(doc, null), System.Windows.Threading.DispatcherPriority.Normal);
             }
 
             CloseForm();

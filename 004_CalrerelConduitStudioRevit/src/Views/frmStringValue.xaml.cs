@@ -63,7 +63,7 @@ namespace Calrerel.ConduitStudio.Revit.Views
                 {
                     // The text must name an existing project parameter in the active document
                     // before it is saved.
-                    if (!Parameters.ParameterExists(ApplicationSettings.activeDocument, value))
+                    if (!Tools.ConduitTools.ParameterExists(ApplicationSettings.rvtDoc, value))
                     {
                         TaskDialog.Show(LFTRibbon.applicationName, "There is no project parameter with the name " + value);
                         return;

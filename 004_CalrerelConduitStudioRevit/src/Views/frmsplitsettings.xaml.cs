@@ -56,13 +56,13 @@ namespace Calrerel.ConduitStudio.Revit.Views
         /// </summary>
         private void PopulateSettings()
         {
-            txtMinLength_ft.Text = MathEval.ConvertDecimalToImperialLinearDimension(String.Concat(Math.Round(LFTSettings.lftSettings.minLength * 12, 0), "\""));
-            txtMaxLength_ft.Text = MathEval.ConvertDecimalToImperialLinearDimension(String.Concat(Math.Round(LFTSettings.lftSettings.maxLength * 12, 0), "\""));
+            txtMinLength_ft.Text = Tools.ConduitTools.FormatFeetInches(String.Concat(Math.Round(LFTSettings.lftSettings.minLength * 12, 0), "\""));
+            txtMaxLength_ft.Text = Tools.ConduitTools.FormatFeetInches(String.Concat(Math.Round(LFTSettings.lftSettings.maxLength * 12, 0), "\""));
             // \d+ takes the digits before the decimal separator, so fractions of a millimetre and
             // any minus sign are dropped.
             txtMinLength_mm.Text = Regex.Match(Math.Round(LFTSettings.lftSettings.minLength * 12 * 25.4, 2).ToString(), @"\d+").Value + "mm";
             txtMaxLength_mm.Text = Regex.Match(Math.Round(LFTSettings.lftSettings.maxLength * 12 * 25.4, 2).ToString(), @"\d+").Value + "mm";
-            txtRoundLength_ft.Text = MathEval.ConvertDecimalToImperialLinearDimension(String.Concat(Math.Round(LFTSettings.lftSettings.roundLengths * 12, 0), "\""));
+            txtRoundLength_ft.Text = Tools.ConduitTools.FormatFeetInches(String.Concat(Math.Round(LFTSettings.lftSettings.roundLengths * 12, 0), "\""));
             txtRoundLength_mm.Text  = Regex.Match(Math.Round(LFTSettings.lftSettings.roundLengths * 12 * 25.4, 2).ToString(), @"\d+").Value + "mm";
 
             txtMaxBends.Text = LFTSettings.lftSettings.maxBends.ToString();
@@ -93,11 +93,11 @@ namespace Calrerel.ConduitStudio.Revit.Views
         /// </summary>
         private void UpdateDockSettings()
         {
-            LFTRibbon.m_MyDockableWindow.txtMinLength_ft.Text = MathEval.ConvertDecimalToImperialLinearDimension(String.Concat(Math.Round(LFTSettings.lftSettings.minLength * 12, 0), "\""));
-            LFTRibbon.m_MyDockableWindow.txtMaxLength_ft.Text = MathEval.ConvertDecimalToImperialLinearDimension(String.Concat(Math.Round(LFTSettings.lftSettings.maxLength * 12, 0), "\""));
+            LFTRibbon.m_MyDockableWindow.txtMinLength_ft.Text = Tools.ConduitTools.FormatFeetInches(String.Concat(Math.Round(LFTSettings.lftSettings.minLength * 12, 0), "\""));
+            LFTRibbon.m_MyDockableWindow.txtMaxLength_ft.Text = Tools.ConduitTools.FormatFeetInches(String.Concat(Math.Round(LFTSettings.lftSettings.maxLength * 12, 0), "\""));
             LFTRibbon.m_MyDockableWindow.txtMinLength_mm.Text = Regex.Match(Math.Round(LFTSettings.lftSettings.minLength * 12 * 25.4, 2).ToString(), @"\d+").Value + "mm";
             LFTRibbon.m_MyDockableWindow.txtMaxLength_mm.Text = Regex.Match(Math.Round(LFTSettings.lftSettings.maxLength * 12 * 25.4, 2).ToString(), @"\d+").Value + "mm";
-            LFTRibbon.m_MyDockableWindow.txtRoundLength_ft.Text = MathEval.ConvertDecimalToImperialLinearDimension(String.Concat(Math.Round(LFTSettings.lftSettings.roundLengths * 12, 0), "\""));
+            LFTRibbon.m_MyDockableWindow.txtRoundLength_ft.Text = Tools.ConduitTools.FormatFeetInches(String.Concat(Math.Round(LFTSettings.lftSettings.roundLengths * 12, 0), "\""));
             LFTRibbon.m_MyDockableWindow.txtRoundLength_mm.Text = Regex.Match(Math.Round(LFTSettings.lftSettings.roundLengths * 12 * 25.4, 2).ToString(), @"\d+").Value + "mm";
             LFTRibbon.m_MyDockableWindow.txtMaxBends.Text = LFTSettings.lftSettings.maxBends.ToString();
 
@@ -145,14 +145,14 @@ namespace Calrerel.ConduitStudio.Revit.Views
             txtMinLength_mm.Visibility = Visibility.Hidden;
             txtMaxLength_mm.Visibility = Visibility.Hidden;
             txtRoundLength_mm.Visibility = Visibility.Hidden;
-            double val1 = MathEval.GetNumericValue(Nz(txtMinLength_mm.Text, "0mm")) / 25.4 / 12;
-            double val2 = MathEval.GetNumericValue(Nz(txtMaxLength_mm.Text, "0mm")) / 25.4 / 12;
-            double val3 = MathEval.GetNumericValue(Nz(txtRoundLength_mm.Text, "0mm")) / 25.4 / 12;
+            double val1 = Tools.ConduitTools.MillimetersToFeet(Nz(txtMinLength_mm.Text, "0mm"));
+            double val2 = Tools.ConduitTools.MillimetersToFeet(Nz(txtMaxLength_mm.Text, "0mm"));
+            double val3 = Tools.ConduitTools.MillimetersToFeet(Nz(txtRoundLength_mm.Text, "0mm"));
 
-            txtMinLength_ft.Text = MathEval.ConvertDecimalToImperialLinearDimension(Math.Round(val1 * 12, 0) + "\"");
-            txtMaxLength_ft.Text = MathEval.ConvertDecimalToImperialLinearDimension(Math.Round(val2 * 12, 0) + "\"");
+            txtMinLength_ft.Text = Tools.ConduitTools.FormatFeetInches(Math.Round(val1 * 12, 0) + "\"");
+            txtMaxLength_ft.Text = Tools.ConduitTools.FormatFeetInches(Math.Round(val2 * 12, 0) + "\"");
 
-            txtRoundLength_ft.Text = MathEval.ConvertDecimalToImperialLinearDimension(Math.Round(val3 * 12, 0) + "\"");
+            txtRoundLength_ft.Text = Tools.ConduitTools.FormatFeetInches(Math.Round(val3 * 12, 0) + "\"");
         }
 
         /// <summary>
@@ -167,9 +167,9 @@ namespace Calrerel.ConduitStudio.Revit.Views
             txtMinLength_mm.Visibility = Visibility.Visible;
             txtMaxLength_mm.Visibility = Visibility.Visible;
             txtRoundLength_mm.Visibility = Visibility.Visible;
-            double val1 = MathEval.GetFeetAndInchesValue(Nz(txtMinLength_ft.Text, "0' 0\""));
-            double val2 = MathEval.GetFeetAndInchesValue(Nz(txtMaxLength_ft.Text, "0' 0\""));
-            double val3 = MathEval.GetFeetAndInchesValue(Nz(txtRoundLength_ft.Text, "0' 0\""));
+            double val1 = Tools.ConduitTools.ParseFeetInches(Nz(txtMinLength_ft.Text, "0' 0\""));
+            double val2 = Tools.ConduitTools.ParseFeetInches(Nz(txtMaxLength_ft.Text, "0' 0\""));
+            double val3 = Tools.ConduitTools.ParseFeetInches(Nz(txtRoundLength_ft.Text, "0' 0\""));
             string minLengthMetric = Regex.Match(Math.Round(val1 * 12 * 25.4, 2).ToString(), @"\d+").Value;
             txtMinLength_mm.Text = minLengthMetric + "mm";
 
@@ -209,16 +209,16 @@ namespace Calrerel.ConduitStudio.Revit.Views
                 // If neither radio button is checked, the stored lengths are left as they were.
                 if (opt_btn1.IsChecked == true)
                 {
-                    LFTSettings.lftSettings.minLength = MathEval.GetFeetAndInchesValue(Nz(txtMinLength_ft.Text, "0' 0\""));
-                    LFTSettings.lftSettings.maxLength = MathEval.GetFeetAndInchesValue(Nz(txtMaxLength_ft.Text, "0' 0\""));
-                    LFTSettings.lftSettings.roundLengths = MathEval.GetFeetAndInchesValue(Nz(txtRoundLength_ft.Text, "0' 0\""));
+                    LFTSettings.lftSettings.minLength = Tools.ConduitTools.ParseFeetInches(Nz(txtMinLength_ft.Text, "0' 0\""));
+                    LFTSettings.lftSettings.maxLength = Tools.ConduitTools.ParseFeetInches(Nz(txtMaxLength_ft.Text, "0' 0\""));
+                    LFTSettings.lftSettings.roundLengths = Tools.ConduitTools.ParseFeetInches(Nz(txtRoundLength_ft.Text, "0' 0\""));
                 }
 
                 if (opt_btn2.IsChecked == true)
                 {
-                    LFTSettings.lftSettings.minLength = MathEval.GetNumericValue(Nz(txtMinLength_mm.Text, "0mm")) / 25.4 / 12;
-                    LFTSettings.lftSettings.maxLength = MathEval.GetNumericValue(Nz(txtMaxLength_mm.Text, "0mm")) / 25.4 / 12;
-                    LFTSettings.lftSettings.roundLengths = MathEval.GetNumericValue(Nz(txtRoundLength_mm.Text, "0mm")) / 25.4 / 12;
+                    LFTSettings.lftSettings.minLength = Tools.ConduitTools.MillimetersToFeet(Nz(txtMinLength_mm.Text, "0mm"));
+                    LFTSettings.lftSettings.maxLength = Tools.ConduitTools.MillimetersToFeet(Nz(txtMaxLength_mm.Text, "0mm"));
+                    LFTSettings.lftSettings.roundLengths = Tools.ConduitTools.MillimetersToFeet(Nz(txtRoundLength_mm.Text, "0mm"));
                 }
 
                 // Casting a null IsChecked throws InvalidOperationException, which is reported as
@@ -264,22 +264,22 @@ namespace Calrerel.ConduitStudio.Revit.Views
         private void txtMaxLength_ft_LostFocus(object sender, RoutedEventArgs e)
         {
             // Normalises typed input into the feet-and-inches display form.
-            txtMaxLength_ft.Text = MathEval.ConvertDecimalToImperialLinearDimension(txtMaxLength_ft.Text);
+            txtMaxLength_ft.Text = Tools.ConduitTools.FormatFeetInches(txtMaxLength_ft.Text);
         }
 
         private void txtMinLength_ft_TextChanged(object sender, TextChangedEventArgs e)
         {
-            MathEval.FormatFeetAndInchesMathString(sender as TextBox);
+            Tools.ConduitTools.FilterFeetInchesInput(sender as TextBox);
         }
 
         private void txtMaxLength_ft_TextChanged(object sender, TextChangedEventArgs e)
         {
-            MathEval.FormatFeetAndInchesMathString(sender as TextBox);
+            Tools.ConduitTools.FilterFeetInchesInput(sender as TextBox);
         }
 
         private void txtMinLength_ft_LostFocus(object sender, RoutedEventArgs e)
         {
-            txtMinLength_ft.Text = MathEval.ConvertDecimalToImperialLinearDimension(txtMinLength_ft.Text);
+            txtMinLength_ft.Text = Tools.ConduitTools.FormatFeetInches(txtMinLength_ft.Text);
         }
 
         private void txtMinLength_mm_LostFocus(object sender, RoutedEventArgs e)
@@ -292,7 +292,7 @@ namespace Calrerel.ConduitStudio.Revit.Views
 
         private void txtMinLength_mm_TextChanged(object sender, TextChangedEventArgs e)
         {
-            MathEval.FormatMetricMathString(sender as TextBox);
+            Tools.ConduitTools.FilterMillimeterInput(sender as TextBox);
 
         }
 
@@ -304,17 +304,17 @@ namespace Calrerel.ConduitStudio.Revit.Views
 
         private void txtMaxLength_mm_TextChanged(object sender, TextChangedEventArgs e)
         {
-            MathEval.FormatMetricMathString(sender as TextBox);
+            Tools.ConduitTools.FilterMillimeterInput(sender as TextBox);
         }
 
         private void txtRoundLength_ft_LostFocus(object sender, RoutedEventArgs e)
         {
-            txtRoundLength_ft.Text = MathEval.ConvertDecimalToImperialLinearDimension(txtRoundLength_ft.Text);
+            txtRoundLength_ft.Text = Tools.ConduitTools.FormatFeetInches(txtRoundLength_ft.Text);
         }
 
         private void txtRoundLength_ft_TextChanged(object sender, TextChangedEventArgs e)
         {
-            MathEval.FormatFeetAndInchesMathString(sender as TextBox);
+            Tools.ConduitTools.FilterFeetInchesInput(sender as TextBox);
         }
 
         private void txtRoundLength_mm_LostFocus(object sender, RoutedEventArgs e)
@@ -325,7 +325,7 @@ namespace Calrerel.ConduitStudio.Revit.Views
 
         private void txtRoundLength_mm_TextChanged(object sender, TextChangedEventArgs e)
         {
-            MathEval.FormatMetricMathString(sender as TextBox);
+            Tools.ConduitTools.FilterMillimeterInput(sender as TextBox);
         }
 
 

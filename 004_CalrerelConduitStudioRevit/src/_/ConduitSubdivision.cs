@@ -5,7 +5,9 @@ using Autodesk.Revit.UI.Selection;
 using Calrerel.ConduitStudio.Revit;
 using Calrerel.ConduitStudio.Revit.Helpers;
 using Calrerel.ConduitStudio.Revit.Models;
+using Calrerel.ConduitStudio.Revit.Tools;
 using Calrerel.ConduitStudio.Revit.Views;
+using UTL_Helper_v3;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -135,7 +137,7 @@ namespace 눥
 
                     // Run ids are recorded only under the same condition that refreshRunData
                     // checks.
-                    if (conduit is Conduit && LFTRibbon.cf)
+                    if (conduit is Conduit && LFTRibbon.Start)
                     {
                         Conduit condConduit = conduit as Conduit;
                         ConduitRun condRun = doc.GetElement(condConduit.RunId) as ConduitRun;
@@ -168,7 +170,7 @@ namespace 눥
                                 
                                 if (newElement != null)
                                 {
-                                    뉉.눥(out pickPoint, newElement);
+                                    ConduitTools.GetLocationPoint(out pickPoint, newElement);
                                 }
 
                                 if (!touchedIds.Contains(conAddedId))
@@ -437,7 +439,7 @@ namespace 눥
                                         touchedIds.Add(vv);
                                     }
 
-                                    if (conduit is Conduit && LFTRibbon.cf)
+                                    if (conduit is Conduit && LFTRibbon.Start)
                                     {
                                         Conduit condConduit = conduit as Conduit;
                                         ConduitRun condRun = doc.GetElement(condConduit.RunId) as ConduitRun;
@@ -570,7 +572,7 @@ namespace 눥
                                                 }
 
                                                 XYZ center = null;
-                                                뉉.눥(out center, addedconduit);
+                                                ConduitTools.GetLocationPoint(out center, addedconduit);
                                                 LFTRibbon.Logger.Info(b.bu.눢뉺());
                                                 MyFlag1 = alignToNearest(doc, dicConduits.Keys.ToList(), center);
                                                 if (MyFlag1)
@@ -677,7 +679,7 @@ namespace 눥
                                             XYZ center = pickPoint;
                                             if (ele != null)
                                             {
-                                                뉉.눥(out center, ele);
+                                                ConduitTools.GetLocationPoint(out center, ele);
                                                 if (followRun)
                                                 {
                                                     dicConduitsDone.Add(kvp.Value, center);
@@ -713,7 +715,7 @@ namespace 눥
         {
             try
             {
-                if (LFTRibbon.cf)
+                if (LFTRibbon.Start)
                 {
                     foreach (ElementId vv in touchedIds)
                     {
@@ -725,21 +727,21 @@ namespace 눥
                         if (ele is Conduit)
                         {
                             ConduitRun condRun = doc.GetElement((ele as Conduit).RunId) as ConduitRun;
-                            늍.눥(doc, condRun, null, false);
+                            RunDataManager.UpdateRunData(doc, condRun, ConduitTools.GetRunElements(doc, (FilteredElementCollector)null, condRun, true), false);
                         }
 
                         if (ele is ConduitRun)
                         {
                             ConduitRun condRun = ele as ConduitRun;
-                            늍.눥(doc, condRun, null, false);
+                            RunDataManager.UpdateRunData(doc, condRun, ConduitTools.GetRunElements(doc, (FilteredElementCollector)null, condRun, true), false);
                         }
 
                         if (ele == null)
                         {
-                            ConduitRunData oldRunData = 늍.lq.Where(x => x.RunId == vv.IntegerValue).FirstOrDefault();
+                            ConduitRunData oldRunData = RunDataManager.RunData.Where(x => x.RunId == vv.IntegerValue).FirstOrDefault();
                             if (oldRunData != null)
                             {
-                                늍.lq.Remove(oldRunData);
+                                RunDataManager.RunData.Remove(oldRunData);
                             }
                         }
                     }
@@ -836,7 +838,7 @@ namespace 눥
                     }
 
                     XYZ xyzElement;
-                    뉉.눥(out xyzElement, addedconduit);
+                    ConduitTools.GetLocationPoint(out xyzElement, addedconduit);
                     if (xyzElement.DistanceTo(xyz) < nearestToPoint)
                     {
                         nearestElement = addedconduit;
@@ -872,11 +874,11 @@ namespace 눥
                         XYZ addedconduitCenter = null;
                         if (addedconduit != null)
                         {
-                            뉉.눥(out addedconduitCenter, addedconduit);
+                            ConduitTools.GetLocationPoint(out addedconduitCenter, addedconduit);
                         }
 
                         List<ConnectorInfo> con_List = new List<ConnectorInfo>();
-                        con_List = 뉙.눥(doc, addedconduit, false);
+                        con_List = ConduitTools.GetConnectors(doc, addedconduit, false);
 
                         ConnectorInfo ci = null;
                         ConnectorInfo ci2 = null;
@@ -931,11 +933,11 @@ namespace 눥
 
                         // The offset passed is minLength, or 0.0098 when the span isn't longer
                         // than minLength. The same value is the shortest span accepted below.
-                        newCompPt = 뉙.눥(addedPt.DistanceTo(addedPt2),
+                        newCompPt = ConduitTools.GetPointAlong(addedPt.DistanceTo(addedPt2),
                             addedPt, addedPt2, addedPt.DistanceTo(addedPt2) - LFTSettings.lftSettings.minLength > 0 ?
                             LFTSettings.lftSettings.minLength : 0.0098);
 
-                        XYZ newCompPt2 = 뉙.눥(addedPt2.DistanceTo(addedPt),
+                        XYZ newCompPt2 = ConduitTools.GetPointAlong(addedPt2.DistanceTo(addedPt),
                             addedPt2, addedPt, addedPt2.DistanceTo(addedPt) - LFTSettings.lftSettings.minLength > 0 ?
                             LFTSettings.lftSettings.minLength : 0.0098);
 
@@ -1006,7 +1008,7 @@ namespace 눥
                 {
                     Element addedconduit = doc.GetElement(vv);
                     List<ConnectorInfo> con_List = new List<ConnectorInfo>();
-                    con_List = 뉙.눥(doc, addedconduit, false);
+                    con_List = ConduitTools.GetConnectors(doc, addedconduit, false);
 
                     ConnectorInfo ci = null;
                     ConnectorInfo ci2 = null;
@@ -1027,8 +1029,8 @@ namespace 눥
                     {
                         List<ConnectorInfo> con_List2 = new List<ConnectorInfo>();
                         List<ConnectorInfo> con_List3 = new List<ConnectorInfo>();
-                        con_List2 = 뉙.눥(doc, ci.conOwner, false);
-                        con_List3 = 뉙.눥(doc, ci2.conOwner, false);
+                        con_List2 = ConduitTools.GetConnectors(doc, ci.conOwner, false);
+                        con_List3 = ConduitTools.GetConnectors(doc, ci2.conOwner, false);
 
                         Element conduit1 = null;
                         Element conduit2 = null;
@@ -1101,17 +1103,17 @@ namespace 눥
                             // The outer neighbours are reattached at the new ends.
                             if (conduit1 != null)
                             {
-                                뉉.눥(cerN1, ci.conOwner, conduit1);
+                                ConduitTools.ConnectAt(cerN1, ci.conOwner, conduit1);
                             }
 
                             if (conduit2 != null)
                             {
-                                뉉.눥(cerN2, ci.conOwner, conduit2);
+                                ConduitTools.ConnectAt(cerN2, ci.conOwner, conduit2);
                             }
                         }
                         else
                         {
-                            뉉.눥(ci2.conXyz, ci.conOwner, ci2.conOwner);
+                            ConduitTools.ConnectAt(ci2.conXyz, ci.conOwner, ci2.conOwner);
                         }
                     }
                 }
@@ -1175,13 +1177,13 @@ namespace 눥
             try
             {
                 List<ConnectorInfo> conn_List = new List<ConnectorInfo>();
-                conn_List = 뉙.눥(doc, el, false);
+                conn_List = ConduitTools.GetConnectors(doc, el, false);
                 foreach (ConnectorInfo conn in conn_List)
                 {
                     if (conn.con.IsConnected)
                     {
                         List<ConnectorInfo> conn_List2 = new List<ConnectorInfo>();
-                        conn_List2 = 뉙.눥(doc, conn.conOwner, false);
+                        conn_List2 = ConduitTools.GetConnectors(doc, conn.conOwner, false);
                         foreach (ConnectorInfo conn2 in conn_List2)
                         {
                             if (conn2.con.IsConnectedTo(conn.con))
@@ -1209,7 +1211,7 @@ namespace 눥
             try
             {
                 List<ConnectorInfo> conn_List = new List<ConnectorInfo>();
-                conn_List = 뉙.눥(doc, dr, false);
+                conn_List = ConduitTools.GetConnectors(doc, dr, false);
                 foreach (ConnectorInfo conn2 in conn_List)
                 {
                     // Every free connector of dr within 0.25 units of conn's origin gets
@@ -1237,7 +1239,7 @@ namespace 눥
             Document doc = uidoc.Document;
 
             // Every entry point stops here, before touching the model, when this returns false.
-            if (늌.눥() == false)
+            if (LicenseCheck.LicenseManager.CheckLicense() == false)
             {
                 return;
             }
@@ -1259,7 +1261,7 @@ namespace 눥
 
             Document doc = uidoc.Document;
 
-            if (늌.눥() == false)
+            if (LicenseCheck.LicenseManager.CheckLicense() == false)
             {
                 return;
             }
@@ -1282,7 +1284,7 @@ namespace 눥
 
             Document doc = uidoc.Document;
 
-            if (늌.눥() == false)
+            if (LicenseCheck.LicenseManager.CheckLicense() == false)
             {
                 return;
             }
@@ -1304,7 +1306,7 @@ namespace 눥
 
             Document doc = uidoc.Document;
 
-            if (늌.눥() == false)
+            if (LicenseCheck.LicenseManager.CheckLicense() == false)
             {
                 return;
             }
@@ -1326,7 +1328,7 @@ namespace 눥
 
             Document doc = uidoc.Document;
 
-            if (늌.눥() == false)
+            if (LicenseCheck.LicenseManager.CheckLicense() == false)
             {
                 return;
             }
@@ -1348,7 +1350,7 @@ namespace 눥
 
             Document doc = uidoc.Document;
 
-            if (늌.눥() == false)
+            if (LicenseCheck.LicenseManager.CheckLicense() == false)
             {
                 return;
             }
@@ -1370,7 +1372,7 @@ namespace 눥
 
             Document doc = uidoc.Document;
 
-            if (늌.눥() == false)
+            if (LicenseCheck.LicenseManager.CheckLicense() == false)
             {
                 return;
             }
@@ -1392,7 +1394,7 @@ namespace 눥
 
             Document doc = uidoc.Document;
 
-            if (늌.눥() == false)
+            if (LicenseCheck.LicenseManager.CheckLicense() == false)
             {
                 return;
             }
@@ -1414,7 +1416,7 @@ namespace 눥
 
             Document doc = uidoc.Document;
 
-            if (늌.눥() == false)
+            if (LicenseCheck.LicenseManager.CheckLicense() == false)
             {
                 return;
             }
@@ -1442,7 +1444,7 @@ namespace 눥
 
             pickPoint = null;
 
-            if (늌.눥() == false)
+            if (LicenseCheck.LicenseManager.CheckLicense() == false)
             {
                 return;
             }
@@ -1454,7 +1456,7 @@ namespace 눥
                 Element ele = doc.GetElement(vv);
                 if (ele != null
                     && ele.Category.Id.IntegerValue == (int)BuiltInCategory.OST_ConduitFitting
-                    && 뉙.눥(ele) == 13)
+                    && ConduitTools.GetPartType(ele) == 13)
                 {
                     selectedCouplings.Add(vv);
                 }
@@ -1497,7 +1499,7 @@ namespace 눥
 
             Document doc = uidoc.Document;
 
-            if (늌.눥() == false)
+            if (LicenseCheck.LicenseManager.CheckLicense() == false)
             {
                 return;
             }
@@ -1512,7 +1514,7 @@ namespace 눥
                     Element ele = doc.GetElement(vv);
                     if (ele != null
                         && ele.Category.Id.IntegerValue == (int)BuiltInCategory.OST_ConduitFitting
-                        && 뉙.눥(ele) == 13)
+                        && ConduitTools.GetPartType(ele) == 13)
                     {
                         selectedCouplings.Add(vv);
                     }
@@ -1594,14 +1596,14 @@ namespace 눥
                 {
                     // A fitting was picked, so the work moves to the conduit beyond it, and the
                     // fitting's length is charged to the budget.
-                    int elementType = 뉙.눥(origElement);
+                    int elementType = ConduitTools.GetPartType(origElement);
                     double couplingLength = 0.0;
                     Connector conn3 = null, conn4 = null;
 
                     // ... if coupling type is angle choker coupling, then get the length using angle choker length
                     if (elementType == 5)
                     {
-                        couplingLength = 뉙.눚(origElement);
+                        couplingLength = ConduitTools.GetBendLength(origElement);
                         getEndConnectors(doc, origElement, out conn3, out conn4);
                     }
 
@@ -1714,7 +1716,7 @@ namespace 눥
                     // between the limit and the limit plus minLength, and not longer than the
                     // limit. With a limit of 10 and minLength 0.5, a conduit of 25 takes this
                     // first case, with lengthValue as the offset.
-                    newPt = 뉙.눥(distNum, s1, s2, lengthValue);
+                    newPt = ConduitTools.GetPointAlong(distNum, s1, s2, lengthValue);
                 }
 
                 // ... if bend is less than/equal to the maximum, but more than or equal to the minimum threshold
@@ -1732,12 +1734,12 @@ namespace 눥
                     }
 
                     double newDis = maxtol - lengthValue;
-                    double newDis2 = 뉙.눥(newDis + (distNum - LFTSettings.lftSettings.minLength - mintol), checkLengths) - newDis;
+                    double newDis2 = ConduitTools.RoundLength(newDis + (distNum - LFTSettings.lftSettings.minLength - mintol), checkLengths) - newDis;
                     if (newDis2 < wayTwoLength)
                     {
                         newDis2 = wayTwoLength;
                     }
-                    newPt = 뉙.눥(distNum, s1, s2, newDis2);
+                    newPt = ConduitTools.GetPointAlong(distNum, s1, s2, newDis2);
 
                     switchwaysflag = true;
                 }
@@ -1775,7 +1777,7 @@ namespace 눥
                             // allows. Any other element found first also means no break. Once the
                             // limit is reached, the offset is computed from the far end; a
                             // negative value shows a warning and leaves newPt null.
-                            int couplingTypecon = 뉙.눥(vv);
+                            int couplingTypecon = ConduitTools.GetPartType(vv);
 
                             // if bend is a split coupling, then remove the new bend
                             if (couplingTypecon == 13)
@@ -1792,7 +1794,7 @@ namespace 눥
                                 // .. if the object is a coupling and not a bend
                                 if (couplingTypecon == 5)
                                 {
-                                    myBLength += 뉙.눚(vv);
+                                    myBLength += ConduitTools.GetBendLength(vv);
                                 }
 
                                 // exit the loop, a conduit in its WAY BEFORE the new coupling is found
@@ -1814,7 +1816,7 @@ namespace 눥
                                 }
 
                                 double newDis = maxtol - lengthValue;
-                                double newDis2 = 뉙.눥(newDis + (distNum - LFTSettings.lftSettings.minLength - mativetol), checkLengths) - newDis;
+                                double newDis2 = ConduitTools.RoundLength(newDis + (distNum - LFTSettings.lftSettings.minLength - mativetol), checkLengths) - newDis;
 
                                 if (newDis2 < 0)
                                 {
@@ -1827,7 +1829,7 @@ namespace 눥
                                     newDis2 = wayTwoLength;
                                 }
 
-                                newPt = 뉙.눥(distNum, s1, s2, newDis2);
+                                newPt = ConduitTools.GetPointAlong(distNum, s1, s2, newDis2);
 
                                 switchwaysflag = true;
                                 break;
@@ -1843,7 +1845,7 @@ namespace 눥
                         double myBLength = 0.0;
                         foreach (Element vv in cons2)
                         {
-                            int couplingTypecon = 뉙.눥(vv);
+                            int couplingTypecon = ConduitTools.GetPartType(vv);
 
                             // ... if bend is a split coupling, then remove the new bend
                             if (couplingTypecon == 13)
@@ -1889,7 +1891,7 @@ namespace 눥
                                     }
 
                                     double newDis = maxtol - lengthValue;
-                                    double newDis2 = 뉙.눥(newDis + (distNum - LFTSettings.lftSettings.minLength - mativetol), checkLengths) - newDis;
+                                    double newDis2 = ConduitTools.RoundLength(newDis + (distNum - LFTSettings.lftSettings.minLength - mativetol), checkLengths) - newDis;
                                     if (newDis2 < 0)
                                     {
                                         TaskDialog.Show(b.bu.뉴(), b.bu.눢뉨());
@@ -1908,7 +1910,7 @@ namespace 눥
                                     // distNum 4 and newDis2 0.5: otherDistance is 3 and
                                     // remainingLength is (10 - 2) - 3 = 5.
                                     remainingLength = (lengthValue - (wayTwoLength + myBLength)) - otherDistance;
-                                    newPt = 뉙.눥(distNum, s1, s2, newDis2);
+                                    newPt = ConduitTools.GetPointAlong(distNum, s1, s2, newDis2);
 
                                     nextConduit = vv;
                                     switchwaysflag = true;
@@ -1923,7 +1925,7 @@ namespace 눥
                                     if (couplingTypecon == 5)
                                     {
                                         bendCount++;
-                                        myBLength += 뉙.눚(vv);
+                                        myBLength += ConduitTools.GetBendLength(vv);
                                     }
                                     else
                                     {
@@ -1943,7 +1945,7 @@ namespace 눥
                                 }
 
                                 double newDis = maxtol - lengthValue;
-                                double newDis2 = 뉙.눥(newDis + (distNum - LFTSettings.lftSettings.minLength - mativetol), checkLengths) - newDis;
+                                double newDis2 = ConduitTools.RoundLength(newDis + (distNum - LFTSettings.lftSettings.minLength - mativetol), checkLengths) - newDis;
                                 if (newDis2 < 0)
                                 {
                                     break;
@@ -1954,7 +1956,7 @@ namespace 눥
                                     newDis2 = wayTwoLength;
                                 }
 
-                                newPt = 뉙.눥(distNum, s1, s2, newDis2);
+                                newPt = ConduitTools.GetPointAlong(distNum, s1, s2, newDis2);
 
                                 switchwaysflag = true;
                                 break;
@@ -1986,10 +1988,10 @@ namespace 눥
                             autoNumberCounter = Convert.ToInt32(LFTSettings.lftSettings.autoNumberOptions.startingNumber);
                         }
 
-                        string maxNumVal = 뉣.눥(origElement,
+                        string maxNumVal = AutoNumberCommand.ParseRemarkText(origElement,
                             LFTSettings.lftSettings.autoNumberOptions.prefix);
-                        string padding = 뉣.눚();
-                        뉣.눥(doc, origElement, maxNumVal, autoNumberCounter.ToString(padding));
+                        string padding = AutoNumberCommand.GetNumberPlaceholder();
+                        AutoNumberCommand.SetConduitParameter(doc, origElement, maxNumVal, autoNumberCounter.ToString(padding));
 
                         // increment the counter for the next conduit
                         autoNumberCounter++;
@@ -2003,10 +2005,10 @@ namespace 눥
 
                 Connector connToNewBendBefore = null, connOfRunConduit = null;
 
-                늍.눥().Clear();
+                RunDataManager.ElementData.Clear();
                 ConduitRun aRun = doc.GetElement((origElement as Conduit).RunId) as ConduitRun;
-                addedConIds = 뉙.눥(doc, (FilteredElementCollector)null, aRun, true);
-                늍.눥().AddRange(늍.눥(doc, addedConIds).Where(x => x.elementId == aRun.Id));
+                addedConIds = ConduitTools.GetRunElements(doc, (FilteredElementCollector)null, aRun, true);
+                RunDataManager.ElementData.AddRange(RunDataManager.GetConduitElementData(doc, addedConIds).Where(x => x.elementId == aRun.Id));
 
                 // The neighbours' connectors are read before the disconnect: connToNewBendBefore
                 // is the one at s1 and connOfRunConduit one elsewhere. Both are reattached after
@@ -2049,8 +2051,8 @@ namespace 눥
                 }
 
                 // get the free connectors of both conduits at the new break point
-                old1 = 뉉.눥(origElement, newPt);
-                old2 = 뉉.눥(newConduit, newPt);
+                old1 = ConduitTools.GetConnectorAt(origElement, newPt);
+                old2 = ConduitTools.GetConnectorAt(newConduit, newPt);
 
                 if (switchwaysflag)
                 {
@@ -2085,7 +2087,7 @@ namespace 눥
                     // The fitting is shifted by the gap between newPt and origElement's connector
                     // there; a zero gap skips the move.
                     XYZ tempvXYZ = new XYZ();
-                    XYZ targetPoint = 뉉.눥(origElement, newPt).Origin;
+                    XYZ targetPoint = ConduitTools.GetConnectorAt(origElement, newPt).Origin;
                     tempvXYZ = newPt - targetPoint;
 
                     if (newPt.DistanceTo(targetPoint) > 0)
@@ -2114,7 +2116,7 @@ namespace 눥
                 }
 
                 addedConIds.Add(newElement.Id);
-                늍.눥(doc, aRun, addedConIds);
+                RunDataManager.SetConduitElementData(doc, aRun, addedConIds);
 
                 // clear corresponding connections with the new conduit lines and combine allow values on new coupling
                 if (templineafter == null)
@@ -2147,10 +2149,10 @@ namespace 눥
                             autoNumberCounter = Convert.ToInt32(LFTSettings.lftSettings.autoNumberOptions.startingNumber);
                         }
 
-                        string maxNumVal = 뉣.눥(origElement,
+                        string maxNumVal = AutoNumberCommand.ParseRemarkText(origElement,
                             LFTSettings.lftSettings.autoNumberOptions.prefix);
-                        string padding = 뉣.눚();
-                        뉣.눥(doc, origElement, maxNumVal, autoNumberCounter.ToString(padding));
+                        string padding = AutoNumberCommand.GetNumberPlaceholder();
+                        AutoNumberCommand.SetConduitParameter(doc, origElement, maxNumVal, autoNumberCounter.ToString(padding));
 
                         // increment the counter for the next conduit
                         autoNumberCounter++;
@@ -2185,10 +2187,10 @@ namespace 눥
                         autoNumberCounter = Convert.ToInt32(LFTSettings.lftSettings.autoNumberOptions.startingNumber);
                     }
 
-                    string maxNumVal = 뉣.눥(origElement,
+                    string maxNumVal = AutoNumberCommand.ParseRemarkText(origElement,
                         LFTSettings.lftSettings.autoNumberOptions.prefix);
-                    string padding = 뉣.눚();
-                    뉣.눥(doc, origElement, maxNumVal, autoNumberCounter.ToString(padding));
+                    string padding = AutoNumberCommand.GetNumberPlaceholder();
+                    AutoNumberCommand.SetConduitParameter(doc, origElement, maxNumVal, autoNumberCounter.ToString(padding));
 
                     // increment the counter for the next conduit
                     autoNumberCounter++;
@@ -2228,7 +2230,7 @@ namespace 눥
 
             try
             {
-                List<ConnectorInfo> conns = 뉙.눥(doc, el, false);
+                List<ConnectorInfo> conns = ConduitTools.GetConnectors(doc, el, false);
                 foreach (ConnectorInfo conn in conns)
                 {
                     if (conn.con.IsConnected && conn.conOwner != null && !conn.conXyz.IsAlmostEqualTo(xyz))
@@ -2270,14 +2272,14 @@ namespace 눥
             try
             {
                 List<ConnectorInfo> conn_List = new List<ConnectorInfo>();
-                conn_List = 뉙.눥(doc, el, false);
+                conn_List = ConduitTools.GetConnectors(doc, el, false);
                 foreach (ConnectorInfo conn in conn_List)
                 {
                     // get connector of the first element
                     if (conn.con.IsConnected)
                     {
                         List<ConnectorInfo> conn_List2 = new List<ConnectorInfo>();
-                        conn_List2 = 뉙.눥(doc, conn.conOwner, false);
+                        conn_List2 = ConduitTools.GetConnectors(doc, conn.conOwner, false);
                         foreach (ConnectorInfo conn2 in conn_List2)
                         {
                             if (conn2.con.IsConnectedTo(conn.con))
@@ -2379,12 +2381,12 @@ namespace 눥
                 {
                     // A type 5 fitting adds its own length and pulls in the runs of adjoining
                     // conduits; other fittings add their connector span.
-                    int couplingTypecon = 뉙.눥(ell);
+                    int couplingTypecon = ConduitTools.GetPartType(ell);
                     if (couplingTypecon == 5)
                     {
-                        finalTotalSelectLength += 뉙.눚(ell);
+                        finalTotalSelectLength += ConduitTools.GetBendLength(ell);
                         List<ConnectorInfo> conn_List = new List<ConnectorInfo>();
-                        conn_List = 뉙.눥(doc, ell, false);
+                        conn_List = ConduitTools.GetConnectors(doc, ell, false);
                         foreach (ConnectorInfo conn in conn_List)
                         {
                             if (conn.conOwner != null
@@ -2428,7 +2430,7 @@ namespace 눥
             {
                 if (vv.Category.Id.IntegerValue == (int)BuiltInCategory.OST_ConduitFitting)
                 {
-                    int couplingTypecon = 뉙.눥(vv);
+                    int couplingTypecon = ConduitTools.GetPartType(vv);
 
                     if (couplingTypecon != 5)
                     {
@@ -2443,34 +2445,34 @@ namespace 눥
                 }
             }
 
-            LFTRequestHandler.눚().totalLengthWithGaps = finalTotalLength;
-            LFTRequestHandler.눚().totalLengthWithoutGaps = finalTotalLength2;
-            LFTRequestHandler.눚().totalSelectionLength = finalTotalSelectLength;
+            LFTRequestHandler.m_ConduitInfo.totalLengthWithGaps = finalTotalLength;
+            LFTRequestHandler.m_ConduitInfo.totalLengthWithoutGaps = finalTotalLength2;
+            LFTRequestHandler.m_ConduitInfo.totalSelectionLength = finalTotalSelectLength;
             // One branch passes inches (feet x 12) with the rounding setting. The other shows
             // millimetres (feet x 12 x 25.4) rounded to 2 places, so 10 feet gives 120 in the
             // first and 3048 in the second.
             if (LFTRibbon.cd == b.bu.눚눓())
             {
-                LFTRequestHandler.눚().strTotalLengthWithGaps = 뉙.눥((finalTotalLength * 12.0).ToString(),
+                LFTRequestHandler.m_ConduitInfo.strTotalLengthWithGaps = ConduitTools.ConvertToFeetInches((finalTotalLength * 12.0).ToString(),
                     LFTSettings.lftSettings.rounding);
-                LFTRequestHandler.눚().strTotalLengthWithoutGaps = 뉙.눥((finalTotalLength2 * 12.0).ToString(),
+                LFTRequestHandler.m_ConduitInfo.strTotalLengthWithoutGaps = ConduitTools.ConvertToFeetInches((finalTotalLength2 * 12.0).ToString(),
                     LFTSettings.lftSettings.rounding);
-                LFTRequestHandler.눚().strTotalSelectionLength = 뉙.눥((finalTotalSelectLength * 12.0).ToString(),
+                LFTRequestHandler.m_ConduitInfo.strTotalSelectionLength = ConduitTools.ConvertToFeetInches((finalTotalSelectLength * 12.0).ToString(),
                     LFTSettings.lftSettings.rounding);
             }
             else
             {
                 string strResult = Regex.Match(Math.Round(finalTotalLength * 12.0 * 25.4, 2).ToString(),
                     b.bu.눢뉰()).Value;
-                LFTRequestHandler.눚().strTotalLengthWithGaps = strResult + b.bu.눚눿();
+                LFTRequestHandler.m_ConduitInfo.strTotalLengthWithGaps = strResult + b.bu.눚눿();
 
                 strResult = Regex.Match(Math.Round(finalTotalLength2 * 12.0 * 25.4, 2).ToString(),
                     b.bu.눢뉰()).Value;
-                LFTRequestHandler.눚().strTotalLengthWithoutGaps = strResult + b.bu.눚눿();
+                LFTRequestHandler.m_ConduitInfo.strTotalLengthWithoutGaps = strResult + b.bu.눚눿();
 
                 strResult = Regex.Match(Math.Round(finalTotalSelectLength * 12.0 * 25.4, 2).ToString(),
                     b.bu.눢뉰()).Value;
-                LFTRequestHandler.눚().strTotalSelectionLength = strResult + b.bu.눚눿();
+                LFTRequestHandler.m_ConduitInfo.strTotalSelectionLength = strResult + b.bu.눚눿();
             }
         }
     }

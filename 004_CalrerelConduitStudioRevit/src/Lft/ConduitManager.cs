@@ -1,0 +1,23 @@
+using Autodesk.Revit.UI;
+
+namespace Calrerel.ConduitStudio.Revit.Lft
+{
+    /// <summary>
+    /// State kept by the split commands between runs.
+    /// </summary>
+    internal static class ConduitManager
+    {
+        /// <summary>
+        /// Clears what an earlier split left behind: the touched ids, start points and the
+        /// length budgets that breakConduit carries from call to call.
+        /// </summary>
+        internal static void MarkConduitsForDeletion(UIApplication uiApp, UIDocument uiDoc)
+        {
+            global::눥.ConduitSubdivision.touchedIds.Clear();
+            global::눥.ConduitSubdivision.startPoints.Clear();
+            global::눥.ConduitSubdivision.remainingLength = 0.0;
+            global::눥.ConduitSubdivision.reducedMaxLength = 0.0;
+            global::눥.ConduitSubdivision.lengthOffset = 0.0;
+        }
+    }
+}
