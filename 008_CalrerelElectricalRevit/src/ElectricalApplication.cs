@@ -123,6 +123,7 @@ namespace Calrerel.Electrical.Revit
                 // rest of the add-in still starts.
                 RegisterPane("Wire Pull", () => RegisterWirePullPane(application));
                 RegisterPane("Conduit Tools", () => RegisterConduitToolsPane(application));
+                RegisterPane("Electrical Schematic", () => RegisterSchematicPane(application));
 
                 CreateRibbon(application);
 
@@ -211,6 +212,7 @@ namespace Calrerel.Electrical.Revit
             RibbonPanel wirePanel = application.CreateRibbonPanel(RibbonTabName, "Wire Pull");
             AddButton(wirePanel, assemblyPath, "WireSelection", "Wire\nSelection", "CommandWireSelection");
             AddButton(wirePanel, assemblyPath, "ShowPullCalculator", "Pull\nCalculator", "CommandShowPullCalculator");
+            AddButton(wirePanel, assemblyPath, "ShowSchematic", "Electrical\nSchematic", "CommandShowSchematic");
             AddButton(wirePanel, assemblyPath, "ExportPanelSchedules", "Export Panel\nSchedules", "CommandExportPanelSchedules");
 
             RibbonPanel devicePanel = application.CreateRibbonPanel(RibbonTabName, "Devices");

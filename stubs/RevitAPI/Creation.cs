@@ -118,7 +118,10 @@ namespace Autodesk.Revit.Creation
             return fi;
         }
 
-        /// <summary>A union between two ends that meet in line; its connectors sit at the joint.</summary>
+        /// <summary>
+        /// A union between two ends that meet in line, centred on the joint; its connectors sit half the union type's
+        /// "Length" to either side, and the two curves are trimmed back to them.
+        /// </summary>
         public FamilyInstance NewUnionFitting(Connector connector1, Connector connector2)
         {
             MEPCurve m1 = CurveOf(connector1, nameof(connector1)), m2 = CurveOf(connector2, nameof(connector2));
@@ -126,11 +129,13 @@ namespace Autodesk.Revit.Creation
                 throw new Autodesk.Revit.Exceptions.InvalidOperationException("The elements are not in line; a union cannot join them.");
             XYZ p = (connector1.Origin + connector2.Origin) / 2;
             var symbol = SymbolOf(m1, t => t.Union, "union");
-            if (!connector1.Origin.IsAlmostEqualTo(p)) Trim(m1, connector1, p);
-            if (!connector2.Origin.IsAlmostEqualTo(p)) Trim(m2, connector2, p);
+            double half = (symbol.LookupParameter("Length")?.AsDouble() ?? 0) / 2;
+            XYZ d1 = (FarEnd(m1, connector1) - p).Normalize(), d2 = (FarEnd(m2, connector2) - p).Normalize();
+            if (!connector1.Origin.IsAlmostEqualTo(p + d1 * half)) Trim(m1, connector1, p + d1 * half);
+            if (!connector2.Origin.IsAlmostEqualTo(p + d2 * half)) Trim(m2, connector2, p + d2 * half);
             var fi = Place(symbol, p, PartType.Union);
-            var a = fi.MEPModel.ConnectorManager.AddConnector(p, (FarEnd(m1, connector1) - p).Normalize(), connector1.Radius);
-            var b = fi.MEPModel.ConnectorManager.AddConnector(p, (FarEnd(m2, connector2) - p).Normalize(), connector2.Radius);
+            var a = fi.MEPModel.ConnectorManager.AddConnector(p + d1 * half, d1, connector1.Radius);
+            var b = fi.MEPModel.ConnectorManager.AddConnector(p + d2 * half, d2, connector2.Radius);
             FittingParameters(fi, m1);
             a.ConnectTo(connector1);
             b.ConnectTo(connector2);

@@ -54,7 +54,10 @@ namespace Autodesk.Revit.DB.Electrical
         private static FamilySymbol FittingSymbol(Document doc, string familyName, PartType part, string typeName)
         {
             var fam = doc.AllElements().OfType<Family>().FirstOrDefault(f => f.Name == familyName) ?? Family.Create(doc, familyName, BuiltInCategory.OST_ConduitFitting, part);
-            return doc.AllElements().OfType<FamilySymbol>().FirstOrDefault(s => s.Family == fam && s.Name == typeName) ?? FamilySymbol.Create(doc, fam, typeName);
+            var symbol = doc.AllElements().OfType<FamilySymbol>().FirstOrDefault(s => s.Family == fam && s.Name == typeName) ?? FamilySymbol.Create(doc, fam, typeName);
+            // a union's type parameter: the length of the coupling between its two connectors (0 unless set)
+            if (part == PartType.Union && symbol.LookupParameter("Length") == null) symbol.AddParameter("Length", StorageType.Double);
+            return symbol;
         }
     }
 

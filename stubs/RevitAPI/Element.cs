@@ -203,7 +203,8 @@ namespace Autodesk.Revit.DB
         private XYZ m_point;
         private double m_rotation;
         public LocationPoint(XYZ p) { m_point = p; }
-        public XYZ Point { get => m_point; set { var old = m_point; Track(() => Shift(old)); Shift(value); } }
+        /// <summary>Moving a fitting drags the ends of the curves connected to it along, as the host keeps them joined.</summary>
+        public XYZ Point { get => m_point; set { var old = m_point; Track(() => Shift(old)); Shift(value); (Owner as FamilyInstance)?.DragConnectedCurves(); } }
         public double Rotation { get => m_rotation; internal set => m_rotation = value; }
         private void Shift(XYZ p) { var d = p - m_point; m_point = p; (Owner as FamilyInstance)?.MoveConnectors(Transform.CreateTranslation(d)); }
         public override bool Move(XYZ translation) { Point = m_point + translation; return true; }

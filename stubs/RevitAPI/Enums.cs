@@ -1,4 +1,4 @@
-// Stand-in for the CAD host's API (RevitAPI.dll): built-in categories, parameters and groups (names the code uses; values are the stand-in's own).
+// Stand-in for the CAD host's API (RevitAPI.dll): built-in categories, parameters and groups (names the code uses; values are the stand-in's own, except where code compares raw numbers).
 using System.Text.RegularExpressions;
 
 namespace Autodesk.Revit.DB
@@ -6,7 +6,8 @@ namespace Autodesk.Revit.DB
     public enum BuiltInCategory
     {
         INVALID = -1,
-        OST_Conduit = -2001001, OST_ConduitFitting, OST_ConduitRun, OST_ConduitStandards,
+        // Conduits and conduit fittings keep the host's own values: code compares category ids with them as numbers.
+        OST_Conduit = -2008132, OST_ConduitFitting = -2008128, OST_ConduitRun = -2000999, OST_ConduitStandards,
         OST_CableTray, OST_CableTrayFitting, OST_CableTrayRun,
         OST_DuctCurves, OST_DuctFitting, OST_FlexDuctCurves,
         OST_PipeCurves, OST_PipeFitting, OST_FlexPipeCurves,
@@ -31,10 +32,11 @@ namespace Autodesk.Revit.DB
         SYMBOL_NAME_PARAM, SYMBOL_FAMILY_NAME_PARAM, FAMILY_CONTENT_PART_TYPE, FAMILY_LEVEL_PARAM, INSTANCE_ELEVATION_PARAM, INSTANCE_REFERENCE_LEVEL_PARAM,
         RBS_CONDUIT_DIAMETER_PARAM, RBS_CONDUIT_INNER_DIAM_PARAM, RBS_CONDUIT_OUTER_DIAM_PARAM, RBS_CONDUIT_STANDARD_TYPE_PARAM, RBS_CONDUIT_BEND_RADIUS_PARAM,
         RBS_CTC_BOTTOM_ELEVATION, RBS_CTC_TOP_ELEVATION, RBS_OFFSET_PARAM, RBS_START_LEVEL_PARAM, RBS_START_OFFSET_PARAM, RBS_END_OFFSET_PARAM,
-        RBS_CALCULATED_SIZE, RBS_REFERENCE_LEVEL_PARAM, RBS_SYSTEM_NAME_PARAM, RBS_ELEC_CIRCUIT_NUMBER, RBS_ELEC_CIRCUIT_PANEL_PARAM, RBS_ELEC_MAX_POLE_BREAKERS, RBS_ELEC_PANEL_NUMPHASES_PARAM,
+        RBS_CALCULATED_SIZE, RBS_REFERENCE_LEVEL_PARAM, RBS_SYSTEM_NAME_PARAM, RBS_ELEC_CIRCUIT_NUMBER, RBS_ELEC_CIRCUIT_PANEL_PARAM,
         RBS_CABLETRAY_WIDTH_PARAM, RBS_CABLETRAY_HEIGHT_PARAM, RBS_CURVE_WIDTH_PARAM, RBS_CURVE_HEIGHT_PARAM, RBS_CURVE_DIAMETER_PARAM,
         RBS_PIPE_DIAMETER_PARAM, RBS_PIPE_OUTER_DIAMETER,
         CURVE_ELEM_LENGTH, CONNECTOR_ANGLE, VIEW_NAME, LEVEL_ELEV, DATUM_TEXT, PHASE_CREATED, ROOM_NAME, ROOM_NUMBER,
+        RBS_ELEC_MAX_POLE_BREAKERS, RBS_ELEC_PANEL_NUMPHASES_PARAM,
     }
 
     public enum BuiltInParameterGroup

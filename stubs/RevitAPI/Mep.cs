@@ -104,10 +104,10 @@ namespace Autodesk.Revit.DB
         public ConnectorSet Connectors { get { var s = new ConnectorSet(); foreach (var c in m_connectors) s.Insert(c); return s; } }
         public ConnectorSet UnusedConnectors { get { var s = new ConnectorSet(); foreach (var c in m_connectors.Where(c => !c.IsConnected)) s.Insert(c); return s; } }
         public Connector Lookup(int index) => m_connectors.FirstOrDefault(c => c.Id == index);
-        /// <summary>Adds a connector (the stand-in's way to give a family instance connectors).</summary>
+        /// <summary>Adds a connector (the stand-in's way to give a family instance connectors); numbered from 1, as the host numbers a family instance's connectors.</summary>
         public Connector AddConnector(XYZ origin, XYZ outward, double radius, Domain domain = Domain.DomainCableTrayConduit)
         {
-            var c = new Connector(this, m_connectors.Count, ConnectorType.End, domain) { m_radius = radius };
+            var c = new Connector(this, m_connectors.Count + 1, ConnectorType.End, domain) { m_radius = radius };
             c.Place(origin, outward);
             m_connectors.Add(c);
             return c;

@@ -13,7 +13,7 @@ namespace Autodesk.Revit.DB
         internal abstract CableTrayConduitRunBase RunOf();
     }
 
-    /// <summary>A run: the conduits or trays joined through their fittings.</summary>
+    /// <summary>A run: the conduits or trays joined through their fittings; a union (coupling) ends a run, as in the host.</summary>
     public abstract class CableTrayConduitRunBase : Element
     {
         internal HashSet<ElementId> m_members = new HashSet<ElementId>();
@@ -40,7 +40,7 @@ namespace Autodesk.Revit.DB
                     foreach (Connector r in con.AllRefs)
                     {
                         var o = r.Owner;
-                        if (o != null && doc.GetElement(o.Id) == o && (o.GetType() == piece.GetType() || o.Category?.BuiltInCategory == fittingCategory)) stack.Push(o);
+                        if (o != null && doc.GetElement(o.Id) == o && (o.GetType() == piece.GetType() || o.Category?.BuiltInCategory == fittingCategory && !((o as FamilyInstance)?.MEPModel is MechanicalFitting mf && mf.PartType == PartType.Union))) stack.Push(o);
                     }
             }
             var runs = doc.AllElements().OfType<T>().ToList();

@@ -10,14 +10,14 @@ using Newtonsoft.Json.Linq;
 namespace Autodesk.Revit.DB
 {
     /// <summary>
-    /// Model file: <c>{ "title", "units": "imperial"|"metric", "elements": [ ... ], "connections": [ ["C1:1", "F1:0"], ... ] }</c>.
+    /// Model file: <c>{ "title", "units": "imperial"|"metric", "elements": [ ... ], "connections": [ ["C1:1", "F1:1"], ... ] }</c>.
     /// Lengths are in feet, angles in radians. Each element has a "class" and a file-local "id" that others refer to:
     /// Level (name, elevation); ViewPlan (name, level, active); ConduitStandard (name, sizes: [[nominal, inner, outer, bendRadius]]);
-    /// ConduitType (name, standard, bendRadius, family); Conduit (type, level, start [x,y,z], end [x,y,z], diameter);
+    /// ConduitType (name, standard, bendRadius, family, unionLength); Conduit (type, level, start [x,y,z], end [x,y,z], diameter);
     /// Elbow / Union / Tee (connect: ["C1:1", "C2:0"(, "C3:0")] — made by doc.Create.New*Fitting, so conduits are trimmed and joined);
     /// FamilyInstance (category "OST_…", family, symbol, partType, level, point, rotation, connectors: [{offset, direction, radius}] of this instance).
     /// Any element may carry "parameters": { name: value } — a string, integer, number or {"id": ref}; built-in ones are written, others added.
-    /// "connections" joins connectors named "elementId:connectorIndex".
+    /// "connections" joins connectors named "elementId:connectorId" (a conduit's ends are 0 and 1, a family instance's connectors count from 1).
     /// </summary>
     public static class ModelFile
     {
@@ -59,7 +59,9 @@ namespace Autodesk.Revit.DB
                             ConduitSizeSettings.GetConduitSizeSettings(doc).AddSize(name, new ConduitSize((double)s[0], (double)s[1], (double)s[2], s.Count > 3 ? (double)s[3] : 0, true, true));
                         break;
                     case "ConduitType":
-                        e = ConduitType.Create(doc, name, Ref(j["standard"])?.Id, (double?)j["bendRadius"] ?? 0, (string)j["family"] ?? "Conduit with Fittings");
+                        var ctype = ConduitType.Create(doc, name, Ref(j["standard"])?.Id, (double?)j["bendRadius"] ?? 0, (string)j["family"] ?? "Conduit with Fittings");
+                        if (j["unionLength"] != null) ctype.Union?.LookupParameter("Length").Set((double)j["unionLength"]);
+                        e = ctype;
                         break;
                     case "Conduit":
                         var c = Conduit.Create(doc, Ref(j["type"]).Id, Point(j["start"]), Point(j["end"]), Ref(j["level"]).Id);
@@ -157,7 +159,7 @@ namespace Autodesk.Revit.DB
                             foreach (var z in kv.Value) sizes.Add(new JArray(z.NominalDiameter, z.InnerDiameter, z.OuterDiameter, z.BendRadius));
                         j = new JObject { ["class"] = "ConduitStandard", ["name"] = s.Name, ["sizes"] = sizes };
                         break;
-                    case ConduitType t: j = new JObject { ["class"] = "ConduitType", ["name"] = t.Name, ["standard"] = doc.GetElement(t.StandardId) is Element st ? Id(st) : null, ["bendRadius"] = t.BendRadius, ["family"] = t.FamilyName }; break;
+                    case ConduitType t: j = new JObject { ["class"] = "ConduitType", ["name"] = t.Name, ["standard"] = doc.GetElement(t.StandardId) is Element st ? Id(st) : null, ["bendRadius"] = t.BendRadius, ["family"] = t.FamilyName, ["unionLength"] = t.Union?.LookupParameter("Length")?.AsDouble() }; break;
                     case Conduit c:
                         var lc = ((LocationCurve)c.Location).Curve;
                         j = new JObject { ["class"] = "Conduit", ["type"] = Id(doc.GetElement(c.GetTypeId())), ["level"] = Id(doc.GetElement(c.LevelId)), ["start"] = P(lc.GetEndPoint(0)), ["end"] = P(lc.GetEndPoint(1)), ["diameter"] = c.Diameter };

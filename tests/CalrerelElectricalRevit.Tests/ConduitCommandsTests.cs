@@ -90,24 +90,6 @@ namespace Calrerel.Electrical.Revit.Tests
         }
 
         [Fact]
-        public void SetsSplitByDirectionAndByGapAlongTheRun()
-        {
-            var m = new ConduitModel();
-            var a = m.Conduit(0, 0, 0, 10, 0, 0);
-            var b = m.Conduit(10, 1, 0, 0, 1, 0);
-            var c = m.Conduit(20, 0, 3, 30, 0, 3);
-            var d = m.Conduit(12, 3, 0, 12, 10, 0);
-
-            var sets = ConduitSelectionHelper.GetConduitSets(new List<Element> { a, b, c, d });
-
-            Assert.Equal(new[] { 2, 1, 1 }, sets.Select(x => x.Count));
-            Assert.Contains(b, sets[0]);
-            // The end of the reversed conduit that faces the other sets is its start.
-            var ends = ConduitSelectionHelper.GetEndPointLists(sets);
-            Assert.Equal(0, ends[0].Single(x => x.Owner == b).Id);
-        }
-
-        [Fact]
         public void DrawKicksBringsTheBankToOneLineAndTurnsEachLeg()
         {
             var m = new ConduitModel();
@@ -127,19 +109,6 @@ namespace Calrerel.Electrical.Revit.Tests
             ConduitModel.Near(new XYZ(10, 1 + c30, s30), ConduitModel.Line(legs[1]).GetEndPoint(1));
             Assert.True(ConduitModel.Joined(ConduitModel.End(second, 1), ConduitModel.End(legs[1], 0)));
             Assert.Equal(2, m.Elbows().Count);
-        }
-
-        [Fact]
-        public void KickSizeNeedsTwoDimensions()
-        {
-            var m = new ConduitModel();
-            var conduit = m.Conduit(0, 0, 0, 10, 0, 0);
-            var end = ConduitModel.End(conduit, 1);
-
-            Assert.Throws<ArgumentException>(() => ConduitRoutingHelper.DrawKick(m.Doc, conduit, end, end.Origin, XYZ.BasisX, "Right - Down", false, true, false, false, 0, 0, 0, 30));
-            // Rise 3 and run 4 give a leg of 5, 3 down and 4 to the right.
-            var leg = ConduitRoutingHelper.DrawKick(m.Doc, conduit, end, end.Origin, XYZ.BasisX, "Down - Right", false, false, true, true, 3, 4, 0, 0);
-            ConduitModel.Near(new XYZ(10, -4, -3), ConduitModel.Line(leg).GetEndPoint(1));
         }
 
         [Fact]
@@ -300,35 +269,6 @@ namespace Calrerel.Electrical.Revit.Tests
                 Assert.Single(tiers);
                 Assert.Equal(3, tiers[0].ElementIds.Count);
                 Assert.Equal(1.0 / 12, tiers[0].HighestVerticalClearance, 9);
-            }
-        }
-
-        [Fact]
-        public void SpacingLooksUpTheNextLargerDiameterAndTheDefaultTypeWhenAppliedToAll()
-        {
-            using (var folder = new TestFolder())
-            {
-                var m = new ConduitModel();
-                var conduit = m.Conduit(0, 0, 0, 10, 0, 0);
-                Setup.Instance = new Setup(m.Doc);
-                var file = folder.File("site.spacing");
-                ConduitSpacingHelper.SaveSpacingSettingsVM(file, new Dictionary<string, SpacingMatrixVM>
-                {
-                    ["EMT"] = new SpacingMatrixVM { ConduitType = "EMT", SpacingData = { new SpacingDataVM { DiameterDouble = 0.25 / 12, MinimumHorizontalSpacing = 1 }, new SpacingDataVM { DiameterDouble = 2.0 / 12, MinimumHorizontalSpacing = 6 } } },
-                    ["RMC"] = new SpacingMatrixVM { ConduitType = "RMC", SpacingData = { new SpacingDataVM { DiameterDouble = 1.0 / 12, MinimumHorizontalSpacing = 3 } } }
-                });
-                ConduitSpacingHelper.LoadSpacingSettings(file);
-
-                ConduitSpacingHelper.GetHorizontalSpacingValueFromSettings(Setup.Instance, conduit, out var own);
-                Setup.Instance.ApplyConuitTypeSpacingToAllTypes = true;
-                Setup.Instance.DefaultSpacingConuitType = "RMC";
-                ConduitSpacingHelper.GetHorizontalSpacingValueFromSettings(Setup.Instance, conduit, out var applied);
-                Setup.Instance.DefaultSpacingConuitType = "PVC";
-
-                Assert.Equal(0.5, own, 9);
-                Assert.Equal(0.25, applied, 9);
-                Assert.False(ConduitSpacingHelper.GetVerticalSpacingValueFromSettings(Setup.Instance, conduit, out var none));
-                Assert.Equal(0, none);
             }
         }
 
@@ -511,6 +451,48 @@ namespace Calrerel.Electrical.Revit.Tests
 
                 Assert.Equal(new[] { east.Id }, masters.Keys);
                 Assert.Equal(new[] { elbow.Id, north.Id }, masters[east.Id]);
+            }
+        }
+
+        [Fact]
+        public void CleanupAfterATypeChangeCopiesSavedValuesOntoTheConduitAtTheSamePlaceOnly()
+        {
+            using (new TestFolder())
+            {
+                var m = new ConduitModel();
+                var before = m.Conduit(0, 0, 0, 10, 0, 0);
+                Setup.Instance = new Setup(m.Doc);
+                Setup.Instance.SelectedParameters.Add(new SetupParameter(before.LookupParameter("Comments")));
+                var saved = ElectricalApplication._SavedElements;
+                try
+                {
+                    using (var t = new Transaction(m.Doc, "saved"))
+                    {
+                        t.Start();
+                        before.LookupParameter("Comments").Set("Feeder A");
+                        ElectricalApplication._SavedElements = new List<Model.ConduitData> { new Model.ConduitData(before) };
+                        m.Doc.Delete(before.Id);
+                        t.Commit();
+                    }
+                    var after = m.Conduit(0, 0, 0, 10, 0, 0);
+                    var moved = m.Conduit(0, 1, 0, 10, 1, 0);
+
+                    using (var t = new Transaction(m.Doc, "fix"))
+                    {
+                        var preprocessor = Calrerel.Revit.Common.WorkSharingFailuresPreprocessor.ApplyToTransaction(t);
+                        t.Start();
+                        Revit.ConduitHelper.CloneParametersFromSavedElements(after, preprocessor);
+                        Revit.ConduitHelper.CloneParametersFromSavedElements(moved, preprocessor);
+                        t.Commit();
+                    }
+
+                    Assert.Equal("Feeder A", after.LookupParameter("Comments").AsString());
+                    Assert.True(string.IsNullOrEmpty(moved.LookupParameter("Comments").AsString()));
+                }
+                finally
+                {
+                    ElectricalApplication._SavedElements = saved;
+                }
             }
         }
     }

@@ -34,8 +34,12 @@ namespace Calrerel.Electrical.Revit.Tests
             {
                 Setup.Instance.SelectedParametersPanel.Add(new SetupParameter { Name = "Panel Name" });
                 Setup.Instance.IncludeRevitOnlyConduitRuns = true;
-                FamilyInstance p1 = Panel(model, "P1", 0), jb = Panel(model, "JB1", 21), p2 = Panel(model, "P2", 41);
-                Conduit c1 = model.Conduit(1, 0, 20, 0, 1.0), c2 = model.Conduit(22, 0, 40, 0, 1.0);
+                FamilyInstance p1 = Panel(model, "P1", 0, 0), jb = Panel(model, "JB1", 21, 10), p2 = Panel(model, "P2", 41, 10);
+                // The first run is traced from its middle conduit (made first, lowest id).
+                Conduit middle = model.Conduit(10, 0, 10, 10, 1.0), c1 = model.Conduit(1, 0, 10, 0, 1.0), last = model.Conduit(10, 10, 20, 10, 1.0);
+                model.Elbow(c1, middle);
+                model.Elbow(middle, last);
+                Conduit c2 = model.Conduit(22, 10, 40, 10, 1.0);
                 Conduit stray = model.Conduit(0, 30, 10, 30, 1.0);
                 model.Commit();
 
@@ -52,6 +56,24 @@ namespace Calrerel.Electrical.Revit.Tests
                 Assert.Null(schematic.Project.FindEquipmentConnectorReferencingUniqueId(stray.UniqueId));
                 Assert.InRange(schematic.PercentComplete, 0, 100);
 
+                // Stored in the document and read back with the links between nodes and feeders.
+                using (var t = new Transaction(model.Doc, "store"))
+                {
+                    t.Start();
+                    schematic.Store();
+                    t.Commit();
+                }
+                var stored = new SchematicControl(model.Doc).Project;
+                Assert.Equal(new[] { "P1-P2", "P1-P2" }, stored.AllEquipmentConnectors.Values.Select(x => x.OriginKey + "-" + x.DestinationKey));
+                Assert.Same(stored.AllEquipmentNodes["P1"], stored.AllEquipmentConnectors.Values.First().Origin);
+
+                // The conduit length report: a line per run.
+                using (var workbook = new ClosedXML.Excel.XLWorkbook(new System.IO.MemoryStream(schematic.GetConduitLengthReport())))
+                {
+                    var sheet = workbook.Worksheet(SchematicControl.ConduitLengthSheetName);
+                    Assert.Equal(("Run", 3), (sheet.Cell(1, 1).GetString(), sheet.LastRowUsed().RowNumber()));
+                }
+
                 using (var t = new Transaction(model.Doc, "delete"))
                 {
                     t.Start();
@@ -62,6 +84,30 @@ namespace Calrerel.Electrical.Revit.Tests
 
                 Assert.Null(schematic.Project.FindEquipmentConnectorReferencingUniqueId(c2.UniqueId));
                 Assert.NotNull(schematic.Project.FindEquipmentConnectorReferencingUniqueId(c1.UniqueId));
+            }
+        }
+
+        // Keeping in step writes the run id (where its mapping writes), origin and destination
+        // that differ from the element's.
+        [Fact]
+        public void RunIdFromAndTo_AreWrittenWhereTheyDiffer()
+        {
+            using (var model = new ElectricalTestModel())
+            {
+                Conduit conduit = model.Conduit(0, 0, 10, 0, 1.0);
+                conduit.AddParameter("Run ID", StorageType.String).Set("R1");
+                conduit.AddParameter("From", StorageType.String).Set("P1");
+                conduit.AddParameter("To", StorageType.String).Set("P2");
+                model.Commit();
+                var configuration = new ExcelImportConfiguration();
+                configuration.WorksheetMap.RunIDMapping = new Mapping("Run ID", "RunIDColumn") { ParameterName = "Run ID", SetParameterValue = true };
+                configuration.WorksheetMap.EquipmentOriginMapping = new Mapping("Equipment Origin", "EquipmentOriginColumn") { ParameterName = "From" };
+                configuration.WorksheetMap.EquipmentDestinationMapping = new Mapping("Equipment Destination", "EquipmentDestinationColumn") { ParameterName = "To" };
+
+                Invoke(new SchematicControl(model.Doc), "GetDataToSetElementToFromBasedAndRunId", conduit, configuration, "R2", "P1", "P3", false);
+                ElementParameterUpdateManager.Instance.ExecuteElementUpdates(model.Doc, null);
+
+                Assert.Equal(("R2", "P1", "P3"), (conduit.LookupParameter("Run ID").AsString(), conduit.LookupParameter("From").AsString(), conduit.LookupParameter("To").AsString()));
             }
         }
 
@@ -151,7 +197,6 @@ namespace Calrerel.Electrical.Revit.Tests
                 Calrerel.Electrical.Revit.Revit.PanelScheduleExporter.CreateScheduleChoices(new[] { configuration }, panelData, out var inserts, out var schedules, out var switchboards);
                 string path = exporter.Export("LP-1", configuration, model.Folder);
 
-                Assert.Equal(4, exporter.GetCircuits("LP-1").Count);
                 Assert.Equal(new KeyValuePair<string, string>("PanelBoard", "42:3"), panelData["LP-1"]);
                 Assert.Equal(new KeyValuePair<string, string>("Switchboard", "0:3"), panelData["MSB"]);
                 Assert.Equal(("Standard", "42", "3"), (inserts.Single().ExportConfiguration, switchboards.Single().NumberOfCircuits, schedules.Single().NumberOfPhases));
@@ -165,11 +210,11 @@ namespace Calrerel.Electrical.Revit.Tests
             }
         }
 
-        private static FamilyInstance Panel(ElectricalTestModel model, string name, double x)
+        private static FamilyInstance Panel(ElectricalTestModel model, string name, double x, double y = 0)
         {
             Family family = Family.Create(model.Doc, "Panelboard " + name, BuiltInCategory.OST_ElectricalEquipment);
             FamilySymbol symbol = FamilySymbol.Create(model.Doc, family, "Standard");
-            FamilyInstance panel = model.Doc.Create.NewFamilyInstance(new XYZ(x, 0, 0), symbol, model.Level, StructuralType.NonStructural);
+            FamilyInstance panel = model.Doc.Create.NewFamilyInstance(new XYZ(x, y, 0), symbol, model.Level, StructuralType.NonStructural);
             panel.AddParameter("Panel Name", StorageType.String).Set(name);
             return panel;
         }

@@ -60,6 +60,13 @@ namespace Calrerel.Electrical.Revit.Tests
                 Assert.Equal(run.Rows[1].TensionStart, elbow.get_Parameter(WirePullDefinition.TensionStartParameterGuid).AsDouble(), 6);
                 Assert.Equal(90.0, c1.get_Parameter(WirePullDefinition.TotalBendParameterGuid).AsDouble(), 6);
                 Assert.Equal("Acceptable", c1.get_Parameter(WirePullDefinition.TensionResultParameterGuid).AsString());
+                using (var t = new Transaction(model.Doc, "store"))
+                {
+                    t.Start();
+                    calculator.Store();
+                    t.Commit();
+                }
+                Assert.Equal(run.MaxTension, Assert.Single(new PullCalculator(model.Doc).Project.Results).MaxTension, 6);
 
                 // The pane's export: run line, then its parts, through the template's table.
                 var items = new List<ReportItem>();
@@ -150,6 +157,25 @@ namespace Calrerel.Electrical.Revit.Tests
                 Assert.Equal(new[] { "Acceptable", "Failure", "Failure" }, run.Rows.Select(r => r.BendAngleResult));
                 Assert.Equal("Failure", elbow.get_Parameter(WirePullDefinition.SidewallPressureResultParameterGuid).AsString());
                 Assert.Equal("Failure", c2.get_Parameter(WirePullDefinition.TotalBendResultParameterGuid).AsString());
+            }
+        }
+    }
+
+    [Collection("Settings folder")]
+    public class LegacyWirePullParameterTests
+    {
+        // Each legacy parameter is looked for on its own (the filters of one search do not carry
+        // over to the next).
+        [Fact]
+        public void AnyOneLegacyParameter_IsFound()
+        {
+            using (var model = new ElectricalTestModel())
+            {
+                Conduit conduit = model.Conduit(0, 0, 10, 0, 1.0);
+                conduit.AddParameter("Wire (VALRELIO)", StorageType.String, Guid.NewGuid()).Set("3;WireWorks;" + model.Copper4Id + ";0");
+                model.Commit();
+
+                Assert.True(new LegacyParameterManager(model.Doc, LogManager.Logger).HasLegacyParameters());
             }
         }
     }

@@ -252,7 +252,7 @@ namespace Calrerel.Electrical.Revit.Commands
                                 if (conduitRunDirectionNormal.AngleOnPlaneTo(tierReferenceDirectionVector,
                                     upVector) > Math.PI)
                                 {
-                                    conduitRunDirectionNormal.Negate();
+                                    conduitRunDirectionNormal = conduitRunDirectionNormal.Negate();
                                 }
                             }
                             else if (adjassumption > 0)
@@ -260,7 +260,7 @@ namespace Calrerel.Electrical.Revit.Commands
                                 if (conduitRunDirectionNormal.AngleOnPlaneTo(tierReferenceDirectionVector,
                                     upVector) < Math.PI)
                                 {
-                                    conduitRunDirectionNormal.Negate();
+                                    conduitRunDirectionNormal = conduitRunDirectionNormal.Negate();
                                 }
                             }
 

@@ -98,7 +98,8 @@ namespace Calrerel.Electrical.Revit.Helpers
         /// Connects each pair with a kick: the first conduit is trimmed or extended to the point on
         /// its line from which a straight conduit leaves at the angle and reaches the second
         /// conduit's end; elbows join the new conduit at both ends. With no angle the new conduit
-        /// leaves from the first conduit's end as it is.
+        /// leaves from the first conduit's end as it is. The rise and plane follow from the two
+        /// ends, so direction, rise and length do not change the result.
         /// </summary>
         public static void ConnectKick(Dictionary<Element, Element> pairedConduits, string direction, double rise, double length, double angle)
         {
@@ -138,7 +139,8 @@ namespace Calrerel.Electrical.Revit.Helpers
         /// <summary>
         /// Connects each pair of parallel conduits with an offset of two bends of the angle: the
         /// sloped conduit is centred in the gap between the ends, both conduits are trimmed or
-        /// extended to its bends, and elbows join them.
+        /// extended to its bends, and elbows join them. Direction, rise and length are not used
+        /// (the dialog hides them for this command).
         /// </summary>
         public static void ConnectOffset(Dictionary<Element, Element> pairedConduits, string direction, double rise, double length, double angle, Document document)
         {
@@ -497,7 +499,7 @@ namespace Calrerel.Electrical.Revit.Helpers
         /// </summary>
         private static Conduit CreateConduitLike(Conduit conduit, XYZ start, XYZ end)
         {
-            var newConduit = Conduit.Create(conduit.Document, conduit.GetTypeId(), start, end, conduit.ReferenceLevel);
+            var newConduit = Conduit.Create(conduit.Document, conduit.GetTypeId(), start, end, conduit.LevelId);
             newConduit.get_Parameter(BuiltInParameter.RBS_CONDUIT_DIAMETER_PARAM).Set(conduit.Diameter);
             return newConduit;
         }

@@ -209,20 +209,21 @@ namespace Calrerel.Electrical.Revit.Helpers
         }
 
         /// <summary>
-        /// The end connector of the next conduit that is not connected, else the one of its ends
-        /// furthest from the current conduit.
+        /// The free end connector of the current conduit, from which the spacing command measures
+        /// across to the next conduit; with both ends free (or none), the end nearest the middle of
+        /// the next conduit.
         /// </summary>
         public static Connector GetUnusedConnector(Conduit current, Conduit next)
         {
-            var ends = GetEndConnectors(next);
+            var ends = GetEndConnectors(current);
             var free = ends.Where(x => !x.IsConnected).ToList();
             if (free.Count == 1)
             {
                 return free[0];
             }
 
-            var currentMiddle = GetLine(current).Evaluate(0.5, true);
-            return ends.OrderByDescending(x => x.Origin.DistanceTo(currentMiddle)).First();
+            var nextMiddle = GetLine(next).Evaluate(0.5, true);
+            return ends.OrderBy(x => x.Origin.DistanceTo(nextMiddle)).First();
         }
 
         /// <summary>

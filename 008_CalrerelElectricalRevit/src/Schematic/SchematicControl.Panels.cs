@@ -49,10 +49,12 @@ namespace Calrerel.Electrical.Revit.Schematic
                 endPart = startPart;
             }
 
-            List<XYZ> startEnds = GetOpenEnds(startPart);
-            List<XYZ> endEnds = GetOpenEnds(endPart);
-            XYZ end1 = startEnds.FirstOrDefault();
-            XYZ end2 = endPart == startPart ? startEnds.Skip(1).FirstOrDefault() : endEnds.FirstOrDefault();
+            // The run's other open end is found from all its parts, so a start part in the middle
+            // of the run still gives the end on its side.
+            XYZ end2 = endPart != startPart ? GetOpenEnds(endPart).FirstOrDefault() : GetOpenEnds(startPart).Skip(1).FirstOrDefault();
+            ConnectableBase end1Part = GetRunParts(startPart).FirstOrDefault(x => x != endPart && GetOpenEnds(x).Count > 0) ?? startPart;
+            XYZ end1 = GetOpenEnds(end1Part).FirstOrDefault(x => end2 == null || x.DistanceTo(end2) >= PointTolerance);
+            startPart = end1Part;
 
             bool isPanel1 = false;
             bool isPanel2 = false;
@@ -66,6 +68,28 @@ namespace Calrerel.Electrical.Revit.Schematic
             }
 
             nodeIdentifiedTouching = endElement1 != null && endElement2 != null && isPanel1 && isPanel2;
+        }
+
+        /// <summary>
+        /// The parts joined to the part, itself first, nearest first.
+        /// </summary>
+        private static List<ConnectableBase> GetRunParts(ConnectableBase part)
+        {
+            var parts = new List<ConnectableBase> { part };
+            for (int i = 0; i < parts.Count; i++)
+            {
+                foreach (var connection in parts[i].Connections)
+                {
+                    foreach (ConnectableBase other in new[] { connection.Connectable1, connection.Connectable2 }.OfType<ConnectableBase>())
+                    {
+                        if (!parts.Contains(other))
+                        {
+                            parts.Add(other);
+                        }
+                    }
+                }
+            }
+            return parts;
         }
 
         /// <summary>
