@@ -34,7 +34,9 @@ namespace Microsoft.Office.Interop.Excel
             if (extension == ".csv")
             {
                 book = new XLWorkbook();
-                IXLWorksheet sheet = book.AddWorksheet(Path.GetFileNameWithoutExtension(Filename));
+                // Excel names the sheet after the file, cut to the 31 characters a sheet name may have.
+                string name = Path.GetFileNameWithoutExtension(Filename);
+                IXLWorksheet sheet = book.AddWorksheet(name.Length > 31 ? name.Substring(0, 31) : name);
                 string[] lines = File.ReadAllLines(Filename);
                 for (int r = 0; r < lines.Length; r++)
                 {

@@ -102,5 +102,39 @@ namespace Calrerel.ConduitStudio.Revit.Tests
             Assert.Empty(LFTSettings.lftSettings.bendLengths);
             Assert.NotNull(LFTSettings.lftSettings.autoNumberOptions);
         }
+
+        /// <summary>
+        /// 004.10: the data path parameter is accepted only when the project has it (the check
+        /// the settings window makes before it stores the name).
+        /// </summary>
+        [Fact]
+        public void DataPathParameter_MustExistInTheProject()
+        {
+            RunModel model = new RunModel();
+            Assert.True(Tools.ConduitTools.ParameterExists(model.Doc, "Feeder"));
+            Assert.False(Tools.ConduitTools.ParameterExists(model.Doc, "Sheet Folder"));
+        }
+
+        /// <summary>
+        /// 004.10: the diagnostics package zips AppPaths.usingDir, where the log set up by
+        /// DiagnosticsLog writes.
+        /// </summary>
+        [Fact]
+        public void DiagnosticsLog_WritesTheLogIntoTheFolderThePackageZips()
+        {
+            string root = UseNewSettingsFolder();
+            AppPaths.usingDir = Path.Combine(root, "Logs");
+            try
+            {
+                DiagnosticsLog.InitializeFile();
+                LFTRibbon.Logger.Info("diagnostics check");
+                NLog.LogManager.Flush();
+                Assert.Contains("diagnostics check", File.ReadAllText(Assert.Single(Directory.GetFiles(AppPaths.usingDir))));
+            }
+            finally
+            {
+                NLog.LogManager.Configuration = null;
+            }
+        }
     }
 }

@@ -35,6 +35,10 @@ namespace Calrerel.ConduitStudio.Revit.Controllers
                         req.Method = Properties.Settings.Default.analyticsAPIMethod;
                         req.ContentType = Properties.Settings.Default.analyticsAPIContentType;
                         req.ContentLength = bytes.Length;
+                        using (System.IO.Stream body = req.GetRequestStream())
+                        {
+                            body.Write(bytes, 0, bytes.Length);
+                        }
 
                         // The response is read to the end and closed so the connection is
                         // released. Its content is ignored.

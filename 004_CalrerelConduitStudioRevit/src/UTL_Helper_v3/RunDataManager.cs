@@ -680,9 +680,9 @@ namespace UTL_Helper_v3
                             as ConduitRun
                         );
 
-                        // A run that is not yet in RunData is added with an empty element list.
-                        // Its data columns are empty and its BendCount is 0.
-                        UpdateRunData(document, conduitRun, null, false);
+                        // A run that is not yet in RunData is added with its elements, so its
+                        // data columns and bend count are filled as in CollectRunData.
+                        UpdateRunData(document, conduitRun, ConduitTools.GetRunElements(document, (FilteredElementCollector)null, conduitRun, true), false);
 
                         conduitRunData = (
                             from r in RunData
@@ -715,8 +715,8 @@ namespace UTL_Helper_v3
                 c.Selected = false;
             }
 
-            // Runs added while resolving the selection have BendCount 0, so they are cleared again
-            // here.
+            // Runs added while resolving the selection carry their own bend count, so only those
+            // without bends are cleared again here.
             if (selection.GetElementIds().Count > 0)
             {
                 SelectRunsFromSelection(uiApp);
@@ -766,8 +766,9 @@ namespace UTL_Helper_v3
             }
 
             // Copies each rule's Key flag onto the data parameter with the same column header.
-            // That flag decides which columns are used to match spreadsheet rows.
-            foreach (FeederRule feedRule in CurrentFeederSchedule.FeederRules)
+            // That flag decides which columns are used to match spreadsheet rows. A first
+            // configuration that was cancelled leaves no schedule and so no rules.
+            foreach (FeederRule feedRule in CurrentFeederSchedule?.FeederRules ?? new List<FeederRule>())
             {
                 DataParameter dataParam = LFTSettings.lftSettings.dataParameters
                     .Where(dp => dp.columnHeader == feedRule.DataManagerColumn)
@@ -847,6 +848,10 @@ namespace UTL_Helper_v3
             )
             {
                 ConfigureFeederSchedule(uiApp);
+
+                // Cancelled before any schedule was set: there is nothing to sync.
+                if (CurrentFeederSchedule == null)
+                    return;
             }
 
             TransactionGroup ts = new TransactionGroup(document, "Update Feeder Schedule");
@@ -1697,7 +1702,8 @@ namespace UTL_Helper_v3
                         streamWriter.WriteLine("---------------------------");
                     }
 
-                    string assemblyNameToUse = "4 inch";
+                    // The profile CreateBendSheet matched to the run's rotations ("4 inch" when none).
+                    string assemblyNameToUse = bendSheet.BendProfile;
 
                     if (LFTRibbon.bendProfiles
                         .Where(bp => bp.bends == csvBendOptions)
@@ -1915,7 +1921,7 @@ namespace UTL_Helper_v3
                     select c.columnHeader;
 
                 stringBuilder.AppendLine(
-                    "Conduit Length," + 
+                    "Conduit Size," + 
                     string.Join(",", source) + ",Conduit Length (INT),Conduit Length (SWG),Angles,Bend Count"
                 );
 
@@ -2244,7 +2250,7 @@ namespace UTL_Helper_v3
 
                             if (feeder_rule == null)
                             {
-                                BuildFeederRules(CurrentFeederSchedule.FeederRules);
+                                CurrentFeederSchedule.FeederRules = BuildFeederRules(CurrentFeederSchedule.FeederRules);
                                 feeder_rule = CurrentFeederSchedule.FeederRules.Where(c => c.DataManagerColumn == dataParameter2.columnHeader).FirstOrDefault();
                             }
 
@@ -2378,7 +2384,7 @@ namespace UTL_Helper_v3
                 }
 
                 // list4 collects the property name for each matched key, following the
-                // DataParameterNN numbering. list2 collects the header text and list3 the table
+                // ConduitParamNN numbering. list2 collects the header text and list3 the table
                 // column, all at the same index.
                 int num = 0;
 
@@ -2476,7 +2482,7 @@ namespace UTL_Helper_v3
 
                                 if (feederRule == null)
                                 {
-                                    BuildFeederRules(CurrentFeederSchedule.FeederRules);
+                                    CurrentFeederSchedule.FeederRules = BuildFeederRules(CurrentFeederSchedule.FeederRules);
                                     feederRule = 
                                         CurrentFeederSchedule.FeederRules
                                             .Where(

@@ -1,0 +1,59 @@
+using System.Collections.Generic;
+using System.Linq;
+using Calrerel.ConduitStudio.Revit.Helpers;
+using Xunit;
+
+namespace Calrerel.ConduitStudio.Revit.Tests
+{
+    /// <summary>
+    /// 004.8 and 004.9: auto numbering. The ribbon command and the dock first show the auto
+    /// number window (WPF); the tests start at what they call next.
+    /// </summary>
+    [Collection("Shared settings")]
+    public class AutoNumberTests
+    {
+        private static RunModel Model(string prefix, string start)
+        {
+            RunModel model = new RunModel();
+            LFTSettings.lftSettings.autoNumberOptions = new Models.AutoNumber { prefix = prefix, startingNumber = start, targetParameter = "Run Number" };
+            return model;
+        }
+
+        private static IEnumerable<string> Numbers(RunModel model, int runId)
+        {
+            return model.RunElements(runId).Where(e => e.LookupParameter("Run Number") != null).Select(e => model.Value(e, "Run Number")).Distinct();
+        }
+
+        [Fact]
+        public void ByPick_NumbersEachPickedRun_WithItsPrefixTokens_UntilEscape()
+        {
+            RunModel model = Model("C-[Circuit]-", "07");
+            // What the Auto Number command keeps before it starts; numbering needs a workshared model.
+            AutoNumber.rvtDoc = model.Doc;
+            model.Doc.IsWorkshared = true;
+            model.UiDoc.Selection.EnqueuePick(model.Conduits[0].Id);
+            model.UiDoc.Selection.EnqueuePick(model.Conduits[3].Id);
+
+            AutoNumberCommand.InitiateAutoNumberConduit(model.UiApp);
+
+            Assert.Equal(new[] { "C-P1-1-07" }, Numbers(model, model.BentRunId));
+            Assert.Equal(new[] { "C-P1-2-08" }, Numbers(model, model.StraightRunId));
+            // The leading zero is kept and the count goes on from there next time.
+            Assert.Equal("09", LFTSettings.lftSettings.autoNumberOptions.startingNumber);
+        }
+
+        [Fact]
+        public void DataManager_NumbersTheSelectedRowsInTheirOrder()
+        {
+            RunModel model = Model("N-[Circuit]-[Missing]", "1");
+            AutoNumberCommand.runsWithinWorkset = new List<Models.ConduitRunData> { model.Row(model.StraightRunId), model.Row(model.BentRunId) };
+
+            model.Request(LFTRequestHandler.RequestId.AutoNumberDataManager);
+
+            // A token with no parameter behind it stays as written.
+            Assert.Equal(new[] { "N-P1-2-[Missing]1" }, Numbers(model, model.StraightRunId));
+            Assert.Equal(new[] { "N-P1-1-[Missing]2" }, Numbers(model, model.BentRunId));
+            Assert.Equal("3", LFTSettings.lftSettings.autoNumberOptions.startingNumber);
+        }
+    }
+}
