@@ -430,10 +430,11 @@ namespace Calrerel.ConduitStudio.Revit
                 return;
             }
 
-            // The element must be a Conduit. Its whole run receives the same value.
-            ConduitRun conduitRun = doc.GetElement(((Conduit)(element as Conduit)).RunId) as ConduitRun;
+            // A conduit's whole run receives the same value; a picked fitting, which has no run
+            // id, receives it alone.
+            ConduitRun conduitRun = element is Conduit ? doc.GetElement(((Conduit)(element as Conduit)).RunId) as ConduitRun : null;
 
-            List<ElementId> processedConduitIds = ConduitTools.GetRunElements(doc, (FilteredElementCollector)null, conduitRun, true);
+            List<ElementId> processedConduitIds = conduitRun == null ? new List<ElementId> { element.Id } : ConduitTools.GetRunElements(doc, (FilteredElementCollector)null, conduitRun, true);
 
             foreach (ElementId eleId in processedConduitIds)
             {

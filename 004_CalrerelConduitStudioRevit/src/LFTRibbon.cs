@@ -158,7 +158,8 @@ namespace Calrerel.ConduitStudio.Revit
             // Each document event overwrites the static app with its sender.
             app = a as Autodesk.Revit.ApplicationServices.Application;
             Autodesk.Revit.UI.UIApplication uiapp = new Autodesk.Revit.UI.UIApplication(app);
-            Autodesk.Revit.DB.Document doc = uiapp.ActiveUIDocument.Document;
+            // The created document itself: the host makes it active only after this event.
+            Autodesk.Revit.DB.Document doc = e.Document;
 
             // Called when a document is created; OnDocumentOpened does not call it.
             SetBendProfiles();
@@ -167,7 +168,7 @@ namespace Calrerel.ConduitStudio.Revit
             RunDataManager.RunData.Clear();
 
             //if this is the family doc exit and do nothing.
-            if (uiapp.ActiveUIDocument.Document.IsFamilyDocument)
+            if (doc.IsFamilyDocument)
             {
                 // Rows were already cleared above, so a family document leaves RunData empty and
                 // isEnabled false. The previous ParameterUpdater stays in place.

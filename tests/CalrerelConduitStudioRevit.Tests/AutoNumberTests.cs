@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Autodesk.Revit.DB;
 using Calrerel.ConduitStudio.Revit.Helpers;
 using Xunit;
 
@@ -40,6 +41,22 @@ namespace Calrerel.ConduitStudio.Revit.Tests
             Assert.Equal(new[] { "C-P1-2-08" }, Numbers(model, model.StraightRunId));
             // The leading zero is kept and the count goes on from there next time.
             Assert.Equal("09", LFTSettings.lftSettings.autoNumberOptions.startingNumber);
+        }
+
+        [Fact]
+        public void ByPick_APickedFittingTakesTheNumberItself()
+        {
+            RunModel model = Model("E-", "1");
+            AutoNumber.rvtDoc = model.Doc;
+            model.Doc.IsWorkshared = true;
+            Element bend = model.RunElements(model.BentRunId).First(e => e.Category.Id.IntegerValue == (int)BuiltInCategory.OST_ConduitFitting);
+            model.UiDoc.Selection.EnqueuePick(bend.Id);
+
+            AutoNumberCommand.InitiateAutoNumberConduit(model.UiApp);
+
+            Assert.Equal("E-1", model.Value(bend, "Run Number"));
+            Assert.Equal("", model.Value(model.Conduits[0], "Run Number"));
+            Assert.Equal("2", LFTSettings.lftSettings.autoNumberOptions.startingNumber);
         }
 
         [Fact]

@@ -123,8 +123,9 @@ namespace Calrerel.ConduitStudio.Revit.Tests
         }
 
         /// <summary>
-        /// The start registers the selection watcher; the host's idling then shows the split panel
-        /// while a conduit is selected and hides it again.
+        /// The start subscribes the document handlers (a new project, not yet active, gets its
+        /// updater) and registers the selection watcher; the host's idling then shows the split
+        /// panel while a conduit is selected and hides it again.
         /// </summary>
         [Fact]
         public void SplitPanel_IsShownOnlyWhileConduitsAreSelected()
@@ -152,6 +153,11 @@ namespace Calrerel.ConduitStudio.Revit.Tests
                 AppPaths.usingDir = logFolder;
                 Directory.Delete(folder, true);
             }
+            LFTRibbon.ParameterUpdater = null;
+            application.ActiveAddInId = new AddInId(Guid.NewGuid());
+            application.NewProjectDocument("");
+            Assert.NotNull(LFTRibbon.ParameterUpdater);
+
             UIApplication uiApplication = new UIApplication(application);
             UIDocument uiDocument = uiApplication.OpenAndActivateDocument(path);
             Level level = new FilteredElementCollector(uiDocument.Document).OfClass(typeof(Level)).Cast<Level>().First();

@@ -1,5 +1,6 @@
 using System.Linq;
 using Autodesk.Revit.ApplicationServices;
+using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using Xunit;
 
@@ -11,7 +12,8 @@ namespace Calrerel.Electrical.Revit.Tests
         [Fact]
         public void StartBuildsTheRibbonAndShutdownSucceeds()
         {
-            var controlledApplication = new UIControlledApplication(new Application());
+            var revitApplication = new Application();
+            var controlledApplication = new UIControlledApplication(revitApplication);
             var application = new ElectricalApplication();
 
             Assert.Equal(Result.Succeeded, application.OnStartup(controlledApplication));
@@ -21,6 +23,20 @@ namespace Calrerel.Electrical.Revit.Tests
             Assert.Contains(buttons, x => x.ClassName == "Calrerel.Electrical.Revit.Commands.CommandSetup");
             Assert.Contains(buttons, x => x.ClassName == "Calrerel.Electrical.Revit.Commands.CommandShowConduitTools");
             Assert.Contains(buttons, x => x.ClassName == "Calrerel.Electrical.Revit.Commands.CommandShowPullCalculator");
+
+            // A view activated: the unit text follows the document; the refused licence builds no
+            // per-document data.
+            var document = new Document(revitApplication) { Title = "Activated" };
+            using (var t = new Transaction(document, "view"))
+            {
+                t.Start();
+                ViewPlan.Create(document, ElementId.InvalidElementId, ElementId.InvalidElementId);
+                t.Commit();
+            }
+            new UIApplication(revitApplication).ActivateDocument(document);
+            Assert.IsType<Revit.FeetAndInchesConverter>(Calrerel.MepSystems.UI.Converters.ExternalConverters.FeetAndInchesConverter);
+            Assert.Null(DocumentManager.DocumentDataManager.Instance.CurrentDocumentData);
+            Assert.False(ElectricalApplication.ApplicationIsLicensed(false));
             Assert.Equal(Result.Succeeded, application.OnShutdown(controlledApplication));
         }
     }

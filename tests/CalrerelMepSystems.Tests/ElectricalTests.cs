@@ -49,6 +49,7 @@ namespace CalrerelMepSystems.Tests
             WireDatabase.ResetGlobalWireDatabases();
             WireDatabase.AddWireWorksDefaultDatabaseToGlobalDatabases();
             Assert.Null(WireDatabase.GetRecordByWireData("WireWorks", "Copper", "4", "PVC"));
+            Assert.Equal("WireWorks", WireDatabase.GetRecordByWireData("", "Copper", "4", "THHN").Database);   // no database name: the default
             Assert.Null(WireDatabase.GetRecordByDatabaseAndID("Nowhere", "CU-4-THHN"));
 
             var record = new Calrerel.MepSystems.FeederSchedule.Record()
@@ -76,6 +77,8 @@ namespace CalrerelMepSystems.Tests
             settings.WiresReelResistance.AddRange(new[] { 5.0, 2.0 });
 
             Assert.Equal(WireConfigurationType.Cradled, settings.WireConfiguration());   // 4 wires, 1.049 / 0.324 >= 3
+            double a = 0.324 / (1.049 - 0.324), g = 0.164 / (1.049 - 0.164);
+            Assert.Equal((3 * (1 + 4.0 / 3 * a * a) + (1 + 4.0 / 3 * g * g)) / 4, settings.CombinedWeightCorrectionFactor(), 9);   // cradled: 1 + 4/3 (d/(D-d))^2
             Assert.Equal(83 * 4 * 0.6, settings.AllowableTotalTension(), 6);
             Assert.Equal(400 * 0.6, settings.AllowableSidewallPressure(), 6);
             Assert.Equal(3 * 25 * 0.15 + 25 * 0.04, settings.TotalReelResistance(), 6);
@@ -98,6 +101,7 @@ namespace CalrerelMepSystems.Tests
             var project = new ConduitPullProject();
             project.Results.Add(results);
 
+            Assert.Contains("\"JsonSchemaVersionNumber\":\"2.1\"", project.GetJSON());
             var loaded = ConduitPullProject.CreateFromJsonString(project.GetJSON()).Results.Single();
 
             Assert.Equal(("PNL-A", "PNL-B", "R1", 512.5), (loaded.From, loaded.To, loaded.RunID, loaded.MaxTension));

@@ -680,7 +680,7 @@ namespace Calrerel.ConduitStudio.Revit.Views
                 }
                 else
                 {
-                    MessageBox.Show("There was a problem deactivating the license.  Please make sure you have an internet connection and try again.  If the issue persists, contact Contoso for assistance.\nError: " + message, "Contoso WireWorks", MessageBoxButton.OK, MessageBoxImage.Hand);
+                    MessageBox.Show("There was a problem deactivating the license.  Please make sure you have an internet connection and try again.  If the issue persists, contact Contoso for assistance.\nError: " + message, "Conduit Studio", MessageBoxButton.OK, MessageBoxImage.Hand);
                 }
             }
         }

@@ -917,7 +917,8 @@ namespace Calrerel.ConduitStudio.Revit.Views
             UpdateConduitDataGrid();
             UpdateGrouping();
             PopulateGroupBy();
-            Task.Delay(1000).ContinueWith(t => UpdateSelected());
+            // The count reads the grid, so it runs back on the window's thread.
+            Task.Delay(1000).ContinueWith(t => Dispatcher.Invoke(new Action(UpdateSelected)));
         }
 
         private void UpdateSelected()

@@ -14,6 +14,7 @@ namespace Calrerel.MepSystems.Electrical
 
 		public ConduitPullProject( )
 		{
+			JsonSchemaVersionNumber = JsonSchemaVersion21;
 		}
 
 		public const string JsonSchemaVersion21 = "2.1";

@@ -271,7 +271,7 @@ namespace Calrerel.MepSystems.Electrical
                                 SumX += WiresQuantity[i] * (1.0 / Math.Sqrt(1.0 - Math.Pow(Wires[i].Diameter / (ConduitInsideDiameter - Wires[i].Diameter), 2)));
                                 break;
                             case WireConfigurationType.Cradled:
-                                SumX += WiresQuantity[i] * (1.0 + 1 * Math.Pow(Wires[i].Diameter / (ConduitInsideDiameter - Wires[i].Diameter), 2));
+                                SumX += WiresQuantity[i] * (1.0 + 4.0 / 3.0 * Math.Pow(Wires[i].Diameter / (ConduitInsideDiameter - Wires[i].Diameter), 2));
                                 break;
                             case WireConfigurationType.Diamond:
                                 SumX += WiresQuantity[i] * (1.0 + 2 * Math.Pow(Wires[i].Diameter / (ConduitInsideDiameter - Wires[i].Diameter), 2));

@@ -81,12 +81,11 @@ namespace Calrerel.MepSystems.Electrical
         /// <returns></returns>
         public static WireRecord GetRecordByWireData(string database, string material, string gauge, string insulation)
         {
-            if (!string.IsNullOrEmpty(database) && !string.IsNullOrEmpty(material) && !string.IsNullOrEmpty(gauge) && !string.IsNullOrEmpty(insulation))
+            if (!string.IsNullOrEmpty(material) && !string.IsNullOrEmpty(gauge) && !string.IsNullOrEmpty(insulation))
             {
                 foreach (WireDatabase db in GlobalWireDatabases)
                 {
-                    // The first check can never be true, because the guard above already rejects
-                    // an empty database name; only an exact name match is searched.
+                    // A record without a database name is looked up in the WireWorks default.
                     if ((string.IsNullOrEmpty(database) && db.Name == WireWorksDatabaseName) || db.Name == database)
                     {
                         foreach (WireRecord wr in db.WireRecords)

@@ -824,10 +824,10 @@ namespace Calrerel.MepSystems.UI.Controls
                             {
                                 double offsetX = treeOffsetX + nodeLayoutData.Value.X * columnOffsetDefault;
                                 double offsetY = treeOffsetY + nodeLayoutData.Value.Y * rowOffSetDefault;
-                                // A node still at Y 0 counts as unplaced. A node placed by an
+                                // A node still at 0,0 counts as unplaced. A node placed by an
                                 // earlier tree moves only if both new offsets are at least as
                                 // large, so a shared node never moves up or left.
-                                if (nodeSf.OffsetY == 0 && nodeSf.OffsetY == 0)
+                                if (nodeSf.OffsetX == 0 && nodeSf.OffsetY == 0)
                                 {
                                     // set layout coordinates to the node.
                                     nodeSf.OffsetX = offsetX;
@@ -1067,9 +1067,8 @@ namespace Calrerel.MepSystems.UI.Controls
                             }
                             else if (schematicNodeTree.LayoutDataDictionary[nodeSf].Y < rowDepth + 1)
                             {
-                                // Point is a struct, so Offset here changes a copy and the stored
-                                // row stays as it was.
-                                schematicNodeTree.LayoutDataDictionary[nodeSf].Offset(columnDepth, rowDepth + 1);
+                                // A node reached again on a deeper path moves down to that row.
+                                schematicNodeTree.LayoutDataDictionary[nodeSf] = new Point(columnDepth, rowDepth + 1);
                             }
 
                             AddRowDataRecursive(nodeSf, nodes, schematicNodeTree);

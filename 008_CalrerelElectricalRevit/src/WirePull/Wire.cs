@@ -609,8 +609,8 @@ namespace Calrerel.Electrical.Revit.WirePull
         /// <summary>
         /// Same flow as ApplyToElements, with these differences. Without preservation the wire
         /// string is queued even when it is unchanged. With preservation it compares by plain
-        /// string equality. Legacy parameters are queued only when their string value is non-empty,
-        /// and quantity and reel tension are cleared with "0" and with an empty string.
+        /// string equality. Legacy parameters are queued only when they hold a value (the integer
+        /// quantity and the double reel tension when non-zero), and those two are cleared to zero.
         /// </summary>
         public void ElementsToApplyTo(Document document, List<Autodesk.Revit.DB.Element> conduitElements, bool bPreserveReelTensions, WorkSharingFailuresPreprocessor workSharingFailuresPreprocessor)
         {
@@ -709,16 +709,16 @@ namespace Calrerel.Electrical.Revit.WirePull
 
                         // Clear the quantity parameter.  This could be from the old parameter or the new one if we were unable to upgrade.
                         Autodesk.Revit.DB.Parameter wireQuantityParameter = Calrerel.Revit.Common.ParameterHelper.LookupParameter(element,  WireQuantityParameterName);
-                        if (wireQuantityParameter != null && string.IsNullOrEmpty(wireQuantityParameter.AsString()) == false)
+                        if (wireQuantityParameter != null && wireQuantityParameter.AsInteger() != 0)
                         {
                             updateManager.AddUpdateData( element, wireQuantityParameter, "0");
                         }
 
                         // Clear the reel tension parameter.  This could be from the old parameter or the new one if we were unable to upgrade.
                         Autodesk.Revit.DB.Parameter wireReelTensionParameter = Calrerel.Revit.Common.ParameterHelper.LookupParameter(element,  WireReelTensionParameterName);
-                        if (wireReelTensionParameter != null && string.IsNullOrEmpty(wireReelTensionParameter.AsString()) == false)
+                        if (wireReelTensionParameter != null && wireReelTensionParameter.AsDouble() != 0)
                         {
-                            updateManager.AddUpdateData( element, wireReelTensionParameter, string.Empty);
+                            updateManager.AddUpdateData( element, wireReelTensionParameter, 0.0);
                         }
 
 

@@ -108,10 +108,13 @@ namespace Calrerel.MepSystems.UI.Views.PanelSchedule
         #region Buttons
         private void EditButton_Click(object sender, RoutedEventArgs e)
         {
-            // Passes the folder field, so the settings dialog opens with the folder chosen here.
-            // Changes made there are not read back into this window.
+            // Passes the folder field, so the settings dialog opens with the folder chosen here;
+            // the folder chosen there is read back when the dialog is closed with OK.
             var editWindow = new ExportSchedule(panelConfigurationNames, panelInserts, panelSchedules, switchboardSchedules, folder);
-            editWindow.ShowDialog();
+            if (editWindow.ShowDialog() == true)
+            {
+                Folder = editWindow.Model.Folder;
+            }
         }
 
         private void exportButton_Click(object sender, RoutedEventArgs e)

@@ -61,8 +61,8 @@ namespace Calrerel.MepSystems.UI.Views.PanelSchedule
 
         private void ButtonOKClick(object sender, RoutedEventArgs e)
         {
-            // Setting DialogResult closes the window and makes ShowDialog return this value. The
-            // caller ignores it.
+            // Setting DialogResult closes the window and makes ShowDialog return this value; on
+            // true the caller reads the folder back.
             DialogResult = true;
         }
 
@@ -76,8 +76,8 @@ namespace Calrerel.MepSystems.UI.Views.PanelSchedule
             System.Windows.Forms.FolderBrowserDialog dlg = new System.Windows.Forms.FolderBrowserDialog();
             if (dlg.ShowDialog().Equals(System.Windows.Forms.DialogResult.OK))
             {
-                // Updated through the view model so the bound TextBlock refreshes. This does not
-                // change the folder in ExportPanelSchedules.
+                // Updated through the view model so the bound TextBlock refreshes; ExportPanelSchedules
+                // takes it over when this dialog closes with OK.
                 Model.Folder = dlg.SelectedPath;
             }
         }
