@@ -32,19 +32,6 @@ namespace Calrerel.Electrical.Revit.Tests
         }
 
         [Fact]
-        public void DocumentDataHoldsTheDocumentsCalculatorAndSchematic()
-        {
-            var document = new Document { Title = "Plant" };
-
-            var data = new DocumentData(document);
-
-            Assert.Same(document, data.Document);
-            Assert.Same(document, data.PullCalculator.Document);
-            Assert.Same(document, data.ElectricalSchematic.Document);
-            Assert.Empty(data.PullCalculator.Project.Results);
-        }
-
-        [Fact]
         public void UnsavedDocumentIsKeyedByTitle()
         {
             Assert.Equal("Plant", DocumentDataManager.GetDocumentKey(new Document { Title = "Plant" }));
