@@ -293,10 +293,20 @@ namespace RevitHost
             foreach (Autodesk.Windows.RibbonTab tab in Autodesk.Windows.ComponentManager.Ribbon.Tabs)
                 foreach (RibbonPanel panel in uiControlled.GetRibbonPanels(tab.Id))
                     foreach (PushButton button in panel.GetItems().SelectMany(i => i is PulldownButton p ? p.GetItems() : new List<RibbonItem> { i }).OfType<PushButton>())
-                        if (button.Name == name || button.ItemText == name || button.ClassName == name)
+                        if (button.Name == name || button.ItemText?.Replace('\n', ' ') == name || button.ClassName == name)
                             return Assembly.LoadFrom(button.AssemblyName).GetType(button.ClassName, true);
 
-            Type type = addIn?.GetTypes().FirstOrDefault(t => typeof(IExternalCommand).IsAssignableFrom(t) && (t.FullName == name || t.Name == name));
+            Type[] types;
+            try
+            {
+                types = addIn?.GetTypes() ?? new Type[0];
+            }
+            catch (ReflectionTypeLoadException ex)
+            {
+                // Types that name a missing assembly (WPF under Mono) can't load; the rest can.
+                types = ex.Types.Where(t => t != null).ToArray();
+            }
+            Type type = types.FirstOrDefault(t => typeof(IExternalCommand).IsAssignableFrom(t) && (t.FullName == name || t.Name == name));
             if (type == null)
                 throw new ArgumentException("No command named " + name + " in the manifest, the ribbon or the add-in.");
             return type;
