@@ -87,6 +87,54 @@ namespace Calrerel.Electrical.Revit.Tests
             }
         }
 
+        // 008.17 with the feeder schedule: its records are added before the runs are traced; the
+        // feeder the model traces holds both sources, the one it lacks is "Not in Revit".
+        [Fact]
+        public void FeederSchedule_IsLoadedBeforeTheRuns_AndMergedWithThem()
+        {
+            using (var model = new ElectricalTestModel())
+            {
+                Setup.Instance.SelectedParametersPanel.Add(new SetupParameter { Name = "Panel Name" });
+                Panel(model, "P1", 0);
+                Panel(model, "P2", 21);
+                Conduit conduit = model.Conduit(1, 0, 20, 0, 1.0);
+                model.Commit();
+                var configuration = new ExcelImportConfiguration { ExcelTemplateFilePath = System.IO.Path.Combine(model.Folder, "feeders.xlsx"), IsDefault = true };
+                using (var workbook = new ClosedXML.Excel.XLWorkbook())
+                {
+                    var sheet = workbook.Worksheets.Add("Feeders");
+                    string[][] rows = { new[] { "Run ID", "From", "To" }, new[] { "R1", "P1", "P2" }, new[] { "R2", "P1", "P3" } };
+                    for (int r = 0; r < rows.Length; r++)
+                    {
+                        for (int c = 0; c < 3; c++)
+                        {
+                            sheet.Cell(r + 1, c + 1).Value = rows[r][c];
+                        }
+                    }
+                    workbook.SaveAs(configuration.ExcelTemplateFilePath);
+                }
+                // Every field mapped as the configuration editor maps it; three have columns.
+                configuration.WorksheetMap.WorksheetName = "Feeders";
+                foreach (Mapping mapping in new ColumnHeaderMapper().ColumnHeaderMap)
+                {
+                    typeof(WorksheetMap).GetProperty(mapping.MappingProperty.Replace("Column", "") + "Mapping").SetValue(configuration.WorksheetMap, mapping);
+                }
+                configuration.WorksheetMap.RunIDMapping.Target = new ColumnHeader { ColumnIndex = 0 };
+                configuration.WorksheetMap.EquipmentOriginMapping.Target = new ColumnHeader { ColumnIndex = 1 };
+                configuration.WorksheetMap.EquipmentDestinationMapping.Target = new ColumnHeader { ColumnIndex = 2 };
+                Setup.Instance.FeederConfigurations.Add(configuration);
+
+                SchematicControl schematic = Load(model.Doc, configuration);
+
+                EquipmentConnector traced = schematic.Project.FindEquipmentConnectorReferencingUniqueId(conduit.UniqueId);
+                Assert.Equal(("P1-P2", EquipmentConnector.StatusValid), (traced.OriginKey + "-" + traced.DestinationKey, traced.Status));
+                Assert.Equal(new[] { "R1", "R1" }, traced.SourceInformation.Cast<SourceInformationConnector>().Select(x => x.RunID));
+                EquipmentConnector missing = schematic.Project.AllEquipmentConnectors.Values.Single(x => x != traced);
+                Assert.Equal(("P1-P3", EquipmentConnector.StatusNotInRevit), (missing.OriginKey + "-" + missing.DestinationKey, missing.Status));
+                Assert.Equal(50, schematic.PercentComplete);
+            }
+        }
+
         // Keeping in step writes the run id (where its mapping writes), origin and destination
         // that differ from the element's.
         [Fact]
@@ -222,18 +270,25 @@ namespace Calrerel.Electrical.Revit.Tests
         /// <summary>
         /// InitializeProjectFromRevitModel's steps, inside its transaction.
         /// </summary>
-        private static SchematicControl Load(Document doc)
+        private static SchematicControl Load(Document doc, ExcelImportConfiguration configuration = null)
         {
             var schematic = new SchematicControl(doc);
+            if (configuration != null)
+            {
+                // RequestLoadFeederSchedule's steps before InitializeProjectFromRevitModel.
+                schematic.ResetProject(configuration);
+                schematic.AddFeederScheduleToProject(configuration);
+            }
+            configuration = configuration ?? new ExcelImportConfiguration();
             schematic.Project.SourceDocuments.Add(new SourceDocument { Name = doc.PathName });
-            var configuration = new ExcelImportConfiguration();
+            int index = schematic.Project.SourceDocuments.Count - 1;
             using (var transaction = new Transaction(doc, "VALRELIO WireWorks Load Feeder Schedule"))
             {
                 var preprocessor = WorkSharingFailuresPreprocessor.ApplyToTransaction(transaction);
                 transaction.Start();
                 Dictionary<Document, List<ElementId>> panels = null, boxes = null;
                 SchematicControl.GetValidJunctionElementIdsFromRevitDocument(doc, ref panels, ref boxes);
-                object[] args = { panels, boxes, 0 };
+                object[] args = { panels, boxes, index };
                 Invoke(schematic, "AddRevitPanelsAndJunctionsToProject", args);
                 // AddRevitConduitSystemsToProject, whose progress dialog is WPF: each traced run,
                 // then (with automatic node detection) the connections no run took.
@@ -244,17 +299,17 @@ namespace Calrerel.Electrical.Revit.Tests
                 var names = new List<string>();
                 foreach (var graph in graphs)
                 {
-                    Invoke(schematic, "UpdateEquipmentConnectorFromRevitSystemGraph", doc.GetElement(graph.GetFirstConnectableUniqueId()), configuration, graph, 0, panels, boxes, preprocessor, connections, false, names);
+                    Invoke(schematic, "UpdateEquipmentConnectorFromRevitSystemGraph", doc.GetElement(graph.GetFirstConnectableUniqueId()), configuration, graph, index, panels, boxes, preprocessor, connections, false, names);
                 }
                 foreach (object connection in connections.Cast<object>().ToList())
                 {
                     if (!(bool)connectionType.GetProperty("Added").GetValue(connection))
                     {
                         Invoke(schematic, "UpdateEquipmentConnectorFromRevitSystemGraph", connectionType.GetProperty("Element").GetValue(connection), configuration,
-                            connectionType.GetProperty("SystemGraph").GetValue(connection), 0, panels, boxes, preprocessor, connections, false, names);
+                            connectionType.GetProperty("SystemGraph").GetValue(connection), index, panels, boxes, preprocessor, connections, false, names);
                     }
                 }
-                Invoke(schematic, "UpdateSupplyConnectionsFromRevit", 0, panels, boxes);
+                Invoke(schematic, "UpdateSupplyConnectionsFromRevit", index, panels, boxes);
                 schematic.CalculatePercentComplete();
                 schematic.UpdateElementIdToUniqueIdMap();
                 ElementParameterUpdateManager.Instance.ExecuteElementUpdates(doc, preprocessor);

@@ -204,7 +204,8 @@ namespace Calrerel.Electrical.Revit.Schematic
                 {
                     return;
                 }
-                // The load maps values through the feeder configuration's worksheet map.
+                // The load reads the feeder configuration's workbook and maps values through its
+                // worksheet map.
                 ExcelImportConfiguration configuration = Setup.Instance.GetDefaultFeederConfiguration();
                 if (configuration == null || configuration.WorksheetMap == null)
                 {
@@ -212,6 +213,7 @@ namespace Calrerel.Electrical.Revit.Schematic
                     return;
                 }
                 List<string> manuallyReconciledNodeKeys = _Schematic.ResetProject(configuration);
+                _Schematic.AddFeederScheduleToProject(configuration);
                 progressDialog = new Calrerel.Common.UI.ProgressDialog("Load Feeder Schedule", 0);
                 progressDialog.Show();
                 _Schematic.InitializeProjectFromRevitModel(configuration, progressDialog, manuallyReconciledNodeKeys);
