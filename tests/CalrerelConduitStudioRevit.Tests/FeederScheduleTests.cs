@@ -32,7 +32,9 @@ namespace Calrerel.ConduitStudio.Revit.Tests
         public void Import_WritesEachRowIntoTheRunsMatchedOnTheKeyColumn()
         {
             RunModel model = new RunModel();
-            File.WriteAllText(file, "Circuit,Feeder\r\np1-2,F-900\r\nP9-9,F-999\r\n");
+            // The column header differs from the parameter it stands for.
+            LFTSettings.lftSettings.dataParameters[1].columnHeader = "Feeder No";
+            File.WriteAllText(file, "Circuit,Feeder No\r\np1-2,F-900\r\nP9-9,F-999\r\n");
             DataTable table = ConduitTools.ReadTable(file);
             List<DataColumn> keys = new List<DataColumn> { table.Columns["Circuit"] };
 

@@ -58,7 +58,8 @@ namespace CalrerelMepSystems.Tests
             var feeder = Feeder(project, a, b);
             foreach (var run in new[] { Run(feeder, SourceType.Revit, "R1", 40), Run(feeder, SourceType.Revit, "R1", 60) })
             {
-                run.WireType = "Copper"; run.WireSizeLabel = "4"; run.WireInsulation = "THHN"; run.WireQuantity = 3;
+                // No wire type, as 008 builds the model's runs.
+                run.WireSizeLabel = "4"; run.WireInsulation = "THHN"; run.WireQuantity = 3;
             }
             feeder.RevitSourceInformation.Cast<SourceInformationConnector>().First().ToName = "JB1";
             feeder.RevitSourceInformation.Cast<SourceInformationConnector>().Last().FromName = "JB1";

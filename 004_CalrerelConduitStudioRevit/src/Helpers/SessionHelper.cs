@@ -1,7 +1,7 @@
 namespace Calrerel.ConduitStudio.Revit.Helpers
 {
     /// <summary>
-    /// Checks the session before the split settings open. Nothing needs checking there yet.
+    /// Checks the session before the split settings open. Empty: nothing in the files says what it checks.
     /// </summary>
     internal static class SessionHelper
     {

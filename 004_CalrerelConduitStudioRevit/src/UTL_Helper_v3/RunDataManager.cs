@@ -2301,7 +2301,7 @@ namespace UTL_Helper_v3
                                     if (!(property == (PropertyInfo)null))
                                     {
                                         property.SetValue(runData, string_2);
-                                        UpdateParameterName = string_1;
+                                        UpdateParameterName = dataParameter2.dataParameter;
                                         UpdateParameterValue = string_2;
                                         UpdateRunId = runData.RunId;
                                         UpdateRunParameter(uiApp);
