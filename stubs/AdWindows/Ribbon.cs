@@ -16,16 +16,6 @@ namespace Autodesk.Windows
     public class RibbonControl
     {
         public ObservableCollection<RibbonTab> Tabs { get; } = new ObservableCollection<RibbonTab>();
-
-        /// <summary>The tab with this id, or null.</summary>
-        public RibbonTab FindTab(string id)
-        {
-            foreach (RibbonTab tab in Tabs)
-            {
-                if (tab.Id == id) return tab;
-            }
-            return null;
-        }
     }
 
     /// <summary>A ribbon tab: id, title and its panels.</summary>
@@ -34,7 +24,6 @@ namespace Autodesk.Windows
         public string Id { get; set; }
         public string Name { get; set; }
         public string Title { get; set; }
-        public bool IsVisible { get; set; } = true;
         public ObservableCollection<RibbonPanel> Panels { get; } = new ObservableCollection<RibbonPanel>();
     }
 
@@ -42,7 +31,6 @@ namespace Autodesk.Windows
     public class RibbonPanel
     {
         public RibbonPanelSource Source { get; set; } = new RibbonPanelSource();
-        public bool IsVisible { get; set; } = true;
         public bool IsEnabled { get; set; } = true;
     }
 
@@ -61,7 +49,6 @@ namespace Autodesk.Windows
         public string Id { get; set; }
         public string Name { get; set; }
         public string Text { get; set; }
-        public bool IsVisible { get; set; } = true;
         public bool IsEnabled { get; set; } = true;
         public object ToolTip { get; set; }
     }

@@ -32,8 +32,6 @@ namespace Autodesk.Revit.UI
         public bool Equals(DockablePaneId other) => other != null && other.Guid == Guid;
         public override bool Equals(object obj) => Equals(obj as DockablePaneId);
         public override int GetHashCode() => Guid.GetHashCode();
-        public static bool operator ==(DockablePaneId a, DockablePaneId b) => ReferenceEquals(a, b) || (!ReferenceEquals(a, null) && a.Equals(b));
-        public static bool operator !=(DockablePaneId a, DockablePaneId b) => !(a == b);
     }
 
     /// <summary>Where a pane first docks.</summary>
@@ -41,8 +39,9 @@ namespace Autodesk.Revit.UI
     {
         public DockPosition DockPosition { get; set; } = DockPosition.Tabbed;
         public DockablePaneId TabBehind { get; set; }
-        public Rectangle FloatingRectangle { get; private set; }
-        public void SetFloatingRectangle(Rectangle rect) { FloatingRectangle = rect; }
+
+        /// <summary>Nothing is drawn, so the rectangle is not kept.</summary>
+        public void SetFloatingRectangle(Rectangle rect) { }
     }
 
     /// <summary>What a pane provider fills in when the pane is registered.</summary>
@@ -52,11 +51,6 @@ namespace Autodesk.Revit.UI
 
         public FrameworkElement FrameworkElement { get => (FrameworkElement)m_element; set => m_element = value; }
         public DockablePaneState InitialState { get; set; }
-        public object ContextualHelp { get; set; }
-        public bool VisibleByDefault { get; set; } = true;
-
-        /// <summary>Stand-in: whether content was given, without touching its WPF type.</summary>
-        public bool HasContent => m_element != null;
     }
 
     /// <summary>Gives a pane its content.</summary>
@@ -88,7 +82,6 @@ namespace Autodesk.Revit.UI
         public DockablePaneProviderData ProviderData { get; internal set; }
 
         public string GetTitle() => m_title;
-        public bool IsShown() => m_shown;
 
         public void Show() => SetShown(true);
         public void Hide() => SetShown(false);
@@ -100,8 +93,6 @@ namespace Autodesk.Revit.UI
             m_session.Raise(m_session.DockableFrameVisibilityChanged, new UIApplication(m_session.Application), new DockableFrameVisibilityChangedEventArgs(Id, shown), "DockableFrameVisibilityChanged");
         }
 
-        public static bool PaneIsRegistered(DockablePaneId id) => UISession.Current != null && UISession.Current.Panes.Any(p => p.Id.Equals(id));
-        public static bool PaneExists(DockablePaneId id) => PaneIsRegistered(id);
-        public static bool PaneIsBuiltIn(DockablePaneId id) => false;
+        internal static bool PaneIsRegistered(DockablePaneId id) => UISession.Current != null && UISession.Current.Panes.Any(p => p.Id.Equals(id));
     }
 }

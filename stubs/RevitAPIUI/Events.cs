@@ -8,25 +8,6 @@ namespace Autodesk.Revit.UI.Events
     /// <summary>Raised while the host is idle (the host calls <see cref="UIApplication.RaiseIdling"/>).</summary>
     public class IdlingEventArgs : RevitAPIEventArgs
     {
-        private bool m_raiseWithoutDelay;
-
-        public void SetRaiseWithoutDelay() { m_raiseWithoutDelay = true; }
-        public bool IsRaiseWithoutDelay => m_raiseWithoutDelay;
-    }
-
-    /// <summary>Raised before the active view changes.</summary>
-    public class ViewActivatingEventArgs : RevitAPIEventArgs
-    {
-        public ViewActivatingEventArgs(Document document, View currentActiveView, View newActiveView)
-        {
-            Document = document;
-            CurrentActiveView = currentActiveView;
-            NewActiveView = newActiveView;
-        }
-
-        public Document Document { get; }
-        public View CurrentActiveView { get; }
-        public View NewActiveView { get; }
     }
 
     /// <summary>Raised after the active view changed; the previous view may belong to another document or be null.</summary>

@@ -1,5 +1,4 @@
 // Stand-in for the CAD host's UI API (RevitAPIUI.dll): the add-in entry interfaces and the command data.
-using System.Collections.Generic;
 using Autodesk.Revit.DB;
 
 namespace Autodesk.Revit.UI
@@ -25,13 +24,7 @@ namespace Autodesk.Revit.UI
         Result OnShutdown(UIControlledApplication application);
     }
 
-    /// <summary>Decides whether a command's button is enabled.</summary>
-    public interface IExternalCommandAvailability
-    {
-        bool IsCommandAvailable(UIApplication applicationData, CategorySet selectedCategories);
-    }
-
-    /// <summary>What the host hands a command: the UI application, the active view and the journal data.</summary>
+    /// <summary>What the host hands a command: the UI application and the active view.</summary>
     public class ExternalCommandData
     {
         /// <summary>Made by the host when it runs a command.</summary>
@@ -43,6 +36,5 @@ namespace Autodesk.Revit.UI
 
         public UIApplication Application { get; set; }
         public View View { get; set; }
-        public IDictionary<string, string> JournalData { get; set; } = new Dictionary<string, string>();
     }
 }

@@ -5,14 +5,6 @@ using System;
 
 namespace Autodesk.Revit.UI
 {
-    public enum ExternalEventRequest
-    {
-        Accepted = 0,
-        Pending = 1,
-        Denied = 2,
-        TimedOut = 3
-    }
-
     /// <summary>The work an external event does on the host's API thread.</summary>
     public interface IExternalEventHandler
     {
@@ -38,14 +30,11 @@ namespace Autodesk.Revit.UI
             return new ExternalEvent(handler);
         }
 
-        public bool IsPending => m_pending;
-
-        /// <summary>Queues the handler; Pending when it is already queued, Denied once disposed or with no host.</summary>
-        public ExternalEventRequest Raise()
+        /// <summary>Queues the handler; nothing when it is already queued, once disposed or with no host.</summary>
+        public void Raise()
         {
             UISession session = UISession.Current;
-            if (m_disposed || session == null) return ExternalEventRequest.Denied;
-            if (m_pending) return ExternalEventRequest.Pending;
+            if (m_disposed || session == null || m_pending) return;
             m_pending = true;
             session.Log.Add("external event raised: " + m_handler.GetName());
             session.Pending.Enqueue(() =>
@@ -61,7 +50,6 @@ namespace Autodesk.Revit.UI
                 }
             });
             session.Pump();
-            return ExternalEventRequest.Accepted;
         }
 
         public void Dispose()

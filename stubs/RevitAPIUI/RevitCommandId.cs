@@ -21,11 +21,9 @@ namespace Autodesk.Revit.UI
 
         public string Name { get; }
         public int Id { get; }
-        public bool HasBinding => false;
-        public bool CanHaveBinding => true;
 
         /// <summary>Stand-in: the external command class behind this id.</summary>
-        public Type CommandType { get; }
+        internal Type CommandType { get; }
 
         /// <summary>The command registered under this name, or null.</summary>
         public static RevitCommandId LookupCommandId(string name)

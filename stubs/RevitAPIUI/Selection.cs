@@ -13,12 +13,7 @@ namespace Autodesk.Revit.UI.Selection
     public enum ObjectType
     {
         Nothing = 0,
-        Element = 1,
-        PointOnElement = 2,
-        Edge = 3,
-        Face = 4,
-        LinkedElement = 5,
-        Subelement = 6
+        Element = 1
     }
 
     /// <summary>Decides which elements and references a pick may take.</summary>
@@ -79,9 +74,6 @@ namespace Autodesk.Revit.UI.Selection
         {
             m_picks.Enqueue(point ?? throw new ArgumentNullException(nameof(point)));
         }
-
-        /// <summary>Stand-in: how many picks are still queued.</summary>
-        public int PendingPickCount => m_picks.Count;
 
         private static XYZ MiddleOf(Element e)
         {

@@ -28,7 +28,6 @@ namespace Autodesk.Revit.UI
         public bool IsValidObject => true;
 
         public event EventHandler<IdlingEventArgs> Idling { add => m_session.Idling += value; remove => m_session.Idling -= value; }
-        public event EventHandler<ViewActivatingEventArgs> ViewActivating { add => m_session.ViewActivating += value; remove => m_session.ViewActivating -= value; }
         public event EventHandler<ViewActivatedEventArgs> ViewActivated { add => m_session.ViewActivated += value; remove => m_session.ViewActivated -= value; }
         public event EventHandler<DockableFrameVisibilityChangedEventArgs> DockableFrameVisibilityChanged { add => m_session.DockableFrameVisibilityChanged += value; remove => m_session.DockableFrameVisibilityChanged -= value; }
         public event EventHandler<ApplicationClosingEventArgs> ApplicationClosing { add => m_session.ApplicationClosing += value; remove => m_session.ApplicationClosing -= value; }
@@ -67,7 +66,7 @@ namespace Autodesk.Revit.UI
             m_session.Pump();
         }
 
-        public bool CanPostCommand(RevitCommandId commandId)
+        private bool CanPostCommand(RevitCommandId commandId)
         {
             return commandId != null && commandId.CommandType != null;
         }
@@ -135,7 +134,6 @@ namespace Autodesk.Revit.UI
             return new Dictionary<string, int>
             {
                 { nameof(Idling), m_session.Idling?.GetInvocationList().Length ?? 0 },
-                { nameof(ViewActivating), m_session.ViewActivating?.GetInvocationList().Length ?? 0 },
                 { nameof(ViewActivated), m_session.ViewActivated?.GetInvocationList().Length ?? 0 },
                 { nameof(DockableFrameVisibilityChanged), m_session.DockableFrameVisibilityChanged?.GetInvocationList().Length ?? 0 },
                 { nameof(ApplicationClosing), m_session.ApplicationClosing?.GetInvocationList().Length ?? 0 },
@@ -158,19 +156,27 @@ namespace Autodesk.Revit.UI
         public ControlledApplication ControlledApplication => m_session.ControlledApplication;
         public AddInId ActiveAddInId => m_session.Application.ActiveAddInId;
         public IntPtr MainWindowHandle => IntPtr.Zero;
-        public bool IsLateAddinLoading => false;
 
         public event EventHandler<IdlingEventArgs> Idling { add => m_session.Idling += value; remove => m_session.Idling -= value; }
-        public event EventHandler<ViewActivatingEventArgs> ViewActivating { add => m_session.ViewActivating += value; remove => m_session.ViewActivating -= value; }
         public event EventHandler<ViewActivatedEventArgs> ViewActivated { add => m_session.ViewActivated += value; remove => m_session.ViewActivated -= value; }
         public event EventHandler<DockableFrameVisibilityChangedEventArgs> DockableFrameVisibilityChanged { add => m_session.DockableFrameVisibilityChanged += value; remove => m_session.DockableFrameVisibilityChanged -= value; }
         public event EventHandler<ApplicationClosingEventArgs> ApplicationClosing { add => m_session.ApplicationClosing += value; remove => m_session.ApplicationClosing -= value; }
+
+        /// <summary>The ribbon tab with this id, or null.</summary>
+        private static Autodesk.Windows.RibbonTab FindTab(string id)
+        {
+            foreach (Autodesk.Windows.RibbonTab tab in Autodesk.Windows.ComponentManager.Ribbon.Tabs)
+            {
+                if (tab.Id == id) return tab;
+            }
+            return null;
+        }
 
         /// <summary>Adds a tab to the ribbon; throws when a tab with that name exists.</summary>
         public void CreateRibbonTab(string tabName)
         {
             if (string.IsNullOrEmpty(tabName)) throw new Autodesk.Revit.Exceptions.ArgumentException("The tab name is empty.");
-            if (Autodesk.Windows.ComponentManager.Ribbon.FindTab(tabName) != null)
+            if (FindTab(tabName) != null)
                 throw new Autodesk.Revit.Exceptions.ArgumentException("A tab with the name " + tabName + " already exists.");
             Autodesk.Windows.ComponentManager.Ribbon.Tabs.Add(new Autodesk.Windows.RibbonTab { Id = tabName, Name = tabName, Title = tabName });
         }
@@ -178,7 +184,7 @@ namespace Autodesk.Revit.UI
         /// <summary>A new panel on the Add-Ins tab.</summary>
         public RibbonPanel CreateRibbonPanel(string panelName)
         {
-            if (Autodesk.Windows.ComponentManager.Ribbon.FindTab(AddInsTab) == null)
+            if (FindTab(AddInsTab) == null)
                 Autodesk.Windows.ComponentManager.Ribbon.Tabs.Add(new Autodesk.Windows.RibbonTab { Id = AddInsTab, Name = AddInsTab, Title = AddInsTab });
             return CreateRibbonPanel(AddInsTab, panelName);
         }
@@ -186,7 +192,7 @@ namespace Autodesk.Revit.UI
         /// <summary>A new panel on a tab made with <see cref="CreateRibbonTab"/>; throws when the tab is missing or already holds that panel.</summary>
         public RibbonPanel CreateRibbonPanel(string tabName, string panelName)
         {
-            Autodesk.Windows.RibbonTab tab = Autodesk.Windows.ComponentManager.Ribbon.FindTab(tabName);
+            Autodesk.Windows.RibbonTab tab = FindTab(tabName);
             if (tab == null) throw new Autodesk.Revit.Exceptions.ArgumentException("The tab " + tabName + " does not exist.");
             if (string.IsNullOrEmpty(panelName)) throw new Autodesk.Revit.Exceptions.ArgumentException("The panel name is empty.");
             if (RibbonPanel.Registry.Any(p => p.TabName == tabName && p.Name == panelName))
@@ -202,7 +208,7 @@ namespace Autodesk.Revit.UI
         /// <summary>The panels made on this tab.</summary>
         public List<RibbonPanel> GetRibbonPanels(string tabName)
         {
-            if (Autodesk.Windows.ComponentManager.Ribbon.FindTab(tabName) == null)
+            if (FindTab(tabName) == null)
                 throw new Autodesk.Revit.Exceptions.ArgumentException("The tab " + tabName + " does not exist.");
             return RibbonPanel.Registry.Where(p => p.TabName == tabName).ToList();
         }

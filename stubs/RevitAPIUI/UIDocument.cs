@@ -23,7 +23,7 @@ namespace Autodesk.Revit.UI
         public UIApplication Application => new UIApplication(Document.Application);
         public bool IsValidObject => Document.IsValidObject;
 
-        /// <summary>The document's active view; setting it raises ViewActivating/ViewActivated.</summary>
+        /// <summary>The document's active view; setting it raises ViewActivated.</summary>
         public View ActiveView
         {
             get { return Document.ActiveView; }
@@ -36,8 +36,6 @@ namespace Autodesk.Revit.UI
                 session.ChangeView(this, value);
             }
         }
-
-        public View ActiveGraphicalView => Document.ActiveView;
 
         /// <summary>The views open in this document (each view once activated stays open).</summary>
         public IList<UIView> GetOpenUIViews()
@@ -67,7 +65,7 @@ namespace Autodesk.Revit.UI
         }
 
         /// <summary>The box round the elements' extents; false when none has extents.</summary>
-        internal static bool Extents(Document document, IEnumerable<ElementId> elementIds, out XYZ min, out XYZ max)
+        private static bool Extents(Document document, IEnumerable<ElementId> elementIds, out XYZ min, out XYZ max)
         {
             min = null;
             max = null;
@@ -105,9 +103,6 @@ namespace Autodesk.Revit.UI
         }
 
         /// <summary>Nothing is drawn, so there is nothing to redraw.</summary>
-        public void RefreshActiveView() { }
-
-        /// <summary>Nothing is drawn, so there is nothing to redraw.</summary>
         public void UpdateAllOpenViews() { }
     }
 
@@ -130,7 +125,7 @@ namespace Autodesk.Revit.UI
         /// <summary>The two corners of the shown rectangle.</summary>
         public IList<XYZ> GetZoomCorners() => new List<XYZ> { m_corner1, m_corner2 };
 
-        public void ZoomAndCenterRectangle(XYZ viewCorner1, XYZ viewCorner2)
+        internal void ZoomAndCenterRectangle(XYZ viewCorner1, XYZ viewCorner2)
         {
             m_corner1 = viewCorner1;
             m_corner2 = viewCorner2;
@@ -143,13 +138,6 @@ namespace Autodesk.Revit.UI
             XYZ centre = (m_corner1 + m_corner2) / 2;
             m_corner1 = centre + (m_corner1 - centre) / zoomFactor;
             m_corner2 = centre + (m_corner2 - centre) / zoomFactor;
-        }
-
-        /// <summary>Zooms onto everything in the document that has extents.</summary>
-        public void ZoomToFit()
-        {
-            List<ElementId> ids = new FilteredElementCollector(m_uidoc.Document).WhereElementIsNotElementType().ToElementIds().ToList();
-            if (UIDocument.Extents(m_uidoc.Document, ids, out XYZ min, out XYZ max)) ZoomAndCenterRectangle(min, max);
         }
 
         public void Close() { }

@@ -48,7 +48,6 @@ namespace Autodesk.Revit.UI
 
         // The UI events; both UIApplication and UIControlledApplication add to these.
         internal EventHandler<IdlingEventArgs> Idling;
-        internal EventHandler<ViewActivatingEventArgs> ViewActivating;
         internal EventHandler<ViewActivatedEventArgs> ViewActivated;
         internal EventHandler<DockableFrameVisibilityChangedEventArgs> DockableFrameVisibilityChanged;
         internal EventHandler<ApplicationClosingEventArgs> ApplicationClosing;
@@ -81,7 +80,7 @@ namespace Autodesk.Revit.UI
             UIDocuments.Remove(e.Document);
         }
 
-        /// <summary>Makes the document active and its view current, raising ViewActivating/ViewActivated.</summary>
+        /// <summary>Makes the document active and its view current, raising ViewActivated.</summary>
         internal UIDocument Activate(Document doc, View view)
         {
             UIDocument uidoc = GetUIDocument(doc);
@@ -110,7 +109,6 @@ namespace Autodesk.Revit.UI
                 return;
             }
             UIApplication sender = new UIApplication(Application);
-            Raise(ViewActivating, sender, new ViewActivatingEventArgs(uidoc.Document, previous, view), nameof(ViewActivating));
             uidoc.Document.ActiveView = view;
             ActiveView = view;
             uidoc.OpenView(view);
