@@ -1,17 +1,10 @@
-// Stand-in for the paid Syncfusion WPF controls (SfDiagram): the diagram's interfaces, event data and segments.
+// Stand-in for the paid Syncfusion WPF controls (SfDiagram): the diagram's interfaces, event data and segments; a plain stand-in.
 using System;
-using System.ComponentModel;
 using System.Windows;
 using System.Windows.Input;
 
 namespace Syncfusion.UI.Xaml.Diagram
 {
-    /// <summary>Handler of the item selected, unselected and double-tapped events.</summary>
-    public delegate void DiagramEventHandler(object sender, DiagramEventArgs args);
-
-    /// <summary>Handler of the connector target changed event.</summary>
-    public delegate void ConnectorChangedEventHandler(object sender, ChangeEventArgs<object, ConnectorChangedEventArgs> args);
-
     /// <summary>The node or connector an event is about.</summary>
     public class DiagramEventArgs : EventArgs
     {
@@ -22,14 +15,11 @@ namespace Syncfusion.UI.Xaml.Diagram
     public class ChangeEventArgs<T, U> : EventArgs
     {
         public T Item { get; set; }
-
-        public U NewValue { get; set; }
     }
 
-    /// <summary>The node a connector end now points at.</summary>
+    /// <summary>What changed at a connector end.</summary>
     public class ConnectorChangedEventArgs
     {
-        public object Node { get; set; }
     }
 
     /// <summary>The diagram's commands, scrolling and item events.</summary>
@@ -37,21 +27,21 @@ namespace Syncfusion.UI.Xaml.Diagram
     {
         IGraphCommands Commands { get; }
 
-        /// <summary>The visible part of the page in page coordinates; empty until the diagram has a size.</summary>
+        /// <summary>The visible part of the page; empty until the diagram has a size.</summary>
         Rect Viewport { get; }
 
         IScrollInfo ScrollInfo { get; }
 
-        event DiagramEventHandler ItemSelectedEvent;
+        event EventHandler<DiagramEventArgs> ItemSelectedEvent;
 
-        event DiagramEventHandler ItemUnSelectedEvent;
+        event EventHandler<DiagramEventArgs> ItemUnSelectedEvent;
 
-        event DiagramEventHandler ItemDoubleTappedEvent;
+        event EventHandler<DiagramEventArgs> ItemDoubleTappedEvent;
 
-        event ConnectorChangedEventHandler ConnectorTargetChangedEvent;
+        event EventHandler<ChangeEventArgs<object, ConnectorChangedEventArgs>> ConnectorTargetChangedEvent;
     }
 
-    /// <summary>The view commands.</summary>
+    /// <summary>The view commands (the type of IGraphInfo.Commands).</summary>
     public interface IGraphCommands
     {
         /// <summary>Takes a FitToPageParameter.</summary>
@@ -64,7 +54,7 @@ namespace Syncfusion.UI.Xaml.Diagram
         ICommand Zoom { get; }
     }
 
-    /// <summary>Scrolling of the page view.</summary>
+    /// <summary>Scrolling of the page view (the type of IGraphInfo.ScrollInfo).</summary>
     public interface IScrollInfo
     {
         /// <summary>Scrolls so that the centre of the rectangle (page coordinates) is in the centre of the view.</summary>
@@ -109,52 +99,19 @@ namespace Syncfusion.UI.Xaml.Diagram
     {
     }
 
-    /// <summary>A text label on a connector, shown through its view template.</summary>
-    public class AnnotationEditorViewModel : Controls.IAnnotation, INotifyPropertyChanged
+    /// <summary>A text label on a connector.</summary>
+    public class AnnotationEditorViewModel : Controls.IAnnotation
     {
-        private Point offset;
-        private object content;
-        private Controls.ContentEditorMode mode;
-        private DataTemplate editTemplate;
-        private DataTemplate viewTemplate;
-
         /// <summary>Position along the connector, as fractions (0 to 1) of its horizontal and vertical extent.</summary>
-        public Point Offset
-        {
-            get { return offset; }
-            set { offset = value; OnPropertyChanged(nameof(Offset)); }
-        }
+        public Point Offset { get; set; }
 
-        public object Content
-        {
-            get { return content; }
-            set { content = value; OnPropertyChanged(nameof(Content)); }
-        }
+        public object Content { get; set; }
 
-        public Controls.ContentEditorMode Mode
-        {
-            get { return mode; }
-            set { mode = value; OnPropertyChanged(nameof(Mode)); }
-        }
+        public Controls.ContentEditorMode Mode { get; set; }
 
-        public DataTemplate EditTemplate
-        {
-            get { return editTemplate; }
-            set { editTemplate = value; OnPropertyChanged(nameof(EditTemplate)); }
-        }
+        public DataTemplate EditTemplate { get; set; }
 
-        public DataTemplate ViewTemplate
-        {
-            get { return viewTemplate; }
-            set { viewTemplate = value; OnPropertyChanged(nameof(ViewTemplate)); }
-        }
-
-        public event PropertyChangedEventHandler PropertyChanged;
-
-        private void OnPropertyChanged(string name)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
-        }
+        public DataTemplate ViewTemplate { get; set; }
     }
 }
 
