@@ -38,17 +38,6 @@ namespace Autodesk.Revit.ApplicationServices
             Raise(DocumentOpened, this, new DocumentOpenedEventArgs(doc), nameof(DocumentOpened));
             return doc;
         }
-        /// <summary>A new empty project with one level and a plan view; raises DocumentCreated.</summary>
-        public Document NewProjectDocument(string templateFileName)
-        {
-            var doc = new Document(this);
-            var level = Level.Create(doc, 0);
-            doc.ActiveView = ViewPlan.Create(doc, ElementId.InvalidElementId, level.Id);
-            doc.RequireTransactions = true;
-            Raise(DocumentCreated, this, new DocumentCreatedEventArgs(doc), nameof(DocumentCreated));
-            return doc;
-        }
-        public Document NewProjectDocument(UnitSystem unitSystem) => NewProjectDocument("");
 
         /// <summary>The shared parameter file named by <see cref="SharedParametersFilename"/>; null when unnamed or unreadable.</summary>
         public DefinitionFile OpenSharedParameterFile() => DefinitionFile.Open(SharedParametersFilename);

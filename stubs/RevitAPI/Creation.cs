@@ -143,7 +143,7 @@ namespace Autodesk.Revit.Creation
         }
 
         /// <summary>A tee where the branch line meets the main line; the three ends are brought to that point and connected.</summary>
-        public FamilyInstance NewTeeFitting(Connector connector1, Connector connector2, Connector connector3)
+        internal FamilyInstance NewTeeFitting(Connector connector1, Connector connector2, Connector connector3)
         {
             MEPCurve m1 = CurveOf(connector1, nameof(connector1)), m2 = CurveOf(connector2, nameof(connector2)), m3 = CurveOf(connector3, nameof(connector3));
             XYZ p = Corner(LineOf(m1), LineOf(m3));
@@ -163,7 +163,7 @@ namespace Autodesk.Revit.Creation
         /// A tap: the main curve gets a curve connector where the branch end projects onto it; the takeoff fitting's
         /// two connectors join that curve connector and the branch end.
         /// </summary>
-        public FamilyInstance NewTakeoffFitting(Connector connector, MEPCurve curve)
+        internal FamilyInstance NewTakeoffFitting(Connector connector, MEPCurve curve)
         {
             var branch = CurveOf(connector, nameof(connector));
             if (curve == null) throw new Autodesk.Revit.Exceptions.ArgumentNullException(nameof(curve));

@@ -47,7 +47,7 @@ namespace Autodesk.Revit.DB
         public View ActiveView { get; set; }
         public DisplayUnit DisplayUnitSystem => m_units.System == UnitSystem.Metric ? DisplayUnit.METRIC : DisplayUnit.IMPERIAL;
         public Units GetUnits() => m_units;
-        public void SetUnits(Units u) { var old = m_units; RecordUndo(() => m_units = old); m_units = u; }
+        internal void SetUnits(Units u) { var old = m_units; RecordUndo(() => m_units = old); m_units = u; }
 
         public event EventHandler<DocumentSavingEventArgs> DocumentSaving;
         public event EventHandler<DocumentSavingAsEventArgs> DocumentSavingAs;
@@ -55,8 +55,8 @@ namespace Autodesk.Revit.DB
         public event EventHandler<DocumentClosingEventArgs> DocumentClosing;
 
         // ---- element table ----
-        /// <summary>Puts an element into the table: gives it an id and a unique id (the loader and tests build documents this way).</summary>
-        public Element AddElement(Element e)
+        /// <summary>Puts an element into the table: gives it an id and a unique id (the loader builds documents this way).</summary>
+        internal Element AddElement(Element e)
         {
             CheckModifiable();
             e.Document = this;

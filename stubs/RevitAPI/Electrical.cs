@@ -7,7 +7,7 @@ using System.Linq;
 namespace Autodesk.Revit.DB.Electrical
 {
     /// <summary>A conduit standard (e.g. "EMT"); a conduit type's Standard parameter holds its id.</summary>
-    public class ConduitStandard : Element
+    internal class ConduitStandard : Element
     {
         public static ConduitStandard Create(Document doc, string name)
         {
@@ -108,7 +108,7 @@ namespace Autodesk.Revit.DB.Electrical
     {
         internal readonly List<ConduitSize> m_sizes = new List<ConduitSize>();
         public int Count => m_sizes.Count;
-        public void AddSize(ConduitSize s) { m_sizes.RemoveAll(x => Math.Abs(x.NominalDiameter - s.NominalDiameter) < 1e-9); m_sizes.Add(s); m_sizes.Sort((a, b) => a.NominalDiameter.CompareTo(b.NominalDiameter)); }
+        internal void AddSize(ConduitSize s) { m_sizes.RemoveAll(x => Math.Abs(x.NominalDiameter - s.NominalDiameter) < 1e-9); m_sizes.Add(s); m_sizes.Sort((a, b) => a.NominalDiameter.CompareTo(b.NominalDiameter)); }
         public void RemoveSize(double nominal) => m_sizes.RemoveAll(x => Math.Abs(x.NominalDiameter - nominal) < 1e-9);
         public IEnumerator<ConduitSize> GetEnumerator() => m_sizes.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -125,7 +125,7 @@ namespace Autodesk.Revit.DB.Electrical
             return s;
         }
         public int Count => m_table.Count;
-        public bool AddSize(string standardName, ConduitSize size)
+        internal bool AddSize(string standardName, ConduitSize size)
         {
             if (!m_table.TryGetValue(standardName, out var l)) m_table[standardName] = l = new ConduitSizes();
             l.AddSize(size);

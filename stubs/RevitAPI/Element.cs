@@ -85,7 +85,7 @@ namespace Autodesk.Revit.DB
         public Parameter GetParameter(ForgeTypeId id) => m_params.FirstOrDefault(p => p.Definition.Name == id?.TypeId);
 
         /// <summary>Adds (or returns the existing) parameter of this name.</summary>
-        public Parameter AddParameter(string name, StorageType storage, Guid? sharedGuid = null, bool readOnly = false)
+        internal Parameter AddParameter(string name, StorageType storage, Guid? sharedGuid = null, bool readOnly = false)
         {
             var p = LookupParameter(name);
             if (p != null) return p;
@@ -95,7 +95,7 @@ namespace Autodesk.Revit.DB
             return p;
         }
         /// <summary>Adds (or returns) a built-in parameter, named as the user sees it (see <see cref="BuiltInNames"/>).</summary>
-        public Parameter AddParameter(BuiltInParameter bip, StorageType storage, bool readOnly = false)
+        internal Parameter AddParameter(BuiltInParameter bip, StorageType storage, bool readOnly = false)
         {
             var p = get_Parameter(bip);
             if (p != null) return p;
@@ -235,7 +235,7 @@ namespace Autodesk.Revit.DB
 
         private static readonly Dictionary<BuiltInCategory, Category> s_all = new Dictionary<BuiltInCategory, Category>();
         /// <summary>The one category object for a built-in category; named after it without the OST_ prefix.</summary>
-        public static Category GetCategory(Document document, BuiltInCategory bic)
+        internal static Category GetCategory(Document document, BuiltInCategory bic)
         {
             lock (s_all)
             {
@@ -243,7 +243,6 @@ namespace Autodesk.Revit.DB
                 return c;
             }
         }
-        public static Category GetCategory(Document document, ElementId id) => Enum.IsDefined(typeof(BuiltInCategory), (int)id.Value) ? GetCategory(document, (BuiltInCategory)(int)id.Value) : null;
     }
 
 

@@ -62,7 +62,7 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         public bool IsValidObject => true;
         public static Schema Lookup(Guid guid) { lock (s_all) return s_all.TryGetValue(guid, out var s) ? s : null; }
         public static IList<Schema> ListSchemas() { lock (s_all) return s_all.Values.ToList(); }
-        public Field GetField(string name) => m_fields.FirstOrDefault(f => f.FieldName == name);
+        internal Field GetField(string name) => m_fields.FirstOrDefault(f => f.FieldName == name);
         public IList<Field> ListFields() => m_fields.ToList();
         public bool ReadAccessGranted() => true;
         public bool WriteAccessGranted() => true;

@@ -50,8 +50,8 @@ namespace Autodesk.Revit.DB
         public IList<FamilyParameter> GetParameters() => m_params.ToList();
         public FamilyParameter get_Parameter(string name) => m_params.FirstOrDefault(p => p.Definition.Name == name);
         public FamilyParameter get_Parameter(Guid guid) => m_params.FirstOrDefault(p => p.IsShared && p.GUID == guid);
-        /// <summary>Adds a parameter (the loader's and tests' way to define a family).</summary>
-        public FamilyParameter AddParameter(string name, StorageType st, Guid? guid, bool isInstance)
+        /// <summary>Adds a parameter (the loader's way to define a family).</summary>
+        internal FamilyParameter AddParameter(string name, StorageType st, Guid? guid, bool isInstance)
         {
             var p = new FamilyParameter(name, st, guid, isInstance);
             m_params.Add(p);

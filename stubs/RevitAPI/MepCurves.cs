@@ -59,7 +59,7 @@ namespace Autodesk.Revit.DB
 
     public enum CheckoutStatus { OwnedByCurrentUser, OwnedByOtherUser, NotOwned }
 
-    /// <summary>Element ownership in a workshared document: the host or a test marks elements owned by another user.</summary>
+    /// <summary>Element ownership in a workshared document: a model file marks elements owned by another user.</summary>
     public static class WorksharingUtils
     {
         public static CheckoutStatus GetCheckoutStatus(Document document, ElementId id) =>
@@ -85,8 +85,6 @@ namespace Autodesk.Revit.DB
             }
             return got;
         }
-        /// <summary>Marks an element as owned by <paramref name="user"/> (the host's or a test's way to simulate another user).</summary>
-        public static void SetOwner(Document document, ElementId id, string user) { if (user == null) document.m_owners.Remove(id); else document.m_owners[id] = user; }
     }
 
     public class FabricationPart : Element
@@ -101,7 +99,7 @@ namespace Autodesk.Revit.DB
 
 namespace Autodesk.Revit.DB.Electrical
 {
-    public class CableTrayType : MEPCurveType
+    internal class CableTrayType : MEPCurveType
     {
         public static CableTrayType Create(Document doc, string name)
         {
@@ -114,7 +112,7 @@ namespace Autodesk.Revit.DB.Electrical
     public class CableTrayRun : CableTrayConduitRunBase { }
 
     /// <summary>A straight rectangular cable tray with width and height.</summary>
-    public class CableTray : CableTrayConduitBase
+    internal class CableTray : CableTrayConduitBase
     {
         protected override BuiltInParameter DiameterParameter => BuiltInParameter.RBS_CURVE_DIAMETER_PARAM;
         protected override Domain ConnectorDomain => Domain.DomainCableTrayConduit;
@@ -143,7 +141,7 @@ namespace Autodesk.Revit.DB.Electrical
 
 namespace Autodesk.Revit.DB.Mechanical
 {
-    public class DuctType : MEPCurveType
+    internal class DuctType : MEPCurveType
     {
         public static DuctType Create(Document doc, string name)
         {
@@ -155,7 +153,7 @@ namespace Autodesk.Revit.DB.Mechanical
     public class MechanicalSystemType : ElementType { }
 
     /// <summary>A straight round duct (diameter parameter).</summary>
-    public class Duct : MEPCurve
+    internal class Duct : MEPCurve
     {
         protected override BuiltInParameter DiameterParameter => BuiltInParameter.RBS_CURVE_DIAMETER_PARAM;
         protected override Domain ConnectorDomain => Domain.DomainHvac;

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Autodesk.Revit.DB.Electrical;
+using Autodesk.Revit.DB.Mechanical;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -15,8 +16,11 @@ namespace Autodesk.Revit.DB
     /// Level (name, elevation); ViewPlan (name, level, active); ConduitStandard (name, sizes: [[nominal, inner, outer, bendRadius]]);
     /// ConduitType (name, standard, bendRadius, family, unionLength); Conduit (type, level, start [x,y,z], end [x,y,z], diameter);
     /// Elbow / Union / Tee (connect: ["C1:1", "C2:0"(, "C3:0")] — made by doc.Create.New*Fitting, so conduits are trimmed and joined);
-    /// FamilyInstance (category "OST_…", family, symbol, partType, level, point, rotation, connectors: [{offset, direction, radius}] of this instance).
-    /// Any element may carry "parameters": { name: value } — a string, integer, number or {"id": ref}; built-in ones are written, others added.
+    /// DuctType / CableTrayType (name); Duct / CableTray (type, level, start, end); Takeoff (connect: ["D2:0", "D1"] — a branch end and the curve it taps);
+    /// FamilyInstance (category "OST_…", family, symbol, partType, level, point, rotation, connectors: [{offset, direction, radius}] of this instance);
+    /// Element (category, name: a plain element such as an electrical circuit).
+    /// Any element may carry "parameters": { name: value } — a string, integer, number, {"id": ref} or null (no value yet); built-in ones are written,
+    /// others added (under a BuiltInParameter's name, as that built-in parameter) — and "owner": the user who has it checked out (when workshared).
     /// "connections" joins connectors named "elementId:connectorId" (a conduit's ends are 0 and 1, a family instance's connectors count from 1).
     /// </summary>
     public static class ModelFile
@@ -71,6 +75,15 @@ namespace Autodesk.Revit.DB
                     case "Elbow": e = doc.Create.NewElbowFitting(Con((string)j["connect"][0]), Con((string)j["connect"][1])); break;
                     case "Union": e = doc.Create.NewUnionFitting(Con((string)j["connect"][0]), Con((string)j["connect"][1])); break;
                     case "Tee": e = doc.Create.NewTeeFitting(Con((string)j["connect"][0]), Con((string)j["connect"][1]), Con((string)j["connect"][2])); break;
+                    case "DuctType": e = DuctType.Create(doc, name); break;
+                    case "Duct": e = Duct.Create(doc, ElementId.InvalidElementId, Ref(j["type"]).Id, Ref(j["level"]).Id, Point(j["start"]), Point(j["end"])); break;
+                    case "CableTrayType": e = CableTrayType.Create(doc, name); break;
+                    case "CableTray": e = CableTray.Create(doc, Ref(j["type"]).Id, Point(j["start"]), Point(j["end"]), Ref(j["level"]).Id); break;
+                    case "Takeoff": e = doc.Create.NewTakeoffFitting(Con((string)j["connect"][0]), Ref(j["connect"][1]) as MEPCurve); break;
+                    case "Element":
+                        e = doc.AddElement(new Element { Category = Category.GetCategory(doc, (BuiltInCategory)Enum.Parse(typeof(BuiltInCategory), (string)j["category"])) });
+                        if (name != null) e.Name = name;
+                        break;
                     case "FamilyInstance":
                         var bic = (BuiltInCategory)Enum.Parse(typeof(BuiltInCategory), (string)j["category"] ?? "OST_GenericModel");
                         string famName = (string)j["family"] ?? "Family", symName = (string)j["symbol"] ?? famName;
@@ -87,6 +100,7 @@ namespace Autodesk.Revit.DB
                     default: throw new InvalidDataException("Unknown element class '" + cls + "' in " + path);
                 }
                 foreach (var p in (j["parameters"] as JObject)?.Properties() ?? Enumerable.Empty<JProperty>()) SetParameter(e, p.Name, p.Value, Ref);
+                if (j["owner"] != null) doc.m_owners[e.Id] = (string)j["owner"];
                 if (j["id"] != null) ids[(string)j["id"]] = e;
             }
             foreach (JArray pair in root["connections"] ?? new JArray()) Con((string)pair[0]).ConnectTo(Con((string)pair[1]));
@@ -123,9 +137,14 @@ namespace Autodesk.Revit.DB
 
         private static void SetParameter(Element e, string name, JToken v, Func<JToken, Element> reference)
         {
-            var p = e.LookupParameter(name) ?? (Enum.TryParse(name, out BuiltInParameter bip) ? e.get_Parameter(bip) : null);
+            bool builtIn = Enum.TryParse(name, out BuiltInParameter bip);
+            var p = e.LookupParameter(name) ?? (builtIn ? e.get_Parameter(bip) : null);
             if (p == null)
-                p = e.AddParameter(name, v.Type == JTokenType.Integer || v.Type == JTokenType.Boolean ? StorageType.Integer : v.Type == JTokenType.Float ? StorageType.Double : v.Type == JTokenType.Object ? StorageType.ElementId : StorageType.String);
+            {
+                var storage = v.Type == JTokenType.Integer || v.Type == JTokenType.Boolean ? StorageType.Integer : v.Type == JTokenType.Float ? StorageType.Double : v.Type == JTokenType.Object ? StorageType.ElementId : StorageType.String;
+                p = builtIn ? e.AddParameter(bip, storage) : e.AddParameter(name, storage);
+            }
+            if (v.Type == JTokenType.Null) return;
             bool ro = p.IsReadOnly;
             p.IsReadOnly = false;
             switch (p.StorageType)

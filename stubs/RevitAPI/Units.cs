@@ -29,7 +29,7 @@ namespace Autodesk.Revit.DB
         public static ForgeTypeId ConduitSize => new ForgeTypeId("autodesk.spec.aec.electrical:conduitSize-2.0.0");
         public static class String { public static ForgeTypeId Text => new ForgeTypeId("autodesk.spec:spec.string-2.0.0"); }
         public static class Boolean { public static ForgeTypeId YesNo => new ForgeTypeId("autodesk.spec:spec.bool-1.0.0"); }
-        public static class Int { public static ForgeTypeId Integer => new ForgeTypeId("autodesk.spec:spec.int64-2.0.0"); }
+        internal static class Int { public static ForgeTypeId Integer => new ForgeTypeId("autodesk.spec:spec.int64-2.0.0"); }
     }
 
     public static class UnitTypeId
@@ -75,7 +75,7 @@ namespace Autodesk.Revit.DB
         public static bool IsUnitTypeId(ForgeTypeId id) => id != null && id.TypeId.StartsWith("autodesk.unit.unit:");
     }
 
-    public enum UnitSystem { Imperial, Metric }
+    internal enum UnitSystem { Imperial, Metric }
 
     public class FormatOptions
     {
@@ -87,8 +87,8 @@ namespace Autodesk.Revit.DB
 
     public class Units
     {
-        public Units(UnitSystem system) { System = system; }
-        public UnitSystem System { get; }
+        internal Units(UnitSystem system) { System = system; }
+        internal UnitSystem System { get; }
         public FormatOptions GetFormatOptions(ForgeTypeId spec) => new FormatOptions(UnitFormat.UnitFor(this, spec));
     }
 

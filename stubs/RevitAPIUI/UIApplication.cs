@@ -91,12 +91,6 @@ namespace Autodesk.Revit.UI
 
         // ---- the host's side (stand-in) ----
 
-        /// <summary>Stand-in: makes an open document the active one, raising ViewActivated for its view.</summary>
-        public UIDocument ActivateDocument(Document document)
-        {
-            return m_session.Activate(document, null);
-        }
-
         /// <summary>Stand-in: runs an external command as the host does, then what it raised or posted.</summary>
         public Result RunExternalCommand(IExternalCommand command, ref string message, ElementSet elements)
         {

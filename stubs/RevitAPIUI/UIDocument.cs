@@ -127,9 +127,6 @@ namespace Autodesk.Revit.UI
         public ElementId ViewId { get; }
         public bool IsValidObject => m_uidoc.Document.GetElement(ViewId) != null;
 
-        /// <summary>The two corners of the shown rectangle.</summary>
-        public IList<XYZ> GetZoomCorners() => new List<XYZ> { m_corner1, m_corner2 };
-
         public void ZoomAndCenterRectangle(XYZ viewCorner1, XYZ viewCorner2)
         {
             m_corner1 = viewCorner1;

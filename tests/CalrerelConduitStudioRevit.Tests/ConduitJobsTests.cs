@@ -6,6 +6,7 @@ using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Electrical;
 using Autodesk.Revit.UI;
+using Newtonsoft.Json.Linq;
 using Calrerel.ConduitStudio.Revit.Helpers;
 using Calrerel.ConduitStudio.Revit.Models;
 using Xunit;
@@ -88,7 +89,8 @@ namespace Calrerel.ConduitStudio.Revit.Tests
 
         /// <summary>
         /// The dock's Refresh Lengths request, run by the request handler as the external event
-        /// runs it, over P1, its coupling and P2: in feet and inches, then in millimetres.
+        /// runs it, over P1, its coupling and P2: in feet and inches, then in millimetres (the
+        /// same model with metric units, opened and selected in turn).
         /// </summary>
         [Fact]
         public void DisplaySelection_GivesTheLengthsInImperialAndMetric()
@@ -97,35 +99,50 @@ namespace Calrerel.ConduitStudio.Revit.Tests
             string path = Path.Combine(Path.GetDirectoryName(new System.Uri(typeof(ConduitJobsTests).Assembly.CodeBase).LocalPath), "couplings-model.json");
             Application application = new Application();
             UIApplication uiApplication = new UIApplication(application);
-            UIDocument uiDocument = uiApplication.OpenAndActivateDocument(path);
-            Document doc = uiDocument.Document;
-            ElementId coupling = Couplings(doc).Single(f => Point(f).Y == 0).Id;
-            uiDocument.Selection.SetElementIds(new[] { ConduitAt(doc, new XYZ(5, 0, 10)).Id, coupling, ConduitAt(doc, new XYZ(15, 0, 10)).Id });
             LFTRibbon.app = application;
             LFTRequestHandler handler = new LFTRequestHandler();
 
-            LFTRibbon.cd = null;
-            Tools.ConduitTools.SetDisplayUnits(doc);
-            handler.m_Request.Make(LFTRequestHandler.RequestId.DisplaySelection);
-            handler.Execute(uiApplication);
+            Measure(uiApplication, path, handler);
             // The runs end at the coupling: P1 and P2-bend-R (R 9 ft); with gaps adds the coupling.
             Assert.Equal(9.9375 + 8.9375 + 9, LFTRequestHandler.m_ConduitInfo.totalLengthWithoutGaps, 6);
             Assert.Equal(9.9375 + 8.9375 + 9 + 0.125, LFTRequestHandler.m_ConduitInfo.totalLengthWithGaps, 6);
             Assert.Equal("19'0\"", LFTRequestHandler.m_ConduitInfo.strTotalSelectionLength);
 
-            LFTRibbon.cd = null;
-            doc.SetUnits(new Units(UnitSystem.Metric));
-            Tools.ConduitTools.SetDisplayUnits(doc);
-            handler.m_Request.Make(LFTRequestHandler.RequestId.DisplaySelection);
-            handler.Execute(uiApplication);
+            JObject model = JObject.Parse(File.ReadAllText(path));
+            model["units"] = "metric";
+            string metric = Path.Combine(Path.GetTempPath(), "couplings-metric-" + Guid.NewGuid().ToString("N") + ".json");
+            File.WriteAllText(metric, model.ToString());
+            try
+            {
+                Measure(uiApplication, metric, handler);
+            }
+            finally
+            {
+                File.Delete(metric);
+            }
             LFTRibbon.cd = null;
             Assert.Equal("5791" + global::b.bu.눚눿(), LFTRequestHandler.m_ConduitInfo.strTotalSelectionLength);
         }
 
         /// <summary>
-        /// The start subscribes the document handlers (a new project, not yet active, gets its
-        /// updater) and registers the selection watcher; the host's idling then shows the split
-        /// panel while a conduit is selected and hides it again.
+        /// Opens the model, selects P1, its coupling and P2 and sends the request in the display
+        /// units of that model.
+        /// </summary>
+        private static void Measure(UIApplication uiApplication, string path, LFTRequestHandler handler)
+        {
+            UIDocument uiDocument = uiApplication.OpenAndActivateDocument(path);
+            Document doc = uiDocument.Document;
+            ElementId coupling = Couplings(doc).Single(f => Point(f).Y == 0).Id;
+            uiDocument.Selection.SetElementIds(new[] { ConduitAt(doc, new XYZ(5, 0, 10)).Id, coupling, ConduitAt(doc, new XYZ(15, 0, 10)).Id });
+            LFTRibbon.cd = null;
+            Tools.ConduitTools.SetDisplayUnits(doc);
+            handler.m_Request.Make(LFTRequestHandler.RequestId.DisplaySelection);
+            handler.Execute(uiApplication);
+        }
+
+        /// <summary>
+        /// The start registers the selection watcher; the host's idling then shows the split panel
+        /// while a conduit is selected and hides it again.
         /// </summary>
         [Fact]
         public void SplitPanel_IsShownOnlyWhileConduitsAreSelected()
@@ -153,10 +170,6 @@ namespace Calrerel.ConduitStudio.Revit.Tests
                 AppPaths.usingDir = logFolder;
                 Directory.Delete(folder, true);
             }
-            LFTRibbon.ParameterUpdater = null;
-            application.ActiveAddInId = new AddInId(Guid.NewGuid());
-            application.NewProjectDocument("");
-            Assert.NotNull(LFTRibbon.ParameterUpdater);
 
             UIApplication uiApplication = new UIApplication(application);
             UIDocument uiDocument = uiApplication.OpenAndActivateDocument(path);

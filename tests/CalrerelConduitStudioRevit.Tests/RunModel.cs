@@ -12,8 +12,9 @@ namespace Calrerel.ConduitStudio.Revit.Tests
 {
     /// <summary>
     /// runs-model.json opened as the host opens it: a run C1-E1-C2-E2-C3 with two 90° bends
-    /// (data on C1 only) and a straight run C4. Settings hold the two data columns the Data
-    /// Manager shows, Circuit (identifier and key) and Feeder.
+    /// (data on C1 only; C2 checked out by "someone else", which counts once the document is
+    /// workshared) and a straight run C4. Settings hold the two data columns the Data Manager
+    /// shows, Circuit (identifier and key) and Feeder.
     /// </summary>
     internal class RunModel
     {

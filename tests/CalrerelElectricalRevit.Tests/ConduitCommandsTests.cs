@@ -11,23 +11,30 @@ using Xunit;
 
 namespace Calrerel.Electrical.Revit.Tests
 {
-    /// <summary>A stand-in model: a level and an "EMT" conduit type whose elbows sit at the corner (bend radius 0 unless given).</summary>
+    /// <summary>
+    /// A model file written for the test and opened as the host opens it: a level and an "EMT" conduit type whose elbows
+    /// sit at the corner (bend radius 0 unless given), with the given sizes of the standard and further elements.
+    /// </summary>
     internal sealed class ConduitModel
     {
         public readonly Document Doc;
         public readonly Level Level;
         public readonly ConduitType Type;
 
-        public ConduitModel(Application application = null, double bendRadius = 0)
+        /// <param name="uiApplication">When given, the model is opened there as the active document.</param>
+        public ConduitModel(double bendRadius = 0, string sizes = "", string[] elements = null, Autodesk.Revit.UI.UIApplication uiApplication = null)
         {
-            Doc = new Document(application ?? new Application());
-            using (var t = new Transaction(Doc, "model"))
+            string path = TestModelFile.Write(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "conduits-" + Guid.NewGuid().ToString("N") + ".json"), "Conduits", bendRadius, sizes, elements ?? new string[0]);
+            try
             {
-                t.Start();
-                Level = Level.Create(Doc, 0);
-                Type = ConduitType.Create(Doc, "EMT", ConduitStandard.Create(Doc, "EMT").Id, bendRadius);
-                t.Commit();
+                Doc = uiApplication != null ? uiApplication.OpenAndActivateDocument(path).Document : new Application().OpenDocumentFile(path);
             }
+            finally
+            {
+                System.IO.File.Delete(path);
+            }
+            Level = new FilteredElementCollector(Doc).OfClass(typeof(Level)).Cast<Level>().Single();
+            Type = new FilteredElementCollector(Doc).OfClass(typeof(ConduitType)).Cast<ConduitType>().Single();
         }
 
         public Conduit Conduit(double x0, double y0, double z0, double x1, double y1, double z1)
@@ -237,15 +244,8 @@ namespace Calrerel.Electrical.Revit.Tests
         {
             using (var folder = new TestFolder())
             {
-                var m = new ConduitModel();
-                using (var t = new Transaction(m.Doc, "sizes"))
-                {
-                    t.Start();
-                    var sizes = ConduitSizeSettings.GetConduitSizeSettings(m.Doc);
-                    sizes.AddSize("EMT", new ConduitSize(0.5 / 12, 0.6 / 12, 0.7 / 12, 0, true, true));
-                    sizes.AddSize("EMT", new ConduitSize(1.0 / 12, 1.0 / 12, 1.2 / 12, 0, true, true));
-                    t.Commit();
-                }
+                // EMT sizes 1/2" and 1": nominal, inner and outer diameter, bend radius.
+                var m = new ConduitModel(sizes: string.Format(System.Globalization.CultureInfo.InvariantCulture, "[{0:R}, {1:R}, {2:R}, 0], [{3:R}, {3:R}, {4:R}, 0]", 0.5 / 12, 0.6 / 12, 0.7 / 12, 1.0 / 12, 1.2 / 12));
                 var low1 = m.Conduit(0, 0, 0, 10, 0, 0);
                 var low2 = m.Conduit(0, 1, 0.01, 10, 1, 0.01);
                 var high = m.Conduit(0, 0.5, 0.05, 10, 0.5, 0.05);
@@ -275,12 +275,11 @@ namespace Calrerel.Electrical.Revit.Tests
         [Fact]
         public void PaneButtonPostsTheTrimCommandThroughTheExternalEventAndItTrims()
         {
-            var application = new Application();
-            var uiApplication = new Autodesk.Revit.UI.UIApplication(application);
-            var m = new ConduitModel(application);
+            var uiApplication = new Autodesk.Revit.UI.UIApplication(new Application());
+            var m = new ConduitModel(uiApplication: uiApplication);
             var east = m.Conduit(0, 0, 0, 10, 0, 0);
             var north = m.Conduit(12, 3, 0, 12, 10, 0);
-            uiApplication.ActivateDocument(m.Doc).Selection.SetElementIds(new List<ElementId> { east.Id, north.Id });
+            uiApplication.ActiveUIDocument.Selection.SetElementIds(new List<ElementId> { east.Id, north.Id });
             RegisterManifestCommands();
             var handler = new Revit.DockablePaneRequestHandler();
             var externalEvent = Autodesk.Revit.UI.ExternalEvent.Create(handler);
@@ -296,9 +295,8 @@ namespace Calrerel.Electrical.Revit.Tests
         [Fact]
         public void EveryConduitToolsRequestPostsAManifestCommandOfThisAssembly()
         {
-            var application = new Application();
-            var uiApplication = new Autodesk.Revit.UI.UIApplication(application);
-            uiApplication.ActivateDocument(new ConduitModel(application).Doc);
+            var uiApplication = new Autodesk.Revit.UI.UIApplication(new Application());
+            new ConduitModel(uiApplication: uiApplication);
             RegisterManifestCommands();
             var handler = new Revit.DockablePaneRequestHandler();
             var externalEvent = Autodesk.Revit.UI.ExternalEvent.Create(handler);
@@ -364,13 +362,12 @@ namespace Calrerel.Electrical.Revit.Tests
         {
             using (new TestFolder())
             {
-                var m = new ConduitModel();
-                var conduit = m.Conduit(0, 0, 0, 10, 0, 0);
+                // A conduit with the wire parameters of earlier versions, not filled in yet.
+                var m = new ConduitModel(elements: new[] { "{ \"class\": \"Conduit\", \"type\": \"T1\", \"level\": \"L1\", \"start\": [0, 0, 0], \"end\": [10, 0, 0], \"parameters\": { \"Wire Name (VALRELIO)\": null, \"Wire Quantity (VALRELIO)\": 0 } }" });
+                var conduit = new FilteredElementCollector(m.Doc).OfClass(typeof(Conduit)).Cast<Conduit>().Single();
                 Setup.Instance = new Setup(m.Doc);
                 ElectricalApplication.LoadWireDatabases();
                 var record = Calrerel.MepSystems.Electrical.WireDatabase.GlobalWireDatabases[0].WireRecords[0];
-                var categories = m.Doc.Application.Create.NewCategorySet();
-                categories.Insert(m.Doc.Settings.Categories[BuiltInCategory.OST_Conduit]);
 
                 WirePull.Wire wire;
                 using (var t = new Transaction(m.Doc, "wires"))
@@ -378,8 +375,6 @@ namespace Calrerel.Electrical.Revit.Tests
                     var preprocessor = Calrerel.Revit.Common.WorkSharingFailuresPreprocessor.ApplyToTransaction(t);
                     t.Start();
                     ParameterDefinitions.WirePullDefinition.CreateConduitPullProjectParametersAndFilters(m.Doc);
-                    Calrerel.Revit.Common.ParameterHelper.CreateParameter(m.Doc, "Wire Name (VALRELIO)", "Legacy", SpecTypeId.String.Text, Guid.NewGuid(), "", true, true, categories, BuiltInParameterGroup.PG_DATA);
-                    Calrerel.Revit.Common.ParameterHelper.CreateParameter(m.Doc, "Wire Quantity (VALRELIO)", "Legacy", SpecTypeId.Int.Integer, Guid.NewGuid(), "", true, true, categories, BuiltInParameterGroup.PG_DATA);
                     conduit.LookupParameter("Wire Name (VALRELIO)").Set(record.ID);
                     conduit.LookupParameter("Wire Quantity (VALRELIO)").Set(3);
 

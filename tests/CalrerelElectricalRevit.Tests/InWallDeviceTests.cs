@@ -24,13 +24,16 @@ namespace Calrerel.Electrical.Revit.Tests
         /// FamilyFilePath puts the version folder under the user's application data; a rooted
         /// version number makes Path.Combine use this test's folder instead. The folder holds the
         /// host family with its nested-type parameters and one-type component families, in the
-        /// host stand-in's family file form.
+        /// host stand-in's family file form, and the project: a level and its plan, in the
+        /// stand-in's model file form.
         /// </summary>
         public InWallDeviceTests()
         {
             Directory.CreateDirectory(m_folder);
             m_app = new Application { VersionNumber = m_folder };
-            m_project = m_app.NewProjectDocument("");
+            string project = Path.Combine(m_folder, "Project1.rvt");
+            File.WriteAllText(project, "{\"elements\":[{\"id\":\"L1\",\"class\":\"Level\",\"name\":\"Level 1\"},{\"class\":\"ViewPlan\",\"level\":\"L1\"}]}");
+            m_project = m_app.OpenDocumentFile(project);
 
             var parameters = new[] { ParameterName.BracketParameter,
                 ParameterName.FirstBoxParameter, ParameterName.FirstMudRingParameter, ParameterName.FirstExtensionRingParameter, ParameterName.FirstDeviceParameter, ParameterName.FirstCoverParameter,

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Reflection;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Electrical;
-using Autodesk.Revit.DB.Structure;
 using Calrerel.Electrical.Revit.Model;
 using Calrerel.Electrical.Revit.Schematic;
 using Calrerel.Electrical.Revit.Settings;
@@ -30,11 +29,10 @@ namespace Calrerel.Electrical.Revit.Tests
         [Fact]
         public void Schematic_IsBuiltFromTheModel_AndFollowsADeletedRun()
         {
-            using (var model = new ElectricalTestModel())
+            using (var model = new ElectricalTestModel(Panel("P1", 0, 0), Panel("JB1", 21, 10), Panel("P2", 41, 10)))
             {
                 Setup.Instance.SelectedParametersPanel.Add(new SetupParameter { Name = "Panel Name" });
                 Setup.Instance.IncludeRevitOnlyConduitRuns = true;
-                FamilyInstance p1 = Panel(model, "P1", 0, 0), jb = Panel(model, "JB1", 21, 10), p2 = Panel(model, "P2", 41, 10);
                 // The first run is traced from its middle conduit (made first, lowest id).
                 Conduit middle = model.Conduit(10, 0, 10, 10, 1.0), c1 = model.Conduit(1, 0, 10, 0, 1.0), last = model.Conduit(10, 10, 20, 10, 1.0);
                 model.Elbow(c1, middle);
@@ -92,11 +90,9 @@ namespace Calrerel.Electrical.Revit.Tests
         [Fact]
         public void FeederSchedule_IsLoadedBeforeTheRuns_AndMergedWithThem()
         {
-            using (var model = new ElectricalTestModel())
+            using (var model = new ElectricalTestModel(Panel("P1", 0), Panel("P2", 21)))
             {
                 Setup.Instance.SelectedParametersPanel.Add(new SetupParameter { Name = "Panel Name" });
-                Panel(model, "P1", 0);
-                Panel(model, "P2", 21);
                 Conduit conduit = model.Conduit(1, 0, 20, 0, 1.0);
                 model.Commit();
                 var configuration = new ExcelImportConfiguration { ExcelTemplateFilePath = System.IO.Path.Combine(model.Folder, "feeders.xlsx"), IsDefault = true };
@@ -140,12 +136,9 @@ namespace Calrerel.Electrical.Revit.Tests
         [Fact]
         public void RunIdFromAndTo_AreWrittenWhereTheyDiffer()
         {
-            using (var model = new ElectricalTestModel())
+            using (var model = new ElectricalTestModel("{ \"class\": \"Conduit\", \"type\": \"T1\", \"level\": \"L1\", \"start\": [0, 0, 0], \"end\": [10, 0, 0], \"diameter\": 0.08333333333333333, \"parameters\": { \"Run ID\": \"R1\", \"From\": \"P1\", \"To\": \"P2\" } }"))
             {
-                Conduit conduit = model.Conduit(0, 0, 10, 0, 1.0);
-                conduit.AddParameter("Run ID", StorageType.String).Set("R1");
-                conduit.AddParameter("From", StorageType.String).Set("P1");
-                conduit.AddParameter("To", StorageType.String).Set("P2");
+                Conduit conduit = new FilteredElementCollector(model.Doc).OfClass(typeof(Conduit)).Cast<Conduit>().Single();
                 model.Commit();
                 var configuration = new ExcelImportConfiguration();
                 configuration.WorksheetMap.RunIDMapping = new Mapping("Run ID", "RunIDColumn") { ParameterName = "Run ID", SetParameterValue = true };
@@ -163,13 +156,13 @@ namespace Calrerel.Electrical.Revit.Tests
         [Fact]
         public void PullPointsAndJunctionBoxes_AreFound()
         {
-            using (var model = new ElectricalTestModel())
+            using (var model = new ElectricalTestModel(Panel("P1", 50), Panel("jb-7", 60)))
             {
                 Setup.Instance.SelectedParametersPanel.Add(new SetupParameter { Name = "Panel Name" });
                 Conduit a = model.Conduit(0, 0, 10, 0, 1.0), b = model.Conduit(10, 0, 10, 10, 1.0), c = model.Conduit(10, 10, 20, 10, 1.0);
                 FamilyInstance flagged = model.Elbow(a, b), plain = model.Elbow(b, c);
                 flagged.get_Parameter(Calrerel.Electrical.Revit.ParameterDefinitions.WirePullDefinition.IsPullPointParameterGuid).Set(1);
-                FamilyInstance panel = Panel(model, "P1", 50), box = Panel(model, "jb-7", 60);
+                FamilyInstance panel = model.Equipment("P1"), box = model.Equipment("jb-7");
                 model.Commit();
 
                 Dictionary<Document, List<ElementId>> panels = null, boxes = null;
@@ -186,11 +179,10 @@ namespace Calrerel.Electrical.Revit.Tests
         [Fact]
         public void PlacedPart_TakesThePendingName_AndIsFoundBySearch()
         {
-            using (var model = new ElectricalTestModel())
+            using (var model = new ElectricalTestModel(Panel("P1", 0), Panel("", 20)))
             {
                 Setup.Instance.SelectedParametersPanel.Add(new SetupParameter { Name = "Panel Name" });
-                Panel(model, "P1", 0);
-                FamilyInstance placed = Panel(model, "", 20);
+                FamilyInstance placed = model.Equipment("");
                 model.Commit();
                 SchematicControl schematic = new SchematicControl(model.Doc);
                 schematic.Project.SourceDocuments.Add(new SourceDocument { Name = model.Doc.PathName });
@@ -219,21 +211,14 @@ namespace Calrerel.Electrical.Revit.Tests
         [Fact]
         public void PanelSchedules_AreExportedThroughTheFieldMappings()
         {
-            using (var model = new ElectricalTestModel())
+            // Panel LP-1 of 42 poles, switchboard MSB, and LP-1's circuits.
+            string[] elements = new[] { "3", "1", "12", "2" }.Select(number =>
+                "{ \"class\": \"Element\", \"category\": \"OST_ElectricalCircuit\", \"name\": \"Circuit " + number + "\", \"parameters\": { \"RBS_ELEC_CIRCUIT_PANEL_PARAM\": \"LP-1\", \"RBS_ELEC_CIRCUIT_NUMBER\": \"" + number + "\", \"Load Name\": \"Load " + number + "\" } }")
+                .Prepend(TestModelFile.Equipment("Switchboard", "MSB", "MSB", 10, 0, "SwitchBoard"))
+                .Prepend(Panel("LP-1", 0, 0, "\"RBS_ELEC_MAX_POLE_BREAKERS\": 42")).ToArray();
+            using (var model = new ElectricalTestModel(elements))
             {
                 Setup.Instance.SelectedParametersPanel.Add(new SetupParameter { Name = "Panel Name" });
-                FamilyInstance panel = Panel(model, "LP-1", 0);
-                panel.AddParameter(BuiltInParameter.RBS_ELEC_MAX_POLE_BREAKERS, StorageType.Integer).Set(42);
-                Family switchboardFamily = Family.Create(model.Doc, "Switchboard", BuiltInCategory.OST_ElectricalEquipment, PartType.SwitchBoard);
-                FamilyInstance switchboard = model.Doc.Create.NewFamilyInstance(new XYZ(10, 0, 0), FamilySymbol.Create(model.Doc, switchboardFamily, "MSB"), model.Level, StructuralType.NonStructural);
-                switchboard.AddParameter("Panel Name", StorageType.String).Set("MSB");
-                foreach (string number in new[] { "3", "1", "12", "2" })
-                {
-                    Element circuit = model.Doc.AddElement(new Element { Name = "Circuit " + number, Category = Category.GetCategory(model.Doc, BuiltInCategory.OST_ElectricalCircuit) });
-                    circuit.AddParameter(BuiltInParameter.RBS_ELEC_CIRCUIT_PANEL_PARAM, StorageType.String).Set("LP-1");
-                    circuit.AddParameter(BuiltInParameter.RBS_ELEC_CIRCUIT_NUMBER, StorageType.String).Set(number);
-                    circuit.AddParameter("Load Name", StorageType.String).Set("Load " + number);
-                }
                 model.Commit();
                 var configuration = new Calrerel.MepSystems.PanelSchedule.ExcelExportConfiguration { Name = "Standard" };
                 configuration.PanelMappings.Add(new Calrerel.MepSystems.PanelSchedule.FieldMapping { ParameterName = "Panel Name", ExcelCell = "B1" });
@@ -258,14 +243,9 @@ namespace Calrerel.Electrical.Revit.Tests
             }
         }
 
-        private static FamilyInstance Panel(ElectricalTestModel model, string name, double x, double y = 0)
-        {
-            Family family = Family.Create(model.Doc, "Panelboard " + name, BuiltInCategory.OST_ElectricalEquipment);
-            FamilySymbol symbol = FamilySymbol.Create(model.Doc, family, "Standard");
-            FamilyInstance panel = model.Doc.Create.NewFamilyInstance(new XYZ(x, y, 0), symbol, model.Level, StructuralType.NonStructural);
-            panel.AddParameter("Panel Name", StorageType.String).Set(name);
-            return panel;
-        }
+        /// <summary>A panel of its own family "Panelboard " + name, with further parameters if given.</summary>
+        private static string Panel(string name, double x, double y = 0, string parameters = null) =>
+            TestModelFile.Equipment("Panelboard " + name, "Standard", name, x, y, parameters: parameters);
 
         /// <summary>
         /// InitializeProjectFromRevitModel's steps, inside its transaction.

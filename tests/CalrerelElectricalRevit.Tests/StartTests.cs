@@ -1,6 +1,7 @@
+using System;
+using System.IO;
 using System.Linq;
 using Autodesk.Revit.ApplicationServices;
-using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using Xunit;
 
@@ -24,16 +25,18 @@ namespace Calrerel.Electrical.Revit.Tests
             Assert.Contains(buttons, x => x.ClassName == "Calrerel.Electrical.Revit.Commands.CommandShowConduitTools");
             Assert.Contains(buttons, x => x.ClassName == "Calrerel.Electrical.Revit.Commands.CommandShowPullCalculator");
 
-            // A view activated: the unit text follows the document; the refused licence builds no
-            // per-document data.
-            var document = new Document(revitApplication) { Title = "Activated" };
-            using (var t = new Transaction(document, "view"))
+            // A model opened and its view activated: the unit text follows the document; the
+            // refused licence builds no per-document data.
+            string path = TestModelFile.Write(Path.Combine(Path.GetTempPath(), "activated-" + Guid.NewGuid().ToString("N") + ".json"), "Activated", 0, "",
+                "{ \"class\": \"ViewPlan\", \"name\": \"Level 1\", \"level\": \"L1\", \"active\": true }");
+            try
             {
-                t.Start();
-                ViewPlan.Create(document, ElementId.InvalidElementId, ElementId.InvalidElementId);
-                t.Commit();
+                new UIApplication(revitApplication).OpenAndActivateDocument(path);
             }
-            new UIApplication(revitApplication).ActivateDocument(document);
+            finally
+            {
+                File.Delete(path);
+            }
             Assert.IsType<Revit.FeetAndInchesConverter>(Calrerel.MepSystems.UI.Converters.ExternalConverters.FeetAndInchesConverter);
             Assert.Null(DocumentManager.DocumentDataManager.Instance.CurrentDocumentData);
             Assert.False(ElectricalApplication.ApplicationIsLicensed(false));

@@ -17,8 +17,7 @@ namespace Calrerel.Electrical.Revit.Tests
             var converter = new Revit.FeetAndInchesConverter(document);
             var formatter = new Revit.DoubleFormatter(document.GetUnits());
 
-            Assert.Equal(UnitFormatUtils.Format(document.GetUnits(), SpecTypeId.Length, 1.5, false), converter.Convert(1.5, false));
-            Assert.Contains("6", converter.Convert(1.5, false));
+            Assert.Equal("1' - 6\"", converter.Convert(1.5, false));
             Assert.Equal(converter.Convert(2.25, false), formatter.Format(2.25));
             Assert.Equal("", converter.Convert(0.0, true));
             Assert.NotEqual("", converter.Convert(0.0, false));

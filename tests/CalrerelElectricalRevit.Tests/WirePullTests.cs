@@ -172,7 +172,11 @@ namespace Calrerel.Electrical.Revit.Tests
             using (var model = new ElectricalTestModel())
             {
                 Conduit conduit = model.Conduit(0, 0, 10, 0, 1.0);
-                conduit.AddParameter("Wire (VALRELIO)", StorageType.String, Guid.NewGuid()).Set("3;WireWorks;" + model.Copper4Id + ";0");
+                // The shared wire parameter of earlier versions, bound to conduits as they bound it.
+                CategorySet conduits = model.Doc.Application.Create.NewCategorySet();
+                conduits.Insert(model.Doc.Settings.Categories[BuiltInCategory.OST_Conduit]);
+                Calrerel.Revit.Common.ParameterHelper.CreateParameter(model.Doc, "Wire (VALRELIO)", "Legacy", SpecTypeId.String.Text, Guid.NewGuid(), "", true, true, conduits, BuiltInParameterGroup.PG_DATA);
+                conduit.LookupParameter("Wire (VALRELIO)").Set("3;WireWorks;" + model.Copper4Id + ";0");
                 model.Commit();
 
                 Assert.True(new LegacyParameterManager(model.Doc, LogManager.Logger).HasLegacyParameters());
@@ -181,13 +185,15 @@ namespace Calrerel.Electrical.Revit.Tests
     }
 
     /// <summary>
-    /// A stand-in model with the wire pull parameters, a Setup from a fresh settings folder and
-    /// the default wire database; conduits are built inside one open transaction.
+    /// A model written into a fresh settings folder and opened as the host opens it (a level, an
+    /// "EMT" conduit type with a bend radius of 1 ft and the given elements), with the wire pull
+    /// parameters, a Setup from that folder and the default wire database; conduits are built
+    /// inside one open transaction.
     /// </summary>
     internal sealed class ElectricalTestModel : IDisposable
     {
         private readonly TestFolder _folder = new TestFolder();
-        public readonly Document Doc = new Document(new Application()) { Title = "Plant" };
+        public readonly Document Doc;
         public readonly Transaction Transaction;
         public readonly Level Level;
         public readonly ConduitType ConduitType;
@@ -195,18 +201,23 @@ namespace Calrerel.Electrical.Revit.Tests
 
         public string Folder => _folder.Path;
 
-        public ElectricalTestModel()
+        public ElectricalTestModel(params string[] elements)
         {
+            Doc = new Application().OpenDocumentFile(TestModelFile.Write(_folder.File("Plant.rvt"), "Plant", 1.0, "", elements));
+            Level = new FilteredElementCollector(Doc).OfClass(typeof(Level)).Cast<Level>().Single();
+            ConduitType = new FilteredElementCollector(Doc).OfClass(typeof(ConduitType)).Cast<ConduitType>().Single();
             Setup.Instance = new Setup(Doc);
             WireDatabase.ResetGlobalWireDatabases();
             WireDatabase.AddWireWorksDefaultDatabaseToGlobalDatabases();
             Copper4Id = WireDatabase.GetRecordByWireData("WireWorks", "Copper", "4", "THHN").ID;
             Transaction = new Transaction(Doc, "build");
             Transaction.Start();
-            Level = Level.Create(Doc, 0);
-            ConduitType = ConduitType.Create(Doc, "EMT", ConduitStandard.Create(Doc, "EMT").Id, 1.0);
             WirePullDefinition.CreateConduitPullProjectParametersAndFilters(Doc);
         }
+
+        /// <summary>The electrical equipment of this panel name.</summary>
+        public FamilyInstance Equipment(string panelName) =>
+            new FilteredElementCollector(Doc).OfClass(typeof(FamilyInstance)).OfCategory(BuiltInCategory.OST_ElectricalEquipment).Cast<FamilyInstance>().Single(x => x.LookupParameter("Panel Name").AsString() == panelName);
 
         /// <summary>A conduit between two points (feet) with the given inside diameter (inches).</summary>
         public Conduit Conduit(double x0, double y0, double x1, double y1, double insideDiameter)

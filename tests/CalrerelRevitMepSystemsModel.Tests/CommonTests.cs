@@ -1,6 +1,5 @@
 using System.Linq;
 using Autodesk.Revit.DB;
-using Autodesk.Revit.DB.Electrical;
 using Calrerel.Revit.Common;
 using Xunit;
 using UpdateResult = Calrerel.Revit.Common.ElementParameterUpdateManager.ParameterUpdateResult.UpdateResult;
@@ -14,16 +13,10 @@ namespace Calrerel.Revit.MepSystems.Model.Tests
         [Fact]
         public void ElementParameterUpdateManager_CommitsQueuedWrites_AndReportsWhatItCouldNotWrite()
         {
-            var m = new TestModel();
-            Conduit mine = m.Conduit(0, 0, 10, 0), theirs = m.Conduit(0, 5, 10, 5), odd = m.Conduit(0, 9, 10, 9);
-            foreach (Conduit c in new[] { mine, theirs, odd })
-            {
-                c.AddParameter("Run ID", StorageType.String);
-                c.AddParameter("Wire Count", StorageType.Integer).Set(2);
-            }
+            var m = new TestModel("parameters-model.json");
+            Element mine = m.At(BuiltInCategory.OST_Conduit, 5, 0), theirs = m.At(BuiltInCategory.OST_Conduit, 5, 5), odd = m.At(BuiltInCategory.OST_Conduit, 5, 9);
             Document doc = m.Commit();
             doc.IsWorkshared = true;
-            WorksharingUtils.SetOwner(doc, theirs.Id, "someone else");
             int commits = 0;
             doc.Application.DocumentChanged += (s, e) => commits++;
 
@@ -48,9 +41,9 @@ namespace Calrerel.Revit.MepSystems.Model.Tests
         [Fact]
         public void ElementParameterUpdateManager_InsideOpenTransaction_RollsBackWithIt()
         {
-            var m = new TestModel();
-            Conduit conduit = m.Conduit(0, 0, 10, 0);
-            Parameter runId = conduit.AddParameter("Run ID", StorageType.String);
+            var m = new TestModel("parameters-model.json");
+            Element conduit = m.At(BuiltInCategory.OST_Conduit, 5, 0);
+            Parameter runId = conduit.LookupParameter("Run ID");
             Document doc = m.Commit();
 
             using (var t = new Transaction(doc, "caller"))
@@ -70,12 +63,8 @@ namespace Calrerel.Revit.MepSystems.Model.Tests
         [Fact]
         public void ParameterHelper_ReadsAndComparesByStorageType()
         {
-            var m = new TestModel();
-            Conduit conduit = m.Conduit(0, 0, 10, 0);
-            conduit.AddParameter("Label", StorageType.String).Set("P-1");
-            conduit.AddParameter("Count", StorageType.Integer).Set(3);
-            conduit.AddParameter("Tension", StorageType.Double).Set(12.5);
-            conduit.AddParameter("Panel", StorageType.ElementId).Set(m.Level.Id);
+            var m = new TestModel("parameters-model.json");
+            Element conduit = m.At(BuiltInCategory.OST_Conduit, 5, 20);
             m.Commit();
 
             Assert.True(ParameterHelper.LookupParameterValue(conduit, "Count", out string count));

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Electrical;
-using Autodesk.Revit.DB.Mechanical;
 using Calrerel.MepSystems.Model;
 using Calrerel.Revit.MepSystems.Filters;
 using Xunit;
@@ -19,15 +18,10 @@ namespace Calrerel.Revit.MepSystems.Model.Tests
         [Fact]
         public void Factories_ReturnStraightPieces_AndKeepTeesAndTapsAsBranches()
         {
-            var m = new TestModel();
-            Conduit main1 = m.Conduit(0, 0, 10, 0), main2 = m.Conduit(10, 0, 20, 0), branch = m.Conduit(10, 0, 10, 8);
-            FamilyInstance tee = m.Doc.Create.NewTeeFitting(TestModel.End(main1, 1), TestModel.End(main2, 0), TestModel.End(branch, 0));
-            DuctType ductType = DuctType.Create(m.Doc, "Round");
-            Duct duct = Duct.Create(m.Doc, ElementId.InvalidElementId, ductType.Id, m.Level.Id, new XYZ(0, 20, 0), new XYZ(10, 20, 0));
-            Duct takeoff = Duct.Create(m.Doc, ElementId.InvalidElementId, ductType.Id, m.Level.Id, new XYZ(5, 21, 0), new XYZ(5, 30, 0));
-            FamilyInstance tap = m.Doc.Create.NewTakeoffFitting(TestModel.End(takeoff, 0), duct);
-            CableTrayType trayType = CableTrayType.Create(m.Doc, "Ladder");
-            CableTray tray = CableTray.Create(m.Doc, trayType.Id, new XYZ(0, 40, 0), new XYZ(10, 40, 0), m.Level.Id);
+            var m = new TestModel("branches-model.json");
+            Element main1 = m.At(BuiltInCategory.OST_Conduit, 5, 0), branch = m.At(BuiltInCategory.OST_Conduit, 10, 4), tee = m.At(BuiltInCategory.OST_ConduitFitting, 10, 0);
+            Element duct = m.At(BuiltInCategory.OST_DuctCurves, 2, 20), takeoff = m.At(BuiltInCategory.OST_DuctCurves, 5, 25), tap = m.At(BuiltInCategory.OST_DuctFitting, 5, 20);
+            Element tray = m.At(BuiltInCategory.OST_CableTray, 5, 40);
             m.Commit();
 
             var dict = new DictCollection();
@@ -67,14 +61,12 @@ namespace Calrerel.Revit.MepSystems.Model.Tests
         }
 
         // Tracing from a middle piece gives the whole run, still ordered from the anchor's start side,
-        // and a run stops at a tee (a branch) and at an open end.
+        // and a run stops at a tee (a branch) and at an open end: a-union-b-tee(c, side).
         [Fact]
         public void GetSystemGraphs_FromOneElement_StopsAtTeeAndOpenEnd()
         {
-            var m = new TestModel();
-            Conduit a = m.Conduit(0, 0, 10, 0), b = m.Conduit(10, 0, 20, 0), c = m.Conduit(20, 0, 30, 0), side = m.Conduit(20, 0, 20, 10);
-            m.Doc.Create.NewUnionFitting(TestModel.End(a, 1), TestModel.End(b, 0));
-            m.Doc.Create.NewTeeFitting(TestModel.End(b, 1), TestModel.End(c, 0), TestModel.End(side, 0));
+            var m = new TestModel("branches-model.json");
+            Element a = m.At(BuiltInCategory.OST_Conduit, 5, 60), b = m.At(BuiltInCategory.OST_Conduit, 15, 60);
             Document doc = m.Commit();
 
             List<SystemGraph> graphs = SystemGraphHelper.GetSystemGraphs(doc, null, ConduitsOnly(), new List<ElementId> { b.Id });
@@ -90,9 +82,8 @@ namespace Calrerel.Revit.MepSystems.Model.Tests
         [Fact]
         public void WrongCategory_GivesNoGraph_AndFails_ConduitFilter()
         {
-            var m = new TestModel();
-            Duct duct = Duct.Create(m.Doc, ElementId.InvalidElementId, DuctType.Create(m.Doc, "Round").Id, m.Level.Id, XYZ.Zero, new XYZ(10, 0, 0));
-            Conduit conduit = m.Conduit(0, 5, 10, 5);
+            var m = new TestModel("branches-model.json");
+            Element duct = m.At(BuiltInCategory.OST_DuctCurves, 2, 20), conduit = m.At(BuiltInCategory.OST_Conduit, 5, 0);
             Document doc = m.Commit();
 
             Assert.Empty(SystemGraphHelper.GetSystemGraphs(doc, null, ConduitsOnly(), new List<ElementId> { duct.Id, m.Level.Id }));
@@ -101,15 +92,14 @@ namespace Calrerel.Revit.MepSystems.Model.Tests
             Assert.True(filter.AllowElement(conduit));
         }
 
-        // 009.2: a curve element's snapshot is its start and unit direction; a family instance's its point and Y axis.
+        // 009.2: a curve element's snapshot is its start and unit direction; a family instance's its point and Y axis
+        // (the box is turned a quarter about Z).
         [Fact]
         public void ElementLocation_OfCurveAndFamilyInstance()
         {
-            var m = new TestModel();
+            var m = new TestModel("branches-model.json");
             Conduit conduit = m.Conduit(1, 2, 1, 6);
-            FamilySymbol symbol = FamilySymbol.Create(m.Doc, Family.Create(m.Doc, "Box", BuiltInCategory.OST_ElectricalFixtures), "Box");
-            FamilyInstance box = m.Doc.Create.NewFamilyInstance(new XYZ(3, 4, 5), symbol, m.Level, Autodesk.Revit.DB.Structure.StructuralType.NonStructural);
-            box.Location.Rotate(Line.CreateUnbound(new XYZ(3, 4, 5), XYZ.BasisZ), Math.PI / 2);
+            var box = (FamilyInstance)m.At(BuiltInCategory.OST_ElectricalFixtures, 3, 4, 5);
             m.Commit();
 
             var curve = new ElementLocation(conduit);
