@@ -1,5 +1,5 @@
 // Stand-in for the CAD host's ribbon library (AdWindows.dll, Autodesk.Windows): the host's one ribbon,
-// its tabs, panels and items as plain in-memory lists that the UI stand-in fills when an add-in
+// its tabs and panels as plain in-memory lists that the UI stand-in fills when an add-in
 // creates tabs and panels. No drawing.
 using System.Collections.ObjectModel;
 
@@ -18,12 +18,10 @@ namespace Autodesk.Windows
         public ObservableCollection<RibbonTab> Tabs { get; } = new ObservableCollection<RibbonTab>();
     }
 
-    /// <summary>A ribbon tab: id, title and its panels.</summary>
+    /// <summary>A ribbon tab: id and its panels.</summary>
     public class RibbonTab
     {
         public string Id { get; set; }
-        public string Name { get; set; }
-        public string Title { get; set; }
         public ObservableCollection<RibbonPanel> Panels { get; } = new ObservableCollection<RibbonPanel>();
     }
 
@@ -31,30 +29,11 @@ namespace Autodesk.Windows
     public class RibbonPanel
     {
         public RibbonPanelSource Source { get; set; } = new RibbonPanelSource();
-        public bool IsEnabled { get; set; } = true;
     }
 
-    /// <summary>What a panel shows: id, title and items.</summary>
+    /// <summary>What a panel shows; only its id is kept.</summary>
     public class RibbonPanelSource
     {
         public string Id { get; set; }
-        public string Name { get; set; }
-        public string Title { get; set; }
-        public ObservableCollection<RibbonItem> Items { get; } = new ObservableCollection<RibbonItem>();
-    }
-
-    /// <summary>One item on a panel.</summary>
-    public class RibbonItem
-    {
-        public string Id { get; set; }
-        public string Name { get; set; }
-        public string Text { get; set; }
-        public bool IsEnabled { get; set; } = true;
-        public object ToolTip { get; set; }
-    }
-
-    /// <summary>A button item.</summary>
-    public class RibbonButton : RibbonItem
-    {
     }
 }

@@ -75,7 +75,6 @@ namespace Autodesk.Revit.UI
         }
 
         public DockablePaneId Id { get; }
-        public bool IsValidObject => true;
 
         /// <summary>Stand-in: the provider and what it filled in.</summary>
         public IDockablePaneProvider Provider { get; }
@@ -84,7 +83,6 @@ namespace Autodesk.Revit.UI
         public string GetTitle() => m_title;
 
         public void Show() => SetShown(true);
-        public void Hide() => SetShown(false);
 
         private void SetShown(bool shown)
         {

@@ -24,17 +24,15 @@ namespace Autodesk.Revit.UI
         Result OnShutdown(UIControlledApplication application);
     }
 
-    /// <summary>What the host hands a command: the UI application and the active view.</summary>
+    /// <summary>What the host hands a command: the UI application.</summary>
     public class ExternalCommandData
     {
         /// <summary>Made by the host when it runs a command.</summary>
-        public ExternalCommandData(UIApplication application)
+        internal ExternalCommandData(UIApplication application)
         {
             Application = application;
-            View = application?.ActiveUIDocument?.Document?.ActiveView;
         }
 
         public UIApplication Application { get; set; }
-        public View View { get; set; }
     }
 }

@@ -10,17 +10,14 @@ namespace Autodesk.Revit.UI
     public class RevitCommandId
     {
         private static readonly Dictionary<string, RevitCommandId> s_commands = new Dictionary<string, RevitCommandId>(StringComparer.OrdinalIgnoreCase);
-        private static int s_nextId = 40000;
 
         private RevitCommandId(string name, Type commandType)
         {
             Name = name;
             CommandType = commandType;
-            Id = s_nextId++;
         }
 
-        public string Name { get; }
-        public int Id { get; }
+        internal string Name { get; }
 
         /// <summary>Stand-in: the external command class behind this id.</summary>
         internal Type CommandType { get; }
@@ -42,7 +39,5 @@ namespace Autodesk.Revit.UI
             s_commands[name] = id;
             return id;
         }
-
-        public override string ToString() => Name;
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for the CAD host's UI API (RevitAPIUI.dll): ribbon panels and their buttons. A panel keeps the
-// items added to it (the registry the host reports) and mirrors itself onto the host's ribbon
+// items added to it (the registry the host reports) and adds itself to its tab on the host's ribbon
 // (Autodesk.Windows.ComponentManager.Ribbon). Button images are kept as given and never drawn.
 using System;
 using System.Collections.Generic;
@@ -11,10 +11,7 @@ namespace Autodesk.Revit.UI
     public enum RibbonItemType
     {
         PushButton,
-        PulldownButton,
-        ToggleButton,
-        ComboBox,
-        TextBox
+        PulldownButton
     }
 
     /// <summary>A panel on a ribbon tab.</summary>
@@ -24,19 +21,15 @@ namespace Autodesk.Revit.UI
         internal static readonly List<RibbonPanel> Registry = new List<RibbonPanel>();
 
         private readonly List<RibbonItem> m_items = new List<RibbonItem>();
-        private readonly Autodesk.Windows.RibbonPanel m_adPanel;
-        private bool m_enabled = true;
 
         internal RibbonPanel(Autodesk.Windows.RibbonTab tab, string name)
         {
             TabName = tab.Id;
             Name = name;
             Title = name;
-            m_adPanel = new Autodesk.Windows.RibbonPanel();
-            m_adPanel.Source.Id = name;
-            m_adPanel.Source.Name = name;
-            m_adPanel.Source.Title = name;
-            tab.Panels.Add(m_adPanel);
+            Autodesk.Windows.RibbonPanel adPanel = new Autodesk.Windows.RibbonPanel();
+            adPanel.Source.Id = name;
+            tab.Panels.Add(adPanel);
         }
 
         /// <summary>Stand-in: the tab the panel was made on.</summary>
@@ -44,7 +37,7 @@ namespace Autodesk.Revit.UI
         public string Name { get; set; }
         public string Title { get; set; }
         public bool Visible { get; set; } = true;
-        public bool Enabled { get => m_enabled; set { m_enabled = value; m_adPanel.IsEnabled = value; } }
+        public bool Enabled { get; set; } = true;
 
         public RibbonItem AddItem(PushButtonData itemData)
         {
@@ -61,7 +54,6 @@ namespace Autodesk.Revit.UI
             if (m_items.Any(i => i.Name == data.Name)) throw new Autodesk.Revit.Exceptions.ArgumentException("An item named " + data.Name + " already exists on the panel " + Name + ".");
             RibbonItem item = new PushButton(data);
             item.Panel = this;
-            m_adPanel.Source.Items.Add(item.AdItem);
             return item;
         }
     }
@@ -89,15 +81,11 @@ namespace Autodesk.Revit.UI
     /// <summary>An item on a panel.</summary>
     public abstract class RibbonItem
     {
-        internal readonly Autodesk.Windows.RibbonItem AdItem;
-        private bool m_enabled = true;
-
         internal RibbonItem(string name, string toolTip, RibbonItemType type)
         {
             Name = name;
             ItemType = type;
             ToolTip = toolTip;
-            AdItem = new Autodesk.Windows.RibbonButton { Id = name, Name = name, ToolTip = toolTip };
         }
 
         public string Name { get; }
@@ -105,21 +93,19 @@ namespace Autodesk.Revit.UI
         public RibbonPanel Panel { get; internal set; }
         public string ToolTip { get; set; }
         public bool Visible { get; set; } = true;
-        public bool Enabled { get => m_enabled; set { m_enabled = value; AdItem.IsEnabled = value; } }
+        public bool Enabled { get; set; } = true;
     }
 
     /// <summary>An item with a text and images.</summary>
     public abstract class RibbonButton : RibbonItem
     {
-        private string m_text;
-
         internal RibbonButton(string name, string toolTip, string text, object image, RibbonItemType type) : base(name, toolTip, type)
         {
             ItemText = text;
             m_image = image;
         }
 
-        public string ItemText { get => m_text; set { m_text = value; AdItem.Text = value; } }
+        public string ItemText { get; set; }
         internal object m_image;
         public ImageSource Image { get => (ImageSource)m_image; set => m_image = value; }
     }

@@ -85,10 +85,6 @@ namespace Autodesk.Revit.UI.Selection
 
         // ---- picks ----
 
-        public Reference PickObject(ObjectType objectType) => PickObject(objectType, null, null);
-        public Reference PickObject(ObjectType objectType, string statusPrompt) => PickObject(objectType, null, statusPrompt);
-        public Reference PickObject(ObjectType objectType, ISelectionFilter selectionFilter) => PickObject(objectType, selectionFilter, null);
-
         /// <summary>The next queued click the filter accepts; Esc (an empty queue) throws OperationCanceledException.</summary>
         public Reference PickObject(ObjectType objectType, ISelectionFilter selectionFilter, string statusPrompt)
         {
@@ -99,8 +95,6 @@ namespace Autodesk.Revit.UI.Selection
             }
             throw new Autodesk.Revit.Exceptions.OperationCanceledException("The user aborted the pick operation.");
         }
-
-        public XYZ PickPoint() => PickPoint(null);
 
         /// <summary>The next queued click as a point (a click on an element gives the point on it); Esc throws OperationCanceledException.</summary>
         public XYZ PickPoint(string statusPrompt)
@@ -114,20 +108,14 @@ namespace Autodesk.Revit.UI.Selection
             throw new Autodesk.Revit.Exceptions.OperationCanceledException("The user aborted the pick operation.");
         }
 
-        public IList<Reference> PickObjects(ObjectType objectType) => PickObjects(objectType, null, null, null);
-        public IList<Reference> PickObjects(ObjectType objectType, string statusPrompt) => PickObjects(objectType, null, statusPrompt, null);
-        public IList<Reference> PickObjects(ObjectType objectType, ISelectionFilter selectionFilter) => PickObjects(objectType, selectionFilter, null, null);
-        public IList<Reference> PickObjects(ObjectType objectType, ISelectionFilter selectionFilter, string statusPrompt) => PickObjects(objectType, selectionFilter, statusPrompt, null);
-
         /// <summary>
         /// The queued clicks up to the next Finish (null) or the end of the queue, less those the filter
-        /// refuses, after the preselected ones; Esc (nothing queued) throws OperationCanceledException.
+        /// refuses; Esc (nothing queued) throws OperationCanceledException.
         /// </summary>
-        public IList<Reference> PickObjects(ObjectType objectType, ISelectionFilter selectionFilter, string statusPrompt, IList<Reference> pPreSelected)
+        public IList<Reference> PickObjects(ObjectType objectType, ISelectionFilter selectionFilter, string statusPrompt)
         {
             if (m_picks.Count == 0) throw new Autodesk.Revit.Exceptions.OperationCanceledException("The user aborted the pick operation.");
             List<Reference> picked = new List<Reference>();
-            if (pPreSelected != null) picked.AddRange(pPreSelected.Where(r => Accepts(r, objectType, selectionFilter)));
             while (m_picks.Count > 0)
             {
                 object pick = m_picks.Dequeue();

@@ -41,14 +41,12 @@ namespace Autodesk.Revit.UI
             Title = title;
         }
 
-        public string Title { get; set; }
+        private string Title { get; }
         private string MainInstruction { get; set; }
         public string MainContent { get; set; }
 
         /// <summary>Stand-in: the answer this dialog got.</summary>
-        public TaskDialogResult Result { get; private set; }
-
-        public void AddCommandLink(TaskDialogCommandLinkId id, string mainContent) => AddCommandLink(id, mainContent, null);
+        internal TaskDialogResult Result { get; private set; }
 
         /// <summary>Stand-in: only whether the dialog has links is kept (it decides the answer when none is queued).</summary>
         public void AddCommandLink(TaskDialogCommandLinkId id, string mainContent, string supportingContent)

@@ -21,16 +21,8 @@ namespace Autodesk.Revit.UI
             m_session = UISession.For(application);
         }
 
-        public Application Application => m_session.Application;
         public UIDocument ActiveUIDocument => m_session.Active;
-        public AddInId ActiveAddInId => m_session.Application.ActiveAddInId;
         public IntPtr MainWindowHandle => IntPtr.Zero;
-        public bool IsValidObject => true;
-
-        public event EventHandler<IdlingEventArgs> Idling { add => m_session.Idling += value; remove => m_session.Idling -= value; }
-        public event EventHandler<ViewActivatedEventArgs> ViewActivated { add => m_session.ViewActivated += value; remove => m_session.ViewActivated -= value; }
-        public event EventHandler<DockableFrameVisibilityChangedEventArgs> DockableFrameVisibilityChanged { add => m_session.DockableFrameVisibilityChanged += value; remove => m_session.DockableFrameVisibilityChanged -= value; }
-        public event EventHandler<ApplicationClosingEventArgs> ApplicationClosing { add => m_session.ApplicationClosing += value; remove => m_session.ApplicationClosing -= value; }
 
         /// <summary>Opens a model file and makes it the active document (DocumentOpened, then ViewActivated).</summary>
         public UIDocument OpenAndActivateDocument(string fileName)
@@ -39,7 +31,7 @@ namespace Autodesk.Revit.UI
             Document doc;
             try
             {
-                doc = Application.OpenDocumentFile(fileName);
+                doc = m_session.Application.OpenDocumentFile(fileName);
             }
             finally
             {
@@ -102,13 +94,13 @@ namespace Autodesk.Revit.UI
         /// <summary>Stand-in: the host is idle; raises Idling, then runs what was raised or posted.</summary>
         public void RaiseIdling()
         {
-            m_session.RunApiCall(() => { m_session.Raise(m_session.Idling, this, new IdlingEventArgs(), nameof(Idling)); return 0; });
+            m_session.RunApiCall(() => { m_session.Raise(m_session.Idling, this, new IdlingEventArgs(), "Idling"); return 0; });
         }
 
         /// <summary>Stand-in: the host is closing.</summary>
         public void RaiseApplicationClosing()
         {
-            m_session.RunApiCall(() => { m_session.Raise(m_session.ApplicationClosing, this, new ApplicationClosingEventArgs(), nameof(ApplicationClosing)); return 0; });
+            m_session.RunApiCall(() => { m_session.Raise(m_session.ApplicationClosing, this, new ApplicationClosingEventArgs(), "ApplicationClosing"); return 0; });
         }
 
         /// <summary>Stand-in: the panes registered so far.</summary>
@@ -127,10 +119,10 @@ namespace Autodesk.Revit.UI
         {
             return new Dictionary<string, int>
             {
-                { nameof(Idling), m_session.Idling?.GetInvocationList().Length ?? 0 },
-                { nameof(ViewActivated), m_session.ViewActivated?.GetInvocationList().Length ?? 0 },
-                { nameof(DockableFrameVisibilityChanged), m_session.DockableFrameVisibilityChanged?.GetInvocationList().Length ?? 0 },
-                { nameof(ApplicationClosing), m_session.ApplicationClosing?.GetInvocationList().Length ?? 0 },
+                { "Idling", m_session.Idling?.GetInvocationList().Length ?? 0 },
+                { "ViewActivated", m_session.ViewActivated?.GetInvocationList().Length ?? 0 },
+                { "DockableFrameVisibilityChanged", m_session.DockableFrameVisibilityChanged?.GetInvocationList().Length ?? 0 },
+                { "ApplicationClosing", m_session.ApplicationClosing?.GetInvocationList().Length ?? 0 },
             };
         }
     }
@@ -139,7 +131,6 @@ namespace Autodesk.Revit.UI
     public class UIControlledApplication
     {
         internal readonly UISession m_session;
-        private const string AddInsTab = "Add-Ins";
 
         /// <summary>Stand-in: made by the host for each add-in it starts.</summary>
         public UIControlledApplication(Application application)
@@ -149,7 +140,6 @@ namespace Autodesk.Revit.UI
 
         public ControlledApplication ControlledApplication => m_session.ControlledApplication;
         public AddInId ActiveAddInId => m_session.Application.ActiveAddInId;
-        public IntPtr MainWindowHandle => IntPtr.Zero;
 
         public event EventHandler<IdlingEventArgs> Idling { add => m_session.Idling += value; remove => m_session.Idling -= value; }
         public event EventHandler<ViewActivatedEventArgs> ViewActivated { add => m_session.ViewActivated += value; remove => m_session.ViewActivated -= value; }
@@ -172,15 +162,7 @@ namespace Autodesk.Revit.UI
             if (string.IsNullOrEmpty(tabName)) throw new Autodesk.Revit.Exceptions.ArgumentException("The tab name is empty.");
             if (FindTab(tabName) != null)
                 throw new Autodesk.Revit.Exceptions.ArgumentException("A tab with the name " + tabName + " already exists.");
-            Autodesk.Windows.ComponentManager.Ribbon.Tabs.Add(new Autodesk.Windows.RibbonTab { Id = tabName, Name = tabName, Title = tabName });
-        }
-
-        /// <summary>A new panel on the Add-Ins tab.</summary>
-        public RibbonPanel CreateRibbonPanel(string panelName)
-        {
-            if (FindTab(AddInsTab) == null)
-                Autodesk.Windows.ComponentManager.Ribbon.Tabs.Add(new Autodesk.Windows.RibbonTab { Id = AddInsTab, Name = AddInsTab, Title = AddInsTab });
-            return CreateRibbonPanel(AddInsTab, panelName);
+            Autodesk.Windows.ComponentManager.Ribbon.Tabs.Add(new Autodesk.Windows.RibbonTab { Id = tabName });
         }
 
         /// <summary>A new panel on a tab made with <see cref="CreateRibbonTab"/>; throws when the tab is missing or already holds that panel.</summary>
@@ -195,9 +177,6 @@ namespace Autodesk.Revit.UI
             RibbonPanel.Registry.Add(panel);
             return panel;
         }
-
-        /// <summary>The panels this host's add-ins made on the Add-Ins tab.</summary>
-        public List<RibbonPanel> GetRibbonPanels() => GetRibbonPanels(AddInsTab);
 
         /// <summary>The panels made on this tab.</summary>
         public List<RibbonPanel> GetRibbonPanels(string tabName)

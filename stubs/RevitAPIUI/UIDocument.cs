@@ -12,7 +12,7 @@ namespace Autodesk.Revit.UI
     {
         private readonly Dictionary<ElementId, UIView> m_openViews = new Dictionary<ElementId, UIView>();
 
-        public UIDocument(Document document)
+        internal UIDocument(Document document)
         {
             Document = document ?? throw new ArgumentNullException(nameof(document));
             Selection = new Autodesk.Revit.UI.Selection.Selection(this);
@@ -21,7 +21,6 @@ namespace Autodesk.Revit.UI
         public Document Document { get; }
         public Autodesk.Revit.UI.Selection.Selection Selection { get; }
         public UIApplication Application => new UIApplication(Document.Application);
-        public bool IsValidObject => Document.IsValidObject;
 
         /// <summary>The document's active view; setting it raises ViewActivated.</summary>
         public View ActiveView
@@ -79,9 +78,6 @@ namespace Autodesk.Revit.UI
             return min != null;
         }
 
-        public void ShowElements(ElementId elementId) => ShowElements(new List<ElementId> { elementId });
-        public void ShowElements(Element element) => ShowElements(new List<ElementId> { element.Id });
-
         /// <summary>
         /// Places an instance of the symbol at each queued point pick, each in a transaction of its
         /// own; the user ends the placement with Esc (the end of the queue), which throws
@@ -91,7 +87,7 @@ namespace Autodesk.Revit.UI
         {
             while (true)
             {
-                XYZ point = Selection.PickPoint();
+                XYZ point = Selection.PickPoint(null);
                 using (var transaction = new Transaction(Document, "Place " + familySymbol.Name))
                 {
                     transaction.Start();
@@ -120,7 +116,6 @@ namespace Autodesk.Revit.UI
         }
 
         public ElementId ViewId { get; }
-        public bool IsValidObject => m_uidoc.Document.GetElement(ViewId) != null;
 
         internal void ZoomAndCenterRectangle(XYZ viewCorner1, XYZ viewCorner2)
         {
@@ -136,7 +131,5 @@ namespace Autodesk.Revit.UI
             m_corner1 = centre + (m_corner1 - centre) / zoomFactor;
             m_corner2 = centre + (m_corner2 - centre) / zoomFactor;
         }
-
-        public void Close() { }
     }
 }

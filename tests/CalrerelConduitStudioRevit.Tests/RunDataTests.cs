@@ -63,7 +63,7 @@ namespace Calrerel.ConduitStudio.Revit.Tests
 
             Assert.Equal(string.Empty, model.Value(model.Conduits[1], "Feeder") ?? string.Empty);
             Assert.Equal("F-300", model.Value(model.Conduits[2], "Feeder"));
-            Assert.Single(TaskDialog.Shown.Skip(shown), d => d.Title == "Feedback");
+            Assert.Single(TaskDialog.Shown.Skip(shown), d => d.ToString().StartsWith("[Feedback]"));
         }
 
         [Fact]
