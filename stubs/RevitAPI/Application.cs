@@ -6,8 +6,6 @@ using Autodesk.Revit.DB.Events;
 
 namespace Autodesk.Revit.ApplicationServices
 {
-    public enum LanguageType { English_USA, English_GB, German, French, Unknown }
-
     public class Application
     {
         internal readonly List<Document> m_documents = new List<Document>();
@@ -15,24 +13,16 @@ namespace Autodesk.Revit.ApplicationServices
 
         public Autodesk.Revit.Creation.Application Create { get; }
         public string VersionNumber { get; set; } = "2024";
-        public string VersionName => "Autodesk Revit " + VersionNumber;
-        public string VersionBuild { get; set; } = "24.0.0.0";
-        public string SubVersionNumber => VersionNumber + ".0";
-        public LanguageType Language { get; set; } = LanguageType.English_USA;
         public string Username { get; set; } = Environment.UserName;
         public string SharedParametersFilename { get; set; } = "";
         public bool IsValidObject => true;
         /// <summary>The add-in whose code runs now; the host sets it before calling into an add-in.</summary>
         public AddInId ActiveAddInId { get; set; }
-        public DocumentSet Documents { get { var s = new DocumentSet(); s.AddRange(m_documents); return s; } }
-        public double ShortCurveTolerance => 0.00256;
-        public double VertexTolerance => 0.0005233;
-        public string CurrentUsersDataFolderPath => System.IO.Path.GetTempPath();
+        public List<Document> Documents => new List<Document>(m_documents);
 
         /// <summary>Opens a model file (the stand-in's JSON format, see <see cref="ModelFile"/>) and raises DocumentOpened.</summary>
         public Document OpenDocumentFile(string path)
         {
-            Raise(DocumentOpening, this, new DocumentOpeningEventArgs(path), nameof(DocumentOpening));
             var doc = ModelFile.Load(this, path);
             doc.RequireTransactions = true;
             Raise(DocumentOpened, this, new DocumentOpenedEventArgs(doc), nameof(DocumentOpened));
@@ -54,13 +44,11 @@ namespace Autodesk.Revit.ApplicationServices
         public DefinitionFile OpenSharedParameterFile() => DefinitionFile.Open(SharedParametersFilename);
 
         public event EventHandler<DocumentOpenedEventArgs> DocumentOpened;
-        public event EventHandler<DocumentOpeningEventArgs> DocumentOpening;
         public event EventHandler<DocumentCreatedEventArgs> DocumentCreated;
         public event EventHandler<DocumentChangedEventArgs> DocumentChanged;
         public event EventHandler<DocumentClosingEventArgs> DocumentClosing;
         public event EventHandler<DocumentSavingEventArgs> DocumentSaving;
         public event EventHandler<DocumentSavingAsEventArgs> DocumentSavingAs;
-        public event EventHandler<DocumentSavedEventArgs> DocumentSaved;
         public event EventHandler<DocumentSavedAsEventArgs> DocumentSavedAs;
         public event EventHandler<FailuresProcessingEventArgs> FailuresProcessing;
 
@@ -69,7 +57,6 @@ namespace Autodesk.Revit.ApplicationServices
         internal void RaiseDocumentClosing(Document d) => Raise(DocumentClosing, this, new DocumentClosingEventArgs(d), nameof(DocumentClosing));
         internal void RaiseDocumentSaving(Document d) => Raise(DocumentSaving, this, new DocumentSavingEventArgs(d), nameof(DocumentSaving));
         internal void RaiseDocumentSavingAs(Document d, string path) => Raise(DocumentSavingAs, this, new DocumentSavingAsEventArgs(d, path), nameof(DocumentSavingAs));
-        internal void RaiseDocumentSaved(Document d) => Raise(DocumentSaved, this, new DocumentSavedEventArgs(d), nameof(DocumentSaved));
         internal void RaiseDocumentSavedAs(Document d, string path) => Raise(DocumentSavedAs, this, new DocumentSavedAsEventArgs(d, path), nameof(DocumentSavedAs));
 
         /// <summary>
@@ -93,20 +80,11 @@ namespace Autodesk.Revit.ApplicationServices
         }
     }
 
-    public class DocumentSet : List<Document>
-    {
-        public int Size => Count;
-        public bool IsEmpty => Count == 0;
-        public void Insert(Document d) => Add(d);
-    }
-
     public class ControlledApplication
     {
         public ControlledApplication(Application app) { Application = app; }
         internal Application Application;
         public string VersionNumber => Application.VersionNumber;
-        public string VersionName => Application.VersionName;
-        public LanguageType Language => Application.Language;
         public string SharedParametersFilename => Application.SharedParametersFilename;
         public event EventHandler<DocumentOpenedEventArgs> DocumentOpened { add => Application.DocumentOpened += value; remove => Application.DocumentOpened -= value; }
         public event EventHandler<DocumentCreatedEventArgs> DocumentCreated { add => Application.DocumentCreated += value; remove => Application.DocumentCreated -= value; }
@@ -114,7 +92,6 @@ namespace Autodesk.Revit.ApplicationServices
         public event EventHandler<DocumentClosingEventArgs> DocumentClosing { add => Application.DocumentClosing += value; remove => Application.DocumentClosing -= value; }
         public event EventHandler<DocumentSavingEventArgs> DocumentSaving { add => Application.DocumentSaving += value; remove => Application.DocumentSaving -= value; }
         public event EventHandler<DocumentSavingAsEventArgs> DocumentSavingAs { add => Application.DocumentSavingAs += value; remove => Application.DocumentSavingAs -= value; }
-        public event EventHandler<DocumentSavedEventArgs> DocumentSaved { add => Application.DocumentSaved += value; remove => Application.DocumentSaved -= value; }
         public event EventHandler<DocumentSavedAsEventArgs> DocumentSavedAs { add => Application.DocumentSavedAs += value; remove => Application.DocumentSavedAs -= value; }
         public event EventHandler<FailuresProcessingEventArgs> FailuresProcessing { add => Application.FailuresProcessing += value; remove => Application.FailuresProcessing -= value; }
         public event EventHandler<ApplicationInitializedEventArgs> ApplicationInitialized;
@@ -125,34 +102,13 @@ namespace Autodesk.Revit.ApplicationServices
 
 namespace Autodesk.Revit.DB.Events
 {
-    public enum RevitAPIEventStatus { Cancelled = -1, Succeeded = 0, Failed = 1 }
-
-    public abstract class RevitAPIEventArgs : EventArgs
-    {
-        public bool Cancellable { get; protected set; }
-        public bool IsCancelled() => Cancelled;
-        internal bool Cancelled;
-        public void Cancel() { if (Cancellable) Cancelled = true; }
-        public RevitAPIEventStatus Status { get; set; }
-    }
-    public abstract class RevitAPIPreDocEventArgs : RevitAPIEventArgs
-    {
-        protected RevitAPIPreDocEventArgs(Document d) { Document = d; Cancellable = true; }
-        public Document Document { get; }
-    }
-    public abstract class RevitAPIPostDocEventArgs : RevitAPIEventArgs
-    {
-        protected RevitAPIPostDocEventArgs(Document d) { Document = d; }
-        public Document Document { get; }
-    }
-    public class DocumentOpenedEventArgs : RevitAPIPostDocEventArgs { public DocumentOpenedEventArgs(Document d) : base(d) { } }
-    public class DocumentCreatedEventArgs : RevitAPIPostDocEventArgs { public DocumentCreatedEventArgs(Document d) : base(d) { } }
-    public class DocumentSavedEventArgs : RevitAPIPostDocEventArgs { public DocumentSavedEventArgs(Document d) : base(d) { } }
-    public class DocumentOpeningEventArgs : RevitAPIEventArgs { public DocumentOpeningEventArgs(string path) { PathName = path; Cancellable = true; } public string PathName { get; } }
-    public class DocumentClosingEventArgs : RevitAPIPreDocEventArgs { public DocumentClosingEventArgs(Document d) : base(d) { } }
-    public class DocumentSavingEventArgs : RevitAPIPreDocEventArgs { public DocumentSavingEventArgs(Document d) : base(d) { } }
-    public class DocumentSavedAsEventArgs : RevitAPIPostDocEventArgs { public DocumentSavedAsEventArgs(Document d, string path) : base(d) { PathName = path; } public string PathName { get; } }
-    public class DocumentSavingAsEventArgs : RevitAPIPreDocEventArgs { public DocumentSavingAsEventArgs(Document d, string path) : base(d) { PathName = path; } public string PathName { get; } }
+    public abstract class RevitAPIEventArgs : EventArgs { }
+    public class DocumentOpenedEventArgs : RevitAPIEventArgs { public DocumentOpenedEventArgs(Document d) { Document = d; } public Document Document { get; } }
+    public class DocumentCreatedEventArgs : RevitAPIEventArgs { public DocumentCreatedEventArgs(Document d) { Document = d; } public Document Document { get; } }
+    public class DocumentClosingEventArgs : RevitAPIEventArgs { public DocumentClosingEventArgs(Document d) { Document = d; } public Document Document { get; } }
+    public class DocumentSavingEventArgs : RevitAPIEventArgs { public DocumentSavingEventArgs(Document d) { Document = d; } public Document Document { get; } }
+    public class DocumentSavedAsEventArgs : RevitAPIEventArgs { public DocumentSavedAsEventArgs(Document d, string path) { Document = d; PathName = path; } public Document Document { get; } public string PathName { get; } }
+    public class DocumentSavingAsEventArgs : RevitAPIEventArgs { public DocumentSavingAsEventArgs(Document d, string path) { Document = d; PathName = path; } public Document Document { get; } public string PathName { get; } }
     public class ApplicationInitializedEventArgs : RevitAPIEventArgs { }
     public class FailuresProcessingEventArgs : RevitAPIEventArgs
     {
@@ -168,14 +124,12 @@ namespace Autodesk.Revit.DB.Events
         public UndoOperation Operation { get; set; } = UndoOperation.TransactionCommitted;
         private readonly Document m_doc;
         private readonly ICollection<ElementId> m_added, m_modified, m_deleted;
-        private readonly IList<string> m_names;
-        public DocumentChangedEventArgs(Document doc, ICollection<ElementId> added, ICollection<ElementId> modified, ICollection<ElementId> deleted, IList<string> names)
-        { m_doc = doc; m_added = added; m_modified = modified; m_deleted = deleted; m_names = names; }
+        public DocumentChangedEventArgs(Document doc, ICollection<ElementId> added, ICollection<ElementId> modified, ICollection<ElementId> deleted)
+        { m_doc = doc; m_added = added; m_modified = modified; m_deleted = deleted; }
         public Document GetDocument() => m_doc;
         public ICollection<ElementId> GetAddedElementIds() => m_added;
         public ICollection<ElementId> GetModifiedElementIds() => m_modified;
         public ICollection<ElementId> GetDeletedElementIds() => m_deleted;
-        public IList<string> GetTransactionNames() => m_names;
         public ICollection<ElementId> GetAddedElementIds(ElementFilter f) => Filter(m_added, f);
         public ICollection<ElementId> GetModifiedElementIds(ElementFilter f) => Filter(m_modified, f);
         private ICollection<ElementId> Filter(ICollection<ElementId> ids, ElementFilter f) { var l = new List<ElementId>(); foreach (var i in ids) { var e = m_doc.GetElement(i); if (e != null && f.PassesFilter(e)) l.Add(i); } return l; }

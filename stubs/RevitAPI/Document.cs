@@ -40,8 +40,7 @@ namespace Autodesk.Revit.DB
         public bool IsWorkshared { get; set; }
         public bool IsFamilyDocument { get; set; }
         public bool IsReadOnly { get; set; }
-        public bool IsLinked { get; set; }
-        public bool IsModified { get; private set; }
+        internal bool IsModified { get; private set; }
         public bool IsModifiable => m_scopes.Any(s => s is Transaction || s is SubTransaction);
         public bool IsValidObject { get; private set; } = true;
         public View ActiveView { get; set; }
@@ -51,7 +50,6 @@ namespace Autodesk.Revit.DB
 
         public event EventHandler<DocumentSavingEventArgs> DocumentSaving;
         public event EventHandler<DocumentSavingAsEventArgs> DocumentSavingAs;
-        public event EventHandler<DocumentSavedEventArgs> DocumentSaved;
         public event EventHandler<DocumentClosingEventArgs> DocumentClosing;
 
         // ---- element table ----
@@ -98,7 +96,7 @@ namespace Autodesk.Revit.DB
         /// When set, changing the model outside a transaction throws as the host does. Documents opened or created through
         /// <see cref="Application"/> have it set; a document made with <c>new Document()</c> (a test building a model) does not.
         /// </summary>
-        public bool RequireTransactions { get; set; }
+        internal bool RequireTransactions { get; set; }
         private void CheckModifiable()
         {
             if (RequireTransactions && m_internalEdits == 0 && !IsModifiable)
@@ -143,13 +141,6 @@ namespace Autodesk.Revit.DB
             m_changes.Add(new KeyValuePair<ElementId, object>(id, kind));
             IsModified = true;
         }
-        /// <summary>Posts a failure that the transaction's failures preprocessor sees at commit (the host or a test calls it).</summary>
-        public void PostFailure(FailureDefinitionId id, FailureSeverity severity, string text, IEnumerable<ElementId> failingIds)
-        {
-            var f = new FailureMessageAccessor(id, severity, text, failingIds);
-            m_failures.Add(f);
-            RecordUndo(() => m_failures.Remove(f));
-        }
 
         // ---- undo log used by transactions ----
         internal void RecordUndo(Action undo) { if (m_scopes.Count > 0 && m_internalEdits == 0) m_undo.Add(undo); }
@@ -162,18 +153,13 @@ namespace Autodesk.Revit.DB
         internal void ForgetUndoIfOutermost() { if (m_scopes.Count == 0) m_undo.Clear(); }
 
         public void Regenerate() { }
-        public void AutoJoinElements() { }
         public bool Save() { RaiseSaving(); IsModified = false; return true; }
-        public bool Save(SaveOptions options) => Save();
         public void SaveAs(string path) { DocumentSavingAs?.Invoke(this, new DocumentSavingAsEventArgs(this, path)); Application.RaiseDocumentSavingAs(this, path); ModelFile.Save(this, path); PathName = path; Title = System.IO.Path.GetFileNameWithoutExtension(path); IsModified = false; Application.RaiseDocumentSavedAs(this, path); }
-        public void SaveAs(string path, SaveAsOptions options) => SaveAs(path);
         internal void RaiseSaving()
         {
             DocumentSaving?.Invoke(this, new DocumentSavingEventArgs(this));
             Application.RaiseDocumentSaving(this);
             if (!string.IsNullOrEmpty(PathName)) ModelFile.Save(this, PathName);
-            DocumentSaved?.Invoke(this, new DocumentSavedEventArgs(this));
-            Application.RaiseDocumentSaved(this);
         }
         public bool Close() => Close(false);
         public bool Close(bool saveModified)
@@ -188,13 +174,11 @@ namespace Autodesk.Revit.DB
         }
         public void Dispose() { }
         public bool Equals(Document other) => ReferenceEquals(this, other);
-        public WorksetTable GetWorksetTableObject() => new WorksetTable();
     }
 
     public class ProjectInfo : Element
     {
         public string Number { get; set; } = "";
-        public string ClientName { get; set; } = "";
         public string Address { get; set; } = "";
         public string Status { get; set; } = "";
     }
@@ -204,11 +188,7 @@ namespace Autodesk.Revit.DB
         public Reference(Element e) { ElementId = e.Id; }
         public ElementId ElementId { get; }
         public XYZ GlobalPoint { get; set; }
-        public string ConvertToStableRepresentation(Document doc) => doc.GetElement(ElementId)?.UniqueId;
     }
 
-    public class SaveOptions { public bool Compact { get; set; } }
-    public class SaveAsOptions { public bool OverwriteExistingFile { get; set; } }
     public class Workset { public string Name { get; set; } public WorksetId Id { get; set; } }
-    public class WorksetTable { public WorksetId GetActiveWorksetId() => new WorksetId(0); }
 }

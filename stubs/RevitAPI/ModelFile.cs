@@ -19,7 +19,7 @@ namespace Autodesk.Revit.DB
     /// Any element may carry "parameters": { name: value } — a string, integer, number or {"id": ref}; built-in ones are written, others added.
     /// "connections" joins connectors named "elementId:connectorId" (a conduit's ends are 0 and 1, a family instance's connectors count from 1).
     /// </summary>
-    public static class ModelFile
+    internal static class ModelFile
     {
         public static Document Load(Autodesk.Revit.ApplicationServices.Application app, string path)
         {
