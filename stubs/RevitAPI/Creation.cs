@@ -34,9 +34,7 @@ namespace Autodesk.Revit.Creation
         public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, StructuralType structuralType) => NewFamilyInstance(location, symbol, null, structuralType);
         public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, Element host, Level level, StructuralType structuralType)
         {
-            var fi = NewFamilyInstance(location, symbol, level, structuralType);
-            fi.Host = host;
-            return fi;
+            return NewFamilyInstance(location, symbol, level, structuralType);
         }
 
         private FamilyInstance Place(FamilySymbol symbol, XYZ p, PartType part)
@@ -49,7 +47,6 @@ namespace Autodesk.Revit.Creation
             fi.MEPModel = fi.Category?.BuiltInCategory == BuiltInCategory.OST_ConduitFitting || part != PartType.Normal
                 ? new MechanicalFitting(fi) { PartType = part != PartType.Normal ? part : (PartType)pt }
                 : new MEPModel(fi);
-            foreach (var t in symbol.ConnectorTemplates) fi.MEPModel.ConnectorManager.AddConnector(p + t.Offset, t.Direction, t.Radius, t.Domain);
             fi.AddParameter(BuiltInParameter.ALL_MODEL_INSTANCE_COMMENTS, StorageType.String);
             fi.AddParameter(BuiltInParameter.ALL_MODEL_MARK, StorageType.String);
             fi.AddParameter(BuiltInParameter.ELEM_PARTITION_PARAM, StorageType.Integer, true).Set(0);

@@ -93,7 +93,6 @@ namespace Autodesk.Revit.DB
                 throw new Autodesk.Revit.Exceptions.ArgumentException("The name is already in use.");
             var copy = (ElementType)MemberwiseClone();
             copy.ResetCopy();
-            if (copy is FamilySymbol fs) fs.ResetConnectorTemplates(((FamilySymbol)this).ConnectorTemplates);
             Document.AddElement(copy);
             foreach (var p in m_params) copy.CopyParameter(p);
             copy.Name = name;
