@@ -126,11 +126,11 @@ namespace Autodesk.Revit.DB
         private FilteredElementCollector RefreshRuns() { m_doc.RefreshRuns(); return this; }
 
         public FilteredElementCollector(Document document) { m_doc = document; m_source = document.AllElements; }
-        /// <summary>Elements visible in the view: view independent model elements, plus those owned by the view.</summary>
+        /// <summary>Elements visible in the view: the model elements (no types, no views).</summary>
         public FilteredElementCollector(Document document, ElementId viewId)
         {
             m_doc = document;
-            m_source = () => document.AllElements().Where(e => !(e is ElementType) && !(e is View) && (e.OwnerViewId == viewId || e.OwnerViewId == ElementId.InvalidElementId));
+            m_source = () => document.AllElements().Where(e => !(e is ElementType) && !(e is View));
         }
         public FilteredElementCollector(Document document, ICollection<ElementId> ids) { m_doc = document; var l = ids.ToList(); m_source = () => l.Select(document.GetElement).Where(e => e != null); }
 

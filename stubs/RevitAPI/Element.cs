@@ -52,28 +52,18 @@ namespace Autodesk.Revit.DB
         public virtual string Name { get => m_name; set { var old = m_name; Track(() => m_name = old); m_name = value; } }
         public Category Category { get; set; }
         public ElementId LevelId { get => m_levelId; set { var old = m_levelId; Track(() => m_levelId = old); m_levelId = value; } }
-        public ElementId OwnerViewId { get; set; } = ElementId.InvalidElementId;
-        public bool ViewSpecific => OwnerViewId != ElementId.InvalidElementId;
         public ElementId AssemblyInstanceId { get; set; } = ElementId.InvalidElementId;
         public ElementId GroupId { get; set; } = ElementId.InvalidElementId;
         public WorksetId WorksetId { get; set; } = new WorksetId(0);
-        public bool Pinned { get; set; }
         public virtual Location Location { get => m_location; set { m_location = value; if (value != null) value.Owner = this; } }
         public bool IsValidObject => Document != null && Document.GetElement(Id) == this;
         public ParameterSet Parameters { get { var s = new ParameterSet(); s.AddRange(m_params); return s; } }
-        public IList<Parameter> GetOrderedParameters() => m_params.ToList();
         public void Dispose() { }
 
         /// <summary>Records an undo step with the document when a transaction is open.</summary>
         internal void Track(Action undo, object kind = null) { Document?.RecordUndo(undo); Document?.NoteModified(Id, kind); }
 
         public virtual ElementId GetTypeId() => m_typeId;
-        public virtual bool CanHaveTypeAssigned() => true;
-        public virtual Element ChangeTypeId(ElementId typeId)
-        {
-            var old = m_typeId; Track(() => m_typeId = old); m_typeId = typeId;
-            return this;
-        }
         internal void SetTypeIdRaw(ElementId id) => m_typeId = id;
 
         public Parameter LookupParameter(string name) => m_params.FirstOrDefault(p => p.Definition.Name == name);
@@ -125,7 +115,6 @@ namespace Autodesk.Revit.DB
             Track(() => m_entities[schema.GUID] = old);
             return m_entities.Remove(schema.GUID);
         }
-        public IList<Guid> GetEntitySchemaGuids() => m_entities.Keys.ToList();
 
         /// <summary>Points that bound the element: location and connector origins.</summary>
         internal virtual IEnumerable<XYZ> ExtentPoints()
@@ -135,16 +124,6 @@ namespace Autodesk.Revit.DB
         }
         internal virtual double ExtentPad => 0;
         public BoundingBoxXYZ get_BoundingBox(View view) => BoundingBoxXYZ.Of(ExtentPoints(), ExtentPad);
-        public virtual GeometryElement get_Geometry(Options options)
-        {
-            var g = new GeometryElement();
-            if (Location is LocationCurve lc) g.Add(lc.Curve.Clone());
-            else if (Location is LocationPoint lp) g.Add(new Point(lp.Point));
-            return g;
-        }
-        public ICollection<ElementId> GetDependentElements(ElementFilter filter) =>
-            Document == null ? new List<ElementId>() : Document.AllElements().Where(e => e != this && (e.GetTypeId() == Id || e.Host(Id)) && (filter == null || filter.PassesFilter(e))).Select(e => e.Id).ToList();
-        internal virtual bool Host(ElementId id) => false;
         /// <summary>True when deleting <paramref name="e"/> deletes this element too.</summary>
         internal virtual bool DependsOn(Element e) => false;
         internal virtual void OnAdded() { }
@@ -159,23 +138,7 @@ namespace Autodesk.Revit.DB
         public override string Name { get => base.Name; set { base.Name = value; get_Parameter(BuiltInParameter.SYMBOL_NAME_PARAM)?.Force(value); } }
     }
 
-    public class Point : GeometryObject
-    {
-        public Point(XYZ c) { Coord = c; }
-        public XYZ Coord { get; }
-        public static Point Create(XYZ c) => new Point(c);
-    }
-    public class GeometryElement : List<GeometryObject> { }
-    public class Options
-    {
-        public View View { get; set; }
-        public bool ComputeReferences { get; set; }
-        public bool IncludeNonVisibleObjects { get; set; }
-        public ViewDetailLevel DetailLevel { get; set; }
-    }
-    public enum ViewDetailLevel { Undefined, Coarse, Medium, Fine }
-
-    public abstract class Location : APIObject
+    public abstract class Location
     {
         internal Element Owner;
         protected void Track(Action undo) => Owner?.Track(undo, ChangeType.Geometry);
@@ -195,7 +158,6 @@ namespace Autodesk.Revit.DB
         private void SetRaw(Curve c) { m_curve = c; (Owner as MEPCurve)?.PlaceEndConnectors(); }
         public override bool Move(XYZ translation) { Curve = m_curve.CreateTransformed(Transform.CreateTranslation(translation)); return true; }
         public override bool Rotate(Line axis, double angle) { Curve = m_curve.CreateTransformed(Transform.CreateRotationAtPoint(axis.Direction, angle, axis.Origin)); return true; }
-        public ElementArray get_ElementsAtJoin(int end) => new ElementArray();
     }
 
     public class LocationPoint : Location
@@ -219,10 +181,7 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class ElementArray : List<Element> { public int Size => Count; public bool IsEmpty => Count == 0; }
     public class ElementSet : HashSet<Element> { public int Size => Count; public bool IsEmpty => Count == 0; public void Insert(Element e) => Add(e); }
-
-    public enum CategoryType { Invalid, Model, Annotation, Internal, AnalyticalModel }
 
     public class Category
     {
@@ -230,7 +189,6 @@ namespace Autodesk.Revit.DB
         public ElementId Id { get; }
         public string Name { get; }
         public BuiltInCategory BuiltInCategory { get; }
-        public CategoryType CategoryType => BuiltInCategory == BuiltInCategory.INVALID ? CategoryType.Invalid : CategoryType.Model;
         public Category Parent => null;
 
         private static readonly Dictionary<BuiltInCategory, Category> s_all = new Dictionary<BuiltInCategory, Category>();
@@ -272,7 +230,6 @@ namespace Autodesk.Revit.DB
         public int Size => Count;
         public bool IsEmpty => Count == 0;
         public bool Insert(Category c) => Add(c);
-        public bool Erase(Category c) => Remove(c);
         public new bool Contains(Category c) => this.Any(x => x.Id == c.Id);
     }
 }
