@@ -168,7 +168,7 @@ namespace Autodesk.Revit.Creation
             XYZ p = proj.XYZPoint, outward = (connector.Origin - p).IsZeroLength() ? (FarEnd(branch, connector) - p).Normalize() : (connector.Origin - p).Normalize();
             var symbol = curve.MEPCurveType is ConduitType ct ? ct.Tee : null;
             var fi = symbol != null ? Place(symbol, p, PartType.TapPerpendicular) : PlaceTap(curve, p);
-            var onMain = new Connector(curve.ConnectorManager, curve.ConnectorManager.m_connectors.Count, ConnectorType.Curve, connector.Domain) { m_radius = connector.Radius };
+            var onMain = new Connector(curve.ConnectorManager, curve.ConnectorManager.m_connectors.Count, ConnectorType.Curve) { m_radius = connector.Radius };
             onMain.Place(p, outward);
             curve.ConnectorManager.m_connectors.Add(onMain);
             var cm = curve.ConnectorManager;

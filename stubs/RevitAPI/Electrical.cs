@@ -22,12 +22,10 @@ namespace Autodesk.Revit.DB.Electrical
         public bool IsWithFitting => FamilyName != "Conduit without Fittings";
         public FamilySymbol Elbow { get; set; }
         public FamilySymbol Union { get; set; }
-        public FamilySymbol Tee { get; set; }
-        public FamilySymbol Cross { get; set; }
-        public FamilySymbol Transition { get; set; }
+        internal FamilySymbol Tee { get; set; }
         /// <summary>Bend radius given to elbows made for conduits of this type (0: the elbow sits at the corner).</summary>
         public double BendRadius { get => get_Parameter(BuiltInParameter.RBS_CONDUIT_BEND_RADIUS_PARAM)?.AsDouble() ?? 0; set => get_Parameter(BuiltInParameter.RBS_CONDUIT_BEND_RADIUS_PARAM).Set(value); }
-        public ElementId StandardId => get_Parameter(BuiltInParameter.RBS_CONDUIT_STANDARD_TYPE_PARAM)?.AsElementId() ?? ElementId.InvalidElementId;
+        internal ElementId StandardId => get_Parameter(BuiltInParameter.RBS_CONDUIT_STANDARD_TYPE_PARAM)?.AsElementId() ?? ElementId.InvalidElementId;
 
         /// <summary>A conduit type ("Conduit with Fittings" family) of the given standard.</summary>
         public static ConduitType Create(Document doc, string name, ElementId standardId, double bendRadius = 0, string familyName = "Conduit with Fittings")
@@ -65,7 +63,6 @@ namespace Autodesk.Revit.DB.Electrical
     public partial class Conduit
     {
         protected override BuiltInParameter DiameterParameter => BuiltInParameter.RBS_CONDUIT_DIAMETER_PARAM;
-        protected override Domain ConnectorDomain => Domain.DomainCableTrayConduit;
         internal override double ConnectorRadius => (get_Parameter(BuiltInParameter.RBS_CONDUIT_OUTER_DIAM_PARAM)?.AsDouble() ?? 0) / 2;
         public bool IsWithFitting() => (MEPCurveType as ConduitType)?.IsWithFitting ?? true;
 
@@ -94,14 +91,12 @@ namespace Autodesk.Revit.DB.Electrical
     {
         public ConduitSize(double nominalDiameter, double innerDiameter, double outerDiameter, double minimumBendRadius, bool usedInSizeLists, bool usedInSizing)
         {
-            NominalDiameter = nominalDiameter; InnerDiameter = innerDiameter; OuterDiameter = outerDiameter; BendRadius = minimumBendRadius; UsedInSizeLists = usedInSizeLists; UsedInSizing = usedInSizing;
+            NominalDiameter = nominalDiameter; InnerDiameter = innerDiameter; OuterDiameter = outerDiameter; BendRadius = minimumBendRadius;
         }
         public double NominalDiameter { get; }
-        public double InnerDiameter { get; }
-        public double OuterDiameter { get; }
+        internal double InnerDiameter { get; }
+        internal double OuterDiameter { get; }
         public double BendRadius { get; }
-        public bool UsedInSizeLists { get; }
-        public bool UsedInSizing { get; }
     }
 
     public class ConduitSizes : IEnumerable<ConduitSize>
@@ -109,7 +104,6 @@ namespace Autodesk.Revit.DB.Electrical
         internal readonly List<ConduitSize> m_sizes = new List<ConduitSize>();
         public int Count => m_sizes.Count;
         public void AddSize(ConduitSize s) { m_sizes.RemoveAll(x => Math.Abs(x.NominalDiameter - s.NominalDiameter) < 1e-9); m_sizes.Add(s); m_sizes.Sort((a, b) => a.NominalDiameter.CompareTo(b.NominalDiameter)); }
-        public void RemoveSize(double nominal) => m_sizes.RemoveAll(x => Math.Abs(x.NominalDiameter - nominal) < 1e-9);
         public IEnumerator<ConduitSize> GetEnumerator() => m_sizes.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
@@ -131,7 +125,6 @@ namespace Autodesk.Revit.DB.Electrical
             l.AddSize(size);
             return true;
         }
-        public bool CreateConduitStandardTypeFromExisingStandardType(Document doc, string newName, string existing) { if (!m_table.ContainsKey(existing)) return false; var l = new ConduitSizes(); l.m_sizes.AddRange(m_table[existing]); m_table[newName] = l; return true; }
         internal static IEnumerable<ConduitSize> SizesOf(Document doc, ConduitType type)
         {
             if (doc == null || type == null) return Enumerable.Empty<ConduitSize>();

@@ -7,9 +7,6 @@ using System.Linq;
 namespace Autodesk.Revit.DB
 {
     public enum ConnectorType { Invalid = 0, End = 1, Curve = 2, Physical = 19, Logical = 64, Reference = 128, AnyEnd = 129, NodeReference = 130, MasterSurface = 256, Family = 512 }
-    public enum Domain { DomainUndefined, DomainHvac, DomainElectrical, DomainPiping, DomainCableTrayConduit }
-    public enum ConnectorProfileType { Invalid, Round, Rectangular, Oval }
-    public enum FlowDirectionType { Bidirectional, In, Out }
 
     public class Connector : IConnector
     {
@@ -18,17 +15,14 @@ namespace Autodesk.Revit.DB
         private Transform m_cs = Transform.Identity;
         internal double m_radius, m_width, m_height;
 
-        internal Connector(ConnectorManager manager, int id, ConnectorType type, Domain domain)
+        internal Connector(ConnectorManager manager, int id, ConnectorType type)
         {
-            ConnectorManager = manager; Id = id; ConnectorType = type; Domain = domain;
+            ConnectorManager = manager; Id = id; ConnectorType = type;
         }
         public ConnectorManager ConnectorManager { get; }
         public Element Owner => ConnectorManager.Owner;
         public int Id { get; }
         public ConnectorType ConnectorType { get; }
-        public Domain Domain { get; }
-        public ConnectorProfileType Shape { get; internal set; } = ConnectorProfileType.Round;
-        public FlowDirectionType Direction => FlowDirectionType.Bidirectional;
         public string Description { get; set; } = "";
         public double Radius { get => m_radius; set => m_radius = value; }
         public double Width { get => m_width; set => m_width = value; }
@@ -38,7 +32,6 @@ namespace Autodesk.Revit.DB
         /// <summary>Origin at the connector, BasisZ pointing out of the owner.</summary>
         public Transform CoordinateSystem => new Transform(m_cs) { Origin = m_origin };
         public double Angle { get; internal set; }
-        public double EngagementLength { get; set; }
         public bool IsConnected => m_refs.Any(r => r.ConnectorType != ConnectorType.Logical);
         public ConnectorSet AllRefs { get { var s = new ConnectorSet(); foreach (var r in m_refs) s.Insert(r); return s; } }
         public bool IsValidObject => Owner?.Document?.GetElement(Owner.Id) == Owner;
@@ -79,12 +72,10 @@ namespace Autodesk.Revit.DB
         public int Size => m_list.Count;
         public bool IsEmpty => m_list.Count == 0;
         public bool Insert(Connector c) { if (m_list.Contains(c)) return false; m_list.Add(c); return true; }
-        public bool Erase(Connector c) => m_list.Remove(c);
         public bool Contains(Connector c) => m_list.Contains(c);
         public void Clear() => m_list.Clear();
         public IEnumerator GetEnumerator() => m_list.GetEnumerator();
         public ConnectorSetIterator ForwardIterator() => new ConnectorSetIterator(m_list);
-        public ConnectorSetIterator ReverseIterator() { var l = m_list.ToList(); l.Reverse(); return new ConnectorSetIterator(l); }
     }
 
     public class ConnectorSetIterator : IEnumerator
@@ -102,12 +93,11 @@ namespace Autodesk.Revit.DB
         internal ConnectorManager(Element owner) { Owner = owner; }
         public Element Owner { get; }
         public ConnectorSet Connectors { get { var s = new ConnectorSet(); foreach (var c in m_connectors) s.Insert(c); return s; } }
-        public ConnectorSet UnusedConnectors { get { var s = new ConnectorSet(); foreach (var c in m_connectors.Where(c => !c.IsConnected)) s.Insert(c); return s; } }
         public Connector Lookup(int index) => m_connectors.FirstOrDefault(c => c.Id == index);
         /// <summary>Adds a connector (the stand-in's way to give a family instance connectors); numbered from 1, as the host numbers a family instance's connectors.</summary>
-        public Connector AddConnector(XYZ origin, XYZ outward, double radius, Domain domain = Domain.DomainCableTrayConduit)
+        internal Connector AddConnector(XYZ origin, XYZ outward, double radius)
         {
-            var c = new Connector(this, m_connectors.Count + 1, ConnectorType.End, domain) { m_radius = radius };
+            var c = new Connector(this, m_connectors.Count + 1, ConnectorType.End) { m_radius = radius };
             c.Place(origin, outward);
             m_connectors.Add(c);
             return c;
@@ -119,12 +109,7 @@ namespace Autodesk.Revit.DB
     }
 
 
-    public class MEPCurveType : ElementType
-    {
-        public double Roughness { get; set; }
-        public RoutingPreferenceManager RoutingPreferenceManager { get; } = new RoutingPreferenceManager();
-    }
-    public class RoutingPreferenceManager { }
+    public class MEPCurveType : ElementType { }
 
     /// <summary>A straight MEP element: location line and two end connectors that follow it.</summary>
     public abstract class MEPCurve : Element
@@ -132,7 +117,6 @@ namespace Autodesk.Revit.DB
         protected MEPCurve() { ConnectorManager = new ConnectorManager(this); }
         public ConnectorManager ConnectorManager { get; }
         public MEPCurveType MEPCurveType => Document?.GetElement(GetTypeId()) as MEPCurveType;
-        public ElementId ReferenceLevel { get => LevelId; set => LevelId = value; }
         /// <summary>Height of the curve's start above its level; setting it moves the whole curve up or down.</summary>
         public double LevelOffset
         {
@@ -143,7 +127,6 @@ namespace Autodesk.Revit.DB
         public double Width => get_Parameter(BuiltInParameter.RBS_CURVE_WIDTH_PARAM)?.AsDouble() ?? 0;
         public double Height => get_Parameter(BuiltInParameter.RBS_CURVE_HEIGHT_PARAM)?.AsDouble() ?? 0;
         protected abstract BuiltInParameter DiameterParameter { get; }
-        protected abstract Domain ConnectorDomain { get; }
         internal virtual double ConnectorRadius => Diameter / 2;
 
         /// <summary>Sets up the two end connectors and the parameters every curve has.</summary>
@@ -152,8 +135,8 @@ namespace Autodesk.Revit.DB
             Category = Category.GetCategory(doc, bic);
             SetTypeIdRaw(typeId);
             LevelId = levelId;
-            ConnectorManager.m_connectors.Add(new Connector(ConnectorManager, 0, ConnectorType.End, ConnectorDomain));
-            ConnectorManager.m_connectors.Add(new Connector(ConnectorManager, 1, ConnectorType.End, ConnectorDomain));
+            ConnectorManager.m_connectors.Add(new Connector(ConnectorManager, 0, ConnectorType.End));
+            ConnectorManager.m_connectors.Add(new Connector(ConnectorManager, 1, ConnectorType.End));
             Location = new LocationCurve(line);
             doc.AddElement(this);
             PlaceEndConnectors();

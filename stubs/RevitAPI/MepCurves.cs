@@ -1,4 +1,4 @@
-// Stand-in for the CAD host's API (RevitAPI.dll): cable trays, ducts, pipes, flex pipes, fabrication parts and tap (takeoff) fittings.
+// Stand-in for the CAD host's API (RevitAPI.dll): cable trays, ducts, flex pipes, fabrication parts and tap (takeoff) fittings.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -94,7 +94,6 @@ namespace Autodesk.Revit.DB
         public FabricationPart() { ConnectorManager = new ConnectorManager(this); }
         public ConnectorManager ConnectorManager { get; }
         public string ProductName { get; set; } = "";
-        public double CenterlineLength => ConnectorManager.m_connectors.Count >= 2 ? ConnectorManager.m_connectors[0].Origin.DistanceTo(ConnectorManager.m_connectors[1].Origin) : 0;
         internal override void OnDeleting() => ConnectorManager.DisconnectAll();
     }
 }
@@ -111,13 +110,12 @@ namespace Autodesk.Revit.DB.Electrical
         }
     }
 
-    public class CableTrayRun : CableTrayConduitRunBase { }
+    internal class CableTrayRun : CableTrayConduitRunBase { }
 
     /// <summary>A straight rectangular cable tray with width and height.</summary>
     public class CableTray : CableTrayConduitBase
     {
         protected override BuiltInParameter DiameterParameter => BuiltInParameter.RBS_CURVE_DIAMETER_PARAM;
-        protected override Domain ConnectorDomain => Domain.DomainCableTrayConduit;
         internal override double ConnectorRadius => Math.Max(Width, Height) / 2;
         internal override CableTrayConduitRunBase RunOf() => CableTrayConduitRunBase.Of<CableTrayRun>(this, BuiltInCategory.OST_CableTrayFitting, BuiltInCategory.OST_CableTrayRun);
         public static CableTray Create(Document document, ElementId cableTrayType, XYZ startPoint, XYZ endPoint, ElementId levelId)
@@ -128,7 +126,6 @@ namespace Autodesk.Revit.DB.Electrical
             c.AddComputed(BuiltInParameter.RBS_CURVE_WIDTH_PARAM, () => c.get_Parameter(BuiltInParameter.RBS_CABLETRAY_WIDTH_PARAM).AsDouble());
             c.AddComputed(BuiltInParameter.RBS_CURVE_HEIGHT_PARAM, () => c.get_Parameter(BuiltInParameter.RBS_CABLETRAY_HEIGHT_PARAM).AsDouble());
             c.Init(document, cableTrayType, Line.CreateBound(startPoint, endPoint), levelId, BuiltInCategory.OST_CableTray);
-            foreach (var k in c.ConnectorManager.m_connectors) k.Shape = ConnectorProfileType.Rectangular;
             return c;
         }
     }
@@ -152,13 +149,11 @@ namespace Autodesk.Revit.DB.Mechanical
             return t;
         }
     }
-    public class MechanicalSystemType : ElementType { }
 
     /// <summary>A straight round duct (diameter parameter).</summary>
     public class Duct : MEPCurve
     {
         protected override BuiltInParameter DiameterParameter => BuiltInParameter.RBS_CURVE_DIAMETER_PARAM;
-        protected override Domain ConnectorDomain => Domain.DomainHvac;
         public static Duct Create(Document document, ElementId systemTypeId, ElementId ductTypeId, ElementId levelId, XYZ startPoint, XYZ endPoint)
         {
             var d = new Duct();
@@ -173,38 +168,10 @@ namespace Autodesk.Revit.DB.Mechanical
 
 namespace Autodesk.Revit.DB.Plumbing
 {
-    public class PipeType : MEPCurveType
-    {
-        public static PipeType Create(Document doc, string name)
-        {
-            var t = new PipeType { Name = name, FamilyName = "Pipe Types", Category = Category.GetCategory(doc, BuiltInCategory.OST_PipeCurves) };
-            doc.AddElement(t);
-            return t;
-        }
-    }
-    public class PipingSystemType : ElementType { }
-    public class FlexPipeType : MEPCurveType { }
-
-    public class Pipe : MEPCurve
-    {
-        protected override BuiltInParameter DiameterParameter => BuiltInParameter.RBS_PIPE_DIAMETER_PARAM;
-        protected override Domain ConnectorDomain => Domain.DomainPiping;
-        public static Pipe Create(Document document, ElementId systemTypeId, ElementId pipeTypeId, ElementId levelId, XYZ startPoint, XYZ endPoint)
-        {
-            var d = new Pipe();
-            var p = d.AddParameter(BuiltInParameter.RBS_PIPE_DIAMETER_PARAM, StorageType.Double);
-            p.Set(1.0 / 12);
-            p.Changed = () => d.PlaceEndConnectors();
-            d.Init(document, pipeTypeId, Line.CreateBound(startPoint, endPoint), levelId, BuiltInCategory.OST_PipeCurves);
-            return d;
-        }
-    }
-
     /// <summary>A flexible pipe between two points (kept as a straight location line here).</summary>
     public class FlexPipe : MEPCurve
     {
         protected override BuiltInParameter DiameterParameter => BuiltInParameter.RBS_PIPE_DIAMETER_PARAM;
-        protected override Domain ConnectorDomain => Domain.DomainPiping;
         public IList<XYZ> Points => new List<XYZ> { ((LocationCurve)Location).Curve.GetEndPoint(0), ((LocationCurve)Location).Curve.GetEndPoint(1) };
         public static FlexPipe Create(Document document, ElementId systemTypeId, ElementId flexPipeTypeId, ElementId levelId, IList<XYZ> points)
         {
