@@ -15,7 +15,6 @@ namespace Autodesk.Revit.Creation
         public InstanceBinding NewInstanceBinding() => new InstanceBinding();
         public TypeBinding NewTypeBinding(CategorySet categories) => new TypeBinding(categories);
         public TypeBinding NewTypeBinding() => new TypeBinding();
-        public XYZ NewXYZ(double x, double y, double z) => new XYZ(x, y, z);
     }
 
     public class Document

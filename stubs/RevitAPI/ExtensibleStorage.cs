@@ -9,44 +9,27 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
 
     public class Field
     {
-        internal Field(Schema s, string name, Type t) { Schema = s; FieldName = name; ValueType = t; }
+        internal Field(Schema s, string name) { Schema = s; FieldName = name; }
         public Schema Schema { get; }
         public string FieldName { get; }
-        public Type ValueType { get; }
-        public ForgeTypeId SpecTypeId { get; internal set; }
-        public string Documentation { get; internal set; }
-    }
-
-    public class FieldBuilder
-    {
-        internal readonly string Name; internal readonly Type Type; internal ForgeTypeId Spec; internal string Doc;
-        internal FieldBuilder(string n, Type t) { Name = n; Type = t; }
-        public FieldBuilder SetSpec(ForgeTypeId spec) { Spec = spec; return this; }
-        public FieldBuilder SetDocumentation(string doc) { Doc = doc; return this; }
     }
 
     public class SchemaBuilder
     {
         private readonly Guid m_guid;
-        private readonly List<FieldBuilder> m_fields = new List<FieldBuilder>();
+        private readonly List<string> m_fields = new List<string>();
         private string m_name = "";
         public SchemaBuilder(Guid guid) { m_guid = guid; }
         public SchemaBuilder SetSchemaName(string name) { m_name = name; return this; }
         public SchemaBuilder SetReadAccessLevel(AccessLevel l) => this;
         public SchemaBuilder SetWriteAccessLevel(AccessLevel l) => this;
-        public SchemaBuilder SetVendorId(string id) => this;
-        public SchemaBuilder SetApplicationGUID(Guid g) => this;
-        public SchemaBuilder SetDocumentation(string d) => this;
-        public FieldBuilder AddSimpleField(string name, Type type) { var f = new FieldBuilder(name, type); m_fields.Add(f); return f; }
-        public FieldBuilder AddArrayField(string name, Type type) { var f = new FieldBuilder(name, typeof(IList<>).MakeGenericType(type)); m_fields.Add(f); return f; }
-        public FieldBuilder AddMapField(string name, Type key, Type value) { var f = new FieldBuilder(name, typeof(IDictionary<,>).MakeGenericType(key, value)); m_fields.Add(f); return f; }
-        public bool AcceptableName(string name) => !string.IsNullOrEmpty(name) && char.IsLetter(name[0]) && name.All(c => char.IsLetterOrDigit(c) || c == '_');
+        public void AddSimpleField(string name, Type type) => m_fields.Add(name);
         /// <summary>Registers the schema in the session; a second build of the same GUID throws, as the host does.</summary>
         public Schema Finish()
         {
             if (Schema.Lookup(m_guid) != null) throw new Autodesk.Revit.Exceptions.ArgumentException("A schema with this GUID already exists.");
             var s = new Schema(m_guid, m_name);
-            foreach (var f in m_fields) s.m_fields.Add(new Field(s, f.Name, f.Type) { SpecTypeId = f.Spec, Documentation = f.Doc });
+            foreach (var f in m_fields) s.m_fields.Add(new Field(s, f));
             lock (Schema.s_all) Schema.s_all[m_guid] = s;
             return s;
         }
@@ -61,11 +44,7 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         public string SchemaName { get; }
         public bool IsValidObject => true;
         public static Schema Lookup(Guid guid) { lock (s_all) return s_all.TryGetValue(guid, out var s) ? s : null; }
-        public static IList<Schema> ListSchemas() { lock (s_all) return s_all.Values.ToList(); }
         public Field GetField(string name) => m_fields.FirstOrDefault(f => f.FieldName == name);
-        public IList<Field> ListFields() => m_fields.ToList();
-        public bool ReadAccessGranted() => true;
-        public bool WriteAccessGranted() => true;
     }
 
     /// <summary>Field values of one schema; an element keeps a copy made by SetEntity.</summary>
@@ -92,11 +71,5 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
             m_values[field.FieldName] = value;
         }
         public void Clear(string field) => m_values.Remove(field);
-    }
-
-    /// <summary>An element that only holds entities.</summary>
-    public class DataStorage : Element
-    {
-        public static DataStorage Create(Document doc) { var d = new DataStorage(); doc.AddElement(d); return d; }
     }
 }

@@ -1,6 +1,5 @@
 // Stand-in for the CAD host's API (RevitAPI.dll): family documents (family manager, types, parameters) and loading families into a project.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -13,29 +12,15 @@ namespace Autodesk.Revit.DB
         public StorageType StorageType { get; }
         public Guid GUID { get; }
         public bool IsShared { get; }
-        public bool IsInstance { get; }
+        internal bool IsInstance { get; }
         public bool IsReadOnly => false;
     }
 
-    public class FamilyType
+    internal class FamilyType
     {
         internal readonly Dictionary<FamilyParameter, object> m_values = new Dictionary<FamilyParameter, object>();
         internal FamilyType(string name) { Name = name; }
-        public string Name { get; internal set; }
-        public bool HasValue(FamilyParameter p) => m_values.ContainsKey(p);
-        public string AsString(FamilyParameter p) => m_values.TryGetValue(p, out var v) ? v as string : null;
-        public double? AsDouble(FamilyParameter p) => m_values.TryGetValue(p, out var v) && v is double d ? d : (double?)null;
-        public int? AsInteger(FamilyParameter p) => m_values.TryGetValue(p, out var v) && v is int i ? i : (int?)null;
-        public ElementId AsElementId(FamilyParameter p) => m_values.TryGetValue(p, out var v) ? v as ElementId : null;
-    }
-
-    public class FamilyTypeSet : IEnumerable
-    {
-        private readonly List<FamilyType> m_l;
-        internal FamilyTypeSet(List<FamilyType> l) { m_l = l; }
-        public int Size => m_l.Count;
-        public bool IsEmpty => m_l.Count == 0;
-        public IEnumerator GetEnumerator() => m_l.GetEnumerator();
+        internal string Name { get; }
     }
 
     /// <summary>The types and parameters of a family document; values are kept per type.</summary>
@@ -45,8 +30,7 @@ namespace Autodesk.Revit.DB
         internal readonly List<FamilyParameter> m_params = new List<FamilyParameter>();
         internal readonly List<FamilyType> m_types = new List<FamilyType>();
         internal FamilyManager(Document d) { m_doc = d; }
-        public FamilyType CurrentType { get; set; }
-        public FamilyTypeSet Types => new FamilyTypeSet(m_types.ToList());
+        private FamilyType CurrentType { get; set; }
         public IList<FamilyParameter> GetParameters() => m_params.ToList();
         public FamilyParameter get_Parameter(string name) => m_params.FirstOrDefault(p => p.Definition.Name == name);
         public FamilyParameter get_Parameter(Guid guid) => m_params.FirstOrDefault(p => p.IsShared && p.GUID == guid);
@@ -59,7 +43,7 @@ namespace Autodesk.Revit.DB
             return p;
         }
         /// <summary>A new type holding the current type's values; it becomes current. A taken name throws.</summary>
-        public FamilyType NewType(string typeName)
+        public void NewType(string typeName)
         {
             if (m_types.Any(t => t.Name == typeName)) throw new Autodesk.Revit.Exceptions.ArgumentException("The type name is already in use.");
             var t = new FamilyType(typeName);
@@ -68,7 +52,6 @@ namespace Autodesk.Revit.DB
             m_types.Add(t);
             CurrentType = t;
             m_doc.RecordUndo(() => { m_types.Remove(t); CurrentType = prev; });
-            return t;
         }
         private void SetValue(FamilyParameter p, object v)
         {
@@ -128,7 +111,7 @@ namespace Autodesk.Revit.DB
         public FamilyManager FamilyManager => IsFamilyDocument ? (m_familyManager ?? (m_familyManager = new FamilyManager(this))) : null;
         /// <summary>Category and part type of the family this family document defines.</summary>
         public BuiltInCategory FamilyCategory { get; set; } = BuiltInCategory.OST_GenericModel;
-        public PartType FamilyPartType { get; set; } = PartType.Normal;
+        internal PartType FamilyPartType { get; set; } = PartType.Normal;
 
         /// <summary>
         /// Loads this family document into <paramref name="target"/>: one family named after the document's title with a symbol per type
@@ -179,11 +162,5 @@ namespace Autodesk.Revit.DB
             return !had;
         }
         public bool LoadFamily(string filename) => LoadFamily(filename, out _);
-        public Document EditFamily(Family family)
-        {
-            var fdoc = new Document(Application) { IsFamilyDocument = true, Title = family.Name, FamilyCategory = family.FamilyCategory?.BuiltInCategory ?? BuiltInCategory.OST_GenericModel };
-            foreach (FamilySymbol s in AllElements().OfType<FamilySymbol>().Where(s => s.Family == family)) fdoc.FamilyManager.NewType(s.Name);
-            return fdoc;
-        }
     }
 }
