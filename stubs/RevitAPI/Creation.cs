@@ -11,8 +11,8 @@ namespace Autodesk.Revit.Creation
     public class Application
     {
         public CategorySet NewCategorySet() => new CategorySet();
-        public InstanceBinding NewInstanceBinding(CategorySet categories) => new InstanceBinding(categories);
-        public InstanceBinding NewInstanceBinding() => new InstanceBinding();
+        public ElementBinding NewInstanceBinding(CategorySet categories) => new InstanceBinding(categories);
+        public ElementBinding NewInstanceBinding() => new InstanceBinding();
         public TypeBinding NewTypeBinding(CategorySet categories) => new TypeBinding(categories);
         public TypeBinding NewTypeBinding() => new TypeBinding();
     }

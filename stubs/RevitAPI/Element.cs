@@ -57,7 +57,7 @@ namespace Autodesk.Revit.DB
         public WorksetId WorksetId { get; set; } = new WorksetId(0);
         public virtual Location Location { get => m_location; set { m_location = value; if (value != null) value.Owner = this; } }
         public bool IsValidObject => Document != null && Document.GetElement(Id) == this;
-        public ParameterSet Parameters { get { var s = new ParameterSet(); s.AddRange(m_params); return s; } }
+        public List<Parameter> Parameters => new List<Parameter>(m_params);
         public void Dispose() { }
 
         /// <summary>Records an undo step with the document when a transaction is open.</summary>

@@ -14,9 +14,6 @@ namespace Autodesk.Revit.DB
         /// <summary>Spec of the value (e.g. <see cref="SpecTypeId.Length"/>); string/int/id specs when not set.</summary>
         public ForgeTypeId DataType { get; set; }
         public ForgeTypeId GetDataType() => DataType ?? new ForgeTypeId("");
-        public ForgeTypeId GetGroupTypeId() => GroupTypeId ?? new ForgeTypeId("");
-        public ForgeTypeId GroupTypeId { get; set; }
-        public BuiltInParameterGroup ParameterGroup { get; set; } = BuiltInParameterGroup.INVALID;
     }
 
     public class InternalDefinition : Definition
@@ -24,7 +21,6 @@ namespace Autodesk.Revit.DB
         internal InternalDefinition(string name, StorageType st) : base(name) { StorageType = st; }
         internal StorageType StorageType;
         public BuiltInParameter BuiltInParameter { get; internal set; } = BuiltInParameter.INVALID;
-        public bool VariesAcrossGroups { get; set; }
         /// <summary>The parameter element's id for a project or shared parameter bound in a document (set by <see cref="BindingMap"/>).</summary>
         internal ElementId m_id;
         public ElementId Id => BuiltInParameter != BuiltInParameter.INVALID ? new ElementId((int)BuiltInParameter) : m_id ?? ElementId.InvalidElementId;
@@ -91,21 +87,5 @@ namespace Autodesk.Revit.DB
         public bool Set(double value) => StorageType == StorageType.Double ? Write(value) : StorageType == StorageType.Integer && Write((int)value);
         public bool Set(int value) => StorageType == StorageType.Integer ? Write(value) : StorageType == StorageType.Double && Write((double)value);
         public bool Set(ElementId value) => StorageType == StorageType.ElementId && Write(value);
-        /// <summary>Parses text in the form <see cref="AsValueString"/> gives.</summary>
-        public bool SetValueString(string text)
-        {
-            switch (StorageType)
-            {
-                case StorageType.String: return Set(text);
-                case StorageType.Integer: return int.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out int i) && Set(i);
-                case StorageType.Double: return UnitFormat.TryParse(Element?.Document, Definition.GetDataType(), text, out double d) && Set(d);
-                case StorageType.ElementId: return int.TryParse(text, out int id) && Set(new ElementId(id));
-            }
-            return false;
-        }
-        public bool ClearValue() { if (IsReadOnly) return false; object old = m_value; bool had = m_hasValue; Element?.Track(() => { m_value = old; m_hasValue = had; }); m_hasValue = false; m_value = null; return true; }
-        public ForgeTypeId GetUnitTypeId() => UnitFormat.UnitFor(Element?.Document, Definition.GetDataType());
     }
-
-    public class ParameterSet : List<Parameter> { public int Size => Count; public bool IsEmpty => Count == 0; }
 }

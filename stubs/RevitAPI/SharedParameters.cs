@@ -8,14 +8,13 @@ using System.Text;
 
 namespace Autodesk.Revit.DB
 {
-    public class ExternalDefinition : Definition
+    internal class ExternalDefinition : Definition
     {
-        internal ExternalDefinition(DefinitionGroup group, string name, Guid guid, ForgeTypeId type) : base(name) { OwnerGroup = group; GUID = guid; DataType = type; }
-        public Guid GUID { get; }
-        public DefinitionGroup OwnerGroup { get; }
-        public string Description { get; internal set; } = "";
-        public bool Visible { get; internal set; } = true;
-        public bool UserModifiable { get; internal set; } = true;
+        internal ExternalDefinition(string name, Guid guid, ForgeTypeId type) : base(name) { GUID = guid; DataType = type; }
+        internal Guid GUID { get; }
+        internal string Description { get; set; } = "";
+        internal bool Visible { get; set; } = true;
+        internal bool UserModifiable { get; set; } = true;
     }
 
     public class ExternalDefinitionCreationOptions
@@ -27,7 +26,6 @@ namespace Autodesk.Revit.DB
         public string Description { get; set; } = "";
         public bool Visible { get; set; } = true;
         public bool UserModifiable { get; set; } = true;
-        public bool HideWhenNoValue { get; set; }
     }
 
     public class Definitions : IEnumerable<Definition>
@@ -43,7 +41,7 @@ namespace Autodesk.Revit.DB
         public Definition Create(ExternalDefinitionCreationOptions o)
         {
             if (get_Item(o.Name) != null) throw new Autodesk.Revit.Exceptions.ArgumentException("A definition of this name exists in the group.");
-            var d = new ExternalDefinition(m_group, o.Name, o.GUID == Guid.Empty ? Guid.NewGuid() : o.GUID, o.Type) { Description = o.Description ?? "", Visible = o.Visible, UserModifiable = o.UserModifiable };
+            var d = new ExternalDefinition(o.Name, o.GUID == Guid.Empty ? Guid.NewGuid() : o.GUID, o.Type) { Description = o.Description ?? "", Visible = o.Visible, UserModifiable = o.UserModifiable };
             m_list.Add(d);
             m_group.File.Write();
             return d;
@@ -84,7 +82,7 @@ namespace Autodesk.Revit.DB
     public class DefinitionFile
     {
         private DefinitionFile(string path) { Filename = path; Groups = new DefinitionGroups(this); }
-        public string Filename { get; }
+        internal string Filename { get; }
         public DefinitionGroups Groups { get; }
         public bool IsValidObject => true;
 
@@ -100,7 +98,7 @@ namespace Autodesk.Revit.DB
                 var c = line.Split('\t');
                 if (c[0] == "GROUP" && c.Length >= 3) { var g = new DefinitionGroup(f, int.Parse(c[1]), c[2]); f.Groups.m_list.Add(g); groups[c[1]] = g; }
                 else if (c[0] == "PARAM" && c.Length >= 6 && groups.TryGetValue(c[5], out var g))
-                    g.Definitions.m_list.Add(new ExternalDefinition(g, c[2], Guid.Parse(c[1]), TypeOf(c[3]))
+                    g.Definitions.m_list.Add(new ExternalDefinition(c[2], Guid.Parse(c[1]), TypeOf(c[3]))
                     { Visible = c.Length <= 6 || c[6] != "0", Description = c.Length > 7 ? c[7] : "", UserModifiable = c.Length <= 8 || c[8] != "0" });
             }
             return f;
@@ -128,7 +126,7 @@ namespace Autodesk.Revit.DB
         protected ElementBinding(CategorySet c) { Categories = c; }
         public CategorySet Categories { get; set; }
     }
-    public class InstanceBinding : ElementBinding { public InstanceBinding() { } public InstanceBinding(CategorySet c) : base(c) { } }
+    internal class InstanceBinding : ElementBinding { public InstanceBinding() { } public InstanceBinding(CategorySet c) : base(c) { } }
     public class TypeBinding : ElementBinding { public TypeBinding() { } public TypeBinding(CategorySet c) : base(c) { } }
 
     /// <summary>Project and shared parameters bound to categories; bound elements get the parameter, now and when added later.</summary>
@@ -213,7 +211,6 @@ namespace Autodesk.Revit.DB
         private Definition InternalOf(Definition d) => m_internal.TryGetValue(d, out InternalDefinition i) ? i : d;
         private List<KeyValuePair<Definition, ElementBinding>> Entries() => m_map.Select(kv => new KeyValuePair<Definition, ElementBinding>(InternalOf(kv.Key), kv.Value)).ToList();
         public DefinitionBindingMapIterator ForwardIterator() => new DefinitionBindingMapIterator(Entries());
-        public DefinitionBindingMapIterator ReverseIterator() { var l = Entries(); l.Reverse(); return new DefinitionBindingMapIterator(l); }
         public IEnumerator GetEnumerator() => m_map.Select(kv => kv.Value).GetEnumerator();
     }
 
