@@ -1,4 +1,4 @@
-// Stand-in for the CAD host's API (RevitAPI.dll): type ids for specs and units, real unit conversion and length formatting.
+// Stand-in for the CAD host's API (RevitAPI.dll): type ids for specs, the document's unit system and length formatting and parsing.
 using System;
 using System.Globalization;
 using System.Text.RegularExpressions;
@@ -9,7 +9,7 @@ namespace Autodesk.Revit.DB
     {
         public ForgeTypeId() : this("") { }
         public ForgeTypeId(string typeId) { TypeId = typeId ?? ""; }
-        public string TypeId { get; }
+        internal string TypeId { get; }
         public bool Empty() => TypeId.Length == 0;
         /// <summary>The id without its version suffix ("autodesk.spec.aec:length-2.0.0" → "autodesk.spec.aec:length").</summary>
         internal string Schema { get { int i = TypeId.LastIndexOf('-'); return i > TypeId.IndexOf(':') && i > 0 ? TypeId.Substring(0, i) : TypeId; } }
@@ -32,64 +32,12 @@ namespace Autodesk.Revit.DB
         public static class Int { public static ForgeTypeId Integer => new ForgeTypeId("autodesk.spec:spec.int64-2.0.0"); }
     }
 
-    public static class UnitTypeId
-    {
-        public static ForgeTypeId Feet => new ForgeTypeId("autodesk.unit.unit:feet-1.0.1");
-        public static ForgeTypeId Inches => new ForgeTypeId("autodesk.unit.unit:inches-1.0.1");
-        public static ForgeTypeId FeetFractionalInches => new ForgeTypeId("autodesk.unit.unit:feetFractionalInches-1.0.0");
-        public static ForgeTypeId FractionalInches => new ForgeTypeId("autodesk.unit.unit:fractionalInches-1.0.0");
-        public static ForgeTypeId Millimeters => new ForgeTypeId("autodesk.unit.unit:millimeters-1.0.1");
-        public static ForgeTypeId Centimeters => new ForgeTypeId("autodesk.unit.unit:centimeters-1.0.1");
-        public static ForgeTypeId Meters => new ForgeTypeId("autodesk.unit.unit:meters-1.0.1");
-        public static ForgeTypeId Degrees => new ForgeTypeId("autodesk.unit.unit:degrees-1.0.1");
-        public static ForgeTypeId Radians => new ForgeTypeId("autodesk.unit.unit:radians-1.0.1");
-        public static ForgeTypeId General => new ForgeTypeId("autodesk.unit.unit:general-1.0.1");
-    }
-
-    public static class GroupTypeId
-    {
-        public static ForgeTypeId Data => new ForgeTypeId("autodesk.parameter.group:data-1.0.0");
-        public static ForgeTypeId General => new ForgeTypeId("autodesk.parameter.group:general-1.0.0");
-        public static ForgeTypeId AnalysisResults => new ForgeTypeId("autodesk.parameter.group:analysisResults-1.0.0");
-    }
-
-    public static class UnitUtils
-    {
-        /// <summary>How many of the unit make one internal unit (feet, radians).</summary>
-        private static double PerInternal(ForgeTypeId unit)
-        {
-            switch (unit?.Schema)
-            {
-                case "autodesk.unit.unit:feet": case "autodesk.unit.unit:feetFractionalInches": return 1;
-                case "autodesk.unit.unit:inches": case "autodesk.unit.unit:fractionalInches": return 12;
-                case "autodesk.unit.unit:millimeters": return 304.8;
-                case "autodesk.unit.unit:centimeters": return 30.48;
-                case "autodesk.unit.unit:meters": return 0.3048;
-                case "autodesk.unit.unit:degrees": return 180 / Math.PI;
-                default: return 1;
-            }
-        }
-        public static double ConvertToInternalUnits(double value, ForgeTypeId unit) => value / PerInternal(unit);
-        public static double ConvertFromInternalUnits(double value, ForgeTypeId unit) => value * PerInternal(unit);
-        public static double Convert(double value, ForgeTypeId from, ForgeTypeId to) => ConvertFromInternalUnits(ConvertToInternalUnits(value, from), to);
-        public static bool IsUnitTypeId(ForgeTypeId id) => id != null && id.TypeId.StartsWith("autodesk.unit.unit:");
-    }
-
     public enum UnitSystem { Imperial, Metric }
-
-    public class FormatOptions
-    {
-        public FormatOptions(ForgeTypeId unit) { UnitTypeId = unit; }
-        public ForgeTypeId UnitTypeId { get; }
-        public ForgeTypeId GetUnitTypeId() => UnitTypeId;
-        public double Accuracy { get; set; }
-    }
 
     public class Units
     {
         public Units(UnitSystem system) { System = system; }
         public UnitSystem System { get; }
-        public FormatOptions GetFormatOptions(ForgeTypeId spec) => new FormatOptions(UnitFormat.UnitFor(this, spec));
     }
 
     public static class UnitFormatUtils
@@ -103,9 +51,6 @@ namespace Autodesk.Revit.DB
     {
         private static bool IsLength(ForgeTypeId spec) => spec != null && (spec.Schema == "autodesk.spec.aec:length" || spec.Schema == "autodesk.spec.aec.electrical:conduitSize");
         private static bool IsAngle(ForgeTypeId spec) => spec != null && spec.Schema == "autodesk.spec.aec:angle";
-        internal static ForgeTypeId UnitFor(Document d, ForgeTypeId spec) => UnitFor(d?.GetUnits(), spec);
-        internal static ForgeTypeId UnitFor(Units u, ForgeTypeId spec) =>
-            IsLength(spec) ? (u?.System == UnitSystem.Metric ? UnitTypeId.Millimeters : UnitTypeId.FeetFractionalInches) : IsAngle(spec) ? UnitTypeId.Degrees : UnitTypeId.General;
         internal static string Format(Document d, ForgeTypeId spec, double v) => Format(d?.GetUnits(), spec, v);
         internal static string Format(Units u, ForgeTypeId spec, double v)
         {
@@ -122,7 +67,6 @@ namespace Autodesk.Revit.DB
             return (neg ? "-" : "") + feet + "' - " + inch + "\"";
         }
         /// <summary>Reads 10' - 6 1/2", 6", 6 1/2", 3/4", 10', 10.5 (feet) or millimetres in metric.</summary>
-        internal static bool TryParse(Document d, ForgeTypeId spec, string text, out double v) => TryParse(d?.GetUnits(), spec, text, out v);
         internal static bool TryParse(Units u, ForgeTypeId spec, string text, out double v)
         {
             v = 0;

@@ -9,8 +9,6 @@ namespace Autodesk.Revit.DB
     {
         public AddInId(Guid id) { GUID = id; }
         public Guid GUID { get; }
-        public Guid GetGUID() => GUID;
-        public string GetAddInName() => GUID.ToString();
     }
 
     public class UpdaterId
@@ -18,14 +16,13 @@ namespace Autodesk.Revit.DB
         public UpdaterId(AddInId addInId, Guid updaterGuid) { AddInId = addInId; Guid = updaterGuid; }
         public AddInId AddInId { get; }
         public Guid Guid { get; }
-        public Guid GetGUID() => Guid;
         public override bool Equals(object obj) => obj is UpdaterId u && u.Guid == Guid && u.AddInId.GUID == AddInId.GUID;
         public override int GetHashCode() => Guid.GetHashCode();
     }
 
     public enum ChangePriority { Annotations, DetailComponents, FloorsRoofsStructuralWalls, FreeStandingComponents, GridsLevelsReferencePlanes, MEPAccessoriesFittingsSegmentsWires, MEPCalculations, MEPFixtures, MEPSystems, Rebar, RoomsSpacesZones, RoutingNetworks, Structure, Views }
 
-    /// <summary>What change fires a trigger: geometry, a parameter, any change, addition or deletion.</summary>
+    /// <summary>What change fires a trigger: geometry or a parameter.</summary>
     public class ChangeType
     {
         internal static readonly object Geometry = new object();
@@ -36,9 +33,6 @@ namespace Autodesk.Revit.DB
     public partial class Element
     {
         public static ChangeType GetChangeTypeGeometry() => new ChangeType("geometry");
-        public static ChangeType GetChangeTypeAny() => new ChangeType("any");
-        public static ChangeType GetChangeTypeElementAddition() => new ChangeType("add");
-        public static ChangeType GetChangeTypeElementDeletion() => new ChangeType("delete");
         public static ChangeType GetChangeTypeParameter(Parameter p) => new ChangeType("param", p.Id);
         public static ChangeType GetChangeTypeParameter(ElementId paramId) => new ChangeType("param", paramId);
     }
@@ -68,7 +62,7 @@ namespace Autodesk.Revit.DB
     /// <summary>Registered updaters and their triggers; a committing transaction runs those whose triggers match its changes.</summary>
     public static class UpdaterRegistry
     {
-        private class Reg { public IUpdater Updater; public Document Doc; public readonly List<KeyValuePair<ElementFilter, ChangeType>> Triggers = new List<KeyValuePair<ElementFilter, ChangeType>>(); public bool Enabled = true; }
+        private class Reg { public IUpdater Updater; public Document Doc; public readonly List<KeyValuePair<ElementFilter, ChangeType>> Triggers = new List<KeyValuePair<ElementFilter, ChangeType>>(); }
         private static readonly List<Reg> s_regs = new List<Reg>();
 
         private static Reg Find(UpdaterId id) => s_regs.FirstOrDefault(r => r.Updater.GetUpdaterId().Equals(id));
@@ -88,32 +82,25 @@ namespace Autodesk.Revit.DB
         public static void AddTrigger(UpdaterId id, ElementFilter filter, ChangeType change) { var r = Find(id) ?? throw new Autodesk.Revit.Exceptions.ArgumentException("The updater is not registered."); r.Triggers.Add(new KeyValuePair<ElementFilter, ChangeType>(filter, change)); }
         public static void AddTrigger(UpdaterId id, Document doc, ElementFilter filter, ChangeType change) => AddTrigger(id, filter, change);
         public static void RemoveAllTriggers(UpdaterId id) { foreach (var r in s_regs.Where(r => r.Updater.GetUpdaterId().Equals(id))) r.Triggers.Clear(); }
-        public static void EnableUpdater(UpdaterId id) { var r = Find(id); if (r != null) r.Enabled = true; }
-        public static void DisableUpdater(UpdaterId id) { var r = Find(id); if (r != null) r.Enabled = false; }
-        public static bool IsUpdaterEnabled(UpdaterId id) => Find(id)?.Enabled ?? false;
         public static IList<UpdaterInfo> GetRegisteredUpdaterInfos() => s_regs.Select(r => new UpdaterInfo { UpdaterName = r.Updater.GetUpdaterName(), AdditionalInformation = r.Updater.GetAdditionalInformation() }).ToList();
 
-        /// <summary>Called by Transaction.Commit: each enabled updater of the document gets the changed ids its triggers match.</summary>
+        /// <summary>Called by Transaction.Commit: each updater of the document gets the changed ids its triggers match.</summary>
         internal static void RunUpdaters(Document doc)
         {
-            foreach (var r in s_regs.Where(r => r.Enabled && (r.Doc == null || r.Doc == doc)).OrderBy(r => r.Updater.GetChangePriority()).ToList())
+            foreach (var r in s_regs.Where(r => r.Doc == null || r.Doc == doc).OrderBy(r => r.Updater.GetChangePriority()).ToList())
             {
-                var added = new List<ElementId>(); var modified = new List<ElementId>(); var deleted = new List<ElementId>();
+                var modified = new List<ElementId>();
                 foreach (var t in r.Triggers)
                 {
                     var ct = t.Value;
-                    if (ct.Kind == "add" || ct.Kind == "any")
-                        added.AddRange(doc.m_added.Where(i => !added.Contains(i) && t.Key.PassesFilter(doc, i)));
-                    if (ct.Kind == "delete")
-                        deleted.AddRange(doc.m_deleted.Where(i => !deleted.Contains(i)));
                     foreach (var ch in doc.m_changes)
                     {
                         if (doc.m_added.Contains(ch.Key) || modified.Contains(ch.Key)) continue;
-                        bool hit = ct.Kind == "any" || (ct.Kind == "geometry" && ch.Value == ChangeType.Geometry) || (ct.Kind == "param" && ch.Value is ElementId pid && pid == ct.ParamId);
+                        bool hit = (ct.Kind == "geometry" && ch.Value == ChangeType.Geometry) || (ct.Kind == "param" && ch.Value is ElementId pid && pid == ct.ParamId);
                         if (hit && t.Key.PassesFilter(doc, ch.Key)) modified.Add(ch.Key);
                     }
                 }
-                if (added.Count + modified.Count + deleted.Count > 0) r.Updater.Execute(new UpdaterData(doc, added, modified, deleted));
+                if (modified.Count > 0) r.Updater.Execute(new UpdaterData(doc, new List<ElementId>(), modified, new List<ElementId>()));
             }
         }
     }
@@ -132,16 +119,13 @@ namespace Autodesk.Revit.Attributes
 
 namespace Autodesk.Revit.Exceptions
 {
-    public class ApplicationException : System.ApplicationException { public ApplicationException() { } public ApplicationException(string m) : base(m) { } }
-    public class InvalidOperationException : ApplicationException { public InvalidOperationException() { } public InvalidOperationException(string m) : base(m) { } }
-    public class ArgumentException : ApplicationException { public ArgumentException() { } public ArgumentException(string m) : base(m) { } }
+    public class InvalidOperationException : System.ApplicationException { public InvalidOperationException() { } public InvalidOperationException(string m) : base(m) { } }
+    public class ArgumentException : System.ApplicationException { public ArgumentException() { } public ArgumentException(string m) : base(m) { } }
     public class ArgumentNullException : ArgumentException { public ArgumentNullException(string m) : base(m) { } }
-    public class ArgumentsInconsistentException : ArgumentException { public ArgumentsInconsistentException(string m) : base(m) { } }
+    internal class ArgumentsInconsistentException : ArgumentException { public ArgumentsInconsistentException(string m) : base(m) { } }
     public class ArgumentOutOfRangeException : ArgumentException { public ArgumentOutOfRangeException(string m) : base(m) { } }
-    public class InvalidObjectException : InvalidOperationException { public InvalidObjectException(string m) : base(m) { } }
-    public class ModificationOutsideTransactionException : InvalidOperationException { public ModificationOutsideTransactionException(string m) : base(m) { } }
+    internal class ModificationOutsideTransactionException : InvalidOperationException { public ModificationOutsideTransactionException(string m) : base(m) { } }
     /// <summary>Thrown by a pick when the user presses Escape.</summary>
-    public class OperationCanceledException : ApplicationException { public OperationCanceledException() : base("The user aborted the pick operation.") { } public OperationCanceledException(string m) : base(m) { } }
-    public class FileNotFoundException : ApplicationException { public FileNotFoundException(string m) : base(m) { } }
-    public class InternalException : ApplicationException { public InternalException(string m) : base(m) { } }
+    public class OperationCanceledException : System.ApplicationException { public OperationCanceledException() : base("The user aborted the pick operation.") { } public OperationCanceledException(string m) : base(m) { } }
+    public class FileNotFoundException : System.ApplicationException { public FileNotFoundException(string m) : base(m) { } }
 }
