@@ -117,7 +117,7 @@ namespace Autodesk.Revit.DB.Events
         public FailuresAccessor GetFailuresAccessor() => m_acc;
     }
 
-    public enum UndoOperation { TransactionCommitted, TransactionUndone, TransactionRedone, TransactionGroupRolledBack }
+    public enum UndoOperation { TransactionCommitted, TransactionUndone, TransactionRedone }
 
     public class DocumentChangedEventArgs : RevitAPIEventArgs
     {

@@ -11,37 +11,32 @@ namespace Autodesk.Revit.DB
         OST_CableTray, OST_CableTrayFitting, OST_CableTrayRun,
         OST_DuctCurves, OST_DuctFitting, OST_FlexDuctCurves,
         OST_PipeCurves, OST_PipeFitting, OST_FlexPipeCurves,
-        OST_ElectricalEquipment, OST_ElectricalFixtures, OST_LightingFixtures, OST_LightingDevices,
-        OST_CommunicationDevices, OST_DataDevices, OST_FireAlarmDevices, OST_SecurityDevices, OST_NurseCallDevices, OST_TelephoneDevices,
-        OST_ElectricalCircuit, OST_Wire,
-        OST_MechanicalEquipment, OST_PlumbingFixtures, OST_SpecialityEquipment, OST_GenericModel,
-        OST_Rooms, OST_MEPSpaces, OST_Levels, OST_Views, OST_Sheets, OST_Grids,
-        OST_Walls, OST_Floors, OST_Ceilings, OST_Roofs, OST_Doors, OST_Windows, OST_StructuralFraming, OST_StructuralColumns, OST_Columns,
-        OST_RvtLinks, OST_Assemblies, OST_ProjectInformation, OST_GenericAnnotation, OST_TextNotes, OST_DetailComponents, OST_Lines,
-        OST_FabricationContainment, OST_FabricationDuctwork, OST_FabricationPipework, OST_FabricationHangers,
-        OST_PanelScheduleGraphics, OST_SwitchboardScheduleGraphics, OST_Schedules,
-        OST_ConduitTags, OST_ConduitFittingTags, OST_ElectricalFixtureTags, OST_ElectricalEquipmentTags,
+        OST_ElectricalEquipment, OST_ElectricalFixtures,
+        OST_ElectricalCircuit,
+        OST_GenericModel,
+        OST_Rooms, OST_Levels, OST_Views,
+        OST_RvtLinks, OST_Assemblies, OST_ProjectInformation,
+        OST_PanelScheduleGraphics, OST_SwitchboardScheduleGraphics,
     }
 
     public enum BuiltInParameter
     {
         INVALID = -1,
-        ALL_MODEL_TYPE_COMMENTS = -1001001, ALL_MODEL_INSTANCE_COMMENTS, ALL_MODEL_MARK, ALL_MODEL_TYPE_MARK, ALL_MODEL_TYPE_NAME, ALL_MODEL_FAMILY_NAME,
-        ALL_MODEL_DESCRIPTION, ALL_MODEL_MODEL, ALL_MODEL_MANUFACTURER,
-        ELEM_PARTITION_PARAM, ELEM_TYPE_PARAM, ELEM_FAMILY_PARAM, ELEM_FAMILY_AND_TYPE_PARAM, ELEM_CATEGORY_PARAM, ELEM_LEVEL_PARAM,
-        SYMBOL_NAME_PARAM, SYMBOL_FAMILY_NAME_PARAM, FAMILY_CONTENT_PART_TYPE, FAMILY_LEVEL_PARAM, INSTANCE_ELEVATION_PARAM, INSTANCE_REFERENCE_LEVEL_PARAM,
+        ALL_MODEL_TYPE_COMMENTS = -1001001, ALL_MODEL_INSTANCE_COMMENTS, ALL_MODEL_MARK,
+        ELEM_PARTITION_PARAM,
+        SYMBOL_NAME_PARAM, FAMILY_CONTENT_PART_TYPE,
         RBS_CONDUIT_DIAMETER_PARAM, RBS_CONDUIT_INNER_DIAM_PARAM, RBS_CONDUIT_OUTER_DIAM_PARAM, RBS_CONDUIT_STANDARD_TYPE_PARAM, RBS_CONDUIT_BEND_RADIUS_PARAM,
-        RBS_CTC_BOTTOM_ELEVATION, RBS_CTC_TOP_ELEVATION, RBS_OFFSET_PARAM, RBS_START_LEVEL_PARAM, RBS_START_OFFSET_PARAM, RBS_END_OFFSET_PARAM,
-        RBS_CALCULATED_SIZE, RBS_REFERENCE_LEVEL_PARAM, RBS_SYSTEM_NAME_PARAM, RBS_ELEC_CIRCUIT_NUMBER, RBS_ELEC_CIRCUIT_PANEL_PARAM,
+        RBS_CTC_BOTTOM_ELEVATION, RBS_CTC_TOP_ELEVATION, RBS_OFFSET_PARAM, RBS_START_LEVEL_PARAM,
+        RBS_CALCULATED_SIZE, RBS_ELEC_CIRCUIT_NUMBER, RBS_ELEC_CIRCUIT_PANEL_PARAM,
         RBS_CABLETRAY_WIDTH_PARAM, RBS_CABLETRAY_HEIGHT_PARAM, RBS_CURVE_WIDTH_PARAM, RBS_CURVE_HEIGHT_PARAM, RBS_CURVE_DIAMETER_PARAM,
-        RBS_PIPE_DIAMETER_PARAM, RBS_PIPE_OUTER_DIAMETER,
-        CURVE_ELEM_LENGTH, CONNECTOR_ANGLE, VIEW_NAME, LEVEL_ELEV, DATUM_TEXT, PHASE_CREATED, ROOM_NAME, ROOM_NUMBER,
+        RBS_PIPE_DIAMETER_PARAM,
+        CURVE_ELEM_LENGTH, CONNECTOR_ANGLE, LEVEL_ELEV,
         RBS_ELEC_MAX_POLE_BREAKERS, RBS_ELEC_PANEL_NUMPHASES_PARAM,
     }
 
     public enum BuiltInParameterGroup
     {
-        INVALID = -1, PG_DATA = -5000001, PG_ANALYSIS_RESULTS, PG_GENERAL, PG_IDENTITY_DATA, PG_ELECTRICAL, PG_CONSTRAINTS, PG_GEOMETRY, PG_TEXT, PG_MECHANICAL, PG_PLUMBING,
+        INVALID = -1, PG_DATA = -5000001, PG_ANALYSIS_RESULTS,
     }
 
     /// <summary>Names and specs of built-in parameters as the user sees them.</summary>
@@ -54,8 +49,6 @@ namespace Autodesk.Revit.DB
                 case BuiltInParameter.ALL_MODEL_TYPE_COMMENTS: return "Type Comments";
                 case BuiltInParameter.ALL_MODEL_INSTANCE_COMMENTS: return "Comments";
                 case BuiltInParameter.ALL_MODEL_MARK: return "Mark";
-                case BuiltInParameter.ALL_MODEL_TYPE_MARK: return "Type Mark";
-                case BuiltInParameter.ALL_MODEL_DESCRIPTION: return "Description";
                 case BuiltInParameter.ELEM_PARTITION_PARAM: return "Workset";
                 case BuiltInParameter.SYMBOL_NAME_PARAM: return "Type Name";
                 case BuiltInParameter.FAMILY_CONTENT_PART_TYPE: return "Part Type";
@@ -101,7 +94,6 @@ namespace Autodesk.Revit.DB
             {
                 case BuiltInCategory.OST_Conduit: return "Conduits";
                 case BuiltInCategory.OST_CableTray: return "Cable Trays";
-                case BuiltInCategory.OST_Wire: return "Wires";
                 case BuiltInCategory.OST_ConduitFitting: return "Conduit Fittings";
                 case BuiltInCategory.OST_ConduitRun: return "Conduit Runs";
                 case BuiltInCategory.OST_CableTrayFitting: return "Cable Tray Fittings";

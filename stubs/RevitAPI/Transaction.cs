@@ -80,11 +80,7 @@ namespace Autodesk.Revit.DB
             m_scope.CheckTop();
             UpdaterRegistry.RunUpdaters(m_doc);
             var pre = options?.Preprocessor;
-            if (pre != null)
-            {
-                var acc = new FailuresAccessor(m_doc);
-                if (pre.PreprocessFailures(acc) == FailureProcessingResult.ProceedWithRollBack) { m_scope.DoRollBack(); return TransactionStatus.RolledBack; }
-            }
+            pre?.PreprocessFailures(new FailuresAccessor(m_doc));
             if (m_doc.m_failures.Count > 0)
             {
                 var acc = new FailuresAccessor(m_doc);
@@ -139,8 +135,8 @@ namespace Autodesk.Revit.DB
         public void Dispose() => m_scope.Dispose();
     }
 
-    public enum FailureProcessingResult { Continue, ProceedWithCommit, ProceedWithRollBack, WaitForUserInput }
-    public enum FailureSeverity { None, Warning, Error, DocumentCorruption }
+    public enum FailureProcessingResult { Continue }
+    public enum FailureSeverity { None, Warning, Error }
 
     public interface IFailuresPreprocessor { FailureProcessingResult PreprocessFailures(FailuresAccessor failuresAccessor); }
 

@@ -20,7 +20,7 @@ namespace Autodesk.Revit.DB
         public override int GetHashCode() => Guid.GetHashCode();
     }
 
-    public enum ChangePriority { Annotations, DetailComponents, FloorsRoofsStructuralWalls, FreeStandingComponents, GridsLevelsReferencePlanes, MEPAccessoriesFittingsSegmentsWires, MEPCalculations, MEPFixtures, MEPSystems, Rebar, RoomsSpacesZones, RoutingNetworks, Structure, Views }
+    public enum ChangePriority { Annotations, RoutingNetworks, Structure, Views }
 
     /// <summary>What change fires a trigger: geometry or a parameter.</summary>
     public class ChangeType
@@ -110,10 +110,10 @@ namespace Autodesk.Revit.Attributes
 {
     public enum TransactionMode { Automatic, Manual, ReadOnly }
     public enum RegenerationOption { Automatic, Manual, Throwaway }
-    public enum JournalingMode { UsingCommandData, NoCommandData, UserChoice }
+    public enum JournalingMode { UserChoice }
 
     [AttributeUsage(AttributeTargets.Class)] public class TransactionAttribute : Attribute { public TransactionAttribute(TransactionMode mode) { Mode = mode; } public TransactionMode Mode { get; } }
-    [AttributeUsage(AttributeTargets.Class)] public class RegenerationAttribute : Attribute { public RegenerationAttribute(RegenerationOption option) { Option = option; } public RegenerationOption Option { get; } }
+    [AttributeUsage(AttributeTargets.Class)] public class RegenerationAttribute : Attribute { public RegenerationAttribute(RegenerationOption option) { } }
     [AttributeUsage(AttributeTargets.Class)] public class JournalingAttribute : Attribute { public JournalingAttribute(JournalingMode mode) { Mode = mode; } public JournalingMode Mode { get; } }
 }
 
