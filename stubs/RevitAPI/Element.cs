@@ -22,8 +22,6 @@ namespace Autodesk.Revit.DB
         public override string ToString() => Value.ToString();
         public static bool operator ==(ElementId a, ElementId b) => a is null ? b is null : a.Equals(b);
         public static bool operator !=(ElementId a, ElementId b) => !(a == b);
-        public static bool operator <(ElementId a, ElementId b) => a.Value < b.Value;
-        public static bool operator >(ElementId a, ElementId b) => a.Value > b.Value;
     }
 
     public class WorksetId
@@ -211,7 +209,6 @@ namespace Autodesk.Revit.DB
         internal Categories(Document d) { m_doc = d; }
         public Category get_Item(BuiltInCategory bic) => bic == BuiltInCategory.INVALID ? null : Category.GetCategory(m_doc, bic);
         [System.Runtime.CompilerServices.IndexerName("Items")] public Category this[BuiltInCategory bic] => get_Item(bic);
-        [System.Runtime.CompilerServices.IndexerName("Items")] public Category this[string name] => get_Item(name);
         public Category get_Item(string name) => this.FirstOrDefault(c => c.Name == name);
         public int Size => Enum.GetValues(typeof(BuiltInCategory)).Length;
         public bool Contains(string name) => get_Item(name) != null;
