@@ -11,11 +11,10 @@ namespace Autodesk.Revit.Creation
     public class Application
     {
         public CategorySet NewCategorySet() => new CategorySet();
-        public InstanceBinding NewInstanceBinding(CategorySet categories) => new InstanceBinding(categories);
-        public InstanceBinding NewInstanceBinding() => new InstanceBinding();
+        public ElementBinding NewInstanceBinding(CategorySet categories) => new InstanceBinding(categories);
+        public ElementBinding NewInstanceBinding() => new InstanceBinding();
         public TypeBinding NewTypeBinding(CategorySet categories) => new TypeBinding(categories);
         public TypeBinding NewTypeBinding() => new TypeBinding();
-        public XYZ NewXYZ(double x, double y, double z) => new XYZ(x, y, z);
     }
 
     public class Document
@@ -34,9 +33,7 @@ namespace Autodesk.Revit.Creation
         public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, StructuralType structuralType) => NewFamilyInstance(location, symbol, null, structuralType);
         public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, Element host, Level level, StructuralType structuralType)
         {
-            var fi = NewFamilyInstance(location, symbol, level, structuralType);
-            fi.Host = host;
-            return fi;
+            return NewFamilyInstance(location, symbol, level, structuralType);
         }
 
         private FamilyInstance Place(FamilySymbol symbol, XYZ p, PartType part)
@@ -49,7 +46,6 @@ namespace Autodesk.Revit.Creation
             fi.MEPModel = fi.Category?.BuiltInCategory == BuiltInCategory.OST_ConduitFitting || part != PartType.Normal
                 ? new MechanicalFitting(fi) { PartType = part != PartType.Normal ? part : (PartType)pt }
                 : new MEPModel(fi);
-            foreach (var t in symbol.ConnectorTemplates) fi.MEPModel.ConnectorManager.AddConnector(p + t.Offset, t.Direction, t.Radius, t.Domain);
             fi.AddParameter(BuiltInParameter.ALL_MODEL_INSTANCE_COMMENTS, StorageType.String);
             fi.AddParameter(BuiltInParameter.ALL_MODEL_MARK, StorageType.String);
             fi.AddParameter(BuiltInParameter.ELEM_PARTITION_PARAM, StorageType.Integer, true).Set(0);
@@ -171,7 +167,7 @@ namespace Autodesk.Revit.Creation
             XYZ p = proj.XYZPoint, outward = (connector.Origin - p).IsZeroLength() ? (FarEnd(branch, connector) - p).Normalize() : (connector.Origin - p).Normalize();
             var symbol = curve.MEPCurveType is ConduitType ct ? ct.Tee : null;
             var fi = symbol != null ? Place(symbol, p, PartType.TapPerpendicular) : PlaceTap(curve, p);
-            var onMain = new Connector(curve.ConnectorManager, curve.ConnectorManager.m_connectors.Count, ConnectorType.Curve, connector.Domain) { m_radius = connector.Radius };
+            var onMain = new Connector(curve.ConnectorManager, curve.ConnectorManager.m_connectors.Count, ConnectorType.Curve) { m_radius = connector.Radius };
             onMain.Place(p, outward);
             curve.ConnectorManager.m_connectors.Add(onMain);
             var cm = curve.ConnectorManager;

@@ -23,7 +23,7 @@ namespace Autodesk.Revit.DB
     /// others added (under a BuiltInParameter's name, as that built-in parameter) — and "owner": the user who has it checked out (when workshared).
     /// "connections" joins connectors named "elementId:connectorId" (a conduit's ends are 0 and 1, a family instance's connectors count from 1).
     /// </summary>
-    public static class ModelFile
+    internal static class ModelFile
     {
         public static Document Load(Autodesk.Revit.ApplicationServices.Application app, string path)
         {
