@@ -13,7 +13,7 @@ namespace Autodesk.Revit.UI.Events
     /// <summary>Raised after the active view changed; the previous view may belong to another document or be null.</summary>
     public class ViewActivatedEventArgs : RevitAPIEventArgs
     {
-        public ViewActivatedEventArgs(Document document, View previousActiveView, View currentActiveView)
+        internal ViewActivatedEventArgs(Document document, View previousActiveView, View currentActiveView)
         {
             Document = document;
             PreviousActiveView = previousActiveView;
@@ -28,7 +28,7 @@ namespace Autodesk.Revit.UI.Events
     /// <summary>Raised when a dockable pane is shown or hidden.</summary>
     public class DockableFrameVisibilityChangedEventArgs : RevitAPIEventArgs
     {
-        public DockableFrameVisibilityChangedEventArgs(DockablePaneId paneId, bool shown)
+        internal DockableFrameVisibilityChangedEventArgs(DockablePaneId paneId, bool shown)
         {
             PaneId = paneId;
             DockableFrameShown = shown;

@@ -1,10 +1,9 @@
 // Stand-in for the CAD host's UI API (RevitAPIUI.dll): ribbon panels and their buttons. A panel keeps the
 // items added to it (the registry the host reports) and adds itself to its tab on the host's ribbon
-// (Autodesk.Windows.ComponentManager.Ribbon). Button images are kept as given and never drawn.
+// (Autodesk.Windows.ComponentManager.Ribbon).
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Windows.Media;
 
 namespace Autodesk.Revit.UI
 {
@@ -26,7 +25,6 @@ namespace Autodesk.Revit.UI
         {
             TabName = tab.Id;
             Name = name;
-            Title = name;
             Autodesk.Windows.RibbonPanel adPanel = new Autodesk.Windows.RibbonPanel();
             adPanel.Source.Id = name;
             tab.Panels.Add(adPanel);
@@ -35,9 +33,7 @@ namespace Autodesk.Revit.UI
         /// <summary>Stand-in: the tab the panel was made on.</summary>
         internal string TabName { get; }
         public string Name { get; set; }
-        public string Title { get; set; }
         public bool Visible { get; set; } = true;
-        public bool Enabled { get; set; } = true;
 
         public RibbonItem AddItem(PushButtonData itemData)
         {
@@ -53,7 +49,6 @@ namespace Autodesk.Revit.UI
             if (data == null) throw new ArgumentNullException(nameof(data));
             if (m_items.Any(i => i.Name == data.Name)) throw new Autodesk.Revit.Exceptions.ArgumentException("An item named " + data.Name + " already exists on the panel " + Name + ".");
             RibbonItem item = new PushButton(data);
-            item.Panel = this;
             return item;
         }
     }
@@ -69,13 +64,10 @@ namespace Autodesk.Revit.UI
             ClassName = className;
         }
 
-        public string Name { get; }
-        public string ToolTip { get; set; }
-        public string Text { get; set; }
-        internal object m_image;
-        public ImageSource Image { get => (ImageSource)m_image; set => m_image = value; }
-        public string AssemblyName { get; set; }
-        public string ClassName { get; set; }
+        internal string Name { get; }
+        internal string Text { get; }
+        internal string AssemblyName { get; }
+        internal string ClassName { get; }
     }
 
     /// <summary>An item on a panel.</summary>
@@ -90,30 +82,24 @@ namespace Autodesk.Revit.UI
 
         public string Name { get; }
         public RibbonItemType ItemType { get; }
-        public RibbonPanel Panel { get; internal set; }
         public string ToolTip { get; set; }
-        public bool Visible { get; set; } = true;
-        public bool Enabled { get; set; } = true;
     }
 
-    /// <summary>An item with a text and images.</summary>
+    /// <summary>An item with a text.</summary>
     public abstract class RibbonButton : RibbonItem
     {
-        internal RibbonButton(string name, string toolTip, string text, object image, RibbonItemType type) : base(name, toolTip, type)
+        internal RibbonButton(string name, string toolTip, string text, RibbonItemType type) : base(name, toolTip, type)
         {
             ItemText = text;
-            m_image = image;
         }
 
         public string ItemText { get; set; }
-        internal object m_image;
-        public ImageSource Image { get => (ImageSource)m_image; set => m_image = value; }
     }
 
     /// <summary>A button bound to an external command class.</summary>
     public class PushButton : RibbonButton
     {
-        internal PushButton(PushButtonData data) : base(data.Name, data.ToolTip, data.Text, data.m_image, RibbonItemType.PushButton)
+        internal PushButton(PushButtonData data) : base(data.Name, null, data.Text, RibbonItemType.PushButton)
         {
             AssemblyName = data.AssemblyName;
             ClassName = data.ClassName;
@@ -126,7 +112,7 @@ namespace Autodesk.Revit.UI
     /// <summary>A button that drops down a list of push buttons (the project adds none, so none is made and none holds buttons).</summary>
     public class PulldownButton : RibbonButton
     {
-        private PulldownButton() : base(null, null, null, null, RibbonItemType.PulldownButton) { }
+        private PulldownButton() : base(null, null, null, RibbonItemType.PulldownButton) { }
 
         public IList<RibbonItem> GetItems() => new List<RibbonItem>();
     }
