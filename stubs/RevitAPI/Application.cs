@@ -8,17 +8,14 @@ namespace Autodesk.Revit.ApplicationServices
 {
     public class Application
     {
-        internal readonly List<Document> m_documents = new List<Document>();
         public Application() { Create = new Autodesk.Revit.Creation.Application(); }
 
         public Autodesk.Revit.Creation.Application Create { get; }
         public string VersionNumber { get; set; } = "2024";
         public string Username { get; set; } = Environment.UserName;
         public string SharedParametersFilename { get; set; } = "";
-        public bool IsValidObject => true;
         /// <summary>The add-in whose code runs now; the host sets it before calling into an add-in.</summary>
         public AddInId ActiveAddInId { get; set; }
-        public List<Document> Documents => new List<Document>(m_documents);
 
         /// <summary>Opens a model file (the stand-in's JSON format, see <see cref="ModelFile"/>) and raises DocumentOpened.</summary>
         public Document OpenDocumentFile(string path)
@@ -33,20 +30,17 @@ namespace Autodesk.Revit.ApplicationServices
         public DefinitionFile OpenSharedParameterFile() => DefinitionFile.Open(SharedParametersFilename);
 
         public event EventHandler<DocumentOpenedEventArgs> DocumentOpened;
-        public event EventHandler<DocumentCreatedEventArgs> DocumentCreated;
         public event EventHandler<DocumentChangedEventArgs> DocumentChanged;
         public event EventHandler<DocumentClosingEventArgs> DocumentClosing;
-        public event EventHandler<DocumentSavingEventArgs> DocumentSaving;
-        public event EventHandler<DocumentSavingAsEventArgs> DocumentSavingAs;
-        public event EventHandler<DocumentSavedAsEventArgs> DocumentSavedAs;
-        public event EventHandler<FailuresProcessingEventArgs> FailuresProcessing;
+        // Add-ins subscribe to these through ControlledApplication; nothing here raises DocumentCreated, DocumentSavingAs or DocumentSavedAs.
+        internal event EventHandler<DocumentCreatedEventArgs> DocumentCreated;
+        internal event EventHandler<DocumentSavingAsEventArgs> DocumentSavingAs;
+        internal event EventHandler<DocumentSavedAsEventArgs> DocumentSavedAs;
+        internal event EventHandler<FailuresProcessingEventArgs> FailuresProcessing;
 
         internal void RaiseFailuresProcessing(FailuresProcessingEventArgs e) => Raise(FailuresProcessing, this, e, nameof(FailuresProcessing));
         internal void RaiseDocumentChanged(DocumentChangedEventArgs e) => Raise(DocumentChanged, this, e, nameof(DocumentChanged));
         internal void RaiseDocumentClosing(Document d) => Raise(DocumentClosing, this, new DocumentClosingEventArgs(d), nameof(DocumentClosing));
-        internal void RaiseDocumentSaving(Document d) => Raise(DocumentSaving, this, new DocumentSavingEventArgs(d), nameof(DocumentSaving));
-        internal void RaiseDocumentSavingAs(Document d, string path) => Raise(DocumentSavingAs, this, new DocumentSavingAsEventArgs(d, path), nameof(DocumentSavingAs));
-        internal void RaiseDocumentSavedAs(Document d, string path) => Raise(DocumentSavedAs, this, new DocumentSavedAsEventArgs(d, path), nameof(DocumentSavedAs));
 
         /// <summary>
         /// Calls each handler in turn; as in the host, a handler that throws is reported (on the error
@@ -73,13 +67,10 @@ namespace Autodesk.Revit.ApplicationServices
     {
         public ControlledApplication(Application app) { Application = app; }
         internal Application Application;
-        public string VersionNumber => Application.VersionNumber;
-        public string SharedParametersFilename => Application.SharedParametersFilename;
         public event EventHandler<DocumentOpenedEventArgs> DocumentOpened { add => Application.DocumentOpened += value; remove => Application.DocumentOpened -= value; }
         public event EventHandler<DocumentCreatedEventArgs> DocumentCreated { add => Application.DocumentCreated += value; remove => Application.DocumentCreated -= value; }
         public event EventHandler<DocumentChangedEventArgs> DocumentChanged { add => Application.DocumentChanged += value; remove => Application.DocumentChanged -= value; }
         public event EventHandler<DocumentClosingEventArgs> DocumentClosing { add => Application.DocumentClosing += value; remove => Application.DocumentClosing -= value; }
-        public event EventHandler<DocumentSavingEventArgs> DocumentSaving { add => Application.DocumentSaving += value; remove => Application.DocumentSaving -= value; }
         public event EventHandler<DocumentSavingAsEventArgs> DocumentSavingAs { add => Application.DocumentSavingAs += value; remove => Application.DocumentSavingAs -= value; }
         public event EventHandler<DocumentSavedAsEventArgs> DocumentSavedAs { add => Application.DocumentSavedAs += value; remove => Application.DocumentSavedAs -= value; }
         public event EventHandler<FailuresProcessingEventArgs> FailuresProcessing { add => Application.FailuresProcessing += value; remove => Application.FailuresProcessing -= value; }
@@ -92,17 +83,20 @@ namespace Autodesk.Revit.ApplicationServices
 namespace Autodesk.Revit.DB.Events
 {
     public abstract class RevitAPIEventArgs : EventArgs { }
-    public class DocumentOpenedEventArgs : RevitAPIEventArgs { public DocumentOpenedEventArgs(Document d) { Document = d; } public Document Document { get; } }
-    public class DocumentCreatedEventArgs : RevitAPIEventArgs { public DocumentCreatedEventArgs(Document d) { Document = d; } public Document Document { get; } }
-    public class DocumentClosingEventArgs : RevitAPIEventArgs { public DocumentClosingEventArgs(Document d) { Document = d; } public Document Document { get; } }
-    public class DocumentSavingEventArgs : RevitAPIEventArgs { public DocumentSavingEventArgs(Document d) { Document = d; } public Document Document { get; } }
-    public class DocumentSavedAsEventArgs : RevitAPIEventArgs { public DocumentSavedAsEventArgs(Document d, string path) { Document = d; PathName = path; } public Document Document { get; } public string PathName { get; } }
-    public class DocumentSavingAsEventArgs : RevitAPIEventArgs { public DocumentSavingAsEventArgs(Document d, string path) { Document = d; PathName = path; } public Document Document { get; } public string PathName { get; } }
-    public class ApplicationInitializedEventArgs : RevitAPIEventArgs { }
+    public class DocumentOpenedEventArgs : RevitAPIEventArgs { internal DocumentOpenedEventArgs(Document d) { Document = d; } public Document Document { get; } }
+    /// <summary>Not raised by the stand-in.</summary>
+    public class DocumentCreatedEventArgs : RevitAPIEventArgs { private DocumentCreatedEventArgs() { } public Document Document { get; } }
+    public class DocumentClosingEventArgs : RevitAPIEventArgs { internal DocumentClosingEventArgs(Document d) { Document = d; } public Document Document { get; } }
+    public class DocumentSavingEventArgs : RevitAPIEventArgs { internal DocumentSavingEventArgs(Document d) { Document = d; } public Document Document { get; } }
+    /// <summary>Not raised by the stand-in.</summary>
+    public class DocumentSavedAsEventArgs : RevitAPIEventArgs { private DocumentSavedAsEventArgs() { } public Document Document { get; } }
+    /// <summary>Not raised by the stand-in.</summary>
+    public class DocumentSavingAsEventArgs : RevitAPIEventArgs { private DocumentSavingAsEventArgs() { } public Document Document { get; } }
+    public class ApplicationInitializedEventArgs : RevitAPIEventArgs { internal ApplicationInitializedEventArgs() { } }
     public class FailuresProcessingEventArgs : RevitAPIEventArgs
     {
         private readonly FailuresAccessor m_acc;
-        public FailuresProcessingEventArgs(FailuresAccessor accessor) { m_acc = accessor; }
+        internal FailuresProcessingEventArgs(FailuresAccessor accessor) { m_acc = accessor; }
         public FailuresAccessor GetFailuresAccessor() => m_acc;
     }
 
@@ -113,14 +107,11 @@ namespace Autodesk.Revit.DB.Events
         public UndoOperation Operation { get; set; } = UndoOperation.TransactionCommitted;
         private readonly Document m_doc;
         private readonly ICollection<ElementId> m_added, m_modified, m_deleted;
-        public DocumentChangedEventArgs(Document doc, ICollection<ElementId> added, ICollection<ElementId> modified, ICollection<ElementId> deleted)
+        internal DocumentChangedEventArgs(Document doc, ICollection<ElementId> added, ICollection<ElementId> modified, ICollection<ElementId> deleted)
         { m_doc = doc; m_added = added; m_modified = modified; m_deleted = deleted; }
         public Document GetDocument() => m_doc;
         public ICollection<ElementId> GetAddedElementIds() => m_added;
         public ICollection<ElementId> GetModifiedElementIds() => m_modified;
         public ICollection<ElementId> GetDeletedElementIds() => m_deleted;
-        public ICollection<ElementId> GetAddedElementIds(ElementFilter f) => Filter(m_added, f);
-        public ICollection<ElementId> GetModifiedElementIds(ElementFilter f) => Filter(m_modified, f);
-        private ICollection<ElementId> Filter(ICollection<ElementId> ids, ElementFilter f) { var l = new List<ElementId>(); foreach (var i in ids) { var e = m_doc.GetElement(i); if (e != null && f.PassesFilter(e)) l.Add(i); } return l; }
     }
 }

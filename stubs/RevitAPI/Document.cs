@@ -9,7 +9,7 @@ namespace Autodesk.Revit.DB
 {
     public enum DisplayUnit { IMPERIAL, METRIC }
 
-    public partial class Document : IDisposable
+    public partial class Document
     {
         private readonly SortedDictionary<long, Element> m_elements = new SortedDictionary<long, Element>();
         private readonly Dictionary<string, Element> m_byUid = new Dictionary<string, Element>();
@@ -20,14 +20,13 @@ namespace Autodesk.Revit.DB
         private readonly Guid m_docGuid = Guid.NewGuid();
         private Units m_units = new Units(UnitSystem.Imperial);
 
-        public Document(Application app = null)
+        internal Document(Application app)
         {
-            Application = app ?? new Application();
+            Application = app;
             Create = new Autodesk.Revit.Creation.Document(this);
             Settings = new Settings(this);
             ParameterBindings = new BindingMap(this);
             ProjectInformation = (ProjectInfo)AddElement(new ProjectInfo { Name = "Project Information", Category = Category.GetCategory(this, BuiltInCategory.OST_ProjectInformation) });
-            Application.m_documents.Add(this);
         }
 
         public Application Application { get; }
@@ -50,7 +49,6 @@ namespace Autodesk.Revit.DB
 
         public event EventHandler<DocumentSavingEventArgs> DocumentSaving;
         public event EventHandler<DocumentSavingAsEventArgs> DocumentSavingAs;
-        public event EventHandler<DocumentClosingEventArgs> DocumentClosing;
 
         // ---- element table ----
         /// <summary>Puts an element into the table: gives it an id and a unique id (the loader builds documents this way).</summary>
@@ -94,7 +92,7 @@ namespace Autodesk.Revit.DB
         private int m_internalEdits;
         /// <summary>
         /// When set, changing the model outside a transaction throws as the host does. Documents opened or created through
-        /// <see cref="Application"/> have it set; a document made with <c>new Document()</c> (a test building a model) does not.
+        /// <see cref="Application"/> have it set; a family file read by <see cref="LoadFamily(string, out Family)"/> (loaded, then closed) does not.
         /// </summary>
         internal bool RequireTransactions { get; set; }
         private void CheckModifiable()
@@ -123,12 +121,6 @@ namespace Autodesk.Revit.DB
             gone.Add(id);
             return gone;
         }
-        public ICollection<ElementId> Delete(ICollection<ElementId> ids)
-        {
-            var all = new List<ElementId>();
-            foreach (var id in ids.ToList()) all.AddRange(Delete(id));
-            return all;
-        }
 
         internal readonly List<KeyValuePair<ElementId, object>> m_changes = new List<KeyValuePair<ElementId, object>>();
         internal readonly Dictionary<ElementId, string> m_owners = new Dictionary<ElementId, string>();
@@ -153,34 +145,25 @@ namespace Autodesk.Revit.DB
         internal void ForgetUndoIfOutermost() { if (m_scopes.Count == 0) m_undo.Clear(); }
 
         public void Regenerate() { }
-        public bool Save() { RaiseSaving(); IsModified = false; return true; }
-        public void SaveAs(string path) { DocumentSavingAs?.Invoke(this, new DocumentSavingAsEventArgs(this, path)); Application.RaiseDocumentSavingAs(this, path); ModelFile.Save(this, path); PathName = path; Title = System.IO.Path.GetFileNameWithoutExtension(path); IsModified = false; Application.RaiseDocumentSavedAs(this, path); }
-        internal void RaiseSaving()
+        private void Save()
         {
             DocumentSaving?.Invoke(this, new DocumentSavingEventArgs(this));
-            Application.RaiseDocumentSaving(this);
             if (!string.IsNullOrEmpty(PathName)) ModelFile.Save(this, PathName);
+            IsModified = false;
         }
-        public bool Close() => Close(false);
         public bool Close(bool saveModified)
         {
-            var args = new DocumentClosingEventArgs(this);
-            DocumentClosing?.Invoke(this, args);
             Application.RaiseDocumentClosing(this);
             if (saveModified && IsModified) Save();
-            Application.m_documents.Remove(this);
             IsValidObject = false;
             return true;
         }
-        public void Dispose() { }
-        public bool Equals(Document other) => ReferenceEquals(this, other);
     }
 
     public class ProjectInfo : Element
     {
+        internal ProjectInfo() { }
         public string Number { get; set; } = "";
-        public string Address { get; set; } = "";
-        public string Status { get; set; } = "";
     }
 
     public class Reference
@@ -189,6 +172,4 @@ namespace Autodesk.Revit.DB
         public ElementId ElementId { get; }
         public XYZ GlobalPoint { get; set; }
     }
-
-    public class Workset { public string Name { get; set; } public WorksetId Id { get; set; } }
 }

@@ -8,14 +8,14 @@ namespace Autodesk.Revit.DB
     public class AddInId
     {
         public AddInId(Guid id) { GUID = id; }
-        public Guid GUID { get; }
+        internal Guid GUID { get; }
     }
 
     public class UpdaterId
     {
         public UpdaterId(AddInId addInId, Guid updaterGuid) { AddInId = addInId; Guid = updaterGuid; }
-        public AddInId AddInId { get; }
-        public Guid Guid { get; }
+        internal AddInId AddInId { get; }
+        internal Guid Guid { get; }
         public override bool Equals(object obj) => obj is UpdaterId u && u.Guid == Guid && u.AddInId.GUID == AddInId.GUID;
         public override int GetHashCode() => Guid.GetHashCode();
     }
@@ -34,7 +34,6 @@ namespace Autodesk.Revit.DB
     {
         public static ChangeType GetChangeTypeGeometry() => new ChangeType("geometry");
         public static ChangeType GetChangeTypeParameter(Parameter p) => new ChangeType("param", p.Id);
-        public static ChangeType GetChangeTypeParameter(ElementId paramId) => new ChangeType("param", paramId);
     }
 
     public interface IUpdater
@@ -49,15 +48,13 @@ namespace Autodesk.Revit.DB
     public class UpdaterData
     {
         private readonly Document m_doc;
-        private readonly ICollection<ElementId> m_added, m_modified, m_deleted;
-        internal UpdaterData(Document d, ICollection<ElementId> a, ICollection<ElementId> m, ICollection<ElementId> del) { m_doc = d; m_added = a; m_modified = m; m_deleted = del; }
+        private readonly ICollection<ElementId> m_modified;
+        internal UpdaterData(Document d, ICollection<ElementId> m) { m_doc = d; m_modified = m; }
         public Document GetDocument() => m_doc;
-        public ICollection<ElementId> GetAddedElementIds() => m_added;
         public ICollection<ElementId> GetModifiedElementIds() => m_modified;
-        public ICollection<ElementId> GetDeletedElementIds() => m_deleted;
     }
 
-    public class UpdaterInfo { public string UpdaterName { get; internal set; } public string AdditionalInformation { get; internal set; } }
+    public class UpdaterInfo { internal UpdaterInfo() { } public string UpdaterName { get; internal set; } public string AdditionalInformation { get; internal set; } }
 
     /// <summary>Registered updaters and their triggers; a committing transaction runs those whose triggers match its changes.</summary>
     public static class UpdaterRegistry
@@ -66,21 +63,16 @@ namespace Autodesk.Revit.DB
         private static readonly List<Reg> s_regs = new List<Reg>();
 
         private static Reg Find(UpdaterId id) => s_regs.FirstOrDefault(r => r.Updater.GetUpdaterId().Equals(id));
-        public static void RegisterUpdater(IUpdater updater) => RegisterUpdater(updater, null);
-        public static void RegisterUpdater(IUpdater updater, bool isOptional) => RegisterUpdater(updater, null);
         public static void RegisterUpdater(IUpdater updater, Document doc)
         {
             if (Find(updater.GetUpdaterId()) is Reg r && (r.Doc == doc || r.Doc == null || doc == null))
                 throw new Autodesk.Revit.Exceptions.ArgumentException("The updater is already registered.");
             s_regs.Add(new Reg { Updater = updater, Doc = doc });
         }
-        public static void RegisterUpdater(IUpdater updater, Document doc, bool isOptional) => RegisterUpdater(updater, doc);
         public static bool IsUpdaterRegistered(UpdaterId id) => Find(id) != null;
         public static bool IsUpdaterRegistered(UpdaterId id, Document doc) => s_regs.Any(r => r.Updater.GetUpdaterId().Equals(id) && (r.Doc == null || r.Doc == doc));
-        public static void UnregisterUpdater(UpdaterId id) => s_regs.RemoveAll(r => r.Updater.GetUpdaterId().Equals(id));
         public static void UnregisterUpdater(UpdaterId id, Document doc) => s_regs.RemoveAll(r => r.Updater.GetUpdaterId().Equals(id) && r.Doc == doc);
         public static void AddTrigger(UpdaterId id, ElementFilter filter, ChangeType change) { var r = Find(id) ?? throw new Autodesk.Revit.Exceptions.ArgumentException("The updater is not registered."); r.Triggers.Add(new KeyValuePair<ElementFilter, ChangeType>(filter, change)); }
-        public static void AddTrigger(UpdaterId id, Document doc, ElementFilter filter, ChangeType change) => AddTrigger(id, filter, change);
         public static void RemoveAllTriggers(UpdaterId id) { foreach (var r in s_regs.Where(r => r.Updater.GetUpdaterId().Equals(id))) r.Triggers.Clear(); }
         public static IList<UpdaterInfo> GetRegisteredUpdaterInfos() => s_regs.Select(r => new UpdaterInfo { UpdaterName = r.Updater.GetUpdaterName(), AdditionalInformation = r.Updater.GetAdditionalInformation() }).ToList();
 
@@ -100,7 +92,7 @@ namespace Autodesk.Revit.DB
                         if (hit && t.Key.PassesFilter(doc, ch.Key)) modified.Add(ch.Key);
                     }
                 }
-                if (modified.Count > 0) r.Updater.Execute(new UpdaterData(doc, new List<ElementId>(), modified, new List<ElementId>()));
+                if (modified.Count > 0) r.Updater.Execute(new UpdaterData(doc, modified));
             }
         }
     }
@@ -112,20 +104,20 @@ namespace Autodesk.Revit.Attributes
     public enum RegenerationOption { Automatic, Manual, Throwaway }
     public enum JournalingMode { UserChoice }
 
-    [AttributeUsage(AttributeTargets.Class)] public class TransactionAttribute : Attribute { public TransactionAttribute(TransactionMode mode) { Mode = mode; } public TransactionMode Mode { get; } }
+    [AttributeUsage(AttributeTargets.Class)] public class TransactionAttribute : Attribute { public TransactionAttribute(TransactionMode mode) { } }
     [AttributeUsage(AttributeTargets.Class)] public class RegenerationAttribute : Attribute { public RegenerationAttribute(RegenerationOption option) { } }
-    [AttributeUsage(AttributeTargets.Class)] public class JournalingAttribute : Attribute { public JournalingAttribute(JournalingMode mode) { Mode = mode; } public JournalingMode Mode { get; } }
+    [AttributeUsage(AttributeTargets.Class)] public class JournalingAttribute : Attribute { public JournalingAttribute(JournalingMode mode) { } }
 }
 
 namespace Autodesk.Revit.Exceptions
 {
-    public class InvalidOperationException : System.ApplicationException { public InvalidOperationException() { } public InvalidOperationException(string m) : base(m) { } }
-    public class ArgumentException : System.ApplicationException { public ArgumentException() { } public ArgumentException(string m) : base(m) { } }
-    public class ArgumentNullException : ArgumentException { public ArgumentNullException(string m) : base(m) { } }
+    public class InvalidOperationException : System.ApplicationException { public InvalidOperationException(string m) : base(m) { } }
+    public class ArgumentException : System.ApplicationException { public ArgumentException(string m) : base(m) { } }
+    internal class ArgumentNullException : ArgumentException { public ArgumentNullException(string m) : base(m) { } }
     internal class ArgumentsInconsistentException : ArgumentException { public ArgumentsInconsistentException(string m) : base(m) { } }
     public class ArgumentOutOfRangeException : ArgumentException { public ArgumentOutOfRangeException(string m) : base(m) { } }
     internal class ModificationOutsideTransactionException : InvalidOperationException { public ModificationOutsideTransactionException(string m) : base(m) { } }
     /// <summary>Thrown by a pick when the user presses Escape.</summary>
-    public class OperationCanceledException : System.ApplicationException { public OperationCanceledException() : base("The user aborted the pick operation.") { } public OperationCanceledException(string m) : base(m) { } }
-    public class FileNotFoundException : System.ApplicationException { public FileNotFoundException(string m) : base(m) { } }
+    public class OperationCanceledException : System.ApplicationException { public OperationCanceledException(string m) : base(m) { } }
+    internal class FileNotFoundException : System.ApplicationException { public FileNotFoundException(string m) : base(m) { } }
 }

@@ -1,5 +1,4 @@
 using System.IO;
-using Autodesk.Revit.DB;
 using Calrerel.Electrical.Revit.DocumentManager;
 using Calrerel.Electrical.Revit.Settings;
 using Xunit;
@@ -14,8 +13,8 @@ namespace Calrerel.Electrical.Revit.Tests
         {
             using (var folder = new TestFolder())
             {
-                var plant = new Document { PathName = folder.File("Plant.rvt") };
-                var office = new Document { PathName = folder.File("Office.rvt") };
+                var plant = TestModelFile.Empty(pathName: folder.File("Plant.rvt"));
+                var office = TestModelFile.Empty(pathName: folder.File("Office.rvt"));
                 var plantSetup = new Setup(plant);
                 plantSetup.DataSetupFilename = folder.File("Plant.setup");
                 plantSetup.SafetyFactor = "50";
@@ -34,8 +33,8 @@ namespace Calrerel.Electrical.Revit.Tests
         [Fact]
         public void UnsavedDocumentIsKeyedByTitle()
         {
-            Assert.Equal("Plant", DocumentDataManager.GetDocumentKey(new Document { Title = "Plant" }));
-            Assert.Equal("/p/Plant.rvt", DocumentDataManager.GetDocumentKey(new Document { Title = "Plant", PathName = "/p/Plant.rvt" }));
+            Assert.Equal("Plant", DocumentDataManager.GetDocumentKey(TestModelFile.Empty("Plant")));
+            Assert.Equal("/p/Plant.rvt", DocumentDataManager.GetDocumentKey(TestModelFile.Empty("Plant", "/p/Plant.rvt")));
         }
 
         [Fact]

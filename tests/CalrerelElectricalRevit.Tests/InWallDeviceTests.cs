@@ -19,13 +19,14 @@ namespace Calrerel.Electrical.Revit.Tests
         private readonly string m_folder = Path.Combine(Path.GetTempPath(), "inwall-" + Guid.NewGuid().ToString("N"));
         private readonly Application m_app;
         private readonly Document m_project;
+        private readonly List<Document> m_opened = new List<Document>();
 
         /// <summary>
         /// FamilyFilePath puts the version folder under the user's application data; a rooted
         /// version number makes Path.Combine use this test's folder instead. The folder holds the
         /// host family with its nested-type parameters and one-type component families, in the
         /// host stand-in's family file form, and the project: a level and its plan, in the
-        /// stand-in's model file form.
+        /// stand-in's model file form. The documents opened after the project are noted.
         /// </summary>
         public InWallDeviceTests()
         {
@@ -34,6 +35,7 @@ namespace Calrerel.Electrical.Revit.Tests
             string project = Path.Combine(m_folder, "Project1.rvt");
             File.WriteAllText(project, "{\"elements\":[{\"id\":\"L1\",\"class\":\"Level\",\"name\":\"Level 1\"},{\"class\":\"ViewPlan\",\"level\":\"L1\"}]}");
             m_project = m_app.OpenDocumentFile(project);
+            m_app.DocumentOpened += (sender, e) => m_opened.Add(e.Document);
 
             var parameters = new[] { ParameterName.BracketParameter,
                 ParameterName.FirstBoxParameter, ParameterName.FirstMudRingParameter, ParameterName.FirstExtensionRingParameter, ParameterName.FirstDeviceParameter, ParameterName.FirstCoverParameter,
@@ -56,6 +58,13 @@ namespace Calrerel.Electrical.Revit.Tests
         {
             File.WriteAllText(Path.Combine(m_folder, name + ".rfa"),
                 "{\"title\":\"" + name + "\",\"family\":{\"parameters\":[" + parameters + "],\"types\":[{\"name\":\"Standard\"}]}}");
+        }
+
+        /// <summary>The project is open and each document opened after it is closed again.</summary>
+        private void AssertOnlyProjectOpen()
+        {
+            Assert.True(m_project.IsValidObject);
+            Assert.All(m_opened, document => Assert.False(document.IsValidObject));
         }
 
         /// <summary>As the dialog fills it: positions seeded with "None", then the user's choices.</summary>
@@ -124,7 +133,7 @@ namespace Calrerel.Electrical.Revit.Tests
             Assert.Equal("Extension Ring: ExtensionRing - Generic - ER4S", Nested(type, ParameterName.SecondExtensionRingParameter));
             Assert.Equal("Switch: Device - Generic - SW1P", Nested(type, ParameterName.SecondDeviceParameter));
             Assert.Null(Nested(type, ParameterName.ThirdBoxParameter));
-            Assert.Single(m_app.Documents);
+            AssertOnlyProjectOpen();
         }
 
         /// <summary>
@@ -177,7 +186,7 @@ namespace Calrerel.Electrical.Revit.Tests
             }
 
             Assert.Null(LoadedType("Counter Outlet"));
-            Assert.Single(m_app.Documents);
+            AssertOnlyProjectOpen();
         }
     }
 }

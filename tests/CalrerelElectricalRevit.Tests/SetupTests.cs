@@ -1,7 +1,6 @@
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
-using Autodesk.Revit.DB;
 using Calrerel.Electrical.Revit.Settings;
 using Calrerel.MepSystems.Electrical;
 using Calrerel.MepSystems.FeederSchedule;
@@ -17,7 +16,7 @@ namespace Calrerel.Electrical.Revit.Tests
         {
             using (var folder = new TestFolder())
             {
-                var document = new Document { PathName = folder.File("Plant.rvt") };
+                var document = TestModelFile.Empty(pathName: folder.File("Plant.rvt"));
                 var setup = new Setup(document);
                 setup.SelectedParameters.Add(new SetupParameter("Circuit Number", "-1140078"));
                 setup.SelectedParametersRunId.Add(new SetupParameter("Run ID", "0b5a1c2d-3e4f-4a5b-8c6d-7e8f9a0b1c2d"));
@@ -49,7 +48,7 @@ namespace Calrerel.Electrical.Revit.Tests
         {
             using (var folder = new TestFolder())
             {
-                Setup.Instance = new Setup(new Document());
+                Setup.Instance = new Setup(TestModelFile.Empty());
                 Directory.CreateDirectory(Setup.Instance.WireDatabasePath);
                 using (var resource = typeof(WireDatabase).Assembly.GetManifestResourceStream("Calrerel.MepSystems.Electrical.WireDatabase.xlsx"))
                 using (var file = File.Create(Path.Combine(Setup.Instance.WireDatabasePath, "Site Wires.xlsx")))
@@ -70,7 +69,7 @@ namespace Calrerel.Electrical.Revit.Tests
         {
             using (var folder = new TestFolder())
             {
-                Setup.Instance = new Setup(new Document());
+                Setup.Instance = new Setup(TestModelFile.Empty());
                 Setup.Instance.WireDatabasePath = folder.File("no such folder");
 
                 ElectricalApplication.LoadWireDatabases();
@@ -84,7 +83,7 @@ namespace Calrerel.Electrical.Revit.Tests
         {
             using (var folder = new TestFolder())
             {
-                var setup = new Setup(new Document());
+                var setup = new Setup(TestModelFile.Empty());
 
                 Assert.Equal(folder.File("Default.setup"), setup.DataSetupFilename);
                 Assert.True(File.Exists(setup.DataSetupFilename));
@@ -98,7 +97,7 @@ namespace Calrerel.Electrical.Revit.Tests
         {
             using (var folder = new TestFolder())
             {
-                var setup = new Setup(new Document());
+                var setup = new Setup(TestModelFile.Empty());
                 setup.SafetyFactor = "75";
                 setup.DataSetupFilename = folder.File("Moved.setup");
 
@@ -114,7 +113,7 @@ namespace Calrerel.Electrical.Revit.Tests
         {
             using (var folder = new TestFolder())
             {
-                var setup = new Setup(new Document());
+                var setup = new Setup(TestModelFile.Empty());
                 setup.CoefficientOfFriction = "0,35 approx";
                 setup.MaximumTotalBendAngle = "";
 
@@ -128,7 +127,7 @@ namespace Calrerel.Electrical.Revit.Tests
         {
             using (var folder = new TestFolder())
             {
-                var setup = new Setup(new Document());
+                var setup = new Setup(TestModelFile.Empty());
                 var first = new ExcelImportConfiguration { Name = "First", IsDefault = true };
                 var second = new ExcelImportConfiguration { Name = "Second" };
                 setup.FeederConfigurations.Add(first);

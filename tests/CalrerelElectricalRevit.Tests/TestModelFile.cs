@@ -1,6 +1,9 @@
+using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using Autodesk.Revit.ApplicationServices;
+using Autodesk.Revit.DB;
 
 namespace Calrerel.Electrical.Revit.Tests
 {
@@ -37,6 +40,27 @@ namespace Calrerel.Electrical.Revit.Tests
                 + (partType != null ? ", \"partType\": \"" + partType + "\"" : "")
                 + ", \"level\": \"L1\", \"point\": [" + Number(x) + ", " + Number(y) + ", 0], \"parameters\": { \"Panel Name\": \"" + panelName + "\""
                 + (parameters != null ? ", " + parameters : "") + " } }";
+        }
+
+        /// <summary>
+        /// An empty model, opened as the host opens a model, with the given title and path
+        /// (an unsaved document by default).
+        /// </summary>
+        public static Document Empty(string title = "Project1", string pathName = "")
+        {
+            string path = Path.Combine(Path.GetTempPath(), "empty-" + Guid.NewGuid().ToString("N") + ".json");
+            File.WriteAllText(path, "{}");
+            try
+            {
+                Document document = new Application().OpenDocumentFile(path);
+                document.Title = title;
+                document.PathName = pathName;
+                return document;
+            }
+            finally
+            {
+                File.Delete(path);
+            }
         }
 
         private static string Number(double value) => value.ToString("R", CultureInfo.InvariantCulture);

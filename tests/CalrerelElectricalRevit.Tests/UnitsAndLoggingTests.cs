@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using Autodesk.Revit.DB;
 using Calrerel.Electrical.Revit.Settings;
 using Calrerel.MepSystems.Logging;
 using Xunit;
@@ -13,7 +12,7 @@ namespace Calrerel.Electrical.Revit.Tests
         [Fact]
         public void LengthsAreShownInTheDocumentsUnits()
         {
-            var document = new Document();
+            var document = TestModelFile.Empty();
             var converter = new Revit.FeetAndInchesConverter(document);
             var formatter = new Revit.DoubleFormatter(document.GetUnits());
 
