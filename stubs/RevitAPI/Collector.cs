@@ -6,32 +6,24 @@ using System.Linq;
 
 namespace Autodesk.Revit.DB
 {
-    public abstract class ElementFilter : IDisposable
+    public abstract class ElementFilter
     {
-        internal bool Inverted { get; set; }
         internal abstract bool PassesFilter(Element element);
         internal bool PassesFilter(Document document, ElementId id) { var e = document.GetElement(id); return e != null && PassesFilter(e); }
-        public void Dispose() { }
     }
 
     public class ElementCategoryFilter : ElementFilter
     {
         private readonly ElementId m_cat;
-        public ElementCategoryFilter(BuiltInCategory bic) : this(new ElementId(bic), false) { }
-        public ElementCategoryFilter(BuiltInCategory bic, bool inverted) : this(new ElementId(bic), inverted) { }
-        public ElementCategoryFilter(ElementId categoryId) : this(categoryId, false) { }
-        public ElementCategoryFilter(ElementId categoryId, bool inverted) { m_cat = categoryId; Inverted = inverted; }
-        internal override bool PassesFilter(Element e) => (e.Category != null && e.Category.Id == m_cat) != Inverted;
+        public ElementCategoryFilter(BuiltInCategory bic) { m_cat = new ElementId(bic); }
+        internal override bool PassesFilter(Element e) => e.Category != null && e.Category.Id == m_cat;
     }
 
     public class ElementMulticategoryFilter : ElementFilter
     {
         private readonly HashSet<ElementId> m_cats;
-        public ElementMulticategoryFilter(ICollection<BuiltInCategory> cats) : this(cats, false) { }
-        public ElementMulticategoryFilter(ICollection<BuiltInCategory> cats, bool inverted) { m_cats = new HashSet<ElementId>(cats.Select(c => new ElementId(c))); Inverted = inverted; }
-        public ElementMulticategoryFilter(ICollection<ElementId> cats) : this(cats, false) { }
-        public ElementMulticategoryFilter(ICollection<ElementId> cats, bool inverted) { m_cats = new HashSet<ElementId>(cats); Inverted = inverted; }
-        internal override bool PassesFilter(Element e) => (e.Category != null && m_cats.Contains(e.Category.Id)) != Inverted;
+        public ElementMulticategoryFilter(ICollection<BuiltInCategory> cats) { m_cats = new HashSet<ElementId>(cats.Select(c => new ElementId(c))); }
+        internal override bool PassesFilter(Element e) => e.Category != null && m_cats.Contains(e.Category.Id);
     }
 
     // ---- parameter rules ----
@@ -44,7 +36,7 @@ namespace Autodesk.Revit.DB
     public class SharedParameterApplicableRule : FilterRule
     {
         public SharedParameterApplicableRule(string parameterName) { ParameterName = parameterName; }
-        public string ParameterName { get; }
+        private string ParameterName { get; }
         internal override bool ElementPasses(Element e) => e.LookupParameter(ParameterName) != null;
     }
 
@@ -95,18 +87,15 @@ namespace Autodesk.Revit.DB
 
     public class ElementParameterFilter : ElementFilter
     {
-        private readonly List<FilterRule> m_rules;
-        public ElementParameterFilter(FilterRule rule) : this(rule, false) { }
-        public ElementParameterFilter(FilterRule rule, bool inverted) { m_rules = new List<FilterRule> { rule }; Inverted = inverted; }
-        public ElementParameterFilter(IList<FilterRule> rules) : this(rules, false) { }
-        public ElementParameterFilter(IList<FilterRule> rules, bool inverted) { m_rules = rules.ToList(); Inverted = inverted; }
-        internal override bool PassesFilter(Element e) => m_rules.All(r => r.ElementPasses(e)) != Inverted;
+        private readonly FilterRule m_rule;
+        public ElementParameterFilter(FilterRule rule) { m_rule = rule; }
+        internal override bool PassesFilter(Element e) => m_rule.ElementPasses(e);
     }
 
     /// <summary>A named view filter (the stand-in keeps its name only).</summary>
     public class ParameterFilterElement : Element
     {
-        public static ParameterFilterElement Create(Document doc, string name, ICollection<ElementId> categories) => Create(doc, name, categories, null);
+        private ParameterFilterElement() { }
         public static ParameterFilterElement Create(Document doc, string name, ICollection<ElementId> categories, ElementFilter filter)
         {
             if (!IsNameUnique(doc, name)) throw new Autodesk.Revit.Exceptions.ArgumentException("The name is already in use.");
@@ -118,7 +107,7 @@ namespace Autodesk.Revit.DB
     }
 
     /// <summary>Filters the document's table; chained calls narrow it. Enumerates in id order.</summary>
-    public class FilteredElementCollector : IEnumerable<Element>, IDisposable
+    public class FilteredElementCollector : IEnumerable<Element>
     {
         private readonly Document m_doc;
         private readonly List<Func<Element, bool>> m_tests = new List<Func<Element, bool>>();
@@ -132,7 +121,6 @@ namespace Autodesk.Revit.DB
             m_doc = document;
             m_source = () => document.AllElements().Where(e => !(e is ElementType) && !(e is View));
         }
-        public FilteredElementCollector(Document document, ICollection<ElementId> ids) { m_doc = document; var l = ids.ToList(); m_source = () => l.Select(document.GetElement).Where(e => e != null); }
 
         private FilteredElementCollector Add(Func<Element, bool> t) { m_tests.Add(t); return this; }
         public FilteredElementCollector OfClass(Type type) => Add(type.IsInstanceOfType);
@@ -145,7 +133,6 @@ namespace Autodesk.Revit.DB
         public ICollection<ElementId> ToElementIds() => Run().Select(e => e.Id).ToList();
         public IEnumerator<Element> GetEnumerator() => Run().GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
-        public void Dispose() { }
     }
 
 }

@@ -10,11 +10,10 @@ namespace Autodesk.Revit.Creation
 {
     public class Application
     {
+        internal Application() { }
         public CategorySet NewCategorySet() => new CategorySet();
         public ElementBinding NewInstanceBinding(CategorySet categories) => new InstanceBinding(categories);
-        public ElementBinding NewInstanceBinding() => new InstanceBinding();
         public TypeBinding NewTypeBinding(CategorySet categories) => new TypeBinding(categories);
-        public TypeBinding NewTypeBinding() => new TypeBinding();
     }
 
     public class Document
@@ -31,10 +30,6 @@ namespace Autodesk.Revit.Creation
             return fi;
         }
         public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, StructuralType structuralType) => NewFamilyInstance(location, symbol, null, structuralType);
-        public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, Element host, Level level, StructuralType structuralType)
-        {
-            return NewFamilyInstance(location, symbol, level, structuralType);
-        }
 
         private FamilyInstance Place(FamilySymbol symbol, XYZ p, PartType part)
         {

@@ -6,16 +6,15 @@ using Autodesk.Revit.DB.ExtensibleStorage;
 
 namespace Autodesk.Revit.DB
 {
-    public class ElementId : IComparable<ElementId>, IEquatable<ElementId>
+    public class ElementId : IEquatable<ElementId>
     {
         public ElementId(int id) { Value = id; }
-        public ElementId(long id) { Value = id; }
-        public ElementId(BuiltInCategory id) { Value = (int)id; }
-        public ElementId(BuiltInParameter id) { Value = (int)id; }
-        public long Value { get; }
+        internal ElementId(long id) { Value = id; }
+        internal ElementId(BuiltInCategory id) { Value = (int)id; }
+        internal ElementId(BuiltInParameter id) { Value = (int)id; }
+        internal long Value { get; }
         public int IntegerValue => (int)Value;
         public static ElementId InvalidElementId => new ElementId(-1);
-        public int CompareTo(ElementId other) => Value.CompareTo(other.Value);
         public bool Equals(ElementId other) => !(other is null) && other.Value == Value;
         public override bool Equals(object obj) => Equals(obj as ElementId);
         public override int GetHashCode() => Value.GetHashCode();
@@ -26,15 +25,13 @@ namespace Autodesk.Revit.DB
 
     public class WorksetId
     {
-        public WorksetId(int id) { IntegerValue = id; }
+        internal WorksetId(int id) { IntegerValue = id; }
         public int IntegerValue { get; }
         public static WorksetId InvalidWorksetId => new WorksetId(-1);
-        public override bool Equals(object obj) => obj is WorksetId w && w.IntegerValue == IntegerValue;
-        public override int GetHashCode() => IntegerValue;
     }
 
     /// <summary>An element of a document. Elements made with <c>new</c> join a document by <see cref="Document.AddElement"/>.</summary>
-    public partial class Element : IDisposable
+    public partial class Element
     {
         internal List<Parameter> m_params = new List<Parameter>();
         internal Dictionary<Guid, Entity> m_entities = new Dictionary<Guid, Entity>();
@@ -43,11 +40,11 @@ namespace Autodesk.Revit.DB
         private ElementId m_typeId = ElementId.InvalidElementId;
         private ElementId m_levelId = ElementId.InvalidElementId;
 
-        public Element() { }
+        internal Element() { }
         public Document Document { get; internal set; }
         public ElementId Id { get; internal set; } = ElementId.InvalidElementId;
         public string UniqueId { get; internal set; }
-        public virtual string Name { get => m_name; set { var old = m_name; Track(() => m_name = old); m_name = value; } }
+        public string Name { get => m_name; set { var old = m_name; Track(() => m_name = old); m_name = value; OnRenamed(value); } }
         public Category Category { get; set; }
         public ElementId LevelId { get => m_levelId; set { var old = m_levelId; Track(() => m_levelId = old); m_levelId = value; } }
         public ElementId AssemblyInstanceId { get; set; } = ElementId.InvalidElementId;
@@ -56,7 +53,6 @@ namespace Autodesk.Revit.DB
         public virtual Location Location { get => m_location; set { m_location = value; if (value != null) value.Owner = this; } }
         public bool IsValidObject => Document != null && Document.GetElement(Id) == this;
         public List<Parameter> Parameters => new List<Parameter>(m_params);
-        public void Dispose() { }
 
         /// <summary>Records an undo step with the document when a transaction is open.</summary>
         internal void Track(Action undo, object kind = null) { Document?.RecordUndo(undo); Document?.NoteModified(Id, kind); }
@@ -69,8 +65,6 @@ namespace Autodesk.Revit.DB
         public IList<Parameter> GetParameters(string name) => m_params.Where(p => p.Definition.Name == name).ToList();
         public Parameter get_Parameter(BuiltInParameter bip) => m_params.FirstOrDefault(p => p.BuiltIn == bip);
         public Parameter get_Parameter(Guid guid) => m_params.FirstOrDefault(p => p.IsShared && p.GUID == guid);
-        public Parameter get_Parameter(Definition def) => m_params.FirstOrDefault(p => p.Definition == def || (def is ExternalDefinition ed && p.IsShared && p.GUID == ed.GUID) || p.Definition.Name == def.Name);
-        public Parameter GetParameter(ForgeTypeId id) => m_params.FirstOrDefault(p => p.Definition.Name == id?.TypeId);
 
         /// <summary>Adds (or returns the existing) parameter of this name.</summary>
         internal Parameter AddParameter(string name, StorageType storage, Guid? sharedGuid = null, bool readOnly = false)
@@ -126,14 +120,15 @@ namespace Autodesk.Revit.DB
         internal virtual bool DependsOn(Element e) => false;
         internal virtual void OnAdded() { }
         internal virtual void OnDeleting() { }
-        public override string ToString() => GetType().FullName;
+        internal virtual void OnRenamed(string name) { }
     }
 
     public partial class ElementType : Element
     {
+        internal ElementType() { }
         public string FamilyName { get; set; } = "";
         /// <summary>Renaming a type keeps its type name parameter in step.</summary>
-        public override string Name { get => base.Name; set { base.Name = value; get_Parameter(BuiltInParameter.SYMBOL_NAME_PARAM)?.Force(value); } }
+        internal override void OnRenamed(string name) => get_Parameter(BuiltInParameter.SYMBOL_NAME_PARAM)?.Force(name);
     }
 
     public abstract class Location
@@ -147,7 +142,7 @@ namespace Autodesk.Revit.DB
     public class LocationCurve : Location
     {
         private Curve m_curve;
-        public LocationCurve(Curve c) { m_curve = c; }
+        internal LocationCurve(Curve c) { m_curve = c; }
         public Curve Curve
         {
             get => m_curve;
@@ -162,10 +157,10 @@ namespace Autodesk.Revit.DB
     {
         private XYZ m_point;
         private double m_rotation;
-        public LocationPoint(XYZ p) { m_point = p; }
+        internal LocationPoint(XYZ p) { m_point = p; }
         /// <summary>Moving a fitting drags the ends of the curves connected to it along, as the host keeps them joined.</summary>
         public XYZ Point { get => m_point; set { var old = m_point; Track(() => Shift(old)); Shift(value); (Owner as FamilyInstance)?.DragConnectedCurves(); } }
-        public double Rotation { get => m_rotation; internal set => m_rotation = value; }
+        internal double Rotation => m_rotation;
         private void Shift(XYZ p) { var d = p - m_point; m_point = p; (Owner as FamilyInstance)?.MoveConnectors(Transform.CreateTranslation(d)); }
         public override bool Move(XYZ translation) { Point = m_point + translation; return true; }
         public override bool Rotate(Line axis, double angle)
@@ -179,15 +174,14 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public class ElementSet : HashSet<Element> { public int Size => Count; public bool IsEmpty => Count == 0; public void Insert(Element e) => Add(e); }
+    public class ElementSet : HashSet<Element> { }
 
     public class Category
     {
         internal Category(BuiltInCategory bic, string name) { Id = new ElementId((int)bic); Name = name; BuiltInCategory = bic; }
         public ElementId Id { get; }
         public string Name { get; }
-        public BuiltInCategory BuiltInCategory { get; }
-        public Category Parent => null;
+        internal BuiltInCategory BuiltInCategory { get; }
 
         private static readonly Dictionary<BuiltInCategory, Category> s_all = new Dictionary<BuiltInCategory, Category>();
         /// <summary>The one category object for a built-in category; named after it without the OST_ prefix.</summary>
@@ -202,17 +196,11 @@ namespace Autodesk.Revit.DB
     }
 
 
-    public class Categories : IEnumerable<Category>
+    public class Categories
     {
         private readonly Document m_doc;
         internal Categories(Document d) { m_doc = d; }
-        public Category get_Item(BuiltInCategory bic) => bic == BuiltInCategory.INVALID ? null : Category.GetCategory(m_doc, bic);
-        [System.Runtime.CompilerServices.IndexerName("Items")] public Category this[BuiltInCategory bic] => get_Item(bic);
-        public Category get_Item(string name) => this.FirstOrDefault(c => c.Name == name);
-        public int Size => Enum.GetValues(typeof(BuiltInCategory)).Length;
-        public bool Contains(string name) => get_Item(name) != null;
-        public IEnumerator<Category> GetEnumerator() => Enum.GetValues(typeof(BuiltInCategory)).Cast<BuiltInCategory>().Where(b => b != BuiltInCategory.INVALID).Select(b => Category.GetCategory(m_doc, b)).GetEnumerator();
-        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
+        [System.Runtime.CompilerServices.IndexerName("Items")] public Category this[BuiltInCategory bic] => bic == BuiltInCategory.INVALID ? null : Category.GetCategory(m_doc, bic);
     }
 
     public class Settings
@@ -223,9 +211,8 @@ namespace Autodesk.Revit.DB
 
     public class CategorySet : HashSet<Category>
     {
-        public int Size => Count;
-        public bool IsEmpty => Count == 0;
+        internal CategorySet() { }
         public bool Insert(Category c) => Add(c);
-        public new bool Contains(Category c) => this.Any(x => x.Id == c.Id);
+        internal new bool Contains(Category c) => this.Any(x => x.Id == c.Id);
     }
 }

@@ -20,23 +20,20 @@ namespace Autodesk.Revit.DB
     public class ExternalDefinitionCreationOptions
     {
         public ExternalDefinitionCreationOptions(string name, ForgeTypeId dataType) { Name = name; Type = dataType; }
-        public string Name { get; set; }
-        public ForgeTypeId Type { get; set; }
+        internal string Name { get; set; }
+        internal ForgeTypeId Type { get; set; }
         public Guid GUID { get; set; } = Guid.Empty;
         public string Description { get; set; } = "";
         public bool Visible { get; set; } = true;
         public bool UserModifiable { get; set; } = true;
     }
 
-    public class Definitions : IEnumerable<Definition>
+    public class Definitions
     {
         private readonly DefinitionGroup m_group;
         internal readonly List<ExternalDefinition> m_list = new List<ExternalDefinition>();
         internal Definitions(DefinitionGroup g) { m_group = g; }
-        public int Size => m_list.Count;
-        public bool IsEmpty => m_list.Count == 0;
         public Definition get_Item(string name) => m_list.FirstOrDefault(d => d.Name == name);
-        public bool Contains(Definition d) => m_list.Contains(d);
         /// <summary>Adds the definition and writes the file; a name already in the group throws.</summary>
         public Definition Create(ExternalDefinitionCreationOptions o)
         {
@@ -46,25 +43,21 @@ namespace Autodesk.Revit.DB
             m_group.File.Write();
             return d;
         }
-        public IEnumerator<Definition> GetEnumerator() => m_list.Cast<Definition>().GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     public class DefinitionGroup
     {
         internal DefinitionGroup(DefinitionFile f, int id, string name) { File = f; Id = id; Name = name; Definitions = new Definitions(this); }
         internal readonly DefinitionFile File; internal readonly int Id;
-        public string Name { get; }
+        internal string Name { get; }
         public Definitions Definitions { get; }
     }
 
-    public class DefinitionGroups : IEnumerable<DefinitionGroup>
+    public class DefinitionGroups
     {
         private readonly DefinitionFile m_file;
         internal readonly List<DefinitionGroup> m_list = new List<DefinitionGroup>();
         internal DefinitionGroups(DefinitionFile f) { m_file = f; }
-        public int Size => m_list.Count;
-        public bool IsEmpty => m_list.Count == 0;
         public DefinitionGroup get_Item(string name) => m_list.FirstOrDefault(g => g.Name == name);
         public DefinitionGroup Create(string name)
         {
@@ -74,8 +67,6 @@ namespace Autodesk.Revit.DB
             m_file.Write();
             return g;
         }
-        public IEnumerator<DefinitionGroup> GetEnumerator() => m_list.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 
     /// <summary>A shared parameter file: tab separated lines of *META/META, *GROUP/GROUP, *PARAM/PARAM records.</summary>
@@ -84,7 +75,6 @@ namespace Autodesk.Revit.DB
         private DefinitionFile(string path) { Filename = path; Groups = new DefinitionGroups(this); }
         internal string Filename { get; }
         public DefinitionGroups Groups { get; }
-        public bool IsValidObject => true;
 
         /// <summary>Reads the file; a missing file is created empty, an empty name gives null.</summary>
         internal static DefinitionFile Open(string path)
@@ -122,36 +112,28 @@ namespace Autodesk.Revit.DB
     public abstract class Binding { }
     public abstract class ElementBinding : Binding
     {
-        protected ElementBinding() { Categories = new CategorySet(); }
         protected ElementBinding(CategorySet c) { Categories = c; }
         public CategorySet Categories { get; set; }
     }
-    internal class InstanceBinding : ElementBinding { public InstanceBinding() { } public InstanceBinding(CategorySet c) : base(c) { } }
-    public class TypeBinding : ElementBinding { public TypeBinding() { } public TypeBinding(CategorySet c) : base(c) { } }
+    internal class InstanceBinding : ElementBinding { public InstanceBinding(CategorySet c) : base(c) { } }
+    public class TypeBinding : ElementBinding { internal TypeBinding(CategorySet c) : base(c) { } }
 
     /// <summary>Project and shared parameters bound to categories; bound elements get the parameter, now and when added later.</summary>
-    public class BindingMap : IEnumerable
+    public class BindingMap
     {
         private readonly Document m_doc;
         internal readonly List<KeyValuePair<Definition, ElementBinding>> m_map = new List<KeyValuePair<Definition, ElementBinding>>();
         /// <summary>The project's own definition (with the parameter element's id) of each bound shared parameter, as the iterators give it.</summary>
         private readonly Dictionary<Definition, InternalDefinition> m_internal = new Dictionary<Definition, InternalDefinition>();
         internal BindingMap(Document d) { m_doc = d; }
-        public int Size => m_map.Count;
-        public bool IsEmpty => m_map.Count == 0;
         private int IndexOf(Definition d) => m_map.FindIndex(kv => kv.Key == d || kv.Key.Name == d.Name);
-        public bool Contains(Definition d) => IndexOf(d) >= 0;
-        public Binding get_Item(Definition d) { int i = IndexOf(d); return i < 0 ? null : m_map[i].Value; }
-        public bool Insert(Definition d, Binding b) => Insert(d, b, BuiltInParameterGroup.PG_DATA);
         public bool Insert(Definition d, Binding b, BuiltInParameterGroup group)
         {
-            if (Contains(d)) return false;
+            if (IndexOf(d) >= 0) return false;
             Put(d, (ElementBinding)b, -1);
             return true;
         }
-        public bool Insert(Definition d, Binding b, ForgeTypeId group) => Insert(d, b);
-        public bool ReInsert(Definition d, Binding b) => ReInsert(d, b, BuiltInParameterGroup.PG_DATA);
-        public bool ReInsert(Definition d, Binding b, BuiltInParameterGroup group)
+        public bool ReInsert(Definition d, Binding b)
         {
             int i = IndexOf(d);
             if (i < 0) return false;
@@ -161,7 +143,6 @@ namespace Autodesk.Revit.DB
             Put(old.Key, (ElementBinding)b, i);
             return true;
         }
-        public bool ReInsert(Definition d, Binding b, ForgeTypeId group) => ReInsert(d, b);
         private void Put(Definition d, ElementBinding b, int at)
         {
             if (d is ExternalDefinition ed && !m_internal.ContainsKey(d))
@@ -189,7 +170,6 @@ namespace Autodesk.Revit.DB
             }
             return true;
         }
-        public void Clear() { foreach (var kv in m_map.ToList()) Remove(kv.Key); }
         internal void ApplyAll(Element e) { foreach (var kv in m_map) Apply(e, kv.Key, kv.Value); }
         private void Apply(Element e, Definition d, ElementBinding b)
         {
@@ -211,7 +191,6 @@ namespace Autodesk.Revit.DB
         private Definition InternalOf(Definition d) => m_internal.TryGetValue(d, out InternalDefinition i) ? i : d;
         private List<KeyValuePair<Definition, ElementBinding>> Entries() => m_map.Select(kv => new KeyValuePair<Definition, ElementBinding>(InternalOf(kv.Key), kv.Value)).ToList();
         public DefinitionBindingMapIterator ForwardIterator() => new DefinitionBindingMapIterator(Entries());
-        public IEnumerator GetEnumerator() => m_map.Select(kv => kv.Value).GetEnumerator();
     }
 
     public class DefinitionBindingMapIterator : IEnumerator

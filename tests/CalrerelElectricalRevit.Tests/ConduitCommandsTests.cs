@@ -412,7 +412,7 @@ namespace Calrerel.Electrical.Revit.Tests
             Revit.ConduitHelper.Instance.GetAllConduitsFittingsAndRunsFor(m.Doc, new List<ElementId> { north.Id },
                 out var runConduits, out var fittings, out var runs, out var flexes);
 
-            Assert.Equal(new[] { east.Id, north.Id }, runConduits.Select(x => x.Id).OrderBy(x => x.Value));
+            Assert.Equal(new[] { east.Id, north.Id }, runConduits.Select(x => x.Id).OrderBy(x => x.IntegerValue));
             Assert.Single(fittings);
             Assert.Equal(north.RunId, runs.Single().Id);
             Assert.DoesNotContain(other, runConduits);
