@@ -26,7 +26,6 @@ namespace Autodesk.Revit.Creation
         {
             var fi = Place(symbol, location, PartType.Normal);
             fi.LevelId = level?.Id ?? ElementId.InvalidElementId;
-            fi.StructuralType = structuralType;
             return fi;
         }
         public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, StructuralType structuralType) => NewFamilyInstance(location, symbol, null, structuralType);
@@ -103,7 +102,6 @@ namespace Autodesk.Revit.Creation
             fi.AddParameter(BuiltInParameter.RBS_CONDUIT_BEND_RADIUS_PARAM, StorageType.Double).Set(r);
             var ang = fi.AddParameter(BuiltInParameter.CONNECTOR_ANGLE, StorageType.Double);
             ang.Set(deflection);
-            a.Angle = b.Angle = deflection;
             a.ConnectTo(connector1);
             b.ConnectTo(connector2);
             return fi;

@@ -8,12 +8,11 @@ namespace Autodesk.Revit.DB
     public class FamilyParameter
     {
         internal FamilyParameter(string name, StorageType st, Guid? guid, bool isInstance) { Definition = new InternalDefinition(name, st); StorageType = st; GUID = guid ?? Guid.Empty; IsShared = guid.HasValue; IsInstance = isInstance; }
-        public Definition Definition { get; }
-        public StorageType StorageType { get; }
-        public Guid GUID { get; }
-        public bool IsShared { get; }
+        internal Definition Definition { get; }
+        internal StorageType StorageType { get; }
+        internal Guid GUID { get; }
+        internal bool IsShared { get; }
         internal bool IsInstance { get; }
-        public bool IsReadOnly => false;
     }
 
     internal class FamilyType
@@ -31,8 +30,7 @@ namespace Autodesk.Revit.DB
         internal readonly List<FamilyType> m_types = new List<FamilyType>();
         internal FamilyManager(Document d) { m_doc = d; }
         private FamilyType CurrentType { get; set; }
-        public IList<FamilyParameter> GetParameters() => m_params.ToList();
-        public FamilyParameter get_Parameter(string name) => m_params.FirstOrDefault(p => p.Definition.Name == name);
+        internal FamilyParameter get_Parameter(string name) => m_params.FirstOrDefault(p => p.Definition.Name == name);
         public FamilyParameter get_Parameter(Guid guid) => m_params.FirstOrDefault(p => p.IsShared && p.GUID == guid);
         /// <summary>Adds a parameter (the loader's way to define a family).</summary>
         internal FamilyParameter AddParameter(string name, StorageType st, Guid? guid, bool isInstance)
@@ -62,9 +60,9 @@ namespace Autodesk.Revit.DB
             t.m_values[p] = v;
         }
         public void Set(FamilyParameter p, ElementId value) => SetValue(p, value);
-        public void Set(FamilyParameter p, double value) => SetValue(p, value);
-        public void Set(FamilyParameter p, int value) => SetValue(p, value);
-        public void Set(FamilyParameter p, string value) => SetValue(p, value);
+        internal void Set(FamilyParameter p, double value) => SetValue(p, value);
+        internal void Set(FamilyParameter p, int value) => SetValue(p, value);
+        internal void Set(FamilyParameter p, string value) => SetValue(p, value);
     }
 
     public partial class ElementType
@@ -110,7 +108,7 @@ namespace Autodesk.Revit.DB
         /// <summary>Only a family document has one.</summary>
         public FamilyManager FamilyManager => IsFamilyDocument ? (m_familyManager ?? (m_familyManager = new FamilyManager(this))) : null;
         /// <summary>Category and part type of the family this family document defines.</summary>
-        public BuiltInCategory FamilyCategory { get; set; } = BuiltInCategory.OST_GenericModel;
+        internal BuiltInCategory FamilyCategory { get; set; } = BuiltInCategory.OST_GenericModel;
         internal PartType FamilyPartType { get; set; } = PartType.Normal;
 
         /// <summary>
@@ -161,6 +159,5 @@ namespace Autodesk.Revit.DB
             fdoc.Close(false);
             return !had;
         }
-        public bool LoadFamily(string filename) => LoadFamily(filename, out _);
     }
 }

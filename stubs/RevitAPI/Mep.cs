@@ -8,33 +8,28 @@ namespace Autodesk.Revit.DB
 {
     public enum ConnectorType { Invalid = 0, End = 1, Curve = 2, Logical = 64, Reference = 128, Family = 512 }
 
-    public class Connector : IConnector
+    public class Connector
     {
         private readonly HashSet<Connector> m_refs = new HashSet<Connector>();
         private XYZ m_origin = XYZ.Zero;
         private Transform m_cs = Transform.Identity;
-        internal double m_radius, m_width, m_height;
+        internal double m_radius;
 
         internal Connector(ConnectorManager manager, int id, ConnectorType type)
         {
             ConnectorManager = manager; Id = id; ConnectorType = type;
         }
-        public ConnectorManager ConnectorManager { get; }
+        internal ConnectorManager ConnectorManager { get; }
         public Element Owner => ConnectorManager.Owner;
         public int Id { get; }
         public ConnectorType ConnectorType { get; }
-        public string Description { get; set; } = "";
         public double Radius { get => m_radius; set => m_radius = value; }
-        public double Width { get => m_width; set => m_width = value; }
-        public double Height { get => m_height; set => m_height = value; }
         /// <summary>Position in model coordinates; setting it on a fitting connector moves only the connector.</summary>
         public XYZ Origin { get => m_origin; set { var old = m_origin; Owner?.Track(() => m_origin = old, ChangeType.Geometry); m_origin = value; } }
         /// <summary>Origin at the connector, BasisZ pointing out of the owner.</summary>
         public Transform CoordinateSystem => new Transform(m_cs) { Origin = m_origin };
-        public double Angle { get; internal set; }
         public bool IsConnected => m_refs.Any(r => r.ConnectorType != ConnectorType.Logical);
         public ConnectorSet AllRefs { get { var s = new ConnectorSet(); foreach (var r in m_refs) s.Insert(r); return s; } }
-        public bool IsValidObject => Owner?.Document?.GetElement(Owner.Id) == Owner;
 
         internal void Place(XYZ origin, XYZ outward)
         {
@@ -64,36 +59,31 @@ namespace Autodesk.Revit.DB
         }
     }
 
-    public interface IConnector { XYZ Origin { get; } Transform CoordinateSystem { get; } }
 
     public class ConnectorSet : IEnumerable
     {
         private readonly List<Connector> m_list = new List<Connector>();
-        public int Size => m_list.Count;
-        public bool IsEmpty => m_list.Count == 0;
-        public bool Insert(Connector c) { if (m_list.Contains(c)) return false; m_list.Add(c); return true; }
-        public bool Contains(Connector c) => m_list.Contains(c);
-        public void Clear() => m_list.Clear();
+        internal ConnectorSet() { }
+        internal bool Insert(Connector c) { if (m_list.Contains(c)) return false; m_list.Add(c); return true; }
         public IEnumerator GetEnumerator() => m_list.GetEnumerator();
         public ConnectorSetIterator ForwardIterator() => new ConnectorSetIterator(m_list);
     }
 
-    public class ConnectorSetIterator : IEnumerator
+    public class ConnectorSetIterator
     {
         private readonly List<Connector> m_l; private int m_i = -1;
         internal ConnectorSetIterator(List<Connector> l) { m_l = l; }
         public bool MoveNext() => ++m_i < m_l.Count;
         public object Current => m_l[m_i];
-        public void Reset() => m_i = -1;
     }
 
     public class ConnectorManager
     {
         internal readonly List<Connector> m_connectors = new List<Connector>();
         internal ConnectorManager(Element owner) { Owner = owner; }
-        public Element Owner { get; }
+        internal Element Owner { get; }
         public ConnectorSet Connectors { get { var s = new ConnectorSet(); foreach (var c in m_connectors) s.Insert(c); return s; } }
-        public Connector Lookup(int index) => m_connectors.FirstOrDefault(c => c.Id == index);
+        internal Connector Lookup(int index) => m_connectors.FirstOrDefault(c => c.Id == index);
         /// <summary>Adds a connector (the stand-in's way to give a family instance connectors); numbered from 1, as the host numbers a family instance's connectors.</summary>
         internal Connector AddConnector(XYZ origin, XYZ outward, double radius)
         {
@@ -109,7 +99,7 @@ namespace Autodesk.Revit.DB
     }
 
 
-    public class MEPCurveType : ElementType { }
+    public class MEPCurveType : ElementType { internal MEPCurveType() { } }
 
     /// <summary>A straight MEP element: location line and two end connectors that follow it.</summary>
     public abstract class MEPCurve : Element
@@ -124,8 +114,8 @@ namespace Autodesk.Revit.DB
             set => Location.Move(new XYZ(0, 0, value - LevelOffset));
         }
         public double Diameter => get_Parameter(DiameterParameter)?.AsDouble() ?? 0;
-        public double Width => get_Parameter(BuiltInParameter.RBS_CURVE_WIDTH_PARAM)?.AsDouble() ?? 0;
-        public double Height => get_Parameter(BuiltInParameter.RBS_CURVE_HEIGHT_PARAM)?.AsDouble() ?? 0;
+        internal double Width => get_Parameter(BuiltInParameter.RBS_CURVE_WIDTH_PARAM)?.AsDouble() ?? 0;
+        internal double Height => get_Parameter(BuiltInParameter.RBS_CURVE_HEIGHT_PARAM)?.AsDouble() ?? 0;
         protected abstract BuiltInParameter DiameterParameter { get; }
         internal virtual double ConnectorRadius => Diameter / 2;
 

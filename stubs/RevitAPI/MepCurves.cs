@@ -18,13 +18,12 @@ namespace Autodesk.Revit.DB
     {
         internal HashSet<ElementId> m_members = new HashSet<ElementId>();
         public double Length => m_members.Select(i => Document.GetElement(i)).OfType<CableTrayConduitBase>().Sum(c => ((LocationCurve)c.Location).Curve.Length);
-        public ICollection<ElementId> GetMemberIds() => m_members.ToList();
 
         /// <summary>
         /// The run of a piece: everything joined to it through connectors of its own kind and its fittings;
         /// a run that already holds one of those elements is reused and trimmed to them.
         /// </summary>
-        internal static T Of<T>(CableTrayConduitBase piece, BuiltInCategory fittingCategory, BuiltInCategory runCategory) where T : CableTrayConduitRunBase, new()
+        internal static T Of<T>(CableTrayConduitBase piece, BuiltInCategory fittingCategory, BuiltInCategory runCategory, Func<T> create) where T : CableTrayConduitRunBase
         {
             var doc = piece.Document;
             if (doc == null) return null;
@@ -47,7 +46,9 @@ namespace Autodesk.Revit.DB
             var run = runs.Where(r => r.m_members.Overlaps(comp)).OrderByDescending(r => r.m_members.Contains(piece.Id)).ThenBy(r => r.Id.Value).FirstOrDefault();
             if (run == null)
             {
-                run = new T { Category = Category.GetCategory(doc, runCategory), Name = piece.MEPCurveType?.Name ?? "Run" };
+                run = create();
+                run.Category = Category.GetCategory(doc, runCategory);
+                run.Name = piece.MEPCurveType?.Name ?? "Run";
                 doc.AddElement(run);
                 run.AddParameter(BuiltInParameter.ALL_MODEL_INSTANCE_COMMENTS, StorageType.String);
             }
@@ -65,12 +66,6 @@ namespace Autodesk.Revit.DB
         public static CheckoutStatus GetCheckoutStatus(Document document, ElementId id) =>
             !document.IsWorkshared ? CheckoutStatus.OwnedByCurrentUser
             : document.m_owners.TryGetValue(id, out var u) ? (u == document.Application.Username ? CheckoutStatus.OwnedByCurrentUser : CheckoutStatus.OwnedByOtherUser) : CheckoutStatus.NotOwned;
-        public static CheckoutStatus GetCheckoutStatus(Document document, ElementId id, out string owner)
-        {
-            document.m_owners.TryGetValue(id, out owner);
-            owner = owner ?? "";
-            return GetCheckoutStatus(document, id);
-        }
         /// <summary>Takes the elements no one else owns; returns the ids now owned by the current user.</summary>
         public static ICollection<ElementId> CheckoutElements(Document document, ICollection<ElementId> ids)
         {
@@ -87,12 +82,11 @@ namespace Autodesk.Revit.DB
         }
     }
 
+    /// <summary>Nothing in the stand-in makes fabrication parts.</summary>
     public class FabricationPart : Element
     {
-        public FabricationPart() { ConnectorManager = new ConnectorManager(this); }
+        private FabricationPart() { }
         public ConnectorManager ConnectorManager { get; }
-        public string ProductName { get; set; } = "";
-        internal override void OnDeleting() => ConnectorManager.DisconnectAll();
     }
 }
 
@@ -115,7 +109,7 @@ namespace Autodesk.Revit.DB.Electrical
     {
         protected override BuiltInParameter DiameterParameter => BuiltInParameter.RBS_CURVE_DIAMETER_PARAM;
         internal override double ConnectorRadius => Math.Max(Width, Height) / 2;
-        internal override CableTrayConduitRunBase RunOf() => CableTrayConduitRunBase.Of<CableTrayRun>(this, BuiltInCategory.OST_CableTrayFitting, BuiltInCategory.OST_CableTrayRun);
+        internal override CableTrayConduitRunBase RunOf() => CableTrayConduitRunBase.Of(this, BuiltInCategory.OST_CableTrayFitting, BuiltInCategory.OST_CableTrayRun, () => new CableTrayRun());
         public static CableTray Create(Document document, ElementId cableTrayType, XYZ startPoint, XYZ endPoint, ElementId levelId)
         {
             var c = new CableTray();
@@ -130,10 +124,10 @@ namespace Autodesk.Revit.DB.Electrical
 
     public partial class Conduit : CableTrayConduitBase
     {
-        internal override CableTrayConduitRunBase RunOf() => CableTrayConduitRunBase.Of<ConduitRun>(this, BuiltInCategory.OST_ConduitFitting, BuiltInCategory.OST_ConduitRun);
+        internal override CableTrayConduitRunBase RunOf() => CableTrayConduitRunBase.Of(this, BuiltInCategory.OST_ConduitFitting, BuiltInCategory.OST_ConduitRun, () => new ConduitRun());
     }
 
-    public class ConduitRun : CableTrayConduitRunBase { }
+    public class ConduitRun : CableTrayConduitRunBase { internal ConduitRun() { } }
 }
 
 namespace Autodesk.Revit.DB.Mechanical
@@ -166,19 +160,10 @@ namespace Autodesk.Revit.DB.Mechanical
 
 namespace Autodesk.Revit.DB.Plumbing
 {
-    /// <summary>A flexible pipe between two points (kept as a straight location line here).</summary>
+    /// <summary>A flexible pipe; nothing in the stand-in makes one.</summary>
     public class FlexPipe : MEPCurve
     {
+        private FlexPipe() { }
         protected override BuiltInParameter DiameterParameter => BuiltInParameter.RBS_PIPE_DIAMETER_PARAM;
-        public IList<XYZ> Points => new List<XYZ> { ((LocationCurve)Location).Curve.GetEndPoint(0), ((LocationCurve)Location).Curve.GetEndPoint(1) };
-        public static FlexPipe Create(Document document, ElementId systemTypeId, ElementId flexPipeTypeId, ElementId levelId, IList<XYZ> points)
-        {
-            var d = new FlexPipe();
-            var p = d.AddParameter(BuiltInParameter.RBS_PIPE_DIAMETER_PARAM, StorageType.Double);
-            p.Set(1.0 / 12);
-            p.Changed = () => d.PlaceEndConnectors();
-            d.Init(document, flexPipeTypeId, Line.CreateBound(points[0], points[points.Count - 1]), levelId, BuiltInCategory.OST_FlexPipeCurves);
-            return d;
-        }
     }
 }

@@ -12,7 +12,7 @@ namespace Autodesk.Revit.DB
         protected Definition(string name) { Name = name; }
         public string Name { get; }
         /// <summary>Spec of the value (e.g. <see cref="SpecTypeId.Length"/>); string/int/id specs when not set.</summary>
-        public ForgeTypeId DataType { get; set; }
+        internal ForgeTypeId DataType { get; set; }
         public ForgeTypeId GetDataType() => DataType ?? new ForgeTypeId("");
     }
 
@@ -20,7 +20,7 @@ namespace Autodesk.Revit.DB
     {
         internal InternalDefinition(string name, StorageType st) : base(name) { StorageType = st; }
         internal StorageType StorageType;
-        public BuiltInParameter BuiltInParameter { get; internal set; } = BuiltInParameter.INVALID;
+        internal BuiltInParameter BuiltInParameter { get; set; } = BuiltInParameter.INVALID;
         /// <summary>The parameter element's id for a project or shared parameter bound in a document (set by <see cref="BindingMap"/>).</summary>
         internal ElementId m_id;
         public ElementId Id => BuiltInParameter != BuiltInParameter.INVALID ? new ElementId((int)BuiltInParameter) : m_id ?? ElementId.InvalidElementId;
@@ -32,13 +32,10 @@ namespace Autodesk.Revit.DB
         private bool m_hasValue;
 
         internal Parameter(Element owner, Definition def, StorageType st) { Element = owner; Definition = def; StorageType = st; }
-        public Element Element { get; }
+        internal Element Element { get; }
         public Definition Definition { get; }
         public StorageType StorageType { get; }
         public bool IsReadOnly { get; set; }
-        private bool? m_userModifiable;
-        /// <summary>Shown as editable in the UI; a shared parameter made not user-modifiable stays writable through the API.</summary>
-        public bool UserModifiable { get => m_userModifiable ?? !IsReadOnly; internal set => m_userModifiable = value; }
         public bool IsShared { get; internal set; }
         public Guid GUID { get; internal set; }
         public bool HasValue => Computed != null || m_hasValue;
@@ -47,7 +44,6 @@ namespace Autodesk.Revit.DB
         internal Func<object> Computed;
         /// <summary>Runs after the value is written (e.g. a conduit diameter resizes its connectors).</summary>
         internal Action Changed;
-        public bool IsValidObject => true;
 
         private object Raw => Computed != null ? Computed() : m_hasValue ? m_value : null;
         public string AsString() => StorageType == StorageType.String ? (string)Raw : null;

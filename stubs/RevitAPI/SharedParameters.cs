@@ -177,7 +177,7 @@ namespace Autodesk.Revit.DB
             if ((b is TypeBinding) != (e is ElementType)) return;
             if (e.m_params.Any(p => p.Definition == d || p.Definition == InternalOf(d))) return;
             var p2 = new Parameter(e, InternalOf(d), StorageOf(d.GetDataType()));
-            if (d is ExternalDefinition ed) { p2.IsShared = true; p2.GUID = ed.GUID; p2.UserModifiable = ed.UserModifiable; }
+            if (d is ExternalDefinition ed) { p2.IsShared = true; p2.GUID = ed.GUID; }
             e.m_params.Add(p2);
             m_doc.RecordUndo(() => e.m_params.Remove(p2));
         }

@@ -50,7 +50,7 @@ namespace Calrerel.ConduitStudio.Revit.Tests
             LFTSettings.lftSettings = new LFTRibbonSettings { maxLength = 10, minLength = 0.5 };
             Document doc = Open("couplings-model.json");
             FamilyInstance onP = Couplings(doc).Single(f => Point(f).Y == 0);
-            FamilyInstance bend = (FamilyInstance)ConduitAt(doc, new XYZ(15, 0, 10)).ConnectorManager.Lookup(1).AllRefs.Cast<Connector>().First().Owner;
+            FamilyInstance bend = (FamilyInstance)ConduitAt(doc, new XYZ(15, 0, 10)).ConnectorManager.Connectors.Cast<Connector>().First(x => x.Id == 1).AllRefs.Cast<Connector>().First().Owner;
             using (Transaction transaction = new Transaction(doc, "Decouple"))
             {
                 transaction.Start();
@@ -78,7 +78,7 @@ namespace Calrerel.ConduitStudio.Revit.Tests
                 transaction.Commit();
             }
 
-            Conduit bridge = Conduits(doc).Single(c => c.Id != s.Id && c.Id != t.Id && ((LocationCurve)c.Location).Curve.Distance(new XYZ(6, 7.5, 10)) < 1e-6);
+            Conduit bridge = Conduits(doc).Single(c => c.Id != s.Id && c.Id != t.Id && ((LocationCurve)c.Location).Curve.Project(new XYZ(6, 7.5, 10)).XYZPoint.DistanceTo(new XYZ(6, 7.5, 10)) < 1e-6);
             Assert.Equal(before + 1, Conduits(doc).Length);
             Assert.Equal(0.0625, bridge.Diameter, 6);
             Element[] elbows = Tools.ConduitTools.GetConnectors(doc, bridge, true).Select(c => c.conOwner).ToArray();

@@ -33,7 +33,7 @@ namespace Calrerel.ConduitStudio.Revit.Tests
         /// </summary>
         internal static Conduit ConduitAt(Document doc, XYZ point)
         {
-            return Conduits(doc).First(c => ((LocationCurve)c.Location).Curve.Distance(point) < 1e-6);
+            return Conduits(doc).First(c => ((LocationCurve)c.Location).Curve.Project(point).XYZPoint.DistanceTo(point) < 1e-6);
         }
 
         internal static FamilyInstance[] Couplings(Document doc)

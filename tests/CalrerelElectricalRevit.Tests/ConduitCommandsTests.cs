@@ -50,7 +50,7 @@ namespace Calrerel.Electrical.Revit.Tests
 
         public static Line Line(Conduit c) => (Line)((LocationCurve)c.Location).Curve;
 
-        public static Connector End(Conduit c, int index) => c.ConnectorManager.Lookup(index);
+        public static Connector End(Conduit c, int index) => c.ConnectorManager.Connectors.Cast<Connector>().First(x => x.Id == index);
 
         public List<FamilyInstance> Elbows() => new FilteredElementCollector(Doc).OfClass(typeof(FamilyInstance)).OfCategory(BuiltInCategory.OST_ConduitFitting).Cast<FamilyInstance>().ToList();
 

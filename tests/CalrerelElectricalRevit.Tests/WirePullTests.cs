@@ -228,7 +228,7 @@ namespace Calrerel.Electrical.Revit.Tests
         }
 
         public FamilyInstance Elbow(MEPCurve a, MEPCurve b) =>
-            Doc.Create.NewElbowFitting(a.ConnectorManager.Lookup(1), b.ConnectorManager.Lookup(0));
+            Doc.Create.NewElbowFitting(a.ConnectorManager.Connectors.Cast<Connector>().First(x => x.Id == 1), b.ConnectorManager.Connectors.Cast<Connector>().First(x => x.Id == 0));
 
         public void SetWires(Element element, int quantity, string wireId, bool start)
         {

@@ -40,10 +40,10 @@ namespace Calrerel.Revit.MepSystems.Model.Tests
         {
             XYZ point = new XYZ(x, y, z);
             return new FilteredElementCollector(Doc).OfCategory(category).WhereElementIsNotElementType().Single(e =>
-                e.Location is LocationCurve line ? line.Curve.Distance(point) < 1e-6 : ((LocationPoint)e.Location).Point.IsAlmostEqualTo(point));
+                e.Location is LocationCurve line ? line.Curve.Project(point).XYZPoint.DistanceTo(point) < 1e-6 : ((LocationPoint)e.Location).Point.IsAlmostEqualTo(point));
         }
 
-        public static Connector End(MEPCurve curve, int index) => curve.ConnectorManager.Lookup(index);
+        public static Connector End(MEPCurve curve, int index) => curve.ConnectorManager.Connectors.Cast<Connector>().First(c => c.Id == index);
 
         public Document Commit()
         {
