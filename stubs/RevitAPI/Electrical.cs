@@ -19,16 +19,17 @@ namespace Autodesk.Revit.DB.Electrical
 
     public partial class ConduitType : MEPCurveType
     {
-        public bool IsWithFitting => FamilyName != "Conduit without Fittings";
-        public FamilySymbol Elbow { get; set; }
-        public FamilySymbol Union { get; set; }
+        private ConduitType() { }
+        internal bool IsWithFitting => FamilyName != "Conduit without Fittings";
+        internal FamilySymbol Elbow { get; set; }
+        internal FamilySymbol Union { get; set; }
         internal FamilySymbol Tee { get; set; }
         /// <summary>Bend radius given to elbows made for conduits of this type (0: the elbow sits at the corner).</summary>
-        public double BendRadius { get => get_Parameter(BuiltInParameter.RBS_CONDUIT_BEND_RADIUS_PARAM)?.AsDouble() ?? 0; set => get_Parameter(BuiltInParameter.RBS_CONDUIT_BEND_RADIUS_PARAM).Set(value); }
+        internal double BendRadius => get_Parameter(BuiltInParameter.RBS_CONDUIT_BEND_RADIUS_PARAM)?.AsDouble() ?? 0;
         internal ElementId StandardId => get_Parameter(BuiltInParameter.RBS_CONDUIT_STANDARD_TYPE_PARAM)?.AsElementId() ?? ElementId.InvalidElementId;
 
         /// <summary>A conduit type ("Conduit with Fittings" family) of the given standard.</summary>
-        public static ConduitType Create(Document doc, string name, ElementId standardId, double bendRadius = 0, string familyName = "Conduit with Fittings")
+        internal static ConduitType Create(Document doc, string name, ElementId standardId, double bendRadius = 0, string familyName = "Conduit with Fittings")
         {
             var t = new ConduitType { Name = name, FamilyName = familyName, Category = Category.GetCategory(doc, BuiltInCategory.OST_Conduit) };
             doc.AddElement(t);
@@ -63,6 +64,7 @@ namespace Autodesk.Revit.DB.Electrical
     public partial class Conduit
     {
         protected override BuiltInParameter DiameterParameter => BuiltInParameter.RBS_CONDUIT_DIAMETER_PARAM;
+        private Conduit() { }
         internal override double ConnectorRadius => (get_Parameter(BuiltInParameter.RBS_CONDUIT_OUTER_DIAM_PARAM)?.AsDouble() ?? 0) / 2;
         public bool IsWithFitting() => (MEPCurveType as ConduitType)?.IsWithFitting ?? true;
 
@@ -89,20 +91,20 @@ namespace Autodesk.Revit.DB.Electrical
 
     public class ConduitSize
     {
-        public ConduitSize(double nominalDiameter, double innerDiameter, double outerDiameter, double minimumBendRadius, bool usedInSizeLists, bool usedInSizing)
+        internal ConduitSize(double nominalDiameter, double innerDiameter, double outerDiameter, double minimumBendRadius)
         {
             NominalDiameter = nominalDiameter; InnerDiameter = innerDiameter; OuterDiameter = outerDiameter; BendRadius = minimumBendRadius;
         }
         public double NominalDiameter { get; }
         internal double InnerDiameter { get; }
         internal double OuterDiameter { get; }
-        public double BendRadius { get; }
+        internal double BendRadius { get; }
     }
 
     public class ConduitSizes : IEnumerable<ConduitSize>
     {
         internal readonly List<ConduitSize> m_sizes = new List<ConduitSize>();
-        public int Count => m_sizes.Count;
+        internal ConduitSizes() { }
         internal void AddSize(ConduitSize s) { m_sizes.RemoveAll(x => Math.Abs(x.NominalDiameter - s.NominalDiameter) < 1e-9); m_sizes.Add(s); m_sizes.Sort((a, b) => a.NominalDiameter.CompareTo(b.NominalDiameter)); }
         public IEnumerator<ConduitSize> GetEnumerator() => m_sizes.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -112,13 +114,13 @@ namespace Autodesk.Revit.DB.Electrical
     public class ConduitSizeSettings : Element, IEnumerable<KeyValuePair<string, ConduitSizes>>
     {
         internal readonly Dictionary<string, ConduitSizes> m_table = new Dictionary<string, ConduitSizes>();
+        private ConduitSizeSettings() { }
         public static ConduitSizeSettings GetConduitSizeSettings(Document doc)
         {
             var s = doc.AllElements().OfType<ConduitSizeSettings>().FirstOrDefault();
             if (s == null) { s = new ConduitSizeSettings { Name = "Conduit Size Settings" }; doc.AddElement(s); }
             return s;
         }
-        public int Count => m_table.Count;
         internal bool AddSize(string standardName, ConduitSize size)
         {
             if (!m_table.TryGetValue(standardName, out var l)) m_table[standardName] = l = new ConduitSizes();
@@ -132,7 +134,7 @@ namespace Autodesk.Revit.DB.Electrical
             var s = GetConduitSizeSettings(doc);
             return std != null && s.m_table.TryGetValue(std.Name, out var l) ? (IEnumerable<ConduitSize>)l : Enumerable.Empty<ConduitSize>();
         }
-        public IEnumerator<KeyValuePair<string, ConduitSizes>> GetEnumerator() => m_table.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+        IEnumerator<KeyValuePair<string, ConduitSizes>> IEnumerable<KeyValuePair<string, ConduitSizes>>.GetEnumerator() => m_table.GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => m_table.GetEnumerator();
     }
 }

@@ -7,7 +7,7 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
 {
     public enum AccessLevel { Public, Vendor, Application }
 
-    public class Field
+    internal class Field
     {
         internal Field(Schema s, string name) { Schema = s; FieldName = name; }
         public Schema Schema { get; }
@@ -18,9 +18,8 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
     {
         private readonly Guid m_guid;
         private readonly List<string> m_fields = new List<string>();
-        private string m_name = "";
         public SchemaBuilder(Guid guid) { m_guid = guid; }
-        public SchemaBuilder SetSchemaName(string name) { m_name = name; return this; }
+        public SchemaBuilder SetSchemaName(string name) => this;
         public SchemaBuilder SetReadAccessLevel(AccessLevel l) => this;
         public SchemaBuilder SetWriteAccessLevel(AccessLevel l) => this;
         public void AddSimpleField(string name, Type type) => m_fields.Add(name);
@@ -28,7 +27,7 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         public Schema Finish()
         {
             if (Schema.Lookup(m_guid) != null) throw new Autodesk.Revit.Exceptions.ArgumentException("A schema with this GUID already exists.");
-            var s = new Schema(m_guid, m_name);
+            var s = new Schema(m_guid);
             foreach (var f in m_fields) s.m_fields.Add(new Field(s, f));
             lock (Schema.s_all) Schema.s_all[m_guid] = s;
             return s;
@@ -39,10 +38,8 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
     {
         internal static readonly Dictionary<Guid, Schema> s_all = new Dictionary<Guid, Schema>();
         internal readonly List<Field> m_fields = new List<Field>();
-        internal Schema(Guid g, string name) { GUID = g; SchemaName = name; }
-        public Guid GUID { get; }
-        public string SchemaName { get; }
-        public bool IsValidObject => true;
+        internal Schema(Guid g) { GUID = g; }
+        internal Guid GUID { get; }
         public static Schema Lookup(Guid guid) { lock (s_all) return s_all.TryGetValue(guid, out var s) ? s : null; }
         internal Field GetField(string name) => m_fields.FirstOrDefault(f => f.FieldName == name);
     }
@@ -51,25 +48,18 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
     public class Entity
     {
         private readonly Dictionary<string, object> m_values = new Dictionary<string, object>();
-        public Entity() { }
+        internal Entity() { }
         public Entity(Schema schema) { Schema = schema; }
-        public Entity(Guid schemaGuid) { Schema = Schema.Lookup(schemaGuid); }
         internal Entity(Entity other) { Schema = other.Schema; foreach (var kv in other.m_values) m_values[kv.Key] = kv.Value; }
-        public Schema Schema { get; }
+        internal Schema Schema { get; }
         public bool IsValid() => Schema != null;
-        public bool IsValidObject => true;
         public T Get<T>(string field) => Get<T>(Schema?.GetField(field));
-        public T Get<T>(Field field) => field != null && m_values.TryGetValue(field.FieldName, out var v) ? (T)v : default(T);
-        public T Get<T>(string field, ForgeTypeId unit) => Get<T>(field);
-        public T Get<T>(Field field, ForgeTypeId unit) => Get<T>(field);
+        private T Get<T>(Field field) => field != null && m_values.TryGetValue(field.FieldName, out var v) ? (T)v : default(T);
         public void Set<T>(string field, T value) => Set(Schema?.GetField(field), value);
-        public void Set<T>(string field, T value, ForgeTypeId unit) => Set(field, value);
-        public void Set<T>(Field field, T value, ForgeTypeId unit) => Set(field, value);
-        public void Set<T>(Field field, T value)
+        private void Set<T>(Field field, T value)
         {
             if (field == null) throw new Autodesk.Revit.Exceptions.ArgumentException("The field is not in the entity's schema.");
             m_values[field.FieldName] = value;
         }
-        public void Clear(string field) => m_values.Remove(field);
     }
 }

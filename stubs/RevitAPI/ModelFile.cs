@@ -60,7 +60,7 @@ namespace Autodesk.Revit.DB
                     case "ConduitStandard":
                         e = ConduitStandard.Create(doc, name);
                         foreach (JArray s in j["sizes"] ?? new JArray())
-                            ConduitSizeSettings.GetConduitSizeSettings(doc).AddSize(name, new ConduitSize((double)s[0], (double)s[1], (double)s[2], s.Count > 3 ? (double)s[3] : 0, true, true));
+                            ConduitSizeSettings.GetConduitSizeSettings(doc).AddSize(name, new ConduitSize((double)s[0], (double)s[1], (double)s[2], s.Count > 3 ? (double)s[3] : 0));
                         break;
                     case "ConduitType":
                         var ctype = ConduitType.Create(doc, name, Ref(j["standard"])?.Id, (double?)j["bendRadius"] ?? 0, (string)j["family"] ?? "Conduit with Fittings");

@@ -75,7 +75,7 @@ namespace Autodesk.Revit.DB
         }
         /// <summary>Runs triggered updaters and the failure preprocessor, then commits and raises DocumentChanged.</summary>
         public TransactionStatus Commit() => Commit(m_options);
-        public TransactionStatus Commit(FailureHandlingOptions options)
+        private TransactionStatus Commit(FailureHandlingOptions options)
         {
             m_scope.CheckTop();
             UpdaterRegistry.RunUpdaters(m_doc);
@@ -95,7 +95,6 @@ namespace Autodesk.Revit.DB
             return status;
         }
         public TransactionStatus RollBack() => m_scope.DoRollBack();
-        public TransactionStatus RollBack(FailureHandlingOptions options) => m_scope.DoRollBack();
         public FailureHandlingOptions GetFailureHandlingOptions() => m_options;
         public void SetFailureHandlingOptions(FailureHandlingOptions options) => m_options = options;
         public void Dispose() => m_scope.Dispose();
@@ -121,18 +120,15 @@ namespace Autodesk.Revit.DB
     {
         private readonly Document m_doc;
         private readonly TransactionScope m_scope;
-        public TransactionGroup(Document document) : this(document, "") { }
         public TransactionGroup(Document document, string name) { m_doc = document; m_scope = new TransactionScope(document, name, this); }
-        public TransactionStatus Start(string name) { m_scope.Name = name; return Start(); }
         public TransactionStatus Start()
         {
             if (m_doc.m_scopes.Any(s => s is Transaction)) throw new Autodesk.Revit.Exceptions.InvalidOperationException("A group cannot start while a transaction is open.");
             return m_scope.DoStart();
         }
-        public TransactionStatus Commit() => m_scope.DoCommit();
         public TransactionStatus Assimilate() => m_scope.DoCommit();
         public TransactionStatus RollBack() => m_scope.DoRollBack();
-        public void Dispose() => m_scope.Dispose();
+        void IDisposable.Dispose() => m_scope.Dispose();
     }
 
     public enum FailureProcessingResult { Continue }
@@ -143,6 +139,7 @@ namespace Autodesk.Revit.DB
     public class FailureHandlingOptions
     {
         internal IFailuresPreprocessor Preprocessor;
+        internal FailureHandlingOptions() { }
         public FailureHandlingOptions SetFailuresPreprocessor(IFailuresPreprocessor p) { Preprocessor = p; return this; }
     }
 
@@ -151,14 +148,11 @@ namespace Autodesk.Revit.DB
     {
         private readonly Document m_doc;
         internal FailuresAccessor(Document d) { m_doc = d; }
-        public Document GetDocument() => m_doc;
         public IList<FailureMessageAccessor> GetFailureMessages() => m_doc.m_failures.ToList();
-        public IList<FailureMessageAccessor> GetFailureMessages(FailureSeverity s) => m_doc.m_failures.Where(f => f.GetSeverity() == s).ToList();
         public void DeleteWarning(FailureMessageAccessor f) => m_doc.m_failures.Remove(f);
         internal bool m_rollBack;
         /// <summary>Asks that the transaction being committed be rolled back.</summary>
         public bool RollBackPendingTransaction() { m_rollBack = true; return true; }
-        public FailureSeverity GetSeverity() => m_doc.m_failures.Count == 0 ? FailureSeverity.None : m_doc.m_failures.Max(f => f.GetSeverity());
     }
 
     public class FailureMessageAccessor
@@ -172,8 +166,8 @@ namespace Autodesk.Revit.DB
 
     public class FailureDefinitionId
     {
-        public FailureDefinitionId(Guid guid) { Guid = guid; }
-        public Guid Guid { get; }
+        internal FailureDefinitionId(Guid guid) { Guid = guid; }
+        private Guid Guid { get; }
         public override bool Equals(object obj) => obj is FailureDefinitionId f && f.Guid == Guid;
         public override int GetHashCode() => Guid.GetHashCode();
         public static bool operator ==(FailureDefinitionId a, FailureDefinitionId b) => a is null ? b is null : a.Equals(b);
