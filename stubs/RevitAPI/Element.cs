@@ -11,7 +11,6 @@ namespace Autodesk.Revit.DB
         public ElementId(int id) { Value = id; }
         internal ElementId(long id) { Value = id; }
         internal ElementId(BuiltInCategory id) { Value = (int)id; }
-        internal ElementId(BuiltInParameter id) { Value = (int)id; }
         internal long Value { get; }
         public int IntegerValue => (int)Value;
         public static ElementId InvalidElementId => new ElementId(-1);

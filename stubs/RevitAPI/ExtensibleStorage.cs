@@ -7,13 +7,6 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
 {
     public enum AccessLevel { Public, Vendor, Application }
 
-    internal class Field
-    {
-        internal Field(Schema s, string name) { Schema = s; FieldName = name; }
-        public Schema Schema { get; }
-        public string FieldName { get; }
-    }
-
     public class SchemaBuilder
     {
         private readonly Guid m_guid;
@@ -28,7 +21,7 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         {
             if (Schema.Lookup(m_guid) != null) throw new Autodesk.Revit.Exceptions.ArgumentException("A schema with this GUID already exists.");
             var s = new Schema(m_guid);
-            foreach (var f in m_fields) s.m_fields.Add(new Field(s, f));
+            s.m_fields.AddRange(m_fields);
             lock (Schema.s_all) Schema.s_all[m_guid] = s;
             return s;
         }
@@ -37,11 +30,12 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
     public class Schema
     {
         internal static readonly Dictionary<Guid, Schema> s_all = new Dictionary<Guid, Schema>();
-        internal readonly List<Field> m_fields = new List<Field>();
+        internal readonly List<string> m_fields = new List<string>();
         internal Schema(Guid g) { GUID = g; }
         internal Guid GUID { get; }
         public static Schema Lookup(Guid guid) { lock (s_all) return s_all.TryGetValue(guid, out var s) ? s : null; }
-        internal Field GetField(string name) => m_fields.FirstOrDefault(f => f.FieldName == name);
+        /// <summary>The field's name when the schema has that field, else null.</summary>
+        internal string GetField(string name) => m_fields.FirstOrDefault(f => f == name);
     }
 
     /// <summary>Field values of one schema; an element keeps a copy made by SetEntity.</summary>
@@ -53,13 +47,16 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         internal Entity(Entity other) { Schema = other.Schema; foreach (var kv in other.m_values) m_values[kv.Key] = kv.Value; }
         internal Schema Schema { get; }
         public bool IsValid() => Schema != null;
-        public T Get<T>(string field) => Get<T>(Schema?.GetField(field));
-        private T Get<T>(Field field) => field != null && m_values.TryGetValue(field.FieldName, out var v) ? (T)v : default(T);
-        public void Set<T>(string field, T value) => Set(Schema?.GetField(field), value);
-        private void Set<T>(Field field, T value)
+        public T Get<T>(string field)
         {
-            if (field == null) throw new Autodesk.Revit.Exceptions.ArgumentException("The field is not in the entity's schema.");
-            m_values[field.FieldName] = value;
+            var name = Schema?.GetField(field);
+            return name != null && m_values.TryGetValue(name, out var v) ? (T)v : default(T);
+        }
+        public void Set<T>(string field, T value)
+        {
+            var name = Schema?.GetField(field);
+            if (name == null) throw new Autodesk.Revit.Exceptions.ArgumentException("The field is not in the entity's schema.");
+            m_values[name] = value;
         }
     }
 }
