@@ -10,11 +10,10 @@ namespace Autodesk.Revit.Creation
 {
     public class Application
     {
+        internal Application() { }
         public CategorySet NewCategorySet() => new CategorySet();
         public ElementBinding NewInstanceBinding(CategorySet categories) => new InstanceBinding(categories);
-        public ElementBinding NewInstanceBinding() => new InstanceBinding();
         public TypeBinding NewTypeBinding(CategorySet categories) => new TypeBinding(categories);
-        public TypeBinding NewTypeBinding() => new TypeBinding();
     }
 
     public class Document
@@ -27,14 +26,9 @@ namespace Autodesk.Revit.Creation
         {
             var fi = Place(symbol, location, PartType.Normal);
             fi.LevelId = level?.Id ?? ElementId.InvalidElementId;
-            fi.StructuralType = structuralType;
             return fi;
         }
         public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, StructuralType structuralType) => NewFamilyInstance(location, symbol, null, structuralType);
-        public FamilyInstance NewFamilyInstance(XYZ location, FamilySymbol symbol, Element host, Level level, StructuralType structuralType)
-        {
-            return NewFamilyInstance(location, symbol, level, structuralType);
-        }
 
         private FamilyInstance Place(FamilySymbol symbol, XYZ p, PartType part)
         {
@@ -108,7 +102,6 @@ namespace Autodesk.Revit.Creation
             fi.AddParameter(BuiltInParameter.RBS_CONDUIT_BEND_RADIUS_PARAM, StorageType.Double).Set(r);
             var ang = fi.AddParameter(BuiltInParameter.CONNECTOR_ANGLE, StorageType.Double);
             ang.Set(deflection);
-            a.Angle = b.Angle = deflection;
             a.ConnectTo(connector1);
             b.ConnectTo(connector2);
             return fi;

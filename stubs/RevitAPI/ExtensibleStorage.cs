@@ -7,20 +7,12 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
 {
     public enum AccessLevel { Public, Vendor, Application }
 
-    public class Field
-    {
-        internal Field(Schema s, string name) { Schema = s; FieldName = name; }
-        public Schema Schema { get; }
-        public string FieldName { get; }
-    }
-
     public class SchemaBuilder
     {
         private readonly Guid m_guid;
         private readonly List<string> m_fields = new List<string>();
-        private string m_name = "";
         public SchemaBuilder(Guid guid) { m_guid = guid; }
-        public SchemaBuilder SetSchemaName(string name) { m_name = name; return this; }
+        public SchemaBuilder SetSchemaName(string name) => this;
         public SchemaBuilder SetReadAccessLevel(AccessLevel l) => this;
         public SchemaBuilder SetWriteAccessLevel(AccessLevel l) => this;
         public void AddSimpleField(string name, Type type) => m_fields.Add(name);
@@ -28,8 +20,8 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         public Schema Finish()
         {
             if (Schema.Lookup(m_guid) != null) throw new Autodesk.Revit.Exceptions.ArgumentException("A schema with this GUID already exists.");
-            var s = new Schema(m_guid, m_name);
-            foreach (var f in m_fields) s.m_fields.Add(new Field(s, f));
+            var s = new Schema(m_guid);
+            s.m_fields.AddRange(m_fields);
             lock (Schema.s_all) Schema.s_all[m_guid] = s;
             return s;
         }
@@ -38,38 +30,33 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
     public class Schema
     {
         internal static readonly Dictionary<Guid, Schema> s_all = new Dictionary<Guid, Schema>();
-        internal readonly List<Field> m_fields = new List<Field>();
-        internal Schema(Guid g, string name) { GUID = g; SchemaName = name; }
-        public Guid GUID { get; }
-        public string SchemaName { get; }
-        public bool IsValidObject => true;
+        internal readonly List<string> m_fields = new List<string>();
+        internal Schema(Guid g) { GUID = g; }
+        internal Guid GUID { get; }
         public static Schema Lookup(Guid guid) { lock (s_all) return s_all.TryGetValue(guid, out var s) ? s : null; }
-        internal Field GetField(string name) => m_fields.FirstOrDefault(f => f.FieldName == name);
+        /// <summary>The field's name when the schema has that field, else null.</summary>
+        internal string GetField(string name) => m_fields.FirstOrDefault(f => f == name);
     }
 
     /// <summary>Field values of one schema; an element keeps a copy made by SetEntity.</summary>
     public class Entity
     {
         private readonly Dictionary<string, object> m_values = new Dictionary<string, object>();
-        public Entity() { }
+        internal Entity() { }
         public Entity(Schema schema) { Schema = schema; }
-        public Entity(Guid schemaGuid) { Schema = Schema.Lookup(schemaGuid); }
         internal Entity(Entity other) { Schema = other.Schema; foreach (var kv in other.m_values) m_values[kv.Key] = kv.Value; }
-        public Schema Schema { get; }
+        internal Schema Schema { get; }
         public bool IsValid() => Schema != null;
-        public bool IsValidObject => true;
-        public T Get<T>(string field) => Get<T>(Schema?.GetField(field));
-        public T Get<T>(Field field) => field != null && m_values.TryGetValue(field.FieldName, out var v) ? (T)v : default(T);
-        public T Get<T>(string field, ForgeTypeId unit) => Get<T>(field);
-        public T Get<T>(Field field, ForgeTypeId unit) => Get<T>(field);
-        public void Set<T>(string field, T value) => Set(Schema?.GetField(field), value);
-        public void Set<T>(string field, T value, ForgeTypeId unit) => Set(field, value);
-        public void Set<T>(Field field, T value, ForgeTypeId unit) => Set(field, value);
-        public void Set<T>(Field field, T value)
+        public T Get<T>(string field)
         {
-            if (field == null) throw new Autodesk.Revit.Exceptions.ArgumentException("The field is not in the entity's schema.");
-            m_values[field.FieldName] = value;
+            var name = Schema?.GetField(field);
+            return name != null && m_values.TryGetValue(name, out var v) ? (T)v : default(T);
         }
-        public void Clear(string field) => m_values.Remove(field);
+        public void Set<T>(string field, T value)
+        {
+            var name = Schema?.GetField(field);
+            if (name == null) throw new Autodesk.Revit.Exceptions.ArgumentException("The field is not in the entity's schema.");
+            m_values[name] = value;
+        }
     }
 }
