@@ -82,18 +82,17 @@ namespace Autodesk.Revit.ApplicationServices
 
 namespace Autodesk.Revit.DB.Events
 {
-    public abstract class RevitAPIEventArgs : EventArgs { }
-    public class DocumentOpenedEventArgs : RevitAPIEventArgs { internal DocumentOpenedEventArgs(Document d) { Document = d; } public Document Document { get; } }
+    public class DocumentOpenedEventArgs : EventArgs { internal DocumentOpenedEventArgs(Document d) { Document = d; } public Document Document { get; } }
     /// <summary>Not raised by the stand-in.</summary>
-    public class DocumentCreatedEventArgs : RevitAPIEventArgs { private DocumentCreatedEventArgs() { } public Document Document { get; } }
-    public class DocumentClosingEventArgs : RevitAPIEventArgs { internal DocumentClosingEventArgs(Document d) { Document = d; } public Document Document { get; } }
-    public class DocumentSavingEventArgs : RevitAPIEventArgs { internal DocumentSavingEventArgs(Document d) { Document = d; } public Document Document { get; } }
+    public class DocumentCreatedEventArgs : EventArgs { private DocumentCreatedEventArgs() { } public Document Document { get; } }
+    public class DocumentClosingEventArgs : EventArgs { internal DocumentClosingEventArgs(Document d) { Document = d; } public Document Document { get; } }
+    public class DocumentSavingEventArgs : EventArgs { internal DocumentSavingEventArgs(Document d) { Document = d; } public Document Document { get; } }
     /// <summary>Not raised by the stand-in.</summary>
-    public class DocumentSavedAsEventArgs : RevitAPIEventArgs { private DocumentSavedAsEventArgs() { } public Document Document { get; } }
+    public class DocumentSavedAsEventArgs : EventArgs { private DocumentSavedAsEventArgs() { } public Document Document { get; } }
     /// <summary>Not raised by the stand-in.</summary>
-    public class DocumentSavingAsEventArgs : RevitAPIEventArgs { private DocumentSavingAsEventArgs() { } public Document Document { get; } }
-    public class ApplicationInitializedEventArgs : RevitAPIEventArgs { internal ApplicationInitializedEventArgs() { } }
-    public class FailuresProcessingEventArgs : RevitAPIEventArgs
+    public class DocumentSavingAsEventArgs : EventArgs { private DocumentSavingAsEventArgs() { } public Document Document { get; } }
+    public class ApplicationInitializedEventArgs : EventArgs { internal ApplicationInitializedEventArgs() { } }
+    public class FailuresProcessingEventArgs : EventArgs
     {
         private readonly FailuresAccessor m_acc;
         internal FailuresProcessingEventArgs(FailuresAccessor accessor) { m_acc = accessor; }
@@ -102,7 +101,7 @@ namespace Autodesk.Revit.DB.Events
 
     public enum UndoOperation { TransactionCommitted, TransactionUndone, TransactionRedone }
 
-    public class DocumentChangedEventArgs : RevitAPIEventArgs
+    public class DocumentChangedEventArgs : EventArgs
     {
         public UndoOperation Operation { get; set; } = UndoOperation.TransactionCommitted;
         private readonly Document m_doc;

@@ -13,7 +13,6 @@ namespace Autodesk.Revit.DB
         OST_PipeCurves, OST_PipeFitting, OST_FlexPipeCurves,
         OST_ElectricalEquipment, OST_ElectricalFixtures,
         OST_ElectricalCircuit,
-        OST_GenericModel,
         OST_Rooms, OST_Levels, OST_Views,
         OST_RvtLinks, OST_Assemblies, OST_ProjectInformation,
         OST_PanelScheduleGraphics, OST_SwitchboardScheduleGraphics,
@@ -29,7 +28,6 @@ namespace Autodesk.Revit.DB
         RBS_CTC_BOTTOM_ELEVATION, RBS_CTC_TOP_ELEVATION, RBS_OFFSET_PARAM, RBS_START_LEVEL_PARAM,
         RBS_CALCULATED_SIZE, RBS_ELEC_CIRCUIT_NUMBER, RBS_ELEC_CIRCUIT_PANEL_PARAM,
         RBS_CABLETRAY_WIDTH_PARAM, RBS_CABLETRAY_HEIGHT_PARAM, RBS_CURVE_WIDTH_PARAM, RBS_CURVE_HEIGHT_PARAM, RBS_CURVE_DIAMETER_PARAM,
-        RBS_PIPE_DIAMETER_PARAM,
         CURVE_ELEM_LENGTH, CONNECTOR_ANGLE, LEVEL_ELEV,
         RBS_ELEC_MAX_POLE_BREAKERS, RBS_ELEC_PANEL_NUMPHASES_PARAM,
     }

@@ -108,7 +108,7 @@ namespace Autodesk.Revit.DB
         /// <summary>Only a family document has one.</summary>
         public FamilyManager FamilyManager => IsFamilyDocument ? (m_familyManager ?? (m_familyManager = new FamilyManager(this))) : null;
         /// <summary>Category and part type of the family this family document defines.</summary>
-        internal BuiltInCategory FamilyCategory { get; set; } = BuiltInCategory.OST_GenericModel;
+        internal BuiltInCategory FamilyCategory { get; set; } = BuiltInCategory.INVALID;
         internal PartType FamilyPartType { get; set; } = PartType.Normal;
 
         /// <summary>
@@ -133,7 +133,7 @@ namespace Autodesk.Revit.DB
             var nested = new Dictionary<ElementId, ElementId>();
             foreach (FamilySymbol s in AllElements().OfType<FamilySymbol>())
             {
-                var nf = target.AllElements().OfType<Family>().FirstOrDefault(f => f.Name == s.Family.Name) ?? Family.Create(target, s.Family.Name, s.Family.FamilyCategory?.BuiltInCategory ?? BuiltInCategory.OST_GenericModel);
+                var nf = target.AllElements().OfType<Family>().FirstOrDefault(f => f.Name == s.Family.Name) ?? Family.Create(target, s.Family.Name, s.Family.FamilyCategory?.BuiltInCategory ?? BuiltInCategory.INVALID);
                 nested[s.Id] = (target.AllElements().OfType<FamilySymbol>().FirstOrDefault(x => x.Family == nf && x.Name == s.Name) ?? FamilySymbol.Create(target, nf, s.Name)).Id;
             }
             foreach (var t in FamilyManager.m_types)

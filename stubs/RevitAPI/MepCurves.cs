@@ -164,6 +164,6 @@ namespace Autodesk.Revit.DB.Plumbing
     public class FlexPipe : MEPCurve
     {
         private FlexPipe() { }
-        protected override BuiltInParameter DiameterParameter => BuiltInParameter.RBS_PIPE_DIAMETER_PARAM;
+        protected override BuiltInParameter DiameterParameter => BuiltInParameter.RBS_CURVE_DIAMETER_PARAM;
     }
 }

@@ -85,7 +85,7 @@ namespace Autodesk.Revit.DB
                         if (name != null) e.Name = name;
                         break;
                     case "FamilyInstance":
-                        var bic = (BuiltInCategory)Enum.Parse(typeof(BuiltInCategory), (string)j["category"] ?? "OST_GenericModel");
+                        var bic = (BuiltInCategory)Enum.Parse(typeof(BuiltInCategory), (string)j["category"] ?? "INVALID");
                         string famName = (string)j["family"] ?? "Family", symName = (string)j["symbol"] ?? famName;
                         var part = j["partType"] != null ? (PartType)Enum.Parse(typeof(PartType), (string)j["partType"]) : PartType.Normal;
                         var fam = doc.AllElements().OfType<Family>().FirstOrDefault(f => f.Name == famName) ?? Family.Create(doc, famName, bic, part);

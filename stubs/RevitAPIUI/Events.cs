@@ -1,17 +1,16 @@
 // Stand-in for the CAD host's UI API (RevitAPIUI.dll): the arguments of the UI events the host raises.
 using System;
 using Autodesk.Revit.DB;
-using Autodesk.Revit.DB.Events;
 
 namespace Autodesk.Revit.UI.Events
 {
     /// <summary>Raised while the host is idle (the host calls <see cref="UIApplication.RaiseIdling"/>).</summary>
-    public class IdlingEventArgs : RevitAPIEventArgs
+    public class IdlingEventArgs : EventArgs
     {
     }
 
     /// <summary>Raised after the active view changed; the previous view may belong to another document or be null.</summary>
-    public class ViewActivatedEventArgs : RevitAPIEventArgs
+    public class ViewActivatedEventArgs : EventArgs
     {
         internal ViewActivatedEventArgs(Document document, View previousActiveView, View currentActiveView)
         {
@@ -26,7 +25,7 @@ namespace Autodesk.Revit.UI.Events
     }
 
     /// <summary>Raised when a dockable pane is shown or hidden.</summary>
-    public class DockableFrameVisibilityChangedEventArgs : RevitAPIEventArgs
+    public class DockableFrameVisibilityChangedEventArgs : EventArgs
     {
         internal DockableFrameVisibilityChangedEventArgs(DockablePaneId paneId, bool shown)
         {
@@ -39,7 +38,7 @@ namespace Autodesk.Revit.UI.Events
     }
 
     /// <summary>Raised when the host is about to close.</summary>
-    public class ApplicationClosingEventArgs : RevitAPIEventArgs
+    public class ApplicationClosingEventArgs : EventArgs
     {
     }
 }

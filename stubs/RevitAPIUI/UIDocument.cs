@@ -91,7 +91,6 @@ namespace Autodesk.Revit.UI
                 using (var transaction = new Transaction(Document, "Place " + familySymbol.Name))
                 {
                     transaction.Start();
-                    if (!familySymbol.IsActive) familySymbol.Activate();
                     Document.Create.NewFamilyInstance(point, familySymbol, Autodesk.Revit.DB.Structure.StructuralType.NonStructural);
                     transaction.Commit();
                 }

@@ -95,7 +95,7 @@ namespace Autodesk.Revit.UI
             foreach (Element e in new FilteredElementCollector(doc).OfClass(typeof(View)))
             {
                 View v = e as View;
-                if (v != null && !v.IsTemplate) return v;
+                if (v != null) return v;
             }
             return null;
         }
