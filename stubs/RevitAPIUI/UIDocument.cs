@@ -1,5 +1,5 @@
 // Stand-in for the CAD host's UI API (RevitAPIUI.dll): a document as shown in the UI — its selection,
-// its active view and the open views with their zoom rectangles (real geometry from element extents).
+// its active view and its open views (nothing is drawn, so zooming and showing move nothing).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -48,34 +48,16 @@ namespace Autodesk.Revit.UI
         {
             if (!m_openViews.TryGetValue(view.Id, out UIView uiview))
             {
-                uiview = new UIView(this, view.Id);
+                uiview = new UIView(view.Id);
                 m_openViews[view.Id] = uiview;
             }
             return uiview;
         }
 
-        /// <summary>Zooms the active view onto the elements' extents.</summary>
+        /// <summary>Nothing is drawn, so showing the elements moves no view; an empty list throws as the host does.</summary>
         public void ShowElements(ICollection<ElementId> elementIds)
         {
             if (elementIds == null || elementIds.Count == 0) throw new Autodesk.Revit.Exceptions.ArgumentException("No elements to show.");
-            View view = Document.ActiveView;
-            if (view == null) return;
-            if (Extents(Document, elementIds, out XYZ min, out XYZ max)) OpenView(view).ZoomAndCenterRectangle(min, max);
-        }
-
-        /// <summary>The box round the elements' extents; false when none has extents.</summary>
-        private static bool Extents(Document document, IEnumerable<ElementId> elementIds, out XYZ min, out XYZ max)
-        {
-            min = null;
-            max = null;
-            foreach (ElementId id in elementIds)
-            {
-                BoundingBoxXYZ box = document.GetElement(id)?.get_BoundingBox(null);
-                if (box == null) continue;
-                min = min == null ? box.Min : new XYZ(Math.Min(min.X, box.Min.X), Math.Min(min.Y, box.Min.Y), Math.Min(min.Z, box.Min.Z));
-                max = max == null ? box.Max : new XYZ(Math.Max(max.X, box.Max.X), Math.Max(max.Y, box.Max.Y), Math.Max(max.Z, box.Max.Z));
-            }
-            return min != null;
         }
 
         /// <summary>
@@ -101,34 +83,20 @@ namespace Autodesk.Revit.UI
         public void UpdateAllOpenViews() { }
     }
 
-    /// <summary>An open view window; keeps the model rectangle it is zoomed to.</summary>
+    /// <summary>An open view window.</summary>
     public class UIView
     {
-        private readonly UIDocument m_uidoc;
-        private XYZ m_corner1 = new XYZ(-50, -50, 0);
-        private XYZ m_corner2 = new XYZ(50, 50, 0);
-
-        internal UIView(UIDocument uidoc, ElementId viewId)
+        internal UIView(ElementId viewId)
         {
-            m_uidoc = uidoc;
             ViewId = viewId;
         }
 
         public ElementId ViewId { get; }
 
-        internal void ZoomAndCenterRectangle(XYZ viewCorner1, XYZ viewCorner2)
-        {
-            m_corner1 = viewCorner1;
-            m_corner2 = viewCorner2;
-        }
-
-        /// <summary>Scales the shown rectangle about its centre: a factor above 1 zooms in.</summary>
+        /// <summary>Nothing is drawn, so zooming changes nothing; a factor of 0 or less throws as the host does.</summary>
         public void Zoom(double zoomFactor)
         {
             if (zoomFactor <= 0) throw new Autodesk.Revit.Exceptions.ArgumentOutOfRangeException(nameof(zoomFactor));
-            XYZ centre = (m_corner1 + m_corner2) / 2;
-            m_corner1 = centre + (m_corner1 - centre) / zoomFactor;
-            m_corner2 = centre + (m_corner2 - centre) / zoomFactor;
         }
     }
 }

@@ -3,6 +3,7 @@
 // queue of raised external events and posted commands that run once the current API call has returned.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
@@ -92,12 +93,7 @@ namespace Autodesk.Revit.UI
 
         internal static View FirstView(Document doc)
         {
-            foreach (Element e in new FilteredElementCollector(doc).OfClass(typeof(View)))
-            {
-                View v = e as View;
-                if (v != null) return v;
-            }
-            return null;
+            return new FilteredElementCollector(doc).OfClass(typeof(View)).Cast<View>().FirstOrDefault();
         }
 
         internal void ChangeView(UIDocument uidoc, View view)
