@@ -322,7 +322,7 @@ namespace Calrerel.ConduitStudio.Revit
                         SetConduitParameter(doc, element, elementName, number);
 
                         //testing run remarks update
-                        if (LFTRibbon.controlPressed)
+                        if (LFTRibbon.controlPressed && element is Conduit)
                         {
                             ConduitRun conduitRun = doc.GetElement(((Conduit)(element as Conduit)).RunId) as ConduitRun;
                             EditRemarksCommand.UpdateLFTRunRemarks(doc, conduitRun, null, false);
