@@ -69,11 +69,12 @@ namespace Calrerel.ConduitStudio.Revit.Tools
                 }
                 catch (Exception e)
                 {
+                    transaction.RollBack();
                     MessageBox.Show(e.Message, EVVETOR.Resources.constants.ERROR);
-
+                    return;
                 }
-                // Commit runs even after an error, so whatever was created before the failure
-                // stays in the single undo step.
+                // Commit runs only when every step succeeds, so the whole connection is a single
+                // undo step.
                 transaction.Commit();
             }
         }        
