@@ -395,6 +395,10 @@ namespace Calrerel.ConduitStudio.Revit.Views
         /// </summary>
         private void grdBendTable_CellEditEnding(object sender, DataGridCellEditEndingEventArgs e)
         {
+            if (e.EditAction == DataGridEditAction.Cancel)
+            {
+                return;
+            }
             TextBox t = e.EditingElement as TextBox;
             var context = e.EditingElement.DataContext as BendOffset;
             string newValue = t.Text.ToString().Replace("m", "").Replace("\"", "").Replace("'", "");
@@ -448,7 +452,10 @@ namespace Calrerel.ConduitStudio.Revit.Views
                 isNegative = true;
                 newValue = newValue.Substring(1, newValue.Length-1);
             }
-            double value = Convert.ToDouble(newValue);
+            if (!double.TryParse(newValue, out double value))
+            {
+                return;
+            }
             if (LFTRibbon.unitSystem == "imperial")
             {
                 newValue = Tools.ConduitTools.ConvertToFeetInches(newValue, LFTSettings.lftSettings.rounding);
@@ -643,8 +650,7 @@ namespace Calrerel.ConduitStudio.Revit.Views
             dlg.FilterIndex = 1; 
             dlg.FileName = "Conduit Studio Diagnostics Package";
             dlg.RestoreDirectory = true;
-            dlg.ShowDialog();
-            if (dlg.FileName != "")
+            if (dlg.ShowDialog() == true)
             {
                 string saveFile = dlg.FileName;
                 try
