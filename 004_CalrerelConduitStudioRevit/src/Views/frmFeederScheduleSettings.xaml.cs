@@ -17,6 +17,7 @@ namespace Calrerel.ConduitStudio.Revit.Views
     public partial class frmFeederScheduleSettings : Window, IDisposable, INotifyPropertyChanged
     {
         private bool disposedValue;
+        private List<Tuple<FeederRule, Dictionary<System.Reflection.PropertyInfo, object>>> _originalRuleValues;
 
         public event PropertyChangedEventHandler PropertyChanged;
         private void NotifyPropertyChanged(string propertyName = "")
@@ -120,6 +121,12 @@ namespace Calrerel.ConduitStudio.Revit.Views
                 // Guarantees a non-null list so PopulateSettings can enumerate the rules.
                 this.FeederSchedule.FeederRules = new List<FeederRule>();
             }
+            this._originalRuleValues = this.FeederSchedule.FeederRules
+                .Where(r => r != null)
+                .Select(r => Tuple.Create(r, typeof(FeederRule).GetProperties()
+                    .Where(p => p.CanRead && p.CanWrite && p.GetIndexParameters().Length == 0)
+                    .ToDictionary(p => p, p => p.GetValue(r))))
+                .ToList();
             this.PopulateSettings();
             // Subscribed after PopulateSettings, so selecting the saved header row at startup does
             // not run the handler.
@@ -199,8 +206,24 @@ namespace Calrerel.ConduitStudio.Revit.Views
         /// </summary>
         private void btnCancel_Click(object sender, RoutedEventArgs e)
         {
+            this.RestoreOriginalRules();
             this.FeederSchedule = null;
             this.Close();
+        }
+
+        private void RestoreOriginalRules()
+        {
+            if (this._originalRuleValues == null)
+            {
+                return;
+            }
+            foreach (Tuple<FeederRule, Dictionary<System.Reflection.PropertyInfo, object>> entry in this._originalRuleValues)
+            {
+                foreach (KeyValuePair<System.Reflection.PropertyInfo, object> kv in entry.Item2)
+                {
+                    kv.Key.SetValue(entry.Item1, kv.Value);
+                }
+            }
         }
 
         private void btnOK_Click(object sender, RoutedEventArgs e)
