@@ -2042,7 +2042,7 @@ namespace UTL_Helper_v3
                     {
                         // With no header row given, every row is scanned. The inner break only
                         // leaves the column loop, so a matching cell in a later row replaces an
-                        // earlier match and sets headerRow to that 0-based row.
+                        // earlier match and sets headerRow to that row's 1-based number.
                         for (int i = 0; i < dataTable.Rows.Count; i++)
                         {
                             DataRow dataRow = dataTable.Rows[i];
@@ -2052,7 +2052,7 @@ namespace UTL_Helper_v3
                                 if (dataColumn == dataRow[j].ToString())
                                 {
                                     dataColumn2 = dataTable.Columns[j];
-                                    headerRow = i;
+                                    headerRow = i + 1;
                                     break;
                                 }
                             }
@@ -2363,7 +2363,7 @@ namespace UTL_Helper_v3
                                     == dataRow[j].ToString().ToLower())
                                 {
                                     dataColumn2 = dataTable.Columns[j];
-                                    headerRow = i;
+                                    headerRow = i + 1;
                                     break;
                                 }
                             }

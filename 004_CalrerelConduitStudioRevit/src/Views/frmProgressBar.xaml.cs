@@ -60,6 +60,7 @@ namespace Calrerel.ConduitStudio.Revit.Views
             worker.WorkerReportsProgress = true;
             worker.DoWork += worker_DoWork;
             worker.ProgressChanged += worker_ProgressChanged;
+            worker.RunWorkerCompleted += worker_RunWorkerCompleted;
 
             worker.RunWorkerAsync();
 
@@ -193,7 +194,7 @@ namespace Calrerel.ConduitStudio.Revit.Views
                     {
                         // With headerRow 0, every row is searched for a cell equal to the header
                         // text. The break leaves only the column loop, so the last matching row
-                        // wins, and headerRow becomes its 0-based index.
+                        // wins, and headerRow becomes its 1-based index.
                         if (headerRow == 0)
                         {
                             for (int j = 0; j < dt.Rows.Count; j++)
@@ -206,7 +207,7 @@ namespace Calrerel.ConduitStudio.Revit.Views
                                     {
                                         columnMatched = dt.Columns[k];
                                         columnNamesInRows = true;
-                                        headerRow = j;
+                                        headerRow = j + 1;
                                         break;
                                     }
                                 }
@@ -326,6 +327,15 @@ namespace Calrerel.ConduitStudio.Revit.Views
         private void worker_ProgressChanged(object sender, ProgressChangedEventArgs e)
         {
             pbStatus.Value = e.ProgressPercentage;
+        }
+
+        private void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+            if (e.Error != null)
+            {
+                MessageBox.Show(e.Error.Message, strMode);
+                CloseForm();
+            }
         }
 
         /// <summary>
