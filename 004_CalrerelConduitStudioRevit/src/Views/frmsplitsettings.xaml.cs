@@ -204,6 +204,21 @@ namespace Calrerel.ConduitStudio.Revit.Views
         /// </summary>
         private void btnOK_Click(object sender, RoutedEventArgs e)
         {
+            var oldMinLength = LFTSettings.lftSettings.minLength;
+            var oldMaxLength = LFTSettings.lftSettings.maxLength;
+            var oldRoundLengths = LFTSettings.lftSettings.roundLengths;
+            var oldIsImperial = LFTSettings.lftSettings.isImperial;
+            var oldAutoNumber = LFTSettings.lftSettings.autoNumber;
+            var oldMaxBends = LFTSettings.lftSettings.maxBends;
+            Action restore = () =>
+            {
+                LFTSettings.lftSettings.minLength = oldMinLength;
+                LFTSettings.lftSettings.maxLength = oldMaxLength;
+                LFTSettings.lftSettings.roundLengths = oldRoundLengths;
+                LFTSettings.lftSettings.isImperial = oldIsImperial;
+                LFTSettings.lftSettings.autoNumber = oldAutoNumber;
+                LFTSettings.lftSettings.maxBends = oldMaxBends;
+            };
             try
             {
                 // If neither radio button is checked, the stored lengths are left as they were.
@@ -229,15 +244,12 @@ namespace Calrerel.ConduitStudio.Revit.Views
                 // Empty text or digits beyond Int32 range throw here and are caught.
                 LFTSettings.lftSettings.maxBends = Convert.ToInt32(txtMaxBends.Text);
 
-                // Runs before the range checks, so the panel and in-memory settings take the
-                // entered values even when a check rejects them and nothing is saved.
-                UpdateDockSettings();
-
                 // Lengths are compared at 0.001 ft precision, so values that differ by less than
                 // that count as equal and are rejected.
                 if(Math.Round(LFTSettings.lftSettings.minLength,3) >= Math.Round(LFTSettings.lftSettings.maxLength, 3))
                 {
                     TaskDialog.Show("Settings", "Minimum Length must be less than Maximum Length.");
+                    restore();
                     return;
                 }
 
@@ -245,13 +257,18 @@ namespace Calrerel.ConduitStudio.Revit.Views
                 if(Math.Round(LFTSettings.lftSettings.roundLengths,3) >= Math.Round(LFTSettings.lftSettings.maxLength, 3))
                 {
                     TaskDialog.Show("Settings", "Round Length must be less than Maximum Length.");
+                    restore();
                     return;
                 }
+
+                // Runs after the range checks, so the panel only shows values that are saved.
+                UpdateDockSettings();
 
                 LFTSettings.SaveSettings();
             }
             catch
             {
+                restore();
                 TaskDialog.Show("Settings", "Conduit Length Values are Invalid.");
                 return;
             }
