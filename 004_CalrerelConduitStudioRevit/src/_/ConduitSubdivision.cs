@@ -327,6 +327,15 @@ namespace 눥
                     lstElemIds.Clear();
                 }
 
+                // if user inputs a boundary to select elements
+                if (vr != null && vr.Count() > 0)
+                {
+                    foreach (Reference vv in vr)
+                    {
+                        lstElemIds.Add(vv.ElementId);
+                    }
+                }
+
                 // On the first non-follow pass, every id shares the picked point; later passes
                 // already have per-piece points from the queue.
                 if (!followRun
@@ -335,15 +344,6 @@ namespace 눥
                     foreach (ElementId eleId in lstElemIds)
                     {
                         dicConduitSortList2.Add(eleId, pickPoint);
-                    }
-                }
-
-                // if user inputs a boundary to select elements
-                if (vr != null && vr.Count() > 0)
-                {
-                    foreach (Reference vv in vr)
-                    {
-                        lstElemIds.Add(vv.ElementId);
                     }
                 }
 
@@ -649,6 +649,7 @@ namespace 눥
                                         reducedMaxLength = LFTSettings.lftSettings.maxLength - (getLowestDistance * (myCount + 1));
                                         if (reducedMaxLength < LFTSettings.lftSettings.minLength)
                                         {
+                                            reducedMaxLength = 0.0;
                                             break;
                                         }
                                         myCount++;
@@ -663,7 +664,7 @@ namespace 눥
                                         // case the pass is kept as it is.
                                         LFTRibbon.Logger.Info(b.bu.눢늄());
                                         myCount = 0;
-                                        if (CAfterCutTran.HasStarted())
+                                        if (CAfterCutTran.GetStatus() == TransactionStatus.Started)
                                         {
                                             CAfterCutTran.RollBack();
                                         }
