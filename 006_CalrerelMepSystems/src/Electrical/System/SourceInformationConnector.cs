@@ -288,6 +288,8 @@ namespace Calrerel.MepSystems.Electrical.System
             get;
         }
 
+        private bool wiresAreWireAndGround = true;
+
         // when reading from Revit
         public SourceInformationConnector() :
             this(null)
@@ -365,6 +367,7 @@ namespace Calrerel.MepSystems.Electrical.System
             // TotalWireLength and TotalGroundLength read Wires by index, so this order matters.
             // Only records the database finds are added, so the list holds zero to four entries.
             this.Wires = new List<SourceInformationConnectorWire>();
+            this.wiresAreWireAndGround = false;
 
             {
                 // create a wire
@@ -388,6 +391,7 @@ namespace Calrerel.MepSystems.Electrical.System
                         SourceInformationConnectorWire wire =
                              new SourceInformationConnectorWire(wr, this.GroundQuantity, 0.0);
                         this.Wires.Add(wire);
+                        this.wiresAreWireAndGround = (this.Wires.Count == 2);
                     }
                 }
 
@@ -437,10 +441,10 @@ namespace Calrerel.MepSystems.Electrical.System
                 }
                 else
                 {
-                    // With exactly two wires only the first entry's quantity counts, so a wire
-                    // plus ground pair gives the wire length alone. Example: TotalLength 100,
+                    // With exactly a wire plus ground pair only the first entry's quantity counts,
+                    // giving the wire length alone. Example: TotalLength 100,
                     // makeup 10, quantities 4 and 1 give 440.
-                    if (this.Wires.Count == 2)
+                    if (this.Wires.Count == 2 && this.wiresAreWireAndGround)
                     {
                         ret += ((this.TotalLength + l) * ((double)(this.Wires[0].Quantity)));
                     }
@@ -500,9 +504,9 @@ namespace Calrerel.MepSystems.Electrical.System
             {
                 temp.ValidateSicFromAndToNames(this, out s1, out s2);
                 double l = temp.GetTotalWireMakeupLength(s1, s2);
-                // Assumes the second of two wires is the ground. That holds only when the Excel
+                // Uses the second of two wires as the ground only when the Excel
                 // constructor found the wire and ground records and no phase or neutral records.
-                if (this.Wires.Count == 2)
+                if (this.Wires.Count == 2 && this.wiresAreWireAndGround)
                 {
                     ret += ((this.TotalLength + l) * ((double)(this.Wires[1].Quantity)));
                 }
