@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 
@@ -188,7 +189,7 @@ namespace Calrerel.MepSystems.Excel
                                 double oaDate;
                                 // The value is an OLE Automation day count. If it is not numeric,
                                 // Data stays null.
-                                if (double.TryParse(cell.CellValue.InnerText, out oaDate))
+                                if (double.TryParse(cell.CellValue.InnerText, NumberStyles.Float, CultureInfo.InvariantCulture, out oaDate))
                                 {
                                     cellData.Data = DateTime.FromOADate(oaDate);
                                 }
@@ -206,15 +207,15 @@ namespace Calrerel.MepSystems.Excel
                                 int number;
                                 // Integers are stored as int and other numbers as double, so
                                 // callers must handle both types. Text that parses as neither
-                                // leaves Data null. Parsing uses the current culture.
-                                if (int.TryParse(cell.CellValue.InnerText, out number))
+                                // leaves Data null. Parsing uses the invariant culture.
+                                if (int.TryParse(cell.CellValue.InnerText, NumberStyles.Integer, CultureInfo.InvariantCulture, out number))
                                 {
                                     cellData.Data = number;
                                 }
                                 else
                                 {
                                     double number2;
-                                    if (double.TryParse(cell.CellValue.InnerText, out number2))
+                                    if (double.TryParse(cell.CellValue.InnerText, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out number2))
                                     {
                                         cellData.Data = number2;
                                     }
@@ -234,6 +235,10 @@ namespace Calrerel.MepSystems.Excel
                     }
 
 
+                }
+                else if (cell.InlineString != null)
+                {
+                    cellData.Data = cell.InlineString.InnerText.Trim();
                 }
 
                 return cellData;

@@ -145,11 +145,6 @@ namespace Calrerel.MepSystems.Excel
 
                 foreach (var cell in worksheetPart.Worksheet.Descendants<Cell>())
                 {
-                    if (cell.DataType != null && cell.DataType.Value == CellValues.InlineString && cell.CellValue == null && cell.InlineString != null)
-                    {
-                        cell.CellValue = new CellValue(cell.InlineString.InnerText);
-                    }
-
                     var data = ExcelCellData.CreateFromCell(worksheetName, cell, sharedStrings);
                     if (data != null && data.Data != null)
                     {
