@@ -198,7 +198,7 @@ namespace Calrerel.MepSystems.FeederSchedule
                 }
 
 
-                // Each j that joins into i is removed, and j-- keeps the next item from being
+                // Each j that joins into i is removed, and j restarts just after i so no item is
                 // skipped. Because i then has new ends, it can join more items further along,
                 // chaining several runs through successive junction boxes into one line.
                 for (int i = 0; i < equipmentConnectorWireLengthData.Count - 1; i++)
@@ -214,7 +214,7 @@ namespace Calrerel.MepSystems.FeederSchedule
                             CombineWireResultItems(equipmentConnectorWireLengthData[j], equipmentConnectorWireLengthData[i], junctionName, destinationName);
 
                             equipmentConnectorWireLengthData.RemoveAt(j);
-                            j--;
+                            j = i;
 
                         }
                     }
@@ -244,6 +244,7 @@ namespace Calrerel.MepSystems.FeederSchedule
                 item1.WireMaterial == item2.WireMaterial &&
                 item1.WireInsulation == item2.WireInsulation &&
                 item1.WireQuantity == item2.WireQuantity &&
+                !(item1.From == item2.From && item1.To == item2.To) &&
                 (
                 !item1.IsSplicedFrom && item1.IsJBoxFrom && item1.From == item2.From && item2.IsJBoxFrom && !item2.IsSplicedFrom ||
                 !item1.IsSplicedFrom && item1.IsJBoxFrom && item1.From == item2.To && item2.IsJBoxTo && !item2.IsSplicedTo ||
