@@ -24,11 +24,12 @@ namespace Calrerel.MepSystems.UI.Converters {
 
                 // using extension on double to round up to the nearest inch
                 double rounded = inputAsDouble.RoundUpToNearest(1.0 / 12);
-                double feet = Math.Floor(rounded);
+                string sign = rounded < 0 ? "-" : "";
+                double feet = Math.Floor(Math.Abs(rounded));
                 // Rounding removes the floating error left by the twelfth-foot step, for example
                 // 0.4999... becomes 6.
-                double inches = Math.Round(12 * (rounded - feet), 0);
-                return $"{feet}' {inches}\"";
+                double inches = Math.Round(12 * (Math.Abs(rounded) - feet), 0);
+                return $"{sign}{feet}' {inches}\"";
             }
             else
                 return value.ToString();
