@@ -137,10 +137,10 @@ namespace Calrerel.MepSystems.UI.Views.PanelSchedule
 
         private void exportConfigurationTypeComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            // Uses the grid's selected row, not the row that owns the combo box. If the user
-            // changes a combo on an unselected row, another panel may be updated.
-            var index = selectedPanelDataGrid.SelectedIndex;
+            // Uses the row that owns the combo box, falling back to the grid's selected row.
             var selectedValue = (sender as System.Windows.Controls.ComboBox);
+            var rowData = selectedValue?.DataContext as PanelExportData;
+            var index = rowData != null ? selectedPanelDataGrid.Items.IndexOf(rowData) : selectedPanelDataGrid.SelectedIndex;
 
             if (index != -1)
             {
