@@ -35,9 +35,9 @@ namespace Calrerel.Electrical.Revit.InWallDevice
         private void catalogComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             var comboBox = (ComboBox)sender;
-            // SelectedItem may be null while the list is cleared or repopulated, and ToString
-            // would then throw.
-            var versionSelected = comboBox.SelectedItem.ToString();
+            // SelectedItem may be null while the list is cleared or repopulated, so ToString
+            // is only called on a non-null item.
+            var versionSelected = comboBox.SelectedItem?.ToString();
             if (versionSelected == "Active Items")
             {
                
