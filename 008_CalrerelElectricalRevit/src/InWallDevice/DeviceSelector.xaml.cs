@@ -187,7 +187,13 @@ namespace Calrerel.Electrical.Revit.InWallDevice
                 }
                 else
                 {
-                    poleCount = Convert.ToInt16(poleCountTextBox.Text);
+                    short parsedPoleCount;
+                    if (!short.TryParse(poleCountTextBox.Text, out parsedPoleCount))
+                    {
+                        MessageBox.Show("Make sure the pole count is a whole number", "Device Configuration Error", MessageBoxButton.OK);
+                        return;
+                    }
+                    poleCount = parsedPoleCount;
                 }
 
                 string voltage;
