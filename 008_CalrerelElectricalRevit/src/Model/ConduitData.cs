@@ -90,6 +90,9 @@ namespace Calrerel.Electrical.Revit.Model
 
 			var bounds = element.get_BoundingBox(null);
 
+			if (bounds == null)
+				return conduitData;
+
 			var midPoint = GetMidPoint(bounds.Min, bounds.Max);
 
 			var typeName = element.GetType().Name;
