@@ -107,7 +107,7 @@ namespace Calrerel.Electrical.Revit.Model
         public DeviceComponent GetHangerComponentNamed(string name)
         {
             // Returns the first match, or null if none matches.
-            return Components.FirstOrDefault(x => x.Name == name);
+            return Components?.FirstOrDefault(x => x.Name == name);
         }
 
         public DeviceComponentType ComponentType { get; set; }
