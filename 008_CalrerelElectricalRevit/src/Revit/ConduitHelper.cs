@@ -432,7 +432,7 @@ namespace Calrerel.Electrical.Revit.Revit
 
             foreach (FamilyInstance fi in conduitFittingsToReplace)
             {
-                if (workSharingFailuresPreprocessor.CheckoutElement(fi) || fi.Symbol == null)
+                if (workSharingFailuresPreprocessor.CheckoutElement(fi) && fi.Symbol != null)
                 {
                     LocationPoint location = fi.GetLocation() as LocationPoint;
                     if (location != null)
