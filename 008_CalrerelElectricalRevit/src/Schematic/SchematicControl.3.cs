@@ -441,7 +441,7 @@ namespace Calrerel.Electrical.Revit.Schematic
             // and so is one with no value.
             List<ElementId> output = new List<ElementId>();
             FilteredElementCollector collector = new FilteredElementCollector(document);
-            ICollection<Element> elements = collector.OfCategory(BuiltInCategory.OST_ConduitFitting).ToElements();
+            ICollection<Element> elements = collector.OfClass(typeof(FamilyInstance)).OfCategory(BuiltInCategory.OST_ConduitFitting).ToElements();
             foreach (var element in elements)
             {
                 bool bFoundConduitPullPointLocationParameter = false;
