@@ -287,11 +287,11 @@ namespace Calrerel.Electrical.Revit.Schematic
                 Dictionary<Document, List<ElementId>> validJunctionBoxElementIds = new Dictionary<Document, List<ElementId>>();
                 Dictionary<Document, List<ElementId>> sourceElementsToIgnore = new Dictionary<Document, List<ElementId>>(); //Empty for this case
 
-                // A room is entered as a junction box end, and any other element as a panel end.
+                // A room is entered as a room end, and any other element as a panel end.
                 if (element is Room)
                 {
-                    validJunctionBoxElementIds[element.Document] = new List<ElementId>();
-                    validJunctionBoxElementIds[element.Document].Add(element.Id);
+                    validPanelAndRoomElementIds[element.Document] = new List<ElementId>();
+                    validPanelAndRoomElementIds[element.Document].Add(element.Id);
                 }
                 else
                 {
