@@ -588,6 +588,11 @@ namespace Calrerel.Electrical.Revit.Schematic
                             equipmentConnector = UpdateEquipmentConnectorFromRevitSystemGraph(keyElement, configuration, systemGraph, iSourceDocumentIndex, ref validPanelAndRoomElementIds, ref validJunctionBoxElementIds, workSharingFailuresPreprocessor, ref junctionConnections, bIsOnDocumentChange, ref processedRunIds);
                             bInRecursiveUpdateCall = false;
 
+                            if (!string.IsNullOrEmpty(foundRunID))
+                            {
+                                runIdParameterValue = foundRunID;
+                            }
+
                             {
                                 // Matched by UniqueId. An entry with a null Element would throw
                                 // here.
