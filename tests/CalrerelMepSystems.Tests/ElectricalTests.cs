@@ -66,6 +66,27 @@ namespace CalrerelMepSystems.Tests
             WireDatabase.ResetGlobalWireDatabases();
         }
 
+        [Fact]
+        public void ExcelRunWithPhaseAndNeutralOnly_CountsBothInWireLength_AndHasNoGround()
+        {
+            WireDatabase.ResetGlobalWireDatabases();
+            WireDatabase.AddWireWorksDefaultDatabaseToGlobalDatabases();
+            var project = new Project();
+            var feeder = Feeder(project, Node(project, "PNL-A"), Node(project, "PNL-B"));
+            var record = new Calrerel.MepSystems.FeederSchedule.Record()
+            {
+                RecordIndex = "S[Feeders]R[2]", RunID = "R1", WireDatabaseLabel = "WireWorks",
+                PhaseWireType = "Copper", PhaseWireSizeLabel = "4", PhaseWireInsulation = "THHN", PhaseWireQuantity = 3,
+                NeutralWireType = "Copper", NeutralWireSizeLabel = "4", NeutralWireInsulation = "THHN", NeutralWireQuantity = 1
+            };
+            var run = new SourceInformationConnector(feeder, record, "PNL-A", "PNL-B") { TotalLength = 100 };
+
+            Assert.Equal(new[] { 3, 1 }, run.Wires.Select(x => x.Quantity));
+            Assert.Equal(480.0, run.TotalWireLength());     // (100 + 20) x (3 phases + 1 neutral)
+            Assert.Equal(0.0, run.TotalGroundLength());
+            WireDatabase.ResetGlobalWireDatabases();
+        }
+
         // 006.4
         [Fact]
         public void PullSettings_GiveConfigurationAllowablesAndReelResistance()
