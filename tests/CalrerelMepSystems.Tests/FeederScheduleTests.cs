@@ -76,6 +76,31 @@ namespace CalrerelMepSystems.Tests
             Assert.Equal("Not in Excel", item.Status);
         }
 
+        [Fact]
+        public void WireLengthReport_JoinsRunThroughTwoJunctionBoxes_WhenSegmentsArriveOutOfOrder()
+        {
+            var project = new Project();
+            var a = Node(project, "PNL-A");
+            var b = Node(project, "PNL-B");
+            Node(project, "JB1", 0.0);
+            Node(project, "JB2", 0.0);
+            var feeder = Feeder(project, a, b);
+            foreach (var (from, to, length) in new[] { ("PNL-A", "JB1", 40.0), ("JB2", "PNL-B", 60.0), ("JB1", "JB2", 20.0) })
+            {
+                var run = Run(feeder, SourceType.Revit, "R1", length);
+                run.FromName = from; run.ToName = to;
+                run.WireSizeLabel = "4"; run.WireInsulation = "THHN"; run.WireQuantity = 3;
+            }
+
+            var items = new WireLengthReportGenerator(new ListLogger()).GenerateItems(project,
+                new System.Collections.Generic.Dictionary<string, JunctionBoxData>() { { "JB1", new JunctionBoxData("1001", false) }, { "JB2", new JunctionBoxData("1002", false) } }).ToList();
+
+            var item = Assert.Single(items);
+            Assert.Equal(("PNL-A", "PNL-B", "1001, 1002"), (item.From, item.To, item.JunctionsVisited));
+            Assert.Equal(120.0, item.Length);
+            Assert.Equal(420.0, item.TotalWireLength);   // (120 + 10 + 10) x 3
+        }
+
         // 006.7
         [Fact]
         public void ColumnMap_CoversEveryWorksheetField_AndListsMappedParameterNames()
