@@ -51,8 +51,17 @@ namespace Calrerel.ConduitStudio.Revit.Tests
             model.Doc.IsWorkshared = true;
             Element bend = model.RunElements(model.BentRunId).First(e => e.Category.Id.IntegerValue == (int)BuiltInCategory.OST_ConduitFitting);
             model.UiDoc.Selection.EnqueuePick(bend.Id);
-
-            AutoNumberCommand.InitiateAutoNumberConduit(model.UiApp);
+            // With Ctrl held the run remarks are refreshed too; a fitting has no run of its own.
+            bool control = LFTRibbon.controlPressed;
+            LFTRibbon.controlPressed = true;
+            try
+            {
+                AutoNumberCommand.InitiateAutoNumberConduit(model.UiApp);
+            }
+            finally
+            {
+                LFTRibbon.controlPressed = control;
+            }
 
             Assert.Equal("E-1", model.Value(bend, "Run Number"));
             Assert.Equal("", model.Value(model.Conduits[0], "Run Number"));
