@@ -94,5 +94,22 @@ namespace Calrerel.ConduitStudio.Revit.Tests
 
             Assert.Equal(new[] { "Circuit,Feeder,Length", "P1-1,F-100,22.5", "P1-2,F-200,12" }, File.ReadAllLines(file));
         }
+
+        [Fact]
+        public void FeederSync_WithNoHeaderRowGiven_FindsTheHeaderBelowATitleRow()
+        {
+            RunModel model = new RunModel();
+            // Table row 0 is the title line, the header is on sheet row 2 and the data below it.
+            File.WriteAllText(file, "Feeder Schedule,Rev A,2026\r\nCircuit,Feeder,Length\r\nP1-1,,\r\nP1-2,F-OLD,\r\n");
+            RunDataManager.CurrentFeederSchedule = new FeederSchedule
+            {
+                FilePath = file,
+                FeederRules = { new FeederRule { DataManagerColumn = "Feeder", FeederScheduleColumn = "Feeder", Export = true } }
+            };
+
+            List<FeederUpdate> updates = RunDataManager.GetFeederUpdates(model.UiApp, file, 0);
+
+            Assert.Equal(new[] { "2,1,F-100", "3,1,F-200" }, updates.Select(u => u.rowIndex + "," + u.columnIndex + "," + u.newValue));
+        }
     }
 }
