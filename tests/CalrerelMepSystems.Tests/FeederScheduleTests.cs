@@ -3,6 +3,7 @@ using System.Linq;
 using Calrerel.MepSystems.Electrical.System;
 using Calrerel.MepSystems.FeederSchedule;
 using Calrerel.MepSystems.Systems.Feeder;
+using DocumentFormat.OpenXml.Spreadsheet;
 using Xunit;
 using static CalrerelMepSystems.Tests.Model;
 
@@ -142,6 +143,32 @@ namespace CalrerelMepSystems.Tests
 
             mapping.SetParameterValue = true;
             Assert.False(mapping.IsValid);
+        }
+
+        [Fact]
+        public void Reader_ReadsInlineStringsAndTypedNumbers_OnACommaDecimalCulture()
+        {
+            string path = TestWorkbook.Create(("Feeders", new[] { new object[] { "From", "Sets" }, new object[] { "x", 0 } }));
+            using (var document = DocumentFormat.OpenXml.Packaging.SpreadsheetDocument.Open(path, true))
+            {
+                var cells = document.WorkbookPart.WorksheetParts.First().Worksheet.Descendants<Cell>().ToList();
+                cells[2].DataType = CellValues.InlineString;
+                cells[2].CellValue = null;
+                cells[2].InlineString = new InlineString(new Text(" PNL-A "));
+                cells[3].DataType = CellValues.Number;
+                cells[3].CellValue = new CellValue("1.5");
+            }
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            try
+            {
+                System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                var table = new Calrerel.MepSystems.Excel.ExcelDocumentReader().ReadWorksheetAsDataTable(path, "Feeders", 1, 1, 0);
+                Assert.Equal(("PNL-A", "1.5"), ((string)table.Rows[0]["From"], (string)table.Rows[0]["Sets"]));
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]
