@@ -32,7 +32,7 @@ namespace Calrerel.ConduitStudio.Revit
             LFTRibbon.Logger.Info(LoggingCodes.LogAlignCouplingsStart());
 
             AppLogic.GetRevitUserName(rvtDoc);
-            눥.ConduitSubdivision.rNumberFuse(revitApp);
+            Tools.ConduitSubdivision.rNumberFuse(revitApp);
             // Reached only if the behavior returns normally; an exception skips the usage report.
             AnalyticsController.SubmitWebAnalytics(LFTRibbon.applicationName, LoggingCodes.LogCommandStart(), LoggingCodes.LogAlignCouplingsEnd());
 

@@ -162,7 +162,7 @@ namespace Calrerel.ConduitStudio.Revit
                         // Runs inside the same try as the split, so if marking fails the split is
                         // skipped and the error is shown like a split error.
                         ConduitManager.MarkConduitsForDeletion(uiapp, uidoc); //calling this every time to make sure it's clear
-                        눥.ConduitSubdivision.autoNumberStart(uiapp);
+                        Tools.ConduitSubdivision.autoNumberStart(uiapp);
                     }
                     catch (System.Exception ex)
                     {
@@ -188,7 +188,7 @@ namespace Calrerel.ConduitStudio.Revit
                     {
                         m_ConduitInfo.isEnabled = false;
                         ConduitManager.MarkConduitsForDeletion(uiapp, uidoc); //calling this every time to make sure it's clear
-                        눥.ConduitSubdivision.startAndLength(uiapp);
+                        Tools.ConduitSubdivision.startAndLength(uiapp);
                     }
                     catch (System.Exception ex)
                     {
@@ -207,7 +207,7 @@ namespace Calrerel.ConduitStudio.Revit
                     {
                         m_ConduitInfo.isEnabled = false;
                         ConduitManager.MarkConduitsForDeletion(uiapp, uidoc); //calling this every time to make sure it's clear
-                        눥.ConduitSubdivision.startAndLengthIgnoreRun(uiapp);
+                        Tools.ConduitSubdivision.startAndLengthIgnoreRun(uiapp);
                     }
                     catch (System.Exception ex)
                     {
@@ -226,7 +226,7 @@ namespace Calrerel.ConduitStudio.Revit
                     {
                         m_ConduitInfo.isEnabled = false;
                         ConduitManager.MarkConduitsForDeletion(uiapp, uidoc); //calling this every time to make sure it's clear
-                        눥.ConduitSubdivision.rNumberSubdivide(uiapp);
+                        Tools.ConduitSubdivision.rNumberSubdivide(uiapp);
                     }
                     catch (System.Exception ex)
                     {
@@ -245,7 +245,7 @@ namespace Calrerel.ConduitStudio.Revit
                     {
                         m_ConduitInfo.isEnabled = false;
                         ConduitManager.MarkConduitsForDeletion(uiapp, uidoc); //calling this every time to make sure it's clear
-                        눥.ConduitSubdivision.subdivideSelection(uiapp);
+                        Tools.ConduitSubdivision.subdivideSelection(uiapp);
                     }
                     catch (System.Exception ex)
                     {
@@ -265,7 +265,7 @@ namespace Calrerel.ConduitStudio.Revit
                         m_ConduitInfo.isEnabled = false;
                         ConduitManager.MarkConduitsForDeletion(uiapp, uidoc); //calling this every time to make sure it's clear
                         // The AlignCouplings request is served by ConduitSubdivision.rNumberFuse.
-                        눥.ConduitSubdivision.rNumberFuse(uiapp);
+                        Tools.ConduitSubdivision.rNumberFuse(uiapp);
                     }
                     catch (System.Exception ex)
                     {
@@ -284,7 +284,7 @@ namespace Calrerel.ConduitStudio.Revit
                     {
                         m_ConduitInfo.isEnabled = false;
                         ConduitManager.MarkConduitsForDeletion(uiapp, uidoc); //calling this every time to make sure it's clear
-                        눥.ConduitSubdivision.AWU(uiapp);
+                        Tools.ConduitSubdivision.AWU(uiapp);
                     }
                     catch (System.Exception ex)
                     {
@@ -303,7 +303,7 @@ namespace Calrerel.ConduitStudio.Revit
                     {
                         m_ConduitInfo.isEnabled = false;
                         ConduitManager.MarkConduitsForDeletion(uiapp, uidoc); //calling this every time to make sure it's clear
-                        눥.ConduitSubdivision.UWAN(uiapp);
+                        Tools.ConduitSubdivision.UWAN(uiapp);
                     }
                     catch (System.Exception ex)
                     {
@@ -325,7 +325,7 @@ namespace Calrerel.ConduitStudio.Revit
                         // SplitRunMultipleAligned maps to SplitRunMultipleToAlign, and
                         // SplitRunMultipleToFittingAligned below maps to
                         // SplitRunMultipleToFittingToAlign.
-                        눥.ConduitSubdivision.UWANlENGTHS(uiapp);
+                        Tools.ConduitSubdivision.UWANlENGTHS(uiapp);
                     }
                     catch (System.Exception ex)
                     {
@@ -344,7 +344,7 @@ namespace Calrerel.ConduitStudio.Revit
                     {
                         m_ConduitInfo.isEnabled = false;
                         ConduitManager.MarkConduitsForDeletion(uiapp, uidoc); //calling this every time to make sure it's clear
-                        눥.ConduitSubdivision.ARR(uiapp);
+                        Tools.ConduitSubdivision.ARR(uiapp);
                     }
                     catch (System.Exception ex)
                     {
@@ -363,7 +363,7 @@ namespace Calrerel.ConduitStudio.Revit
                     {
                         m_ConduitInfo.isEnabled = false;
                         ConduitManager.MarkConduitsForDeletion(uiapp, uidoc); //calling this every time to make sure it's clear
-                        눥.ConduitSubdivision.ARRLengths(uiapp);
+                        Tools.ConduitSubdivision.ARRLengths(uiapp);
                     }
                     catch (System.Exception ex)
                     {
@@ -382,7 +382,7 @@ namespace Calrerel.ConduitStudio.Revit
                     LFTRibbon.Logger.Info(Strings.External_2686); //Executing Display Selection
                     try
                     {
-                        눥.ConduitSubdivision.calculateSelectionLength(uiapp); //sets the information into the global variable
+                        Tools.ConduitSubdivision.calculateSelectionLength(uiapp); //sets the information into the global variable
                     }
                     catch (System.Exception ex)
                     {

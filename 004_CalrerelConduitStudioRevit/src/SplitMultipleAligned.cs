@@ -33,7 +33,7 @@ namespace Calrerel.ConduitStudio.Revit
             LFTRibbon.Logger.Info(LoggingCodes.LogSplitMultipleAlignedStart());
 
             AppLogic.GetRevitUserName(rvtDoc);
-            눥.ConduitSubdivision.rNumberSubdivide(revitApp);
+            Tools.ConduitSubdivision.rNumberSubdivide(revitApp);
             // Reached only if the behavior returns normally; an exception skips the usage report.
             AnalyticsController.SubmitWebAnalytics(LFTRibbon.applicationName, LoggingCodes.LogCommandStart(), LoggingCodes.LogSplitMultipleAlignedEnd());
 

@@ -33,7 +33,7 @@ namespace Calrerel.ConduitStudio.Revit
             LFTRibbon.Logger.Info(LoggingCodes.LogSplitRunStart());
 
             AppLogic.GetRevitUserName(rvtDoc);
-            눥.ConduitSubdivision.startAndLength(revitApp);
+            Tools.ConduitSubdivision.startAndLength(revitApp);
             // Reached only if the behavior returns normally; an exception skips the usage report.
             AnalyticsController.SubmitWebAnalytics(LFTRibbon.applicationName, LoggingCodes.LogCommandStart(), LoggingCodes.LogSplitRunEnd());
 

@@ -32,7 +32,7 @@ namespace Calrerel.ConduitStudio.Revit
             LFTRibbon.Logger.Info(LoggingCodes.LogSplitToFittingStart());
 
             AppLogic.GetRevitUserName(rvtDoc);
-            눥.ConduitSubdivision.startAndLengthIgnoreRun(revitApp);
+            Tools.ConduitSubdivision.startAndLengthIgnoreRun(revitApp);
             // Reached only if the behavior returns normally; an exception skips the usage report.
             AnalyticsController.SubmitWebAnalytics(LFTRibbon.applicationName, LoggingCodes.LogCommandStart(), LoggingCodes.LogSplitToFittingEnd());
 

@@ -8,7 +8,7 @@ namespace Calrerel.ConduitStudio.Revit.Tests
 {
     /// <summary>
     /// The conduit models beside the tests, opened as the host opens them, and the steps of
-    /// 눥.ConduitSubdivision that the split, align and decouple commands run once their licence
+    /// Tools.ConduitSubdivision that the split, align and decouple commands run once their licence
     /// check, pick and auto-number dialog (WPF) are passed.
     /// </summary>
     internal static class ConduitModel
@@ -62,7 +62,7 @@ namespace Calrerel.ConduitStudio.Revit.Tests
 
         internal static object Call(string method, params object[] args)
         {
-            return typeof(눥.ConduitSubdivision).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, args);
+            return typeof(Tools.ConduitSubdivision).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, args);
         }
 
         /// <summary>
@@ -71,7 +71,7 @@ namespace Calrerel.ConduitStudio.Revit.Tests
         /// </summary>
         internal static ElementId Break(Document doc, ElementId conduitId, XYZ pick, bool ignoreRun, bool checkLengths, Transaction transaction, out Element coupling)
         {
-            typeof(눥.ConduitSubdivision).GetField("bendCount", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0);
+            typeof(Tools.ConduitSubdivision).GetField("bendCount", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0);
             object[] args = { doc, conduitId, pick, ignoreRun, checkLengths, transaction, null };
             ElementId next = (ElementId)Call("breakConduit", args);
             coupling = (Element)args[6];

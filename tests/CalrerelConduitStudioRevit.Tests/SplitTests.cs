@@ -59,7 +59,7 @@ namespace Calrerel.ConduitStudio.Revit.Tests
             {
                 LFTRibbon.Start = true;
                 RunDataManager.RunData.Clear();
-                눥.ConduitSubdivision.touchedIds = new List<ElementId> { c.Id, next };
+                Tools.ConduitSubdivision.touchedIds = new List<ElementId> { c.Id, next };
                 Call("refreshRunData", doc);
                 ConduitRunData row = RunDataManager.RunData.Single(r => r.RunId == rest.RunId.IntegerValue);
                 Assert.Equal("F-1", row.ConduitParam01);
@@ -198,7 +198,7 @@ namespace Calrerel.ConduitStudio.Revit.Tests
             Settings();
             Document doc = Open("parallel-model.json");
             Conduit p = ConduitAt(doc, new XYZ(5, 0, 10));
-            눥.ConduitSubdivision.reducedMaxLength = 9.5;
+            Tools.ConduitSubdivision.reducedMaxLength = 9.5;
             try
             {
                 using (Transaction transaction = new Transaction(doc, "Split"))
@@ -210,7 +210,7 @@ namespace Calrerel.ConduitStudio.Revit.Tests
             }
             finally
             {
-                눥.ConduitSubdivision.reducedMaxLength = 0;
+                Tools.ConduitSubdivision.reducedMaxLength = 0;
             }
             Assert.Equal(9.5, Length(p), 6);
         }

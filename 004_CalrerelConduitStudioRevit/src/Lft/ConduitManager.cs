@@ -13,11 +13,11 @@ namespace Calrerel.ConduitStudio.Revit.Lft
         /// </summary>
         internal static void MarkConduitsForDeletion(UIApplication uiApp, UIDocument uiDoc)
         {
-            global::눥.ConduitSubdivision.touchedIds.Clear();
-            global::눥.ConduitSubdivision.startPoints.Clear();
-            global::눥.ConduitSubdivision.remainingLength = 0.0;
-            global::눥.ConduitSubdivision.reducedMaxLength = 0.0;
-            global::눥.ConduitSubdivision.lengthOffset = 0.0;
+            Tools.ConduitSubdivision.touchedIds.Clear();
+            Tools.ConduitSubdivision.startPoints.Clear();
+            Tools.ConduitSubdivision.remainingLength = 0.0;
+            Tools.ConduitSubdivision.reducedMaxLength = 0.0;
+            Tools.ConduitSubdivision.lengthOffset = 0.0;
         }
     }
 }

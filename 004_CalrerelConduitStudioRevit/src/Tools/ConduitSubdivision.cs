@@ -5,7 +5,6 @@ using Autodesk.Revit.UI.Selection;
 using Calrerel.ConduitStudio.Revit;
 using Calrerel.ConduitStudio.Revit.Helpers;
 using Calrerel.ConduitStudio.Revit.Models;
-using Calrerel.ConduitStudio.Revit.Tools;
 using Calrerel.ConduitStudio.Revit.Views;
 using UTL_Helper_v3;
 using System;
@@ -14,7 +13,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows;
 
-namespace 눥
+namespace Calrerel.ConduitStudio.Revit.Tools
 {
     /// <summary>
     /// These statics are shared by all commands and by recursive breakConduit calls. Each caller
