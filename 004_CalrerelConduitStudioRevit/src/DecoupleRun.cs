@@ -33,7 +33,7 @@ namespace Calrerel.ConduitStudio.Revit
             LFTRibbon.Logger.Info(LoggingCodes.LogDecoupleRunStart());
 
             AppLogic.GetRevitUserName(rvtDoc);
-            Tools.ConduitSubdivision.AWU(revitApp);
+            Tools.ConduitSubdivision.decoupleRun(revitApp);
             // Reached only if the behavior returns normally; an exception skips the usage report.
             AnalyticsController.SubmitWebAnalytics(LFTRibbon.applicationName, LoggingCodes.LogCommandStart(), LoggingCodes.LogDecoupleRunEnd());
 

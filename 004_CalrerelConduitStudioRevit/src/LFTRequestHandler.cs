@@ -162,7 +162,7 @@ namespace Calrerel.ConduitStudio.Revit
                         // Runs inside the same try as the split, so if marking fails the split is
                         // skipped and the error is shown like a split error.
                         ConduitManager.MarkConduitsForDeletion(uiapp, uidoc); //calling this every time to make sure it's clear
-                        Tools.ConduitSubdivision.autoNumberStart(uiapp);
+                        Tools.ConduitSubdivision.singleSplit(uiapp);
                     }
                     catch (System.Exception ex)
                     {
@@ -284,7 +284,7 @@ namespace Calrerel.ConduitStudio.Revit
                     {
                         m_ConduitInfo.isEnabled = false;
                         ConduitManager.MarkConduitsForDeletion(uiapp, uidoc); //calling this every time to make sure it's clear
-                        Tools.ConduitSubdivision.AWU(uiapp);
+                        Tools.ConduitSubdivision.decoupleRun(uiapp);
                     }
                     catch (System.Exception ex)
                     {
@@ -303,7 +303,7 @@ namespace Calrerel.ConduitStudio.Revit
                     {
                         m_ConduitInfo.isEnabled = false;
                         ConduitManager.MarkConduitsForDeletion(uiapp, uidoc); //calling this every time to make sure it's clear
-                        Tools.ConduitSubdivision.UWAN(uiapp);
+                        Tools.ConduitSubdivision.splitRunMultiple(uiapp);
                     }
                     catch (System.Exception ex)
                     {
@@ -325,7 +325,7 @@ namespace Calrerel.ConduitStudio.Revit
                         // SplitRunMultipleAligned maps to SplitRunMultipleToAlign, and
                         // SplitRunMultipleToFittingAligned below maps to
                         // SplitRunMultipleToFittingToAlign.
-                        Tools.ConduitSubdivision.UWANlENGTHS(uiapp);
+                        Tools.ConduitSubdivision.splitRunMultipleAligned(uiapp);
                     }
                     catch (System.Exception ex)
                     {
@@ -344,7 +344,7 @@ namespace Calrerel.ConduitStudio.Revit
                     {
                         m_ConduitInfo.isEnabled = false;
                         ConduitManager.MarkConduitsForDeletion(uiapp, uidoc); //calling this every time to make sure it's clear
-                        Tools.ConduitSubdivision.ARR(uiapp);
+                        Tools.ConduitSubdivision.splitMultipleToFitting(uiapp);
                     }
                     catch (System.Exception ex)
                     {
@@ -363,7 +363,7 @@ namespace Calrerel.ConduitStudio.Revit
                     {
                         m_ConduitInfo.isEnabled = false;
                         ConduitManager.MarkConduitsForDeletion(uiapp, uidoc); //calling this every time to make sure it's clear
-                        Tools.ConduitSubdivision.ARRLengths(uiapp);
+                        Tools.ConduitSubdivision.splitMultipleToFittingAligned(uiapp);
                     }
                     catch (System.Exception ex)
                     {

@@ -33,7 +33,7 @@ namespace Calrerel.ConduitStudio.Revit
             LFTRibbon.Logger.Info(LoggingCodes.LogSingleSplitStart());
 
             AppLogic.GetRevitUserName(rvtDoc);
-            Tools.ConduitSubdivision.autoNumberStart(revitApp);
+            Tools.ConduitSubdivision.singleSplit(revitApp);
             // Reached only if the behavior returns normally; an exception skips the usage report.
             AnalyticsController.SubmitWebAnalytics(LFTRibbon.applicationName, LoggingCodes.LogCommandStart(), LoggingCodes.LogSingleSplitEnd());
 

@@ -33,7 +33,7 @@ namespace Calrerel.ConduitStudio.Revit
             LFTRibbon.Logger.Info(LoggingCodes.LogSplitMultipleToFittingStart());
 
             AppLogic.GetRevitUserName(rvtDoc);
-            Tools.ConduitSubdivision.ARRLengths(revitApp);
+            Tools.ConduitSubdivision.splitMultipleToFittingAligned(revitApp);
             // Reached only if the behavior returns normally; an exception skips the usage report.
             AnalyticsController.SubmitWebAnalytics(LFTRibbon.applicationName, LoggingCodes.LogCommandStart(), LoggingCodes.LogSplitMultipleToFittingAlignedEnd());
 

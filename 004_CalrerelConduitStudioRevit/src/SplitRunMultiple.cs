@@ -33,7 +33,7 @@ namespace Calrerel.ConduitStudio.Revit
             LFTRibbon.Logger.Info(LoggingCodes.LogSplitRunMultipleStart());
 
             AppLogic.GetRevitUserName(rvtDoc);
-            Tools.ConduitSubdivision.UWAN(revitApp);
+            Tools.ConduitSubdivision.splitRunMultiple(revitApp);
             // Reached only if the behavior returns normally; an exception skips the usage report.
             AnalyticsController.SubmitWebAnalytics(LFTRibbon.applicationName, LoggingCodes.LogCommandStart(), LoggingCodes.LogSplitRunMultipleEnd());
 

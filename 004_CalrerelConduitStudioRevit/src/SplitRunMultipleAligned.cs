@@ -33,7 +33,7 @@ namespace Calrerel.ConduitStudio.Revit
             LFTRibbon.Logger.Info(LoggingCodes.LogSplitRunMultipleAlignedStart());
 
             AppLogic.GetRevitUserName(rvtDoc);
-            Tools.ConduitSubdivision.UWANlENGTHS(revitApp);
+            Tools.ConduitSubdivision.splitRunMultipleAligned(revitApp);
             // Reached only if the behavior returns normally; an exception skips the usage report.
             AnalyticsController.SubmitWebAnalytics(LFTRibbon.applicationName, LoggingCodes.LogCommandStart(), LoggingCodes.LogSplitRunMultipleAlignedEnd());
 

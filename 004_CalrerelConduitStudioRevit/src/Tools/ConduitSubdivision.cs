@@ -1232,7 +1232,7 @@ namespace Calrerel.ConduitStudio.Revit.Tools
         /// Subdivides one picked conduit at a time.
         /// </summary>
         /// <param name="uiApp"> This value means that the Event was called by the Revit API. </param>
-        internal static void autoNumberStart(UIApplication uiApp)
+        internal static void singleSplit(UIApplication uiApp)
         {
             UIDocument uidoc = uiApp.ActiveUIDocument;
 
@@ -1322,7 +1322,7 @@ namespace Calrerel.ConduitStudio.Revit.Tools
             }
         }
 
-        internal static void UWAN(UIApplication uiApp)
+        internal static void splitRunMultiple(UIApplication uiApp)
         {
             UIDocument uidoc = uiApp.ActiveUIDocument;
 
@@ -1344,7 +1344,7 @@ namespace Calrerel.ConduitStudio.Revit.Tools
             }
         }
 
-        internal static void UWANlENGTHS(UIApplication uiApp)
+        internal static void splitRunMultipleAligned(UIApplication uiApp)
         {
             UIDocument uidoc = uiApp.ActiveUIDocument;
 
@@ -1366,7 +1366,7 @@ namespace Calrerel.ConduitStudio.Revit.Tools
             }
         }
 
-        internal static void ARR(UIApplication uiApp)
+        internal static void splitMultipleToFitting(UIApplication uiApp)
         {
             UIDocument uidoc = uiApp.ActiveUIDocument;
 
@@ -1388,7 +1388,7 @@ namespace Calrerel.ConduitStudio.Revit.Tools
             }
         }
 
-        internal static void ARRLengths(UIApplication uiApp)
+        internal static void splitMultipleToFittingAligned(UIApplication uiApp)
         {
             UIDocument uidoc = uiApp.ActiveUIDocument;
 
@@ -1493,7 +1493,7 @@ namespace Calrerel.ConduitStudio.Revit.Tools
         /// This function removes the selected couplings, or lets the user pick couplings one by one when nothing is selected
         /// </summary>
         /// <param name="uiApp"> This value means that the Event was called by the Revit API. </param>
-        internal static void AWU(UIApplication uiApp)
+        internal static void decoupleRun(UIApplication uiApp)
         {
             UIDocument uidoc = uiApp.ActiveUIDocument;
 
