@@ -10,7 +10,7 @@ namespace Calrerel.Electrical.Revit.Schematic
 {
     /// <summary>
     /// The project kept as JSON on the document's project information, under the schema declared
-    /// in SchematicControl.7.cs.
+    /// in SchematicControl.SupplyConnections.cs.
     /// </summary>
     public partial class SchematicControl
     {
