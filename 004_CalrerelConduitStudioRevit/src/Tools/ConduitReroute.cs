@@ -14,7 +14,7 @@ namespace Calrerel.ConduitStudio.Revit.Tools
     internal static class ConduitReroute
     {
         internal static bool WasCancelled;
-        internal static void Run(UIDocument b, Document a)
+        internal static void Run(UIDocument uiDoc, Document doc)
         {
             // 1. Prepare Data
 
@@ -27,7 +27,7 @@ namespace Calrerel.ConduitStudio.Revit.Tools
             Reference reference = null;
             try
             {
-                reference = b.Selection.PickObject(ObjectType.Element, new ConduitSelectionFilter(a), EVVETOR.Resources.constants.PICK_MESSAGE);
+                reference = uiDoc.Selection.PickObject(ObjectType.Element, new ConduitSelectionFilter(doc), EVVETOR.Resources.constants.PICK_MESSAGE);
             }
 
             catch
@@ -39,13 +39,13 @@ namespace Calrerel.ConduitStudio.Revit.Tools
             }
             if (reference != null && reference.ElementId != ElementId.InvalidElementId)
             {
-                pick1 = b.Document.GetElement(reference);
+                pick1 = uiDoc.Document.GetElement(reference);
             }
 
             reference = null;
             try
             {
-                reference = b.Selection.PickObject(ObjectType.Element, new ConduitSelectionFilter(a), EVVETOR.Resources.constants.PICK_MESSAGE);
+                reference = uiDoc.Selection.PickObject(ObjectType.Element, new ConduitSelectionFilter(doc), EVVETOR.Resources.constants.PICK_MESSAGE);
             }
 
             catch
@@ -55,17 +55,17 @@ namespace Calrerel.ConduitStudio.Revit.Tools
             }
             if (reference != null && reference.ElementId != ElementId.InvalidElementId)
             {
-                pick2 = b.Document.GetElement(reference);
+                pick2 = uiDoc.Document.GetElement(reference);
             }
             // Only proceeds when both picks resolve to conduits.
             if (pick1 != null && pick2 != null && pick1 is Conduit && pick2 is Conduit)
             {
                 // 3. Start Transaction
-                Transaction transaction = new Transaction(a, EVVETOR.Resources.constants.TRANSACTION_NAME);
+                Transaction transaction = new Transaction(doc, EVVETOR.Resources.constants.TRANSACTION_NAME);
                 transaction.Start();
                 try
                 {
-                    ConnectConduits(a, pick1, pick2);
+                    ConnectConduits(doc, pick1, pick2);
                 }
                 catch (Exception e)
                 {
@@ -81,22 +81,22 @@ namespace Calrerel.ConduitStudio.Revit.Tools
 
         internal static void ConnectConduits(Document doc, Element pick1, Element pick2)
         {
-            Parameter aprameter = null;
-            double dis = 0; 
-            aprameter= ConduitTools.GetParameter(pick1, null, BuiltInParameter.RBS_CONDUIT_DIAMETER_PARAM);
+            Parameter diameterParameter = null;
+            double diameter = 0; 
+            diameterParameter= ConduitTools.GetParameter(pick1, null, BuiltInParameter.RBS_CONDUIT_DIAMETER_PARAM);
 
-            if(aprameter!=null)
+            if(diameterParameter!=null)
             {
-                dis = aprameter.AsDouble();
+                diameter = diameterParameter.AsDouble();
             }
 
-            List<ConnectorInfo> p2cs = new List<ConnectorInfo>();
-            List<ConnectorInfo> p3cs = ConduitTools.GetConnectors(doc, pick1, false);
-            p2cs = ConduitTools.GetConnectors(doc, pick2, false);
+            List<ConnectorInfo> pick2Connectors = new List<ConnectorInfo>();
+            List<ConnectorInfo> pick1Connectors = ConduitTools.GetConnectors(doc, pick1, false);
+            pick2Connectors = ConduitTools.GetConnectors(doc, pick2, false);
             ConnectorInfo con1 = null;
             ConnectorInfo con2= null;
             double mindistance = double.MaxValue;
-            foreach(ConnectorInfo con in p3cs)
+            foreach(ConnectorInfo con in pick1Connectors)
             {
                 // Ends of the first conduit are measured to the second conduit's location, not to
                 // its ends; ties keep the first connector found.
@@ -107,7 +107,7 @@ namespace Calrerel.ConduitStudio.Revit.Tools
                 }
             }
             mindistance = double.MaxValue;
-            foreach (ConnectorInfo con in p2cs)
+            foreach (ConnectorInfo con in pick2Connectors)
             {
                 if (con.conXyz.DistanceTo(ConduitTools.GetCenter(pick1)) < mindistance)
                 {
@@ -118,20 +118,20 @@ namespace Calrerel.ConduitStudio.Revit.Tools
 
             // The new conduit takes the first pick's type and level and spans the two nearest
             // ends.
-            Conduit p3 = Conduit.Create(doc, (pick1 as Conduit).GetTypeId(), con1.conXyz, con2.conXyz, pick1.LevelId);
-            aprameter = ConduitTools.GetParameter(p3, null, BuiltInParameter.RBS_CONDUIT_DIAMETER_PARAM);
+            Conduit newConduit = Conduit.Create(doc, (pick1 as Conduit).GetTypeId(), con1.conXyz, con2.conXyz, pick1.LevelId);
+            diameterParameter = ConduitTools.GetParameter(newConduit, null, BuiltInParameter.RBS_CONDUIT_DIAMETER_PARAM);
 
-            if (aprameter != null)
+            if (diameterParameter != null)
             {
                 // The size is copied explicitly so the new conduit matches the first pick's
                 // diameter.
-                aprameter.Set(dis);
+                diameterParameter.Set(diameter);
             }
 
-            List<ConnectorInfo> p3csa = ConduitTools.GetConnectors(doc, p3, false);
+            List<ConnectorInfo> newConduitConnectors = ConduitTools.GetConnectors(doc, newConduit, false);
             Connector conn1 = null;
             Connector conn2 = null;
-            foreach (ConnectorInfo con in p3csa)
+            foreach (ConnectorInfo con in newConduitConnectors)
             {
                 // Each end of the new conduit is matched to whichever picked end lies closer, so
                 // the elbow joins coincident connectors; the new conduit's start sits on the first

@@ -21,16 +21,16 @@ namespace Calrerel.Electrical.Revit.Revit
         public List<ElementId> SelectedIds { get { return _SelectedIds; } set { _SelectedIds = value; } }
         public Document CurrentDocument;
 
-        public SelectionChangedWatcher(UIControlledApplication a)
+        public SelectionChangedWatcher(UIControlledApplication application)
         {
             // The handler must be removed with Unregister against the same application, or it
             // keeps firing after shutdown.
-            a.Idling += new EventHandler<IdlingEventArgs>(OnIdling);
+            application.Idling += new EventHandler<IdlingEventArgs>(OnIdling);
         }
         
-        public void Unregister(UIControlledApplication a)
+        public void Unregister(UIControlledApplication application)
         {
-            a.Idling -= new EventHandler<IdlingEventArgs>(OnIdling);
+            application.Idling -= new EventHandler<IdlingEventArgs>(OnIdling);
         }        
 
         void OnIdling(object sender, IdlingEventArgs e)
