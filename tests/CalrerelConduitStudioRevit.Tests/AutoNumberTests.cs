@@ -7,7 +7,7 @@ using Xunit;
 namespace Calrerel.ConduitStudio.Revit.Tests
 {
     /// <summary>
-    /// 004.8 and 004.9: auto numbering. The ribbon command and the dock first show the auto
+    /// Auto numbering. The ribbon command and the dock first show the auto
     /// number window (WPF); the tests start at what they call next.
     /// </summary>
     [Collection("Shared settings")]

@@ -10,7 +10,7 @@ using Xunit;
 namespace Calrerel.ConduitStudio.Revit.Tests
 {
     /// <summary>
-    /// 004.16: bend sheets. ExportBendSheets asks for the folder in a dialog, then checks the
+    /// Bend sheets. ExportBendSheets asks for the folder in a dialog, then checks the
     /// identifiers and builds and writes one sheet per run; the test does those steps.
     /// </summary>
     [Collection("Shared settings")]

@@ -15,8 +15,8 @@ using static Calrerel.ConduitStudio.Revit.Tests.ConduitModel;
 namespace Calrerel.ConduitStudio.Revit.Tests
 {
     /// <summary>
-    /// 004.4 align couplings, 004.5 decouple, 004.6 connect offset, 004.7 selection lengths and
-    /// 004.22 the split panel. Align and decouple pass the licence check first, and connect offset
+    /// Align couplings, decouple, connect offset, selection lengths and
+    /// the split panel. Align and decouple pass the licence check first, and connect offset
     /// names a WPF message box, so those tests start at the step the command calls next.
     /// couplings-model.json: runs P1-coupling-P2-bend-R and Q1-coupling-Q2 (couplings at x 10
     /// and 10.5, 1.5" long), and two offset conduits S and T.

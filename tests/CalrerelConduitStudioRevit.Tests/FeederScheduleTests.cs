@@ -13,7 +13,7 @@ using Xunit;
 namespace Calrerel.ConduitStudio.Revit.Tests
 {
     /// <summary>
-    /// 004.19 and 004.20: spreadsheets read into the runs and the feeder schedule. The file
+    /// Spreadsheets read into the runs and the feeder schedule. The file
     /// dialogs, the settings window and the progress window are WPF or WinForms; the tests call
     /// what they call, on CSV files (the .xls/.xlsx reader shows errors in a WPF message box, so
     /// it cannot run here).

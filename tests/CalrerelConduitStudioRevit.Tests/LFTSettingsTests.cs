@@ -8,7 +8,7 @@ using Xunit;
 namespace Calrerel.ConduitStudio.Revit.Tests
 {
     /// <summary>
-    /// 004.26: the settings file that LFTSettings writes and reads, in a folder the test sets.
+    /// The settings file that LFTSettings writes and reads, in a folder the test sets.
     /// The settings are static, so the classes that set them share one collection and don't run
     /// at the same time.
     /// </summary>
@@ -104,7 +104,7 @@ namespace Calrerel.ConduitStudio.Revit.Tests
         }
 
         /// <summary>
-        /// 004.10: the data path parameter is accepted only when the project has it (the check
+        /// The data path parameter is accepted only when the project has it (the check
         /// the settings window makes before it stores the name).
         /// </summary>
         [Fact]
@@ -116,7 +116,7 @@ namespace Calrerel.ConduitStudio.Revit.Tests
         }
 
         /// <summary>
-        /// 004.10: the diagnostics package zips AppPaths.usingDir, where the log set up by
+        /// The diagnostics package zips AppPaths.usingDir, where the log set up by
         /// DiagnosticsLog writes.
         /// </summary>
         [Fact]

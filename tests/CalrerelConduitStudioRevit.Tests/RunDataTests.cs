@@ -8,7 +8,7 @@ using Xunit;
 namespace Calrerel.ConduitStudio.Revit.Tests
 {
     /// <summary>
-    /// 004.12-004.15: the Data Manager's run table and the dock requests on it. PreprocessRunData
+    /// The Data Manager's run table and the dock requests on it. PreprocessRunData
     /// names the dock (WPF), so the table is built by CollectRunData, which it calls.
     /// </summary>
     [Collection("Shared settings")]

@@ -12,7 +12,7 @@ using static Calrerel.ConduitStudio.Revit.Tests.ConduitModel;
 namespace Calrerel.ConduitStudio.Revit.Tests
 {
     /// <summary>
-    /// 004.3: splitting conduits into lengths. Every split command passes the licence check, a
+    /// Splitting conduits into lengths. Every split command passes the licence check, a
     /// pick and the auto-number dialog (WPF) before it reaches breakConduit, so the tests start
     /// there and loop as subdivideByPick and subdivideBySelection do. bends-model.json is a run
     /// A (2 ft), 90° bend, B (1 ft), 90° bend, C (19 ft), bend radius 1 ft, data "F-1" on A only.

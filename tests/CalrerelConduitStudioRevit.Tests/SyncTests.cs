@@ -9,7 +9,7 @@ using Xunit;
 namespace Calrerel.ConduitStudio.Revit.Tests
 {
     /// <summary>
-    /// 004.17 and 004.21: run data copied along connected elements. The Sync commands run it in
+    /// Run data copied along connected elements. The Sync commands run it in
     /// the progress window (WPF), which calls the three RunDataManager steps the test calls; the
     /// updater runs them itself when a data parameter changes.
     /// </summary>

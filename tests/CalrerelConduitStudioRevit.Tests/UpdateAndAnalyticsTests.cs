@@ -12,7 +12,7 @@ using Xunit;
 namespace Calrerel.ConduitStudio.Revit.Tests
 {
     /// <summary>
-    /// 004.23 and 004.25: the update link and the usage analytics follow the add-in's settings,
+    /// The update link and the usage analytics follow the add-in's settings,
     /// which the tests point at this machine.
     /// </summary>
     [Collection("Shared settings")]

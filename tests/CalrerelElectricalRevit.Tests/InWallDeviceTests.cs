@@ -11,7 +11,7 @@ using Application = Autodesk.Revit.ApplicationServices.Application;
 namespace Calrerel.Electrical.Revit.Tests
 {
     /// <summary>
-    /// 008.13, behind the In-Wall Device dialog (WPF): the catalogue, then the prefab device the
+    /// Behind the In-Wall Device dialog (WPF): the catalogue, then the prefab device the
     /// dialog fills, turned into a type of the host family and loaded into the project.
     /// </summary>
     public class InWallDeviceTests : IDisposable

@@ -24,7 +24,7 @@ namespace Calrerel.Electrical.Revit.Tests
     [Collection("Settings folder")]
     public class SchematicTests
     {
-        // 008.17: panel P1 - run - junction box JB1 - run - panel P2; the open ends find their
+        // Panel P1 - run - junction box JB1 - run - panel P2; the open ends find their
         // equipment within the Setup tolerances.
         [Fact]
         public void Schematic_IsBuiltFromTheModel_AndFollowsADeletedRun()
@@ -85,7 +85,7 @@ namespace Calrerel.Electrical.Revit.Tests
             }
         }
 
-        // 008.17 with the feeder schedule: its records are added before the runs are traced; the
+        // With the feeder schedule: its records are added before the runs are traced; the
         // feeder the model traces holds both sources, the one it lacks is "Not in Revit".
         [Fact]
         public void FeederSchedule_IsLoadedBeforeTheRuns_AndMergedWithThem()
@@ -206,7 +206,7 @@ namespace Calrerel.Electrical.Revit.Tests
             }
         }
 
-        // 008.20: the export window's panels and choices, then a schedule written through the
+        // The export window's panels and choices, then a schedule written through the
         // configuration's field mappings (the window itself is WPF).
         [Fact]
         public void PanelSchedules_AreExportedThroughTheFieldMappings()

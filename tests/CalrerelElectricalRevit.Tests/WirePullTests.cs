@@ -20,7 +20,7 @@ namespace Calrerel.Electrical.Revit.Tests
     [Collection("Settings folder")]
     public class WirePullTests
     {
-        // 008.18: a 3-wire run of conduit, elbow, conduit: tension rises along the straights and
+        // A 3-wire run of conduit, elbow, conduit: tension rises along the straights and
         // through the bend, the results land in the parameters and in the exported workbook.
         [Fact]
         public void PullResults_RiseAlongTheRun_AreWrittenToParameters_AndExported()

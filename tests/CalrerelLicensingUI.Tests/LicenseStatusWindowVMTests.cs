@@ -6,7 +6,7 @@ using Xunit;
 namespace Calrerel.Licensing.UI.Tests
 {
 	/// <summary>
-	/// The status window's view model (003.3): the strings its labels bind and the days left.
+	/// The status window's view model: the strings its labels bind and the days left.
 	/// </summary>
 	public class LicenseStatusWindowVMTests
 	{

@@ -10,7 +10,7 @@ using Xunit;
 namespace Calrerel.Licensing.UI.Tests
 {
 	/// <summary>
-	/// Activation (003.1) and expiry warnings (003.2) through LicensingUI's non-WPF members, which the
+	/// Activation and expiry warnings through LicensingUI's non-WPF members, which the
 	/// activation window and WarnAboutApproachingExpiration call. Each test uses its own product name, so its
 	/// registry key and alert log are its own; both are removed afterwards.
 	/// </summary>

@@ -14,7 +14,6 @@ namespace CalrerelMepSystems.Tests
     {
         private static readonly object[] Header = { "ID", "Material", "Gauge", "Insulation", "Diameter", "WeightPerFoot", "TensileStrength", "SidewallStrength" };
 
-        // 006.3
         [Fact]
         public void WireDatabases_LoadFromWorkbookAndEmbeddedDefault_LookUp_AndCreateFromTemplate()
         {
@@ -87,7 +86,6 @@ namespace CalrerelMepSystems.Tests
             WireDatabase.ResetGlobalWireDatabases();
         }
 
-        // 006.4
         [Fact]
         public void PullSettings_GiveConfigurationAllowablesAndReelResistance()
         {
@@ -107,7 +105,6 @@ namespace CalrerelMepSystems.Tests
             Assert.Equal(17.0, settings.TotalReelResistance(), 6);
         }
 
-        // 006.5
         [Fact]
         public void PullResults_RoundTripThroughJson_WithOverallResult()
         {
@@ -134,7 +131,6 @@ namespace CalrerelMepSystems.Tests
             Assert.Equal("Failure", loaded.OverallResult);
         }
 
-        // 006.6
         [Fact]
         public void ConnectorAndNodeTotals_AndStatus()
         {

@@ -11,7 +11,6 @@ namespace CalrerelMepSystems.Tests
 {
     public class FeederScheduleTests
     {
-        // 006.1
         [Fact]
         public void ExportFeederSchedule_WritesTotalsAndStatus_AndAppendsModelOnlyFeeder()
         {
@@ -48,7 +47,6 @@ namespace CalrerelMepSystems.Tests
             Assert.Equal("Run ID", cell("A1"));
         }
 
-        // 006.2
         [Fact]
         public void WireLengthReport_JoinsRunsThroughUnsplicedJunctionBox()
         {
@@ -102,7 +100,6 @@ namespace CalrerelMepSystems.Tests
             Assert.Equal(420.0, item.TotalWireLength);   // (120 + 10 + 10) x 3
         }
 
-        // 006.7
         [Fact]
         public void ColumnMap_CoversEveryWorksheetField_AndListsMappedParameterNames()
         {

@@ -9,7 +9,7 @@ using Xunit;
 namespace Calrerel.MepSystems.UI.Tests
 {
     /// <summary>
-    /// 007.2: a configuration may be saved only under a name that is not blank and not already taken.
+    /// A configuration may be saved only under a name that is not blank and not already taken.
     /// </summary>
     public class ConfigurationNameTests
     {

@@ -7,7 +7,7 @@ using Xunit;
 namespace Calrerel.MepSystems.UI.Tests
 {
     /// <summary>
-    /// 007.3/007.4: the export settings that the panel-schedule export window opens group the templates
+    /// The export settings that the panel-schedule export window opens group the templates
     /// into option rows (the export window's own filtering is WPF code-behind).
     /// </summary>
     public class ExportScheduleVMTests

@@ -7,7 +7,7 @@ using Xunit;
 namespace Calrerel.MepSystems.UI.Tests
 {
     /// <summary>
-    /// 007.1: the feeder-schedule import configurator's view model, as 008's setup dialog drives it
+    /// The feeder-schedule import configurator's view model, as 008's setup dialog drives it
     /// (the window itself is WPF).
     /// </summary>
     public class ImportConfiguratorVMTests

@@ -14,7 +14,7 @@ namespace Calrerel.Revit.MepSystems.Model.Tests
         private static SystemGraphConfiguration ConduitsOnly() =>
             new SystemGraphConfiguration(null, new ConduitConnectableFactory(), null, null, null);
 
-        // 009.1: straight pieces become connectables; tees and taps are kept aside as branches.
+        // Straight pieces become connectables; tees and taps are kept aside as branches.
         [Fact]
         public void Factories_ReturnStraightPieces_AndKeepTeesAndTapsAsBranches()
         {
@@ -37,7 +37,7 @@ namespace Calrerel.Revit.MepSystems.Model.Tests
             Assert.Equal(3, dict.BranchConnectableDict[duct.UniqueId].GetConnectionPoints().Count);
         }
 
-        // 009.1: three conduits and two elbows are one run, in order, with its length and bends; a separate run is a second graph.
+        // Three conduits and two elbows are one run, in order, with its length and bends; a separate run is a second graph.
         [Fact]
         public void GetSystemGraphs_TracesRunsThroughElbows()
         {
@@ -92,7 +92,7 @@ namespace Calrerel.Revit.MepSystems.Model.Tests
             Assert.True(filter.AllowElement(conduit));
         }
 
-        // 009.2: a curve element's snapshot is its start and unit direction; a family instance's its point and Y axis
+        // A curve element's snapshot is its start and unit direction; a family instance's its point and Y axis
         // (the box is turned a quarter about Z).
         [Fact]
         public void ElementLocation_OfCurveAndFamilyInstance()
