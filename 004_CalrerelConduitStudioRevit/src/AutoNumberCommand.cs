@@ -120,7 +120,7 @@ namespace Calrerel.ConduitStudio.Revit
                     {
                         // With Control held, the run's remarks are also refreshed inside the same
                         // transaction as the number.
-                        ConduitRun conduitRun = doc.GetElement(((Conduit)(elementInRun as Conduit)).RunId) as ConduitRun;
+                        ConduitRun conduitRun = doc.GetElement(((Conduit)elementInRun).RunId) as ConduitRun;
                         EditRemarksCommand.UpdateLFTRunRemarks(doc, conduitRun, null, false);
                     }
 
@@ -133,7 +133,7 @@ namespace Calrerel.ConduitStudio.Revit
 
                     // Adding the run id keeps the walk from numbering other conduits of this run
                     // again. The list mixes run ids and element ids.
-                    processedElements.Add(((Conduit)(elementInRun as Conduit)).RunId);
+                    processedElements.Add(((Conduit)elementInRun).RunId);
 
                     // startPt is moved to the connector where the walk left, so the next step
                     // measures distances from there.
@@ -277,7 +277,7 @@ namespace Calrerel.ConduitStudio.Revit
 
                     // A second pick inside an already numbered run asks before overwriting. The
                     // preview shows the first non-empty value found in the run.
-                    if (element is Conduit && processedConduitIds.Contains(((Conduit)(element as Conduit)).RunId))
+                    if (element is Conduit && processedConduitIds.Contains(((Conduit)element).RunId))
                     {
                         // Only CommandLink1 sets proceed back to true. Any other result, including
                         // closing the dialog, leaves this run unchanged.
@@ -308,7 +308,7 @@ namespace Calrerel.ConduitStudio.Revit
                         {
                             // The run is recorded before its transaction, so any later pick in it
                             // triggers the confirmation dialog.
-                            processedConduitIds.Add(((Conduit)(element as Conduit)).RunId);
+                            processedConduitIds.Add(((Conduit)element).RunId);
                         }
                     }
 
@@ -324,7 +324,7 @@ namespace Calrerel.ConduitStudio.Revit
                         //testing run remarks update
                         if (LFTRibbon.controlPressed && element is Conduit)
                         {
-                            ConduitRun conduitRun = doc.GetElement(((Conduit)(element as Conduit)).RunId) as ConduitRun;
+                            ConduitRun conduitRun = doc.GetElement(((Conduit)element).RunId) as ConduitRun;
                             EditRemarksCommand.UpdateLFTRunRemarks(doc, conduitRun, null, false);
                         }
                         //increment
@@ -362,7 +362,7 @@ namespace Calrerel.ConduitStudio.Revit
                         // Replace swaps every occurrence of the token at once.
                         string paramName = fieldsBeginning[i].Substring(0, fieldsBeginning[i].IndexOf(']'));
 
-                        Parameter param = ConduitTools.GetParameter(element, paramName, (BuiltInParameter)(-1010103));
+                        Parameter param = ConduitTools.GetParameter(element, paramName);
 
                         if (param != null && param.HasValue)
                         {
@@ -432,13 +432,13 @@ namespace Calrerel.ConduitStudio.Revit
 
             // A conduit's whole run receives the same value; a picked fitting, which has no run
             // id, receives it alone.
-            ConduitRun conduitRun = element is Conduit ? doc.GetElement(((Conduit)(element as Conduit)).RunId) as ConduitRun : null;
+            ConduitRun conduitRun = element is Conduit ? doc.GetElement(((Conduit)element).RunId) as ConduitRun : null;
 
             List<ElementId> processedConduitIds = conduitRun == null ? new List<ElementId> { element.Id } : ConduitTools.GetRunElements(doc, (FilteredElementCollector)null, conduitRun, true);
 
             foreach (ElementId eleId in processedConduitIds)
             {
-                Parameter param = ConduitTools.GetParameter(doc.GetElement(eleId), LFTSettings.lftSettings.autoNumberOptions.targetParameter, (BuiltInParameter)(-1010103));
+                Parameter param = ConduitTools.GetParameter(doc.GetElement(eleId), LFTSettings.lftSettings.autoNumberOptions.targetParameter);
 
                 if (param != null)
                 {
@@ -468,13 +468,13 @@ namespace Calrerel.ConduitStudio.Revit
                 return currentNotes;
             }
 
-            ConduitRun conduitRun = doc.GetElement(((Conduit)(element as Conduit)).RunId) as ConduitRun;
+            ConduitRun conduitRun = doc.GetElement(((Conduit)element).RunId) as ConduitRun;
 
             List<ElementId> conduitIds = ConduitTools.GetRunElements(doc, (FilteredElementCollector)null, conduitRun, true);
 
             foreach (ElementId eleId in conduitIds)
             {
-                Parameter param = ConduitTools.GetParameter(doc.GetElement(eleId), LFTSettings.lftSettings.autoNumberOptions.targetParameter, (BuiltInParameter)(-1010103));
+                Parameter param = ConduitTools.GetParameter(doc.GetElement(eleId), LFTSettings.lftSettings.autoNumberOptions.targetParameter);
 
                 if (param != null && param.HasValue)
                 {
@@ -533,7 +533,7 @@ namespace Calrerel.ConduitStudio.Revit
 
                 foreach (ElementId eleId in processedConduitIds)
                 {
-                    Parameter param = ConduitTools.GetParameter(doc.GetElement(eleId), LFTSettings.lftSettings.autoNumberOptions.targetParameter, (BuiltInParameter)(-1010103));
+                    Parameter param = ConduitTools.GetParameter(doc.GetElement(eleId), LFTSettings.lftSettings.autoNumberOptions.targetParameter);
 
                     if (param != null)
                     {
