@@ -287,17 +287,9 @@ namespace Calrerel.Electrical.Revit.Schematic
                 Dictionary<Document, List<ElementId>> validJunctionBoxElementIds = new Dictionary<Document, List<ElementId>>();
                 Dictionary<Document, List<ElementId>> sourceElementsToIgnore = new Dictionary<Document, List<ElementId>>(); //Empty for this case
 
-                // A room is entered as a room end, and any other element as a panel end.
-                if (element is Room)
-                {
-                    validPanelAndRoomElementIds[element.Document] = new List<ElementId>();
-                    validPanelAndRoomElementIds[element.Document].Add(element.Id);
-                }
-                else
-                {
-                    validPanelAndRoomElementIds[element.Document] = new List<ElementId>();
-                    validPanelAndRoomElementIds[element.Document].Add(element.Id);
-                }
+                // A room and any other element are both entered as panel-and-room ends.
+                validPanelAndRoomElementIds[element.Document] = new List<ElementId>();
+                validPanelAndRoomElementIds[element.Document].Add(element.Id);
 
                 foreach (SourceInformationBase si in connector.RevitSourceInformation)
                 {
