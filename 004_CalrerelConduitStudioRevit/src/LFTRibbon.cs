@@ -337,14 +337,13 @@ namespace Calrerel.ConduitStudio.Revit
         /// <param name="e"></param>
         void OnPaneChange(object sender, DockableFrameVisibilityChangedEventArgs e)
         {
-            // The else also runs for visibility events of every other dockable pane. Showing or
-            // hiding any pane sets m_DockPaneVisible false and logs the close message.
+            // Visibility events of other dockable panes leave the flag as it is.
             if (e.PaneId.Guid == new Guid(Strings.CLSID_frmLFTDock) && e.DockableFrameShown)
             {
                 m_DockPaneVisible = true;
                 Logger.Info(Strings.External_792); //Conduit studio window is now opened
             }
-            else
+            else if (e.PaneId.Guid == new Guid(Strings.CLSID_frmLFTDock))
             {
                 m_DockPaneVisible = false;
                 Logger.Info(Strings.External_793); //Conduit studio window is now closed

@@ -142,10 +142,11 @@ namespace Calrerel.ConduitStudio.Revit.Tests
 
         /// <summary>
         /// The start registers the selection watcher; the host's idling then shows the split panel
-        /// while a conduit is selected and hides it again.
+        /// while a conduit is selected and hides it again. Another pane shown beside the studio
+        /// pane leaves the studio pane open.
         /// </summary>
         [Fact]
-        public void SplitPanel_IsShownOnlyWhileConduitsAreSelected()
+        public void SplitPanel_IsShownOnlyWhileConduitsAreSelected_AndOtherPanesLeaveTheStudioPaneOpen()
         {
             string path = Path.Combine(Path.GetDirectoryName(new System.Uri(typeof(ConduitJobsTests).Assembly.CodeBase).LocalPath), "bends-model.json");
             Application application = new Application();
@@ -182,6 +183,18 @@ namespace Calrerel.ConduitStudio.Revit.Tests
             uiDocument.Selection.SetElementIds(new[] { level.Id });
             uiApplication.RaiseIdling();
             Assert.False(ribbon.conduitSplittingPanel.Visible);
+
+            var panes = new[] { new DockablePaneId(new Guid(Strings.CLSID_frmLFTDock)), new DockablePaneId(Guid.NewGuid()) };
+            foreach (DockablePaneId pane in panes)
+                new UIControlledApplication(application).RegisterDockablePane(pane, "", new EmptyPane());
+            uiApplication.GetDockablePane(panes[0]).Show();
+            uiApplication.GetDockablePane(panes[1]).Show();
+            Assert.True(LFTRibbon.m_DockPaneVisible);
+        }
+
+        private sealed class EmptyPane : IDockablePaneProvider
+        {
+            public void SetupDockablePane(DockablePaneProviderData data) { }
         }
     }
 }
