@@ -363,13 +363,14 @@ namespace Calrerel.ConduitStudio.Revit
             {
                 FailureDefinitionId id = f.GetFailureDefinitionId();
 
-                // Only a too-short line is handled. Its warning is deleted and the whole pending
-                // transaction is rolled back, so the edit is not committed. All other failures are
-                // left to Revit's normal processing.
+                // Only a too-short line is handled. It is an error, not a warning, so the whole
+                // pending transaction is rolled back and the edit is not committed. All other
+                // failures are left to Revit's normal processing.
                 if (id == Autodesk.Revit.DB.BuiltInFailures.CurveFailures.LineTooShortError)
                 {
-                    accessor.DeleteWarning(f);
+                    e.SetProcessingResult(FailureProcessingResult.ProceedWithRollBack);
                     accessor.RollBackPendingTransaction();
+                    return;
                 }
             }
 

@@ -97,6 +97,8 @@ namespace Autodesk.Revit.DB.Events
         private readonly FailuresAccessor m_acc;
         internal FailuresProcessingEventArgs(FailuresAccessor accessor) { m_acc = accessor; }
         public FailuresAccessor GetFailuresAccessor() => m_acc;
+        internal FailureProcessingResult m_result;
+        public void SetProcessingResult(FailureProcessingResult result) => m_result = result;
     }
 
     public enum UndoOperation { TransactionCommitted, TransactionUndone, TransactionRedone }

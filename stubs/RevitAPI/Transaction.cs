@@ -84,9 +84,10 @@ namespace Autodesk.Revit.DB
             if (m_doc.m_failures.Count > 0)
             {
                 var acc = new FailuresAccessor(m_doc);
-                m_doc.Application.RaiseFailuresProcessing(new Events.FailuresProcessingEventArgs(acc));
+                var args = new Events.FailuresProcessingEventArgs(acc);
+                m_doc.Application.RaiseFailuresProcessing(args);
                 // errors nobody resolved, or a handler's request, roll the transaction back; warnings are dismissed
-                if (acc.m_rollBack || m_doc.m_failures.Any(f => f.GetSeverity() >= FailureSeverity.Error)) { m_doc.m_failures.Clear(); m_scope.DoRollBack(); return TransactionStatus.RolledBack; }
+                if (acc.m_rollBack || args.m_result == FailureProcessingResult.ProceedWithRollBack || m_doc.m_failures.Any(f => f.GetSeverity() >= FailureSeverity.Error)) { m_doc.m_failures.Clear(); m_scope.DoRollBack(); return TransactionStatus.RolledBack; }
                 m_doc.m_failures.Clear();
             }
             var added = m_doc.m_added.ToList(); var modified = m_doc.m_modified.Where(i => !m_doc.m_deleted.Contains(i)).ToList(); var deleted = m_doc.m_deleted.ToList();
@@ -131,7 +132,7 @@ namespace Autodesk.Revit.DB
         void IDisposable.Dispose() => m_scope.Dispose();
     }
 
-    public enum FailureProcessingResult { Continue }
+    public enum FailureProcessingResult { Continue, ProceedWithRollBack }
     public enum FailureSeverity { None, Warning, Error }
 
     public interface IFailuresPreprocessor { FailureProcessingResult PreprocessFailures(FailuresAccessor failuresAccessor); }
