@@ -132,6 +132,42 @@ namespace Calrerel.Electrical.Revit.Tests
             }
         }
 
+        // A stored wire keeps its id when its material is not the database's first and other
+        // wires share its material, gauge and insulation.
+        [Fact]
+        public void PullResults_KeepTheStoredWire_AmongWiresOfTheSameMaterialGaugeAndInsulation()
+        {
+            using (var model = new ElectricalTestModel())
+            {
+                string path = Path.Combine(model.Folder, "Site.xlsx");
+                using (var workbook = new XLWorkbook())
+                {
+                    IXLWorksheet sheet = workbook.AddWorksheet("Wires");
+                    object[][] rows =
+                    {
+                        new object[] { "ID", "Material", "Gauge", "Insulation", "Diameter", "WeightPerFoot", "TensileStrength", "SidewallStrength" },
+                        new object[] { "CU-12", "Copper", "12", "THHN", 0.13, 0.024, 52, 500 },
+                        new object[] { "AL-2", "Aluminum", "2", "XHHW", 0.4, 0.1, 300, 500 },
+                        new object[] { "AL-A", "Aluminum", "1/0", "XHHW", 0.49, 0.17, 844, 500 },
+                        new object[] { "AL-B", "Aluminum", "1/0", "XHHW", 0.5, 0.2, 900, 500 },
+                    };
+                    for (int r = 0; r < rows.Length; r++)
+                        for (int c = 0; c < rows[r].Length; c++)
+                            sheet.Cell(r + 1, c + 1).Value = rows[r][c];
+                    workbook.SaveAs(path);
+                }
+                WireDatabase.GlobalWireDatabases.Add(new WireDatabase("Site", path));
+                Conduit conduit = model.Conduit(0, 0, 50, 0, 2.0);
+                conduit.get_Parameter(WirePullDefinition.WireParameterGuid).Set("1;Site;AL-B;0;Phase");
+                model.Commit();
+
+                var calculator = new PullCalculator(model.Doc);
+                calculator.UpdateProjectFromRevitModel(null, false);
+
+                Assert.Equal("AL-B", Assert.Single(calculator.Project.Results).WireID);
+            }
+        }
+
         // Over the allowables: tension and sidewall (safety factor as a percent), total bend in
         // degrees and pull length.
         [Fact]

@@ -261,14 +261,14 @@ namespace Calrerel.Electrical.Revit.WirePull
 
                         // Database is set first so its cascade fills the lists. Each later setter
                         // reruns the cascade for its level, and the cascade may replace ID when
-                        // the id is not among the IDs for the selection at that moment. Changing
-                        // this order changes which ID the wire ends up with.
+                        // the id is not among the IDs for the selection at that moment, so the
+                        // stored ID is set after the cascades.
                         Wire wire = new Wire() { Database = database };
-                        wire.ID = id;
                         wire.QuantityString = quantity;
                         wire.Material = material;
                         wire.Gauge = gauge;
                         wire.Insulation = insulation;
+                        wire.ID = id;
                         wire.ReelTensionString = reelTension;
                         wire.WireType = wireType;
 
