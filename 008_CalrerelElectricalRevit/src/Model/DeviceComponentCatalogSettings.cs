@@ -126,9 +126,6 @@ namespace Calrerel.Electrical.Revit.Model
                             if (Settings.ContainsKey(c.Name) && Settings[c.Name].ContainsKey(s.Name) && Settings[c.Name][s.Name].ContainsKey(DisabledSheetPlaceHolder))
                             {
                                 s.Enabled = false;
-                                // A disabled sheet keeps its components untouched, so their stored
-                                // overrides are not applied.
-                                continue;
                             }
 
                             foreach (DeviceComponent d in s.Components)
