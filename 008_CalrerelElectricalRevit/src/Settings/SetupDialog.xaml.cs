@@ -160,9 +160,9 @@ namespace Calrerel.Electrical.Revit.Settings
 			dialog.FilterIndex = 1;
 			// Splits the setup path at its last backslash into folder and file name, e.g.
 			// "C:\Data\Site.setup" gives "C:\Data" and "Site.setup".
-			dialog.InitialDirectory = _SetupData.DataSetupFilename.Substring(0, _SetupData.DataSetupFilename.LastIndexOf('\\'));
-			// With no backslash in the path, LastIndexOf returns -1 and the whole string is used
-			// as the file name.
+			dialog.InitialDirectory = _SetupData.DataSetupFilename.Substring(0, Math.Max(0, _SetupData.DataSetupFilename.LastIndexOf('\\')));
+			// With no backslash in the path, LastIndexOf returns -1: the folder is empty and the
+			// whole string is used as the file name.
 			dialog.FileName = _SetupData.DataSetupFilename.Substring(_SetupData.DataSetupFilename.LastIndexOf('\\') + 1);
 			if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
 			{
