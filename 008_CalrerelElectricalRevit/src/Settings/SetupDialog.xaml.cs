@@ -1468,7 +1468,8 @@ namespace Calrerel.Electrical.Revit.Settings
 					// Update any missing sizes, lets assume if a size get's removed, it doesn't need to be included
 					var spacingMatrix = SetupData.SpacingSettings[conduitType.Name];
 					var conduitSizeName = conduitSizeSettings.FirstOrDefault(x => x.Key == standard.Name);
-					foreach (var updateSize in conduitSizeName.Value)
+					// A standard with no sizes adds none, as for a type without a matrix.
+					foreach (var updateSize in conduitSizeName.Value ?? Enumerable.Empty<ConduitSize>())
 					{
 						// Diameters are compared after rounding to 7 decimals, so tiny
 						// floating-point differences do not cause a size to be added twice.
